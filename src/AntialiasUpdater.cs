@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class AntialiasUpdater : MonoBehaviour
+{
+    public ContourDrawable drawable;
+    private Renderer drawable_renderer;
+}

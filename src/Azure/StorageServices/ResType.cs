@@ -1,0 +1,8 @@
+namespace Azure.StorageServices
+{
+	public enum ResType
+    {
+		container,
+		blob
+	}
+}

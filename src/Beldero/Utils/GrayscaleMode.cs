@@ -1,0 +1,10 @@
+namespace Beldero.Utils
+{
+    public enum GrayscaleMode {
+		Lightness,
+		Luminosity,
+		Average,
+		Perceived,
+		W3C
+	}
+}

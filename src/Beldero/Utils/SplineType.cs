@@ -1,0 +1,10 @@
+namespace Beldero.Utils
+{
+    public enum SplineType
+    {
+		Linear,
+		Cubic,
+		Catmull,
+		Hermite,
+	}
+}

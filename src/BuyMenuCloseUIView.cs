@@ -1,0 +1,81 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class BuyMenuCloseUIView : CloseUIView
+{
+    [FullInspector.InspectorCategory("Animation")]
+    public GameObject playGameObject;
+
+    [FullInspector.InspectorCategory("Animation")]
+    public AnimationClip inSceneObjAnim;
+
+    [FullInspector.InspectorCategory("Animation")]
+    public float animSpeed;
+
+    [FullInspector.InspectorCategory("Animation")]
+    public GameObject buyButton;
+
+    [FullInspector.InspectorCategory("Animation")]
+    public GameObject restoreButton;
+
+    public static BuyMenuCloseUIView Instance;
+
+    private bool _isTap = false;
+
+    private void Awake()
+    {
+        if (!Instance)
+        {
+            Instance = this;
+        }
+        Messenger.AddListener<bool>("mg_iapCloseUIView", CloseMenu);
+        Messenger.AddListener<List<IAPAction>, bool>("mg_iapUICmdCanExecute", BlockButtonsWhenNoInternet);
+    }
+
+    internal void CloseMenu(bool empty)
+    {
+        if (_isTap)
+        {
+            return;
+        }
+
+        Anim.PlayWithSound(playGameObject, inSceneObjAnim.name, animSpeed, false);
+        _isTap = true;
+
+        StartCoroutine(MgCoroutineHelper.WaitThenCallback(inSceneObjAnim.length, () =>
+        {
+                base.DoTouch();
+                Messenger.Broadcast<MageAppUIViewMode>("MageAppUIViewEvent.AfterCloseUIView", UIViewMode);
+            GlobalSingletonBehaviour<AppState>.instance.uiViewMode = MageAppUIViewMode.Clean;
+        }));
+    }
+
+    private void BlockButtonsWhenNoInternet(List<IAPAction> iapActionLst, bool isWork)
+    {
+            if (!isWork)
+            {
+                buyButton.GetComponent<BoxCollider2D>().enabled = false;
+                restoreButton.GetComponent<BoxCollider2D>().enabled = false;
+            }           
+    }
+
+    protected override void DoTouch()
+    {
+        CloseMenu(false);
+    }
+
+    protected override bool DoBreakTouch()
+    {
+        return _isTap;
+    }
+    private void Update()
+    {
+
+    }
+
+    private void OnDestroy()
+    {
+        Messenger.RemoveListener<bool>("mg_iapCloseUIView", CloseMenu);
+        Messenger.RemoveListener<List<IAPAction>, bool>("mg_iapUICmdCanExecute", BlockButtonsWhenNoInternet);
+    }
+}

@@ -1,0 +1,7 @@
+/*
+ * Fixes Full Inspector behaviours to its Full Serializer backend.
+ */
+namespace FullInspector {
+  public abstract class BaseBehavior : BaseBehavior<FullSerializerSerializer> {
+  }
+}

@@ -1,0 +1,14 @@
+using FullInspector.Internal;
+using UnityEngine;
+
+namespace FullInspector {
+    /// <summary>
+    /// Determines how comments are drawn over a given item.
+    /// </summary>
+    public enum CommentType {
+        None,
+        Info,
+        Warning,
+        Error
+    }
+}

@@ -1,0 +1,12 @@
+/*
+ * Empty marker for one field or property; it carries no data.
+ */
+using System;
+
+namespace FullInspector
+{
+	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = false)]
+	public class InspectorDisabledAttribute : Attribute
+	{
+	}
+}

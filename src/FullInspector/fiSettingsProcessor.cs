@@ -1,0 +1,6 @@
+namespace FullInspector {
+
+    public interface fiSettingsProcessor {
+        void Process();
+    }
+}

@@ -1,0 +1,5 @@
+namespace I2.Loc {
+    public enum eLanguageDataFlags {
+		DISABLED = 1,
+	}
+}

@@ -1,0 +1,6 @@
+#region namespaces
+
+
+#endregion
+
+public delegate void LanguageChangedEventHandler(LanguageChangedEventArgs args);

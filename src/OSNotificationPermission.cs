@@ -1,0 +1,5 @@
+public enum OSNotificationPermission {
+    NotDetermined,
+    Denied,
+    Authorized,
+}

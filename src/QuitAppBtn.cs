@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[DisallowMultipleComponent]
+public class QuitAppBtn : ButtonWidget
+{
+    protected override void DoTouch()
+    {
+        Application.Quit();
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace RENNOVIA.FileStorage
+{
+	[Serializable]
+	public enum MageAppStorageServices
+	{
+		Azure,
+		OVH
+	}
+}

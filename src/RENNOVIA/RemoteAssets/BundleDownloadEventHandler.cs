@@ -1,0 +1,3 @@
+namespace RENNOVIA.RemoteAssets {
+    public delegate void BundleDownloadEventHandler(BundleDownloadEventArgs args);
+}

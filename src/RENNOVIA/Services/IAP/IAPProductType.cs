@@ -1,0 +1,8 @@
+namespace RENNOVIA.Services.IAP
+{
+	public enum IAPProductType
+	{
+		NonConsumable,
+		Subscription
+	}
+}
