@@ -102,11 +102,6 @@ namespace UnityEngine
             get { return Enabled().ToArray(); }
         }
 
-        public static int allCamerasCount
-        {
-            get { return Enabled().Count; }
-        }
-
         internal static List<Camera> Enabled()
         {
             all.RemoveAll(c => c.destroyed);
@@ -156,7 +151,7 @@ namespace UnityEngine
             get { return (int)pixelRect.height; }
         }
 
-        // pixelWidth / pixelHeight unless set; a set value stays until ResetAspect.
+        // pixelWidth / pixelHeight unless set.
         public float aspect
         {
             get
@@ -169,11 +164,6 @@ namespace UnityEngine
                 return r.height > 0f ? r.width / r.height : 1f;
             }
             set { m_Aspect = value; }
-        }
-
-        public void ResetAspect()
-        {
-            m_Aspect = -1f;
         }
 
         // ---- Matrices

@@ -102,7 +102,7 @@ namespace UnityEngine
             get { return true; }
         }
 
-        public int renderQueue
+        internal int renderQueue
         {
             get { return 2000; }
         }
@@ -121,11 +121,6 @@ namespace UnityEngine
             }
         }
 
-        public static void SetGlobalFloat(string name, float value)
-        {
-            globals.Set(PropertyToID(name), value);
-        }
-
         public static void SetGlobalColor(string name, Color value)
         {
             globals.Set(PropertyToID(name), value);
@@ -141,10 +136,6 @@ namespace UnityEngine
             globals.Set(PropertyToID(name), value);
         }
 
-        public static void SetGlobalMatrix(string name, Matrix4x4 value)
-        {
-            globals.Set(PropertyToID(name), value);
-        }
     }
 
     public class Material : Object
@@ -196,11 +187,6 @@ namespace UnityEngine
             set { m_RenderQueue = value; }
         }
 
-        public int passCount
-        {
-            get { return 1; }
-        }
-
         public Color color
         {
             get { return GetColor("_Color"); }
@@ -211,18 +197,6 @@ namespace UnityEngine
         {
             get { return GetTexture("_MainTex"); }
             set { SetTexture("_MainTex", value); }
-        }
-
-        public Vector2 mainTextureScale
-        {
-            get { return GetTextureScale("_MainTex"); }
-            set { SetTextureScale("_MainTex", value); }
-        }
-
-        public Vector2 mainTextureOffset
-        {
-            get { return GetTextureOffset("_MainTex"); }
-            set { SetTextureOffset("_MainTex", value); }
         }
 
         public string[] shaderKeywords
@@ -251,15 +225,10 @@ namespace UnityEngine
             keywords.Remove(keyword);
         }
 
-        public bool IsKeywordEnabled(string keyword)
-        {
-            return keywords.Contains(keyword);
-        }
-
-        // Nothing is drawn; the pass is always available.
+        // Nothing is drawn; the shaders here have the one pass.
         public bool SetPass(int pass)
         {
-            return pass >= 0 && pass < passCount;
+            return pass == 0;
         }
 
         public void CopyPropertiesFromMaterial(Material mat)
@@ -352,26 +321,6 @@ namespace UnityEngine
             return bag.GetVector(nameID);
         }
 
-        public void SetMatrix(string name, Matrix4x4 value)
-        {
-            bag.Set(Shader.PropertyToID(name), value);
-        }
-
-        public void SetMatrix(int nameID, Matrix4x4 value)
-        {
-            bag.Set(nameID, value);
-        }
-
-        public Matrix4x4 GetMatrix(string name)
-        {
-            return bag.Get<Matrix4x4>(Shader.PropertyToID(name));
-        }
-
-        public Matrix4x4 GetMatrix(int nameID)
-        {
-            return bag.Get<Matrix4x4>(nameID);
-        }
-
         public void SetTexture(string name, Texture value)
         {
             SetTexture(Shader.PropertyToID(name), value);
@@ -399,24 +348,6 @@ namespace UnityEngine
             bag.Set(Shader.PropertyToID(name + "_ST"), new Vector4(value.x, value.y, st.z, st.w));
         }
 
-        public Vector2 GetTextureScale(string name)
-        {
-            var st = ScaleOffset(name);
-            return new Vector2(st.x, st.y);
-        }
-
-        public void SetTextureOffset(string name, Vector2 value)
-        {
-            var st = ScaleOffset(name);
-            bag.Set(Shader.PropertyToID(name + "_ST"), new Vector4(st.x, st.y, value.x, value.y));
-        }
-
-        public Vector2 GetTextureOffset(string name)
-        {
-            var st = ScaleOffset(name);
-            return new Vector2(st.z, st.w);
-        }
-
         Vector4 ScaleOffset(string name)
         {
             object v;
@@ -427,11 +358,6 @@ namespace UnityEngine
     public sealed class MaterialPropertyBlock
     {
         internal readonly PropertyBag bag = new PropertyBag();
-
-        public bool isEmpty
-        {
-            get { return bag.values.Count == 0; }
-        }
 
         public void Clear()
         {
@@ -448,29 +374,9 @@ namespace UnityEngine
             bag.Set(nameID, value);
         }
 
-        public float GetFloat(string name)
-        {
-            return bag.GetFloat(Shader.PropertyToID(name));
-        }
-
         public float GetFloat(int nameID)
         {
             return bag.GetFloat(nameID);
-        }
-
-        public void SetInt(string name, int value)
-        {
-            bag.Set(Shader.PropertyToID(name), (float)value);
-        }
-
-        public void SetInt(int nameID, int value)
-        {
-            bag.Set(nameID, (float)value);
-        }
-
-        public void SetColor(string name, Color value)
-        {
-            bag.Set(Shader.PropertyToID(name), value);
         }
 
         public void SetColor(int nameID, Color value)
@@ -478,29 +384,9 @@ namespace UnityEngine
             bag.Set(nameID, value);
         }
 
-        public Color GetColor(string name)
-        {
-            return bag.GetColor(Shader.PropertyToID(name));
-        }
-
-        public Color GetColor(int nameID)
-        {
-            return bag.GetColor(nameID);
-        }
-
-        public void SetVector(string name, Vector4 value)
-        {
-            bag.Set(Shader.PropertyToID(name), value);
-        }
-
         public void SetVector(int nameID, Vector4 value)
         {
             bag.Set(nameID, value);
-        }
-
-        public Vector4 GetVector(string name)
-        {
-            return bag.GetVector(Shader.PropertyToID(name));
         }
 
         public Vector4 GetVector(int nameID)
@@ -508,19 +394,9 @@ namespace UnityEngine
             return bag.GetVector(nameID);
         }
 
-        public void SetTexture(string name, Texture value)
-        {
-            bag.Set(Shader.PropertyToID(name), value);
-        }
-
         public void SetTexture(int nameID, Texture value)
         {
             bag.Set(nameID, value);
-        }
-
-        public Texture GetTexture(string name)
-        {
-            return GetTexture(Shader.PropertyToID(name));
         }
 
         public Texture GetTexture(int nameID)

@@ -1,20 +1,37 @@
 // Part of the Unity engine stand-in: replaces UnityEngine.Mesh, MeshFilter and Sprite (geometry data kept and copied as Unity does; nothing is drawn).
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    public struct BoneWeight
+    {
+        public int boneIndex0 { get; set; }
+
+        public int boneIndex1 { get; set; }
+
+        public int boneIndex2 { get; set; }
+
+        public int boneIndex3 { get; set; }
+
+        public float weight0 { get; set; }
+
+        public float weight1 { get; set; }
+
+        public float weight2 { get; set; }
+
+        public float weight3 { get; set; }
+    }
+
     // Getters return copies, setters copy in; a channel whose length differs from the vertex count is refused.
     public sealed class Mesh : Object
     {
         Vector3[] m_Vertices = new Vector3[0];
-        Vector3[] m_Normals = new Vector3[0];
         Vector2[] m_UV = new Vector2[0];
-        Vector2[] m_UV2 = new Vector2[0];
         Vector2[] m_UV3 = new Vector2[0];
         Color[] m_Colors = new Color[0];
         Matrix4x4[] m_Bindposes = new Matrix4x4[0];
-        List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
+        BoneWeight[] m_BoneWeights = new BoneWeight[0];
+        int[] m_Triangles = new int[0];
         Bounds m_Bounds;
 
         public Mesh()
@@ -35,11 +52,10 @@ namespace UnityEngine
                 if (v.Length != m_Vertices.Length)
                 {
                     // Unity resizes the other channels with the vertex buffer.
-                    Array.Resize(ref m_Normals, m_Normals.Length == 0 ? 0 : v.Length);
                     Array.Resize(ref m_UV, m_UV.Length == 0 ? 0 : v.Length);
-                    Array.Resize(ref m_UV2, m_UV2.Length == 0 ? 0 : v.Length);
                     Array.Resize(ref m_UV3, m_UV3.Length == 0 ? 0 : v.Length);
                     Array.Resize(ref m_Colors, m_Colors.Length == 0 ? 0 : v.Length);
+                    Array.Resize(ref m_BoneWeights, m_BoneWeights.Length == 0 ? 0 : v.Length);
                 }
                 m_Vertices = (Vector3[])v.Clone();
             }
@@ -59,22 +75,10 @@ namespace UnityEngine
             return (T[])value.Clone();
         }
 
-        public Vector3[] normals
-        {
-            get { return (Vector3[])m_Normals.Clone(); }
-            set { m_Normals = Channel(value, "normals") ?? m_Normals; }
-        }
-
         public Vector2[] uv
         {
             get { return (Vector2[])m_UV.Clone(); }
             set { m_UV = Channel(value, "uv") ?? m_UV; }
-        }
-
-        public Vector2[] uv2
-        {
-            get { return (Vector2[])m_UV2.Clone(); }
-            set { m_UV2 = Channel(value, "uv2") ?? m_UV2; }
         }
 
         public Vector2[] uv3
@@ -108,43 +112,21 @@ namespace UnityEngine
             set { m_Bindposes = value == null ? new Matrix4x4[0] : (Matrix4x4[])value.Clone(); }
         }
 
-        public int subMeshCount
+        public BoneWeight[] boneWeights
         {
-            get { return m_SubMeshes.Count; }
-            set
-            {
-                if (value < 0)
-                {
-                    return;
-                }
-                while (m_SubMeshes.Count < value)
-                {
-                    m_SubMeshes.Add(new int[0]);
-                }
-                if (m_SubMeshes.Count > value)
-                {
-                    m_SubMeshes.RemoveRange(value, m_SubMeshes.Count - value);
-                }
-            }
+            get { return (BoneWeight[])m_BoneWeights.Clone(); }
+            set { m_BoneWeights = Channel(value, "boneWeights") ?? m_BoneWeights; }
         }
 
-        // All submeshes' triangles; setting makes one submesh and recalculates the bounds.
+        // Setting recalculates the bounds, as in Unity.
         public int[] triangles
         {
-            get
-            {
-                var all = new List<int>();
-                foreach (var t in m_SubMeshes)
-                {
-                    all.AddRange(t);
-                }
-                return all.ToArray();
-            }
+            get { return (int[])m_Triangles.Clone(); }
             set
             {
                 if (CheckIndices(value))
                 {
-                    m_SubMeshes = new List<int[]> { (int[])(value ?? new int[0]).Clone() };
+                    m_Triangles = (int[])(value ?? new int[0]).Clone();
                     RecalculateBounds();
                 }
             }
@@ -172,37 +154,6 @@ namespace UnityEngine
             return true;
         }
 
-        public int[] GetTriangles(int submesh)
-        {
-            if (submesh < 0 || submesh >= m_SubMeshes.Count)
-            {
-                throw new IndexOutOfRangeException("Failed getting triangles. Submesh index is out of bounds.");
-            }
-            return (int[])m_SubMeshes[submesh].Clone();
-        }
-
-        public void SetTriangles(int[] triangles, int submesh)
-        {
-            SetTriangles(triangles, submesh, true);
-        }
-
-        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds)
-        {
-            if (submesh < 0 || submesh >= m_SubMeshes.Count)
-            {
-                Debug.LogError("Failed setting triangles. Submesh index is out of bounds.");
-                return;
-            }
-            if (CheckIndices(triangles))
-            {
-                m_SubMeshes[submesh] = (int[])(triangles ?? new int[0]).Clone();
-                if (calculateBounds)
-                {
-                    RecalculateBounds();
-                }
-            }
-        }
-
         public Bounds bounds
         {
             get { return m_Bounds; }
@@ -224,41 +175,14 @@ namespace UnityEngine
             m_Bounds = b;
         }
 
-        // Area-weighted face normals summed per vertex.
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[m_Vertices.Length];
-            foreach (var t in m_SubMeshes)
-            {
-                for (int i = 0; i + 2 < t.Length; i += 3)
-                {
-                    var f = Vector3.Cross(m_Vertices[t[i + 1]] - m_Vertices[t[i]], m_Vertices[t[i + 2]] - m_Vertices[t[i]]);
-                    n[t[i]] += f;
-                    n[t[i + 1]] += f;
-                    n[t[i + 2]] += f;
-                }
-            }
-            for (int i = 0; i < n.Length; i++)
-            {
-                n[i] = n[i].normalized;
-            }
-            m_Normals = n;
-        }
-
         public void Clear()
         {
-            Clear(true);
-        }
-
-        public void Clear(bool keepVertexLayout)
-        {
             m_Vertices = new Vector3[0];
-            m_Normals = new Vector3[0];
             m_UV = new Vector2[0];
-            m_UV2 = new Vector2[0];
             m_UV3 = new Vector2[0];
             m_Colors = new Color[0];
-            m_SubMeshes = new List<int[]> { new int[0] };
+            m_BoneWeights = new BoneWeight[0];
+            m_Triangles = new int[0];
             m_Bounds = default(Bounds);
         }
 
@@ -267,48 +191,36 @@ namespace UnityEngine
         {
         }
 
-        // World-space triangles for the mesh collider (first hit of the ray, with its uv).
-        internal bool Raycast(Matrix4x4 toWorld, Ray ray, float maxDistance, out float distance, out Vector2 uv, out Vector3 normal)
+        // The mesh collider's query: the nearest front face (Unity's winding) hit by the ray, with its uv.
+        internal bool Raycast(Matrix4x4 toWorld, Ray ray, float maxDistance, out float distance, out Vector2 uv)
         {
             distance = float.MaxValue;
             uv = Vector2.zero;
-            normal = Vector3.zero;
-            bool hit = false;
-            var w = new Vector3[m_Vertices.Length];
-            for (int i = 0; i < w.Length; i++)
+            var w = Array.ConvertAll(m_Vertices, v => toWorld.MultiplyPoint3x4(v));
+            var t = m_Triangles;
+            for (int i = 0; i + 2 < t.Length; i += 3)
             {
-                w[i] = toWorld.MultiplyPoint3x4(m_Vertices[i]);
-            }
-            foreach (var t in m_SubMeshes)
-            {
-                for (int i = 0; i + 2 < t.Length; i += 3)
+                Vector3 a = w[t[i]], e1 = w[t[i + 1]] - a, e2 = w[t[i + 2]] - a;
+                var p = Vector3.Cross(ray.direction, e2);
+                float det = Vector3.Dot(e1, p);
+                if (det < 1e-12f)
                 {
-                    Vector3 a = w[t[i]], e1 = w[t[i + 1]] - a, e2 = w[t[i + 2]] - a;
-                    var p = Vector3.Cross(ray.direction, e2);
-                    float det = Vector3.Dot(e1, p);
-                    if (det < 1e-12f)
-                    {
-                        continue;
-                    }
-                    var s = ray.origin - a;
-                    float bu = Vector3.Dot(s, p) / det;
-                    var q = Vector3.Cross(s, e1);
-                    float bv = Vector3.Dot(ray.direction, q) / det;
-                    float d = Vector3.Dot(e2, q) / det;
-                    if (bu < 0f || bv < 0f || bu + bv > 1f || d < 0f || d > maxDistance || d >= distance)
-                    {
-                        continue;
-                    }
-                    hit = true;
-                    distance = d;
-                    normal = Vector3.Cross(e1, e2).normalized;
-                    if (m_UV.Length == m_Vertices.Length)
-                    {
-                        uv = m_UV[t[i]] * (1f - bu - bv) + m_UV[t[i + 1]] * bu + m_UV[t[i + 2]] * bv;
-                    }
+                    continue;
+                }
+                var s = ray.origin - a;
+                var q = Vector3.Cross(s, e1);
+                float bu = Vector3.Dot(s, p) / det, bv = Vector3.Dot(ray.direction, q) / det, d = Vector3.Dot(e2, q) / det;
+                if (bu < 0f || bv < 0f || bu + bv > 1f || d < 0f || d > maxDistance || d >= distance)
+                {
+                    continue;
+                }
+                distance = d;
+                if (m_UV.Length == m_Vertices.Length)
+                {
+                    uv = m_UV[t[i]] * (1f - bu - bv) + m_UV[t[i + 1]] * bu + m_UV[t[i + 2]] * bv;
                 }
             }
-            return hit;
+            return distance <= maxDistance;
         }
     }
 
@@ -416,6 +328,17 @@ namespace UnityEngine
         public float pixelsPerUnit
         {
             get { return m_PixelsPerUnit; }
+        }
+
+        // The corners of the rect in local units around the pivot (Unity's full-rect sprite mesh).
+        public Vector2[] vertices
+        {
+            get
+            {
+                float x0 = -m_Pivot.x / m_PixelsPerUnit, y0 = -m_Pivot.y / m_PixelsPerUnit;
+                float x1 = x0 + m_Rect.width / m_PixelsPerUnit, y1 = y0 + m_Rect.height / m_PixelsPerUnit;
+                return new[] { new Vector2(x0, y1), new Vector2(x1, y1), new Vector2(x0, y0), new Vector2(x1, y0) };
+            }
         }
 
         // Local units: the rect around the pivot, scaled by pixelsPerUnit.

@@ -163,7 +163,7 @@ namespace UnityEngine
             }
             var target = cam.targetTexture;
             int w = Math.Max(1, cam.pixelWidth), h = Math.Max(1, cam.pixelHeight);
-            var source = RenderTexture.GetTemporary(w, h, 24);
+            var source = RenderTexture.GetTemporary(w, h, 24, RenderTextureFormat.Default);
             if (target)
             {
                 Texture.CopyScaled(target, source);
@@ -174,7 +174,7 @@ namespace UnityEngine
             }
             for (int i = 0; i < effects.Count; i++)
             {
-                var dest = i == effects.Count - 1 ? target : RenderTexture.GetTemporary(w, h, 24);
+                var dest = i == effects.Count - 1 ? target : RenderTexture.GetTemporary(w, h, 24, RenderTextureFormat.Default);
                 try
                 {
                     effects[i].Value.Invoke(effects[i].Key, new object[] { source, dest });

@@ -44,7 +44,7 @@ namespace UnityEngine
         WorldSpace = 2
     }
 
-    // Renderer.material(s) hand out this renderer's own copies, made on first access, as Unity does.
+    // Renderer.material hands out this renderer's own copies, made on first access, as Unity does.
     public class Renderer : Component
     {
         Material[] m_Materials = new Material[0];
@@ -69,30 +69,11 @@ namespace UnityEngine
             set { m_Enabled = value; }
         }
 
-        public bool isVisible
-        {
-            get { return m_Enabled && !(m_GameObject is null) && m_GameObject.activeInHierarchy; }
-        }
-
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
 
         public bool receiveShadows { get; set; } = true;
 
         public Rendering.LightProbeUsage lightProbeUsage { get; set; } = Rendering.LightProbeUsage.BlendProbes;
-
-        public int sortingOrder { get; set; }
-
-        public string sortingLayerName { get; set; } = "Default";
-
-        public Matrix4x4 localToWorldMatrix
-        {
-            get { return transform.localToWorldMatrix; }
-        }
-
-        public Matrix4x4 worldToLocalMatrix
-        {
-            get { return transform.worldToLocalMatrix; }
-        }
 
         public Material sharedMaterial
         {
@@ -125,20 +106,6 @@ namespace UnityEngine
             set { sharedMaterial = value; }
         }
 
-        public Material[] materials
-        {
-            get
-            {
-                var result = new Material[m_Materials.Length];
-                for (int i = 0; i < result.Length; i++)
-                {
-                    result[i] = Own(i);
-                }
-                return result;
-            }
-            set { sharedMaterials = value; }
-        }
-
         Material Own(int i)
         {
             var m = m_Materials[i];
@@ -154,11 +121,6 @@ namespace UnityEngine
                 m_Owned[i] = true;
             }
             return m_Materials[i];
-        }
-
-        public bool HasPropertyBlock()
-        {
-            return m_Block != null && !m_Block.isEmpty;
         }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)
@@ -253,29 +215,6 @@ namespace UnityEngine
 
         public bool updateWhenOffscreen { get; set; }
 
-        // No skinning is simulated: the baked mesh is the shared mesh's geometry as it stands.
-        public void BakeMesh(Mesh mesh)
-        {
-            if (mesh is null)
-            {
-                throw new ArgumentNullException("mesh");
-            }
-            mesh.Clear();
-            if (!m_Mesh)
-            {
-                return;
-            }
-            mesh.vertices = m_Mesh.vertices;
-            mesh.normals = m_Mesh.normals;
-            mesh.uv = m_Mesh.uv;
-            mesh.colors = m_Mesh.colors;
-            mesh.subMeshCount = m_Mesh.subMeshCount;
-            for (int i = 0; i < m_Mesh.subMeshCount; i++)
-            {
-                mesh.SetTriangles(m_Mesh.GetTriangles(i), i);
-            }
-        }
-
         internal override Bounds LocalBounds(out bool any)
         {
             any = m_Mesh;
@@ -368,9 +307,5 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
-
-        public Camera worldCamera { get; set; }
-
-        public int sortingOrder { get; set; }
     }
 }

@@ -16,22 +16,19 @@ namespace UnityEngine
         RGB565 = 7,
         RGBA4444 = 13,
         BGRA32 = 14,
-        PVRTC_RGB4 = 32,
         PVRTC_RGBA4 = 33
     }
 
     public enum RenderTextureFormat
     {
         ARGB32 = 0,
-        Depth = 1,
         Default = 7
     }
 
     public enum FilterMode
     {
         Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
+        Bilinear = 1
     }
 
     public enum TextureWrapMode
@@ -48,51 +45,32 @@ namespace UnityEngine
         internal int m_Height;
         internal byte[] m_Data;
 
-        public virtual int width
+        public int width
         {
             get { return m_Width; }
-            set { throw new UnityException("Texture.width cannot be set on this texture."); }
         }
 
-        public virtual int height
+        public int height
         {
             get { return m_Height; }
-            set { throw new UnityException("Texture.height cannot be set on this texture."); }
         }
 
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
 
-        public int anisoLevel { get; set; } = 1;
-
-        public virtual int mipmapCount
-        {
-            get { return 1; }
-        }
-
         internal Span<Color32> Pixels
         {
             get { return MemoryMarshal.Cast<byte, Color32>(Buffer().AsSpan()); }
         }
 
-        internal virtual byte[] Buffer()
+        internal byte[] Buffer()
         {
             if (m_Data == null || m_Data.Length != m_Width * m_Height * 4)
             {
                 m_Data = new byte[m_Width * m_Height * 4];
             }
             return m_Data;
-        }
-
-        internal static int MipCount(int w, int h)
-        {
-            int n = 1;
-            for (int s = Math.Max(w, h); s > 1; s >>= 1)
-            {
-                n++;
-            }
-            return n;
         }
 
         // Copies src into dst, scaled to dst's size (nearest pixel).
@@ -121,7 +99,6 @@ namespace UnityEngine
         static Texture2D s_White;
         static Texture2D s_Black;
         TextureFormat m_Format;
-        bool m_MipChain;
         bool m_Readable = true;
 
         static Texture2D()
@@ -140,11 +117,8 @@ namespace UnityEngine
         {
         }
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false)
-        {
-        }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+        // Only the top mip level is kept (nothing samples the others).
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             if (width < 0 || height < 0)
             {
@@ -153,7 +127,6 @@ namespace UnityEngine
             m_Width = width;
             m_Height = height;
             m_Format = textureFormat;
-            m_MipChain = mipChain;
         }
 
         internal override void AfterClone(Object original)
@@ -164,16 +137,6 @@ namespace UnityEngine
         public TextureFormat format
         {
             get { return m_Format; }
-        }
-
-        public override int mipmapCount
-        {
-            get { return m_MipChain ? MipCount(m_Width, m_Height) : 1; }
-        }
-
-        public bool isReadable
-        {
-            get { return m_Readable; }
         }
 
         public static Texture2D whiteTexture
@@ -212,7 +175,6 @@ namespace UnityEngine
             {
                 case TextureFormat.RGB24:
                 case TextureFormat.RGB565:
-                case TextureFormat.PVRTC_RGB4:
                     c.a = 255;
                     break;
                 case TextureFormat.Alpha8:
@@ -279,21 +241,12 @@ namespace UnityEngine
 
         public Color[] GetPixels()
         {
-            return GetPixels(0, 0, m_Width, m_Height);
-        }
-
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
             CheckReadable();
-            CheckBlock(x, y, blockWidth, blockHeight);
             var p = Pixels;
-            var result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
+            var result = new Color[p.Length];
+            for (int i = 0; i < result.Length; i++)
             {
-                for (int i = 0; i < blockWidth; i++)
-                {
-                    result[j * blockWidth + i] = p[(y + j) * m_Width + x + i];
-                }
+                result[i] = p[i];
             }
             return result;
         }
@@ -306,24 +259,15 @@ namespace UnityEngine
 
         public void SetPixels(Color[] colors)
         {
-            SetPixels(0, 0, m_Width, m_Height, colors);
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
             CheckReadable();
-            CheckBlock(x, y, blockWidth, blockHeight);
-            if (colors == null || colors.Length < blockWidth * blockHeight)
+            var p = Pixels;
+            if (colors == null || colors.Length < p.Length)
             {
                 throw new ArgumentException("Array size must be at least width*height");
             }
-            var p = Pixels;
-            for (int j = 0; j < blockHeight; j++)
+            for (int i = 0; i < p.Length; i++)
             {
-                for (int i = 0; i < blockWidth; i++)
-                {
-                    p[(y + j) * m_Width + x + i] = Stored(colors[j * blockWidth + i]);
-                }
+                p[i] = Stored(colors[i]);
             }
         }
 
@@ -338,14 +282,6 @@ namespace UnityEngine
             for (int i = 0; i < p.Length; i++)
             {
                 p[i] = Stored(colors[i]);
-            }
-        }
-
-        void CheckBlock(int x, int y, int w, int h)
-        {
-            if (x < 0 || y < 0 || w < 0 || h < 0 || x + w > m_Width || y + h > m_Height)
-            {
-                throw new ArgumentException("Texture rectangle is out of bounds (" + x + "+" + w + " > " + m_Width + " or " + y + "+" + h + " > " + m_Height + ")");
             }
         }
 
@@ -576,7 +512,6 @@ namespace UnityEngine
         static readonly List<RenderTexture> pool = new List<RenderTexture>();
         int m_Depth;
         RenderTextureFormat m_Format;
-        bool m_Created;
         bool m_Temporary;
 
         static RenderTexture()
@@ -603,43 +538,17 @@ namespace UnityEngine
         internal override void AfterClone(Object original)
         {
             m_Data = null;
-            m_Created = false;
             m_Temporary = false;
-        }
-
-        public override int width
-        {
-            get { return m_Width; }
-            set { Resize(value, m_Height); }
-        }
-
-        public override int height
-        {
-            get { return m_Height; }
-            set { Resize(m_Width, value); }
-        }
-
-        void Resize(int w, int h)
-        {
-            if (m_Created)
-            {
-                Debug.LogError("Setting the size of an already created render texture is not supported.");
-                return;
-            }
-            m_Width = w;
-            m_Height = h;
         }
 
         public int depth
         {
             get { return m_Depth; }
-            set { m_Depth = value; }
         }
 
         public RenderTextureFormat format
         {
             get { return m_Format; }
-            set { m_Format = value; }
         }
 
         public static RenderTexture active
@@ -648,38 +557,10 @@ namespace UnityEngine
             set { s_Active = value; }
         }
 
-        // The buffer exists once created (Unity creates it on first use too).
-        internal override byte[] Buffer()
-        {
-            m_Created = true;
-            return base.Buffer();
-        }
-
-        public bool Create()
-        {
-            Buffer();
-            return true;
-        }
-
+        // Frees the pixel buffer; it is made again (blank) on next use, as Unity recreates a released texture.
         public void Release()
         {
-            m_Created = false;
             m_Data = null;
-        }
-
-        public bool IsCreated()
-        {
-            return m_Created;
-        }
-
-        public static RenderTexture GetTemporary(int width, int height)
-        {
-            return GetTemporary(width, height, 0, RenderTextureFormat.Default);
-        }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
-        {
-            return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
         }
 
         // A released temporary of the same description is handed out again (its contents are left as they were).

@@ -38,16 +38,6 @@ namespace UnityEngine
         public int top { get; set; }
 
         public int bottom { get; set; }
-
-        public int horizontal
-        {
-            get { return left + right; }
-        }
-
-        public int vertical
-        {
-            get { return top + bottom; }
-        }
     }
 
     [Serializable]
@@ -63,10 +53,6 @@ namespace UnityEngine
         }
 
         public string text { get; set; } = "";
-
-        public Texture image { get; set; }
-
-        public string tooltip { get; set; } = "";
     }
 
     [Serializable]
@@ -82,33 +68,18 @@ namespace UnityEngine
             {
                 return;
             }
-            name = other.name;
             alignment = other.alignment;
             margin = new RectOffset(other.margin.left, other.margin.right, other.margin.top, other.margin.bottom);
-            padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
-            fontSize = other.fontSize;
-            wordWrap = other.wordWrap;
-            richText = other.richText;
         }
-
-        public string name { get; set; } = "";
 
         public TextAnchor alignment { get; set; }
 
         public RectOffset margin { get; set; } = new RectOffset();
-
-        public RectOffset padding { get; set; } = new RectOffset();
-
-        public int fontSize { get; set; }
-
-        public bool wordWrap { get; set; }
-
-        public bool richText { get; set; } = true;
     }
 
     public sealed class GUISkin : ScriptableObject
     {
-        public GUIStyle button { get; set; } = new GUIStyle { name = "button", alignment = TextAnchor.MiddleCenter, margin = new RectOffset(4, 4, 4, 4), padding = new RectOffset(6, 6, 3, 3) };
+        public GUIStyle button { get; set; } = new GUIStyle { alignment = TextAnchor.MiddleCenter, margin = new RectOffset(4, 4, 4, 4) };
     }
 
     public sealed class GUILayoutOption
@@ -177,8 +148,8 @@ namespace UnityEngine
     public class TextEditor
     {
         public string text = "";
-        public int cursorIndex;
-        public int selectIndex;
+        int cursorIndex;
+        int selectIndex;
 
         public void SelectAll()
         {

@@ -8,11 +8,7 @@ namespace UnityEngine
     {
         internal Collider m_Collider;
 
-        public Vector3 point { get; set; }
-
-        public Vector3 normal { get; set; }
-
-        public float distance { get; set; }
+        public float distance { get; internal set; }
 
         public Vector2 textureCoord { get; internal set; }
 
@@ -84,14 +80,11 @@ namespace UnityEngine
             {
                 return false;
             }
-            var toWorld = transform.localToWorldMatrix;
-            var toLocal = toWorld.inverse;
+            var toLocal = transform.worldToLocalMatrix;
             var o = toLocal.MultiplyPoint3x4(ray.origin);
             var d = toLocal.MultiplyVector(ray.direction);
             Vector3 lo = b.min, hi = b.max;
             float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-            int axis = -1;
-            float sign = 0f;
             for (int i = 0; i < 3; i++)
             {
                 if (Math.Abs(d[i]) < 1e-12f)
@@ -103,23 +96,14 @@ namespace UnityEngine
                     continue;
                 }
                 float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
-                if (Math.Min(t1, t2) > tmin)
-                {
-                    tmin = Math.Min(t1, t2);
-                    axis = i;
-                    sign = d[i] > 0f ? -1f : 1f;
-                }
+                tmin = Math.Max(tmin, Math.Min(t1, t2));
                 tmax = Math.Min(tmax, Math.Max(t1, t2));
             }
-            if (axis < 0 || tmin < 0f || tmin > tmax || tmin > maxDistance)
+            if (tmin < 0f || tmin > tmax || tmin > maxDistance)
             {
                 return false;
             }
-            var n = Vector3.zero;
-            n[axis] = sign;
             hit.distance = tmin;
-            hit.point = ray.GetPoint(tmin);
-            hit.normal = toLocal.transpose.MultiplyVector(n).normalized;
             return true;
         }
     }
@@ -165,14 +149,11 @@ namespace UnityEngine
         {
             float distance;
             Vector2 uv;
-            Vector3 normal;
-            if (!m_Mesh || !m_Mesh.Raycast(transform.localToWorldMatrix, ray, maxDistance, out distance, out uv, out normal))
+            if (!m_Mesh || !m_Mesh.Raycast(transform.localToWorldMatrix, ray, maxDistance, out distance, out uv))
             {
                 return false;
             }
             hit.distance = distance;
-            hit.point = ray.GetPoint(distance);
-            hit.normal = normal;
             hit.textureCoord = uv;
             return true;
         }

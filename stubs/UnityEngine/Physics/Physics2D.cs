@@ -8,13 +8,7 @@ namespace UnityEngine
     {
         internal Collider2D m_Collider;
 
-        public Vector2 point { get; set; }
-
-        public Vector2 normal { get; set; }
-
-        public float distance { get; set; }
-
-        public float fraction { get; set; }
+        public float distance { get; internal set; }
 
         public Collider2D collider
         {
@@ -101,10 +95,9 @@ namespace UnityEngine
         }
 
         // Distance along the unit direction to where the segment enters the shape (0 when it starts inside).
-        internal virtual bool Cast(Vector2 origin, Vector2 direction, float maxDistance, out float distance, out Vector2 normal)
+        internal virtual bool Cast(Vector2 origin, Vector2 direction, float maxDistance, out float distance)
         {
             distance = 0f;
-            normal = -direction;
             return false;
         }
     }
@@ -135,9 +128,8 @@ namespace UnityEngine
             return dx * dx + dy * dy <= edgeRadius * edgeRadius + 1e-9f;
         }
 
-        internal override bool Cast(Vector2 origin, Vector2 direction, float maxDistance, out float distance, out Vector2 normal)
+        internal override bool Cast(Vector2 origin, Vector2 direction, float maxDistance, out float distance)
         {
-            normal = -direction;
             distance = 0f;
             if (Contains(origin))
             {
@@ -147,7 +139,6 @@ namespace UnityEngine
             var d = ToLocal(origin + direction) - offset - o;
             var h = Half;
             float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-            int axis = -1;
             for (int i = 0; i < 2; i++)
             {
                 if (Math.Abs(d[i]) < 1e-12f)
@@ -159,20 +150,14 @@ namespace UnityEngine
                     continue;
                 }
                 float t1 = (-h[i] - o[i]) / d[i], t2 = (h[i] - o[i]) / d[i];
-                if (Math.Min(t1, t2) > tmin)
-                {
-                    tmin = Math.Min(t1, t2);
-                    axis = i;
-                }
+                tmin = Math.Max(tmin, Math.Min(t1, t2));
                 tmax = Math.Min(tmax, Math.Max(t1, t2));
             }
-            if (axis < 0 || tmin < 0f || tmin > tmax || tmin > maxDistance)
+            if (tmin < 0f || tmin > tmax || tmin > maxDistance)
             {
                 return false;
             }
             distance = tmin;
-            var n = axis == 0 ? new Vector2(d.x > 0f ? -1f : 1f, 0f) : new Vector2(0f, d.y > 0f ? -1f : 1f);
-            normal = (ToWorld(offset + n) - ToWorld(offset)).normalized;
             return true;
         }
     }
@@ -209,9 +194,8 @@ namespace UnityEngine
             return (point - Center).sqrMagnitude <= r * r;
         }
 
-        internal override bool Cast(Vector2 origin, Vector2 direction, float maxDistance, out float distance, out Vector2 normal)
+        internal override bool Cast(Vector2 origin, Vector2 direction, float maxDistance, out float distance)
         {
-            normal = -direction;
             distance = 0f;
             if (Contains(origin))
             {
@@ -226,12 +210,7 @@ namespace UnityEngine
                 return false;
             }
             distance = -b - (float)Math.Sqrt(disc);
-            if (distance > maxDistance)
-            {
-                return false;
-            }
-            normal = (origin + direction * distance - Center).normalized;
-            return true;
+            return distance <= maxDistance;
         }
     }
 
@@ -265,21 +244,9 @@ namespace UnityEngine
             foreach (var c in Candidates(layerMask))
             {
                 float d = 0f;
-                var n = Vector2.zero;
-                if (dir == Vector2.zero ? !c.Contains(origin) : !c.Cast(origin, dir, distance, out d, out n))
+                if ((dir == Vector2.zero ? c.Contains(origin) : c.Cast(origin, dir, distance, out d)) && (!best || d < best.distance))
                 {
-                    continue;
-                }
-                if (!best || d < best.distance)
-                {
-                    best = new RaycastHit2D
-                    {
-                        m_Collider = c,
-                        point = origin + dir * d,
-                        normal = n,
-                        distance = d,
-                        fraction = float.IsInfinity(distance) ? 0f : d / Math.Max(distance, 1e-20f)
-                    };
+                    best = new RaycastHit2D { m_Collider = c, distance = d };
                 }
             }
             return best;
@@ -315,7 +282,7 @@ namespace UnityEngine
                 var p = ray.GetPoint(t);
                 if (c.Contains(new Vector2(p.x, p.y)))
                 {
-                    best = new RaycastHit2D { m_Collider = c, point = new Vector2(p.x, p.y), normal = new Vector2(-d.x, -d.y), distance = t, fraction = t };
+                    best = new RaycastHit2D { m_Collider = c, distance = t };
                 }
             }
             return best;
