@@ -307,5 +307,7 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
+
+        public Camera worldCamera { get; set; }
     }
 }
