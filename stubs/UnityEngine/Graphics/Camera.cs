@@ -80,9 +80,9 @@ namespace UnityEngine
         {
             get
             {
-                foreach (var c in Enabled())
+                foreach (var c in all)
                 {
-                    if (c.CompareTag("MainCamera"))
+                    if (!c.destroyed && c.isActiveAndEnabled && c.CompareTag("MainCamera"))
                     {
                         return c;
                     }

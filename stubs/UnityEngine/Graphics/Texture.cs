@@ -34,8 +34,7 @@ namespace UnityEngine
     public enum TextureWrapMode
     {
         Repeat = 0,
-        Clamp = 1,
-        Mirror = 2
+        Clamp = 1
     }
 
     // Pixels are kept as RGBA bytes, row 0 at the bottom (Unity's GetPixels order).
@@ -129,11 +128,6 @@ namespace UnityEngine
             m_Format = textureFormat;
         }
 
-        internal override void AfterClone(Object original)
-        {
-            m_Data = m_Data == null ? null : (byte[])m_Data.Clone();
-        }
-
         public TextureFormat format
         {
             get { return m_Format; }
@@ -189,12 +183,6 @@ namespace UnityEngine
             if (wrapMode == TextureWrapMode.Clamp)
             {
                 return v < 0 ? 0 : v >= size ? size - 1 : v;
-            }
-            if (wrapMode == TextureWrapMode.Mirror)
-            {
-                int period = size * 2;
-                v = ((v % period) + period) % period;
-                return v < size ? v : period - 1 - v;
             }
             return ((v % size) + size) % size;
         }
@@ -309,6 +297,7 @@ namespace UnityEngine
         {
             CheckReadable();
             var rt = RenderTexture.active;
+            var src = rt is null ? Span<Color32>.Empty : rt.Pixels;
             int sx = (int)source.x, sy = (int)source.y, w = (int)source.width, h = (int)source.height;
             var d = Pixels;
             for (int j = 0; j < h; j++)
@@ -328,19 +317,14 @@ namespace UnityEngine
                     var c = default(Color32);
                     if (!(rt is null) && rx >= 0 && ry >= 0 && rx < rt.m_Width && ry < rt.m_Height)
                     {
-                        c = rt.Pixels[ry * rt.m_Width + rx];
+                        c = src[ry * rt.m_Width + rx];
                     }
                     d[ty * m_Width + tx] = Stored(c);
                 }
             }
         }
 
-        public bool LoadImage(byte[] data)
-        {
-            return LoadImage(data, false);
-        }
-
-        public bool LoadImage(byte[] data, bool markNonReadable)
+        public bool LoadImage(byte[] data, bool markNonReadable = false)
         {
             if (data == null || data.Length == 0)
             {
@@ -438,12 +422,7 @@ namespace UnityEngine
             }
         }
 
-        public byte[] EncodeToJPG()
-        {
-            return EncodeToJPG(75);
-        }
-
-        public byte[] EncodeToJPG(int quality)
+        public byte[] EncodeToJPG(int quality = 75)
         {
             CheckReadable();
             using (var stream = new MemoryStream())
