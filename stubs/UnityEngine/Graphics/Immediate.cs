@@ -1,45 +1,34 @@
 // Part of the Unity engine stand-in: replaces UnityEngine.GL, Graphics, Gizmos and SystemInfo (drawing calls draw nothing; clears and plain copies touch real pixels).
 using System;
-using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
+    // Immediate-mode drawing draws nothing; the matrix stack and Begin/End pairing are checked as Unity does.
     public static class GL
     {
-        public const int LINES = 1;
-        public const int LINE_STRIP = 2;
-        public const int TRIANGLES = 4;
-        public const int TRIANGLE_STRIP = 5;
         public const int QUADS = 7;
 
-        static readonly Stack<KeyValuePair<Matrix4x4, Matrix4x4>> stack = new Stack<KeyValuePair<Matrix4x4, Matrix4x4>>();
-        static Matrix4x4 s_Projection = Matrix4x4.identity;
+        static int s_Pushed;
         static int s_Mode = -1;
-
-        public static Matrix4x4 modelview { get; set; } = Matrix4x4.identity;
 
         public static void PushMatrix()
         {
-            stack.Push(new KeyValuePair<Matrix4x4, Matrix4x4>(modelview, s_Projection));
+            s_Pushed++;
         }
 
         public static void PopMatrix()
         {
-            if (stack.Count == 0)
+            if (s_Pushed == 0)
             {
                 Debug.LogError("Matrix stack empty: more GL.PopMatrix calls than GL.PushMatrix.");
                 return;
             }
-            var top = stack.Pop();
-            modelview = top.Key;
-            s_Projection = top.Value;
+            s_Pushed--;
         }
 
         public static void LoadOrtho()
         {
-            modelview = Matrix4x4.identity;
-            s_Projection = Matrix4x4.Ortho(0f, 1f, 0f, 1f, -1f, 100f);
         }
 
         public static void Begin(int mode)
@@ -47,7 +36,6 @@ namespace UnityEngine
             s_Mode = mode;
         }
 
-        // Vertices are accepted and not drawn.
         public static void End()
         {
             if (s_Mode < 0)
@@ -72,11 +60,6 @@ namespace UnityEngine
         // Clears the active render texture's pixels (the screen has none to keep).
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor)
         {
-            Clear(clearDepth, clearColor, backgroundColor, 1f);
-        }
-
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth)
-        {
             var rt = RenderTexture.active;
             if (clearColor && !(rt is null))
             {
@@ -86,8 +69,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            stack.Clear();
-            modelview = s_Projection = Matrix4x4.identity;
+            s_Pushed = 0;
             s_Mode = -1;
         }
     }
@@ -99,11 +81,6 @@ namespace UnityEngine
         public static void Blit(Texture source, RenderTexture dest)
         {
             Blit(source, dest, null, -1);
-        }
-
-        public static void Blit(Texture source, RenderTexture dest, Material mat)
-        {
-            Blit(source, dest, mat, -1);
         }
 
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass)
@@ -121,11 +98,6 @@ namespace UnityEngine
             {
                 throw new ArgumentNullException("mesh");
             }
-        }
-
-        public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation)
-        {
-            DrawMeshNow(mesh, Matrix4x4.TRS(position, rotation, Vector3.one));
         }
     }
 

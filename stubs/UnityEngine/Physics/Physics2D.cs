@@ -65,30 +65,6 @@ namespace UnityEngine
             return new Vector2(s.x == 0f ? float.PositiveInfinity : x / s.x, s.y == 0f ? float.PositiveInfinity : y / s.y);
         }
 
-        public Bounds bounds
-        {
-            get
-            {
-                if (!Active)
-                {
-                    return default(Bounds);
-                }
-                var pts = Outline();
-                var b = new Bounds(new Vector3(pts[0].x, pts[0].y, transform.position.z), Vector3.zero);
-                foreach (var p in pts)
-                {
-                    b.Encapsulate(new Vector3(p.x, p.y, transform.position.z));
-                }
-                return b;
-            }
-        }
-
-        // World points around the shape (for bounds).
-        internal virtual Vector2[] Outline()
-        {
-            return new[] { ToWorld(offset) };
-        }
-
         internal virtual bool Contains(Vector2 point)
         {
             return false;
@@ -113,14 +89,7 @@ namespace UnityEngine
             get { return new Vector2(Math.Abs(size.x) * 0.5f + edgeRadius, Math.Abs(size.y) * 0.5f + edgeRadius); }
         }
 
-        internal override Vector2[] Outline()
-        {
-            var h = Half;
-            var o = offset;
-            return new[] { ToWorld(o + new Vector2(-h.x, -h.y)), ToWorld(o + new Vector2(h.x, -h.y)), ToWorld(o + new Vector2(h.x, h.y)), ToWorld(o + new Vector2(-h.x, h.y)) };
-        }
-
-        // The rectangle grown by edgeRadius with rounded corners.
+        // The rectangle grown by edgeRadius with rounded corners (a ray from outside meets its square outline).
         internal override bool Contains(Vector2 point)
         {
             var p = ToLocal(point) - offset;
@@ -181,13 +150,6 @@ namespace UnityEngine
             }
         }
 
-        internal override Vector2[] Outline()
-        {
-            var c = Center;
-            float r = WorldRadius;
-            return new[] { c - new Vector2(r, r), c + new Vector2(r, r) };
-        }
-
         internal override bool Contains(Vector2 point)
         {
             float r = WorldRadius;
@@ -230,11 +192,6 @@ namespace UnityEngine
             return Raycast(origin, direction, float.PositiveInfinity, DefaultRaycastLayers);
         }
 
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance)
-        {
-            return Raycast(origin, direction, distance, DefaultRaycastLayers);
-        }
-
         // The nearest shape along the ray; a zero direction finds a shape containing the origin.
         // A ray that starts inside a shape hits it at distance 0 (Unity's queriesStartInColliders).
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
@@ -250,16 +207,6 @@ namespace UnityEngine
                 }
             }
             return best;
-        }
-
-        public static RaycastHit2D GetRayIntersection(Ray ray)
-        {
-            return GetRayIntersection(ray, float.PositiveInfinity, DefaultRaycastLayers);
-        }
-
-        public static RaycastHit2D GetRayIntersection(Ray ray, float distance)
-        {
-            return GetRayIntersection(ray, distance, DefaultRaycastLayers);
         }
 
         // A 3D ray against the 2D shapes, each in the plane z = its transform's z: the nearest one along the ray.
