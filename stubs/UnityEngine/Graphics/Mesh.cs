@@ -34,10 +34,6 @@ namespace UnityEngine
         int[] m_Triangles = new int[0];
         Bounds m_Bounds;
 
-        public Mesh()
-        {
-        }
-
         public int vertexCount
         {
             get { return m_Vertices.Length; }
@@ -49,6 +45,14 @@ namespace UnityEngine
             set
             {
                 var v = value ?? new Vector3[0];
+                foreach (int i in m_Triangles)
+                {
+                    if (i >= v.Length)
+                    {
+                        Debug.LogError("Mesh.vertices is too small. The supplied vertex array has less vertices than are referenced by the triangles array.");
+                        return;
+                    }
+                }
                 if (v.Length != m_Vertices.Length)
                 {
                     // Unity resizes the other channels with the vertex buffer.
@@ -194,8 +198,9 @@ namespace UnityEngine
         // The mesh collider's query: the nearest front face (Unity's winding) hit by the ray, with its uv.
         internal bool Raycast(Matrix4x4 toWorld, Ray ray, float maxDistance, out float distance, out Vector2 uv)
         {
-            distance = float.MaxValue;
+            distance = float.PositiveInfinity;
             uv = Vector2.zero;
+            bool hit = false;
             var w = Array.ConvertAll(m_Vertices, v => toWorld.MultiplyPoint3x4(v));
             var t = m_Triangles;
             for (int i = 0; i + 2 < t.Length; i += 3)
@@ -215,12 +220,13 @@ namespace UnityEngine
                     continue;
                 }
                 distance = d;
+                hit = true;
                 if (m_UV.Length == m_Vertices.Length)
                 {
                     uv = m_UV[t[i]] * (1f - bu - bv) + m_UV[t[i + 1]] * bu + m_UV[t[i + 2]] * bv;
                 }
             }
-            return distance <= maxDistance;
+            return hit;
         }
     }
 
