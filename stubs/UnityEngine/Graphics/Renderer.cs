@@ -226,24 +226,10 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
 
-        public Color color { get; set; } = Color.white;
-
-        public bool flipX { get; set; }
-
-        public bool flipY { get; set; }
-
         internal override Bounds LocalBounds(out bool any)
         {
-            var s = sprite;
-            any = s;
-            if (!any)
-            {
-                return default(Bounds);
-            }
-            var b = s.bounds;
-            var c = b.center;
-            b.center = new Vector3(flipX ? -c.x : c.x, flipY ? -c.y : c.y, c.z);
-            return b;
+            any = sprite;
+            return any ? sprite.bounds : default(Bounds);
         }
     }
 
