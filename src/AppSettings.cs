@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using UnityEditor;
 #endif
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using FullInspector;
 using RENNOVIA.Services.DynamicLinks;
 using RENNOVIA.FileStorage;

@@ -327,7 +327,7 @@ public abstract class CanvasPainter {
 
     public class Gate_TexturePainter : Pool<TexturePainter>.Gate {
       public override TexturePainter Create(object args = null) {
-        var tex_painter = TexturePainter.Create(shader: null);
+        var tex_painter = TexturePainter.Create();
         return tex_painter;
       }
 

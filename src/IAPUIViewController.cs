@@ -1,7 +1,6 @@
 using Tuner;
 using System.Collections.Generic;
 using UnityEngine;
-using RENNOVIA.Services.AnalyticsService;
 
 [DisallowMultipleComponent]
 public class IAPUIViewController : MonoBehaviour

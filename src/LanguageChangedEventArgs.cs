@@ -4,3 +4,8 @@
 #endregion
 
 public delegate void LanguageChangedEventHandler(LanguageChangedEventArgs args);
+
+public class LanguageChangedEventArgs : System.EventArgs
+{
+    public MageAppUILang PreviousLanguage;
+}

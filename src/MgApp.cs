@@ -122,6 +122,7 @@ public enum MageAppUILang
 	deAT = 801,			// 801
 	zh_tw = 901,		// 901
 	msMY = 1501,		// 1501
+	NONE = none,
 }
 
 [Serializable]
@@ -141,6 +142,7 @@ public enum MageAppUIViewEvent
 [Flags]
 public enum MageAppUIViewMode
 {
+	none = 0, Clean = none,
 	InfoView = 1,
 	HelpView = 2,
 	SettingsView = 4,

@@ -19,7 +19,7 @@ public static class Anim {
 	//	speed_is_time = True => anim. duration = anim_speed; speed = 1/anim_speed; 
 
 	public static AnimBasic		PlayWithSound(
-			GameObject obj, string anim_name, float anim_speed=1f, bool speed_is_time=false, WrapMode wrap_mode=WrapMode.Default, 
+			this GameObject obj, string anim_name, float anim_speed=1f, bool speed_is_time=false, WrapMode wrap_mode=WrapMode.Default, 
 			float sound_volume=1f, float? time_start=null, bool align_sound=true)
 	{
 		AudioController.Sound sound;

@@ -73,7 +73,7 @@ namespace Beldero.Utils
 		}
 
 		// Gets element from array by index, returns default value instead if none found
-		public static T SafeGet<T>(IList<T> l, int i, T dflt = default(T))
+		public static T SafeGet<T>(this IList<T> l, int i, T dflt = default(T))
 		{
 			if (l == null)
 				return dflt;

@@ -429,7 +429,7 @@ namespace Beldero.Utils
 			}
 		}
 
-		public static Transform Dispose (Transform tfm)
+		public static Transform Dispose (this Transform tfm)
 		{
 			if (!tfm) {
 				return null;
@@ -438,19 +438,19 @@ namespace Beldero.Utils
 			return null;
 		}
 
-		public static GameObject Dispose (GameObject gameObj)
+		public static GameObject Dispose (this GameObject gameObj)
 		{
 			TryDestroy (gameObj);
 			return null;
 		}
 
-		public static Mesh Dispose (Mesh mesh)
+		public static Mesh Dispose (this Mesh mesh)
 		{
 			TryDestroy (mesh);
 			return null;
 		}
 
-		public static RenderTexture Dispose (RenderTexture tex)
+		public static RenderTexture Dispose (this RenderTexture tex)
 		{
 			if (tex) {
 				tex.Release ();
@@ -459,25 +459,25 @@ namespace Beldero.Utils
 			return null;
 		}
 
-		public static Texture2D Dispose (Texture2D tex)
+		public static Texture2D Dispose (this Texture2D tex)
 		{
 			TryDestroy (tex);
 			return null;
 		}
 
-		public static Texture Dispose (Texture tex)
+		public static Texture Dispose (this Texture tex)
 		{
 			TryDestroy (tex);
 			return null;
 		}
 
-		public static Material Dispose (Material mat)
+		public static Material Dispose (this Material mat)
 		{
 			TryDestroy (mat);
 			return null;
 		}
 
-		public static bool IsComponentEnabled (Component component, bool checkGameObj = false)
+		public static bool IsComponentEnabled (this Component component, bool checkGameObj = false)
 		{
 			if (!component) {
 				return false;

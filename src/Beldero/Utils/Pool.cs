@@ -162,7 +162,7 @@ namespace Beldero.Utils
 			}
 		}
 
-		public Pool(Gate gate, string name = null, int capacity = 0, float decay = 0f, bool clear = true, bool fast = false, float decayThreshold = 0.75f)
+		public Pool(Gate gate, string name = null, int capacity = 0, float decay = 0f, bool clear = true, bool fast = false, float ARC = 0.75f)
 		{
 			_lock = active;
 			this.gate = gate;
@@ -171,7 +171,7 @@ namespace Beldero.Utils
 			this.capacity = capacity;
 			autoClear = clear;
 			fastSearch = fast;
-			this.decayThreshold = decayThreshold;
+			this.decayThreshold = ARC;
 			PoolManager.Register(this);
 		}
 

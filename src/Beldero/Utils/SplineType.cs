@@ -6,5 +6,6 @@ namespace Beldero.Utils
 		Cubic,
 		Catmull,
 		Hermite,
+		Bezier,
 	}
 }

@@ -15,6 +15,7 @@ namespace OVH.StorageServices
     using System.Collections.Generic;
     using System.Runtime.CompilerServices;
     using UnityEngine;
+    using Debug = UnityEngine.Debug;
     using UnityEngine.Networking;
 
     public class StorageService : StorageServiceBase

@@ -107,7 +107,7 @@ namespace RENNOVIA.FileStorage
 			}
 			string assetBundleUri = basePath + bundleName + "_" + bundleVersion;
 			string text = bundleName + "_" + bundleVersion;
-			BundleVersion bundleInfo = new BundleVersion(bundleName, null, new Hash128(1u, 1u, 1u, 1u).ToString());
+			BundleVersion bundleInfo = new BundleVersion(bundleName, null, new Hash128(1u, 1u, 1u, 1u).ToString(), 0);
 			AssetBundle assetBundle = _assetBundleCache.Get(text);
 			if (assetBundle != null)
 			{
@@ -268,7 +268,7 @@ namespace RENNOVIA.FileStorage
 			}
 			_audioVersions = audioVersions_r;
 			MgLocalPrefs.instance.SetValue("_AL_VERSION", content);
-			MgLocalPrefs.instance.Save(urgent: true);
+			MgLocalPrefs.instance.Save(true);
 			Debug.Log("AudioLoader: OnLoadedNewConfig(): config was loaded and updated. Now version is: " + _audioVersions.VersionOfFile);
 			isUpdated = true;
 		}

@@ -2,6 +2,7 @@ using RENNOVIA.FileStorage;
 using RENNOVIA.RemoteAssets;
 using System.Collections;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace RENNOVIA.Services.CrossPromotion
 {

@@ -143,7 +143,7 @@ namespace RENNOVIA.Services.Shell
         private static void LoadConfigFile()
         {
             Debug.Log("Shell: ConfigManager: LoadConfigFile: attempt loading config file.");
-            int loadSet = (int)RENNOVIA.FileStorage.FileLoader.LoadSet.BundleCache;
+            int loadSet = (int)RENNOVIA.FileStorage.FileLoader.LoadSet.SHELL;
             RENNOVIA.FileStorage.FileLoader.GetTextBlob((RENNOVIA.FileStorage.FileLoader.LoadSet)loadSet, OnConfigFileLoaded, PathUtil.GetConfigPath());
             ConfigStatus = Status.updating;
         }

@@ -185,14 +185,14 @@ namespace RENNOVIA.Services.Shell
         static private void OnBundleDownloaded(DownloadingProgress downloadingProgress)
         {
             // Try to do it again
-            if (downloadingProgress.Attempts > 0 && downloadingProgress.responseCode != FileLoader.ResponseCode.OK)
+            if (downloadingProgress.Attempts > 0 && downloadingProgress.responseCode != System.Net.HttpStatusCode.OK)
             {
                 Debug.Log("ShellManager: OnBundleDownloaded: Downloading bundle is failded. ", downloadingProgress.bundleInfo.ToDebugStr(false), "  Attempts left:", downloadingProgress.Attempts);
                 return;
            }
 
             var bundleInfo = downloadingProgress.bundleInfo;            
-            if (downloadingProgress.responseCode == FileLoader.ResponseCode.OK)
+            if (downloadingProgress.responseCode == System.Net.HttpStatusCode.OK)
             {
                 // Success moves the bundle from NotDownloaded to Downloaded and out of New, and
                 // the shorter New is persisted at once; both removals rely on BundleInfo equality.
