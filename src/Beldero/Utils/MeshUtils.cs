@@ -169,9 +169,9 @@ namespace Beldero.Utils
 
         public static void UpdateBounds(RectTransform rtfm, Matrix4x4 matrix, ref Bounds bounds, ref int count)
         {
-            var corners = new Vector3[4];
-            rtfm.GetWorldCorners(corners);
-            Add(corners, matrix, ref bounds, ref count);
+            var r = rtfm.rect;
+            var corners = new Vector3[] { new Vector3(r.xMin, r.yMin), new Vector3(r.xMin, r.yMax), new Vector3(r.xMax, r.yMax), new Vector3(r.xMax, r.yMin) };
+            Add(corners, matrix * rtfm.localToWorldMatrix, ref bounds, ref count);
         }
 
         static void AddCorners(Bounds b, Matrix4x4 m, ref Bounds bounds, ref int count)
