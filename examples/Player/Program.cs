@@ -1,0 +1,23 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace Player
+{
+    // The start: does what Unity does for the scripts (scenes, screen, frames) and prints the log.
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            float seconds = args.Length > 0 ? float.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture) : 3f;
+            string data = Path.Combine(Path.GetTempPath(), "game-player");
+            Directory.CreateDirectory(data);
+            Host.SetDataFolders(data, data);
+            Host.SetScreen(1280, 720, 320f);
+            Scenes.Register();
+            Host.LoadScene(0);
+            Host.RunSeconds(seconds);
+            Console.WriteLine($"-- {Time.frameCount} frames, {Time.time:F1} s; active scene {UnityEngine.SceneManagement.SceneManager.GetActiveScene().name}");
+        }
+    }
+}

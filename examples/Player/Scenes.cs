@@ -1,0 +1,38 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Player
+{
+    // The scenes the code loads by build index, built as the scene files would hold them.
+    public static class Scenes
+    {
+        public static void Register()
+        {
+            Host.RegisterScene(0, "Logo", BuildLogo);
+        }
+
+        public static GameObject MainCamera(float orthographicSize = 5f)
+        {
+            var go = new GameObject("Main Camera", typeof(Camera));
+            go.tag = "MainCamera";
+            go.transform.position = new Vector3(0f, 0f, -10f);
+            var camera = go.GetComponent<Camera>();
+            camera.orthographic = true;
+            camera.orthographicSize = orthographicSize;
+            return go;
+        }
+
+        // Scene 0: the logo, hidden until the splash screen is over.
+        static void BuildLogo()
+        {
+            MainCamera();
+            var eventSystem = new GameObject("EventSystem", typeof(EventSystem));
+            eventSystem.SetActive(false);
+            new GameObject("EventSystemGuard").AddComponent<AvoidEventSystemDuplicates>().eventSystemObj = eventSystem;
+
+            var logo = new GameObject("Logo", typeof(BoxCollider));
+            logo.GetComponent<BoxCollider>().size = new Vector3(6f, 3f, 1f);
+            new GameObject("Splash").AddComponent<WaitForSplashScreen>().objects = new[] { logo };
+        }
+    }
+}
