@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 namespace Player
 {
     // The scenes the code loads by build index, built as the scene files would hold them.
-    public static class Scenes
+    public static partial class Scenes
     {
         public static void Register()
         {
