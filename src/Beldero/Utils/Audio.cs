@@ -5,8 +5,8 @@ namespace Beldero.Utils
 {
     public static class Audio
     {
-        // A name is looked up as a Resources path, then under the UI sounds folder; a missing clip plays nothing
-        // (animation names double as sound names, and most animations have no sound).
+        // The clip is loaded from Resources by its path; a missing clip plays nothing (animation names double as
+        // sound names, and most animations have no sound).
         public static AudioController.Sound PlaySound(string audio_path, float volume = 1f, float speed = 1f, bool speed_is_time = false,
             bool loop = false, float? time_start = null, string group_name = null)
         {
@@ -14,7 +14,7 @@ namespace Beldero.Utils
             {
                 return null;
             }
-            var clip = Resources.Load<AudioClip>(audio_path) ?? Resources.Load<AudioClip>(AppSettings.instance.ui.uriSounds + audio_path);
+            var clip = Resources.Load<AudioClip>(audio_path);
             return clip != null ? PlaySound(clip, volume, speed, speed_is_time, loop, time_start, group_name) : null;
         }
 
