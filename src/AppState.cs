@@ -20,7 +20,6 @@ public class AppState : GlobalSingletonBehaviour<AppState>
     public MageAppUIViewMode UIViewMode
     {
         get { return uiViewMode; }
-        set { uiViewMode = value; }
     }
 
     // While set, widgets that honour it ignore touches.
@@ -61,7 +60,6 @@ public class AppState : GlobalSingletonBehaviour<AppState>
             }
             return _uiContainer;
         }
-        set { _uiContainer = value; }
     }
 
     public MageAppAspectRatio aspect
