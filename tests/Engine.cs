@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Starts every test from a clean host: nothing loaded, fresh data folders, the Player's scenes registered.
+// Starts every test as a fresh run of the app: nothing loaded, the app's static state as at start,
+// new data folders, the Player's scenes registered.
 public abstract class EngineTest : IDisposable
 {
     protected readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
@@ -14,7 +18,19 @@ public abstract class EngineTest : IDisposable
     {
         Host.Reset();
         Host.EchoLog = false;
+        AppStatics.Restore();
         Directory.CreateDirectory(DataDir);
+        Host.SetDataFolders(DataDir, DataDir);
+        Host.SetScreen(1280, 720);
+        Player.Scenes.Register();
+    }
+
+    // A restart of the app on the same device: objects and static state go, files stay.
+    protected void Restart()
+    {
+        Host.Reset();
+        Host.EchoLog = false;
+        AppStatics.Restore();
         Host.SetDataFolders(DataDir, DataDir);
         Host.SetScreen(1280, 720);
         Player.Scenes.Register();
@@ -24,5 +40,42 @@ public abstract class EngineTest : IDisposable
     {
         Host.Reset();
         try { Directory.Delete(DataDir, true); } catch (IOException) { }
+    }
+}
+
+// The values the app's static fields hold before anything runs, put back before each test.
+static class AppStatics
+{
+    static readonly List<(FieldInfo field, object value)> initial = Capture();
+
+    static List<(FieldInfo, object)> Capture()
+    {
+        var assembly = typeof(GlobalSingletonBehaviour<>).Assembly;
+        var types = new HashSet<Type>();
+        foreach (var type in assembly.GetTypes())
+        {
+            for (var t = type; t != null && t.Assembly == assembly; t = t.BaseType)
+                if (!t.ContainsGenericParameters)
+                    types.Add(t);
+        }
+        var fields = new List<(FieldInfo, object)>();
+        foreach (var type in types)
+        {
+            foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsLiteral || f.IsInitOnly)
+                    continue;
+                try { fields.Add((f, f.GetValue(null))); }
+                catch (TargetInvocationException) { }
+            }
+        }
+        return fields;
+    }
+
+    public static void Restore()
+    {
+        foreach (var (field, value) in initial)
+            field.SetValue(null, value);
+        Messenger.eventTable.Clear();
     }
 }

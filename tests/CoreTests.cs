@@ -1,0 +1,73 @@
+using System.IO;
+using Beldero.Utils;
+using UnityEngine;
+using Xunit;
+
+public class CoreTests : EngineTest
+{
+    [Fact]
+    public void SettingsComeFromTheAssetOfTheRunningPlatformAndStore()
+    {
+        Assert.True(PrjSettings.instance.activePlatformSettings.usingInputMT);
+        Assert.Equal("AppSettings_unityeditor_std", PrjSettings.GetAssetNameToActivePlatform("AppSettings"));
+    }
+
+    [Fact]
+    public void LocalPrefsAreSavedToTheirFileAndReadBackAfterARestart()
+    {
+        MgLocalPrefs.instance.SetInt("launches", 3);
+        MgLocalPrefs.instance["lang"] = "ru";
+        Assert.True(MgLocalPrefs.instance.Save());
+        Assert.True(File.Exists(Path.Combine(DataDir, "mglocalprefs.bytes ")));
+
+        Restart();
+        int launches = 0;
+        Assert.True(MgLocalPrefs.instance.GetInt("launches", ref launches));
+        Assert.Equal(3, launches);
+        Assert.Equal("ru", MgLocalPrefs.instance["lang"]);
+
+        int missing = 7;
+        Assert.False(MgLocalPrefs.instance.GetInt("missing", ref missing));
+        Assert.Equal(7, missing);
+        Assert.False(MgLocalPrefs.instance.HasKey("missing"));
+    }
+
+    [Fact]
+    public void AnUnreadablePrefsFileGivesAnEmptyStore()
+    {
+        File.WriteAllText(Path.Combine(DataDir, "mglocalprefs.bytes "), "not base64 ***");
+        Assert.False(MgLocalPrefs.instance.Load());
+        Assert.Empty(MgLocalPrefs.instance.GetKeys());
+    }
+
+    [Fact]
+    public void GlobalSingletonOutlivesSceneLoadsAndSceneSingletonIsMadeAgain()
+    {
+        Host.LoadScene(0);
+        var analytics = AnalyticsService.instance;
+        Assert.Equal("_autoGlobal_AnalyticsService", analytics.gameObject.name);
+        Assert.Equal("_autoGlobal_Singleton", analytics.transform.parent.name);
+        var pools = MonoBehaviourSingleton<PoolManager>.Instance;
+        Assert.NotNull(pools);
+
+        Host.LoadScene(0);
+        Host.RunFrames(1);
+        Assert.Same(analytics, AnalyticsService.instance);
+        Assert.True(pools == null);
+        Assert.NotNull(MonoBehaviourSingleton<PoolManager>.Instance);
+
+        analytics.TrackScreen("Gallery");
+        Assert.Contains(Host.Log, line => line.Contains("Location") && line.Contains("Gallery"));
+    }
+
+    [Fact]
+    public void RuntimeAssetsMarkedForCollectionAreDestroyedOthersStay()
+    {
+        var marked = new Texture2D(4, 4).MarkGC();
+        var kept = new Texture2D(4, 4);
+        RuntimeAssets.GCCollect();
+        Host.RunFrames(1);
+        Assert.True(marked == null);
+        Assert.False(kept == null);
+    }
+}
