@@ -134,6 +134,8 @@ public class AppState : GlobalSingletonBehaviour<AppState>
     protected override void DoAwake()
     {
         MgSvcFactory<IParentalGateService>.RegisterClass<ParentalGateService>();
+        RENNOVIA.Services.Shell.ShellManager.Init(); // the remote bundle catalogue and the audio config follow the remote settings
+        RENNOVIA.FileStorage.AudioLoader.Init();
         currentLang = StartLang();
         // With purchases off, locked content offers the full version through GFVController, which only its own
         // views use otherwise.

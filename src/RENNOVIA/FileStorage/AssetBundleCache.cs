@@ -15,6 +15,7 @@ namespace RENNOVIA.FileStorage {
 	/// </summary>
 	public static class Debug {
 		public static void Log(params string[] text) {
+            UnityEngine.Debug.Log(string.Concat(text));
         }
     }
 

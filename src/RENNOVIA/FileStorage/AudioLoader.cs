@@ -107,7 +107,7 @@ namespace RENNOVIA.FileStorage
 			}
 			string assetBundleUri = basePath + bundleName + "_" + bundleVersion;
 			string text = bundleName + "_" + bundleVersion;
-			BundleVersion bundleInfo = new BundleVersion(bundleName, null, new Hash128(1u, 1u, 1u, 1u).ToString(), 0);
+			BundleVersion bundleInfo = new BundleVersion(text, null, new Hash128(1u, 1u, 1u, 1u).ToString(), 0);
 			AssetBundle assetBundle = _assetBundleCache.Get(text);
 			if (assetBundle != null)
 			{
@@ -126,7 +126,7 @@ namespace RENNOVIA.FileStorage
 			}
 			Debug.Log("AudioLoader: GetAssetBundle: Start loading bundle " + text);
 			AnalyticsService.instance.TrackEvent(EVENT_START_LOADING, text);
-			DownloadingProgress downloadingProgress = new DownloadingProgress(restRequest, bundleInfo, recreateDwonloadRequest, attempts, 5f);
+			DownloadingProgress downloadingProgress = new DownloadingProgress(restRequest, bundleInfo, recreateDwonloadRequest, attempts, attemptsDelay);
 			downloadingProgress.OnComplited += OnBundleDownloaded;
 			return downloadingProgress;
 		}
@@ -254,7 +254,7 @@ namespace RENNOVIA.FileStorage
 				Debug.Log("AudioLoader: OnLoadedNewConfig(): Load error! no data! Check content !\nUrl: '" + response.Url + "'");
 				return;
 			}
-			content = content.Substring(content.IndexOf('{'));
+			content = content.Substring(Math.Max(0, content.IndexOf('{')));
 			AudioVersions_r1 audioVersions_r = JsonUtility.FromJson<AudioVersions_r1>(content);
 			if (audioVersions_r.isEmpty())
 			{

@@ -89,13 +89,13 @@ namespace RENNOVIA.FileStorage
 			}
 		}
 
-		public static StorageServiceBase StorageService => GetStorageService(_defaultStorageService);
+		public static StorageServiceBase StorageService { get { Init(); return GetStorageService(_defaultStorageService); } } // Init first, so the first call reads the chosen service
 
-		public static StorageServiceBase StorageServiceForShell => GetStorageService(_shellStorageService);
+		public static StorageServiceBase StorageServiceForShell { get { Init(); return GetStorageService(_shellStorageService); } }
 
-		public static StorageServiceBase StorageServiceForAudioLoader => GetStorageService(_alStorageService);
+		public static StorageServiceBase StorageServiceForAudioLoader { get { Init(); return GetStorageService(_alStorageService); } }
 
-		public static StorageServiceBase StorageServiceForCrossPromo => GetStorageService(_cpStorageService);
+		public static StorageServiceBase StorageServiceForCrossPromo { get { Init(); return GetStorageService(_cpStorageService); } }
 
 		public static StorageServiceBase GetStorageService(MageAppStorageServices service)
 		{

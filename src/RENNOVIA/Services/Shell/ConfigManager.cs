@@ -143,6 +143,7 @@ namespace RENNOVIA.Services.Shell
         private static void LoadConfigFile()
         {
             Debug.Log("Shell: ConfigManager: LoadConfigFile: attempt loading config file.");
+            if (RemoteSettingsManager.GetCompatibleAppVersion == null) { ConfigStatus = Status.none; return; } // no path yet: Update starts over once SHELLCONFIG is known
             int loadSet = (int)RENNOVIA.FileStorage.FileLoader.LoadSet.SHELL;
             RENNOVIA.FileStorage.FileLoader.GetTextBlob((RENNOVIA.FileStorage.FileLoader.LoadSet)loadSet, OnConfigFileLoaded, PathUtil.GetConfigPath());
             ConfigStatus = Status.updating;

@@ -191,11 +191,11 @@ namespace RENNOVIA.Services.Shell
                 return;
            }
 
-            var bundleInfo = downloadingProgress.bundleInfo;            
+            var bundleInfo = All.Find(x => x.Name == downloadingProgress.name && x.Subpath == downloadingProgress.bundleSubpath) ?? downloadingProgress.bundleInfo;
             if (downloadingProgress.responseCode == System.Net.HttpStatusCode.OK)
             {
                 // Success moves the bundle from NotDownloaded to Downloaded and out of New, and
-                // the shorter New is persisted at once; both removals rely on BundleInfo equality.
+                // the shorter New is persisted at once; the entry of All is used, as lists compare BundleVersions.
                 Downloaded.Add(bundleInfo);
                 NotDownloaded.Remove(bundleInfo);
                 New.Remove(bundleInfo);
@@ -234,7 +234,7 @@ namespace RENNOVIA.Services.Shell
             }
 
             // Snapshot of the previous catalogue, used as the baseline by both follow-up steps,
-            // with the freshly built NotDownloaded as the list compared against it; it is null on
+            // compared against the new All (eviction) and NotDownloaded (New); it is null on
             // the first update, which makes eviction skip and sends the New step into its
             // first-update branch.
             var old_bundleInfos = All;
@@ -267,7 +267,7 @@ namespace RENNOVIA.Services.Shell
             Debug.Log(log.ToString());
 
             // Remove not actual bundles from cache
-            RemoveOldBundlsFromCache(old_bundleInfos, NotDownloaded);
+            RemoveOldBundlsFromCache(old_bundleInfos, All);
             // Update list of New Bundles
             // But first of all we must to check list "New" from Local Preferences  
             UpdateListOfNewBundles(old_bundleInfos, NotDownloaded);
@@ -366,7 +366,7 @@ namespace RENNOVIA.Services.Shell
         #region :: PARSING PART OF UPDATING
         #region :: LOCAL PREFERENCES PART
         /// <summary>
-        /// A null or empty list stores a null string under the key, otherwise the JsonUtility text
+        /// A null or empty list erases the key, otherwise stores the JsonUtility text
         /// of the list; every call flushes localPrefs immediately.
         /// </summary>
         private static void SaveBundleInfoList(List<BundleInfo> bundleInfos, string key)
@@ -377,12 +377,12 @@ namespace RENNOVIA.Services.Shell
             }
             if (bundleInfos == null || bundleInfos.Count == 0)
             {
-                localPrefs.SetValue<string>(null, key);
+                localPrefs.DeleteKey(key);
             }
             else
             {
-                var data = JsonUT.ToJson(bundleInfos);              
-                localPrefs.SetValue<string>(data, key);
+                var data = JsonUT.ToJson(new RESTClient.Wrapper<BundleInfo> { array = bundleInfos.ToArray() });
+                localPrefs.SetValue<string>(key, data);
             }
             localPrefs.Save(true);
         }
@@ -409,7 +409,7 @@ namespace RENNOVIA.Services.Shell
             }
             try
             {
-                bundleInfos = JsonUT.FromJson<List<BundleInfo>>(data);
+                bundleInfos = new List<BundleInfo>(JsonUT.FromJson<RESTClient.Wrapper<BundleInfo>>(data).array);
             }
             catch (Exception)
             {
