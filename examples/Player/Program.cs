@@ -14,6 +14,7 @@ namespace Player
             Directory.CreateDirectory(data);
             Host.SetDataFolders(data, data);
             Host.SetScreen(1280, 720, 320f);
+            Host.RemoteSettingsFile = args.Length > 1 ? Path.GetFullPath(args[1]) : null; // remote settings JSON (e.g. the storage address)
             Scenes.Register();
             Host.LoadScene(0);
             Host.RunSeconds(seconds);
