@@ -226,6 +226,24 @@ public class RemoteTests : EngineTest, IDisposable
     }
 
     [Fact]
+    public void BundleFailingItsCrcStaysNotDownloaded()
+    {
+        Set(null, "SHELLCONFIG", "1.0.0 7");
+        Put(ShellDir + "config.json", Config(7, "ab_one").Replace("\"crc\":0", "\"crc\":123456789"));
+        Put(ShellDir + "packs/ab_one", Bundle("one.txt", "1"));
+        Serve();
+        ShellManager.Init();
+        RunUntil(() => ShellManager.All != null);
+        var progress = ShellManager.DownloadBundle(ShellManager.All[0]);
+        RunUntil(() => progress.isDone);
+
+        Assert.Equal(HttpStatusCode.OK, progress.responseCode);
+        Assert.Null(progress.result);
+        Assert.Empty(ShellManager.Downloaded);
+        Assert.Equal(new[] { "ab_one" }, ShellManager.NotDownloaded.Select(b => b.Name));
+    }
+
+    [Fact]
     public void AudioBundleLoadsByVersionAndTheSecondLoadHitsTheCache()
     {
         Set("al", "configVersion", 2);

@@ -216,7 +216,7 @@ namespace RENNOVIA.FileStorage
 				}
 				RemoteSettings.Updated += UpdateRemoteSettingsValue;
 				isInited = true;
-				Debug.Log("AudioLoader: Init: Current AL config file version: " + _audioVersions.VersionOfFile);
+				Debug.Log("AudioLoader: Init: Current AL config file version: " + _audioVersions?.VersionOfFile);
 			}
 		}
 
@@ -228,7 +228,7 @@ namespace RENNOVIA.FileStorage
 			{
 				return;
 			}
-			if (RemoteSettings.GetInt(key, def) > _audioVersions.VersionOfFile)
+			if (RemoteSettings.GetInt(key, def) > (_audioVersions?.VersionOfFile ?? 0))
 			{
 				Debug.Log("Detected new version of AL config file: Start loading...");
 				int storage = 5;
@@ -261,7 +261,7 @@ namespace RENNOVIA.FileStorage
 				Debug.Log("AudioLoader: OnLoadedNewConfig(): Load error! no data! Check content !\nUrl: '" + response.Url + "'");
 				return;
 			}
-			if (audioVersions_r.VersionOfFile < _audioVersions.VersionOfFile)
+			if (audioVersions_r.VersionOfFile < (_audioVersions?.VersionOfFile ?? 0))
 			{
 				Debug.Log("AudioLoader: OnLoadedNewConfig(): Load error! File loaded but it has older version!\nUrl: '" + response.Url + "'");
 				return;

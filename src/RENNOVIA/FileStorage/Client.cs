@@ -223,6 +223,7 @@ namespace RENNOVIA.FileStorage
 				MgLocalPrefs.instance.SetInt(cpServerKey, num);
 				Debug.Log("Client: UpdateRemoteSettingsValues: Current CROSS storage service: " + _cpStorageService.ToString() + "; Updated from RemoteSettings.");
 			}
+			MgLocalPrefs.instance.Save(); // keep the choices the remote settings made
 		}
 	}
 }

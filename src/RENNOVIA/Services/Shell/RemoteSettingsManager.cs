@@ -132,7 +132,7 @@ namespace RENNOVIA.Services.Shell
                 return;
             }
 
-            Version cVer = new Version(Application.version);
+            Version cVer; if (!Version.TryParse(Application.version, out cVer)) return;
             ConfigVersion compVer = new ConfigVersion();
             foreach(ConfigVersion cv in versionsList)
             {

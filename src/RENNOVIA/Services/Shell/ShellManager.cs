@@ -192,7 +192,7 @@ namespace RENNOVIA.Services.Shell
            }
 
             var bundleInfo = All.Find(x => x.Name == downloadingProgress.name && x.Subpath == downloadingProgress.bundleSubpath) ?? downloadingProgress.bundleInfo;
-            if (downloadingProgress.responseCode == System.Net.HttpStatusCode.OK)
+            if (downloadingProgress.responseCode == System.Net.HttpStatusCode.OK && downloadingProgress.result != null) // 200 with no bundle (CRC mismatch) is a failure
             {
                 // Success moves the bundle from NotDownloaded to Downloaded and out of New, and
                 // the shorter New is persisted at once; the entry of All is used, as lists compare BundleVersions.
