@@ -107,7 +107,7 @@ namespace RENNOVIA.FileStorage
 			}
 			string assetBundleUri = basePath + bundleName + "_" + bundleVersion;
 			string text = bundleName + "_" + bundleVersion;
-			BundleVersion bundleInfo = new BundleVersion(bundleName, null, new Hash128(1u, 1u, 1u, 1u).ToString(), 0);
+			BundleVersion bundleInfo = new BundleVersion(text, null, new Hash128(1u, 1u, 1u, 1u).ToString(), 0);
 			AssetBundle assetBundle = _assetBundleCache.Get(text);
 			if (assetBundle != null)
 			{
@@ -126,7 +126,7 @@ namespace RENNOVIA.FileStorage
 			}
 			Debug.Log("AudioLoader: GetAssetBundle: Start loading bundle " + text);
 			AnalyticsService.instance.TrackEvent(EVENT_START_LOADING, text);
-			DownloadingProgress downloadingProgress = new DownloadingProgress(restRequest, bundleInfo, recreateDwonloadRequest, attempts, 5f);
+			DownloadingProgress downloadingProgress = new DownloadingProgress(restRequest, bundleInfo, recreateDwonloadRequest, attempts, attemptsDelay);
 			downloadingProgress.OnComplited += OnBundleDownloaded;
 			return downloadingProgress;
 		}
@@ -216,7 +216,7 @@ namespace RENNOVIA.FileStorage
 				}
 				RemoteSettings.Updated += UpdateRemoteSettingsValue;
 				isInited = true;
-				Debug.Log("AudioLoader: Init: Current AL config file version: " + _audioVersions.VersionOfFile);
+				Debug.Log("AudioLoader: Init: Current AL config file version: " + _audioVersions?.VersionOfFile);
 			}
 		}
 
@@ -228,7 +228,7 @@ namespace RENNOVIA.FileStorage
 			{
 				return;
 			}
-			if (RemoteSettings.GetInt(key, def) > _audioVersions.VersionOfFile)
+			if (RemoteSettings.GetInt(key, def) > (_audioVersions?.VersionOfFile ?? 0))
 			{
 				Debug.Log("Detected new version of AL config file: Start loading...");
 				int storage = 5;
@@ -254,14 +254,14 @@ namespace RENNOVIA.FileStorage
 				Debug.Log("AudioLoader: OnLoadedNewConfig(): Load error! no data! Check content !\nUrl: '" + response.Url + "'");
 				return;
 			}
-			content = content.Substring(content.IndexOf('{'));
+			content = content.Substring(Math.Max(0, content.IndexOf('{')));
 			AudioVersions_r1 audioVersions_r = JsonUtility.FromJson<AudioVersions_r1>(content);
 			if (audioVersions_r.isEmpty())
 			{
 				Debug.Log("AudioLoader: OnLoadedNewConfig(): Load error! no data! Check content !\nUrl: '" + response.Url + "'");
 				return;
 			}
-			if (audioVersions_r.VersionOfFile < _audioVersions.VersionOfFile)
+			if (audioVersions_r.VersionOfFile < (_audioVersions?.VersionOfFile ?? 0))
 			{
 				Debug.Log("AudioLoader: OnLoadedNewConfig(): Load error! File loaded but it has older version!\nUrl: '" + response.Url + "'");
 				return;
