@@ -17,8 +17,7 @@ public class Caltavel_Button : MonoBehaviour
 	
 	void OnMouseUpAsButton()
 	{
-		// This call always passes an empty name, so the event's value is empty.
-		control.ClickButton(n, string.Empty);
+		control.ClickButton(n, gameObject.name);
 	}
 }
 

@@ -40,9 +40,8 @@ public class TouchEffect : MonoBehaviour {
 	void Update() {
 		if(Input.touchCount > 0) {
 			if(_touchGO) {
-				// The position comes from Input.mousePosition, not from the touch itself. The z
-				// value is fixed at 5.
-				Vector3 pos = gameObject.GetComponent<Camera>().ScreenToWorldPoint(Input.mousePosition);
+				// The z value is fixed at 5.
+				Vector3 pos = gameObject.GetComponent<Camera>().ScreenToWorldPoint(Input.GetTouch(0).position);
 				pos = new Vector3(pos.x, pos.y, 5f);
 				_touchGO.transform.position = pos;
 			}
@@ -61,7 +60,7 @@ public class TouchEffect : MonoBehaviour {
 		// This clears the TransparentFX bit from the main camera's mask, so after this only this
 		// camera draws that layer.
 		Camera.main.cullingMask &= ~(1 << LayerMask.NameToLayer("TransparentFX"));
-		Vector3 pos = gameObject.GetComponent<Camera>().ScreenToWorldPoint(Input.mousePosition);
+		Vector3 pos = gameObject.GetComponent<Camera>().ScreenToWorldPoint(Input.GetTouch(0).position);
 		pos = new Vector3(pos.x, pos.y , 5f);
 		// The prefab's own position is moved as well as the copy's.
 		effectTouch.transform.position = pos;

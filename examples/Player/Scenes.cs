@@ -9,6 +9,7 @@ namespace Player
         public static void Register()
         {
             Host.RegisterScene(0, "Logo", BuildLogo);
+            RegisterFlow();
         }
 
         public static GameObject MainCamera(float orthographicSize = 5f)
@@ -33,6 +34,7 @@ namespace Player
             var logo = new GameObject("Logo", typeof(BoxCollider));
             logo.GetComponent<BoxCollider>().size = new Vector3(6f, 3f, 1f);
             new GameObject("Splash").AddComponent<WaitForSplashScreen>().objects = new[] { logo };
+            AddLogoTap(logo);
         }
     }
 }

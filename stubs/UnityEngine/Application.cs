@@ -47,6 +47,18 @@ namespace UnityEngine
     public static class Application
     {
         public delegate void AdvertisingIdentifierCallback(string advertisingId, bool trackingEnabled, string errorMsg);
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        public static event LogCallback logMessageReceived;
+
+        internal static void RaiseLog(string text, LogType type)
+        {
+            var handler = logMessageReceived;
+            if (handler != null)
+            {
+                handler(text, string.Empty, type);
+            }
+        }
 
         internal static RuntimePlatform m_Platform;
         internal static string m_PersistentDataPath;

@@ -3,6 +3,11 @@ using System;
 
 namespace UnityEngine
 {
+    public enum LogType
+    {
+        Error, Assert, Warning, Log, Exception
+    }
+
     public static class Debug
     {
         public static bool isDebugBuild
@@ -75,6 +80,7 @@ namespace UnityEngine
         {
             string text = message == null ? "Null" : message.ToString();
             Host.AddLogLine(prefix + text.Replace("\r\n", "\n").Replace('\n', ' ').TrimEnd());
+            Application.RaiseLog(text, prefix == "" ? LogType.Log : prefix == "[Warning] " ? LogType.Warning : prefix == "[Error] " ? LogType.Error : LogType.Exception);
         }
     }
 }

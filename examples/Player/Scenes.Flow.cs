@@ -1,0 +1,164 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+
+namespace Player
+{
+    // Scenes 1 and 2 ("Main"): cameras, the start screen (a dancing character per gallery plate), the
+    // character viewer and the modes a plate opens, as the main scene file would hold them.
+    public static partial class Scenes
+    {
+        public static readonly string[] Characters = { "LISA", "LOSHADKA", "OBEZJAN", "SLON" };
+
+        public static void RegisterFlow()
+        {
+            Host.RegisterScene(1, "Main", BuildMain);
+            Host.RegisterScene(2, "Main", BuildMain);
+        }
+
+        // A legacy clip that bobs the object's scale: its length is the last key's time.
+        public static AnimationClip Clip(string name, float length, float amplitude = 0.2f)
+        {
+            var clip = new AnimationClip { name = name };
+            clip.SetCurve("", typeof(Transform), "localScale.y",
+                new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(length * 0.5f, 1f + amplitude), new Keyframe(length, 1f)));
+            return clip;
+        }
+
+        public static Animation AddAnimation(GameObject go, params AnimationClip[] clips)
+        {
+            var anim = go.AddComponent<Animation>();
+            foreach (var clip in clips)
+            {
+                anim.AddClip(clip, clip.name);
+            }
+            anim.clip = clips[0];
+            anim.playAutomatically = false;
+            return anim;
+        }
+
+        static GameObject Child(GameObject parent, string name, Vector3 localPos = default(Vector3))
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            go.transform.localPosition = localPos;
+            return go;
+        }
+
+        // A script the scene names, added only when its class is in the build (Unity warns of a missing
+        // script the same way), with its serialized fields.
+        public static Component Script(GameObject go, string type, params (string, object)[] fields)
+        {
+            var t = typeof(GameController).Assembly.GetType(type);
+            if (t == null)
+            {
+                Debug.LogWarning("The referenced script (" + type + ") on '" + go.name + "' is missing!");
+                return null;
+            }
+            var c = go.AddComponent(t);
+            Fill(c, fields);
+            return c;
+        }
+
+        static object Fill(object target, (string, object)[] fields)
+        {
+            foreach (var f in fields)
+            {
+                target.GetType().GetField(f.Item1, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, f.Item2);
+            }
+            return target;
+        }
+
+        // Caltavel_Info's nested serialized classes (AnimInfo, SoundInfo), when the class is in the build.
+        static object Data(string type, params (string, object)[] fields)
+        {
+            var t = typeof(GameController).Assembly.GetType("Caltavel_Info+" + type);
+            return t == null ? null : Fill(Activator.CreateInstance(t), fields);
+        }
+
+        static object Beat(string animName)
+        {
+            return Data("AnimInfo", ("animName", animName));
+        }
+
+        // The background music prefab MyAudioModeButton instantiates once as "_fvtAuto_audioFon".
+        static void RegisterMusic(string path)
+        {
+            var music = Host.CreatePrefab("audioFon");
+            var source = music.AddComponent<AudioSource>();
+            source.clip = AudioClip.Create("fon", 44100 * 12, 1, 44100, false);
+            source.loop = true;
+            Host.RegisterResource(path, music);
+        }
+
+        // Scene 0's LogoTap (loads scene 1 on a tap after its one-second lock, or on the scenario's end
+        // event) and the SceneFader it loads through.
+        static void AddLogoTap(GameObject logo)
+        {
+            Script(new GameObject("SceneFader"), "SceneFader");
+            Script(logo, "LogoTap", ("levelToLoad", 1));
+        }
+
+        static void BuildMain()
+        {
+            RegisterMusic("Audio/audioFon");
+            var camera = MainCamera(5f);
+            Script(camera, "MyAudioModeButton", ("uriAudioObject", "Audio/audioFon"));
+
+            var game = new GameObject("GameController").AddComponent<GameController>();
+            var start = new GameObject("StartScreen");
+            Script(start, "Caltavel_StartScrn", ("bckgInfo", Data("SoundInfo", ("length", 12f), ("tactCount", 32))),
+                ("frameAnimInfo", Beat("Frame-dance")), ("buyButtAnimInfo", Beat("Buy-pulse")), ("restoreButtAnimInfo", Beat("Restore-pulse")),
+                ("animCountPlay", 1), ("animCountDelay", 2));
+
+            var gallery = Child(start, "Gallery");
+            var scroll = Child(gallery, "ScrollView");
+            gallery.AddComponent<GalleryController>().scrollView = scroll;
+            var drawing = new GameObject("DrawingMode");
+            var dance = new GameObject("DanceMode");
+            drawing.SetActive(false);
+            dance.SetActive(false);
+            for (int i = 0; i < Characters.Length; i++)
+            {
+                var plate = Child(scroll, "Plate_" + Characters[i], new Vector3(-4.5f + 3f * i, 0f, 0f));
+                AddAnimation(plate, Clip("anim-Unit", 1f));
+                plate.AddComponent<BoxCollider2D>().size = new Vector2(2.5f, 2.5f);
+                var unit = Child(plate, "Unit");
+                AddAnimation(unit, Clip("anim-Unit", 1f));
+                var frame = Child(unit, "Frame");
+                AddAnimation(frame, Clip("Frame-dance", 1f, 0.1f));
+                AddAnimation(Child(unit, "Bubbles"), Clip("anim-Bubbles", 2f, 0.05f), Clip("Bubbles-explosion", 0.5f, 0.5f));
+                var item = Child(frame, Characters[i]).AddComponent<GalleryItemController>();
+                var character = Child(item.gameObject, "Character");
+                AddAnimation(character, Clip("Dance", 1f, 0.3f));
+                var beat = Beat("Dance");
+                if (beat != null)
+                {
+                    var infos = Array.CreateInstance(beat.GetType(), 7);
+                    for (int k = 0; k < infos.Length; k++)
+                    {
+                        infos.SetValue(Beat("Dance"), k);
+                    }
+                    Script(character, "Caltavel_Info", ("_animInfo", infos));
+                }
+                item.objectForPlay = character;
+                item.animationInGallery = character.GetComponent<Animation>().clip;
+                var plateController = plate.AddComponent<GalleryPlateController>();
+                plateController.speedBubbles = 1f;
+                if (i % 2 == 1)
+                {
+                    item.actScenario = Child(dance, "Scenario_" + Characters[i]);
+                    item.actScenario.SetActive(false);
+                }
+                else
+                {
+                    item.drawScenario = Child(drawing, "Scenario_" + Characters[i]);
+                    item.drawScenario.SetActive(false);
+                }
+            }
+            game.startScreen = start;
+            game.drawingMode = drawing;
+            game.danceMode = dance;
+        }
+    }
+}

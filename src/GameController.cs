@@ -1,0 +1,78 @@
+using Beldero.Utils;
+using UnityEngine;
+
+// The main-scene controller: remembers the gallery plate the child tapped, opens its drawing or dance
+// mode (hiding the start screen), counts the plays for the "rate us" view and holds the touch wall.
+public class GameController : MonoBehaviourSingleton<GameController>
+{
+    public const string PlaysPref = "GameController.plays";
+
+    public GameObject startScreen;
+    public GameObject drawingMode;
+    public GameObject danceMode;
+    public GameObject rateView;
+    public int rateAfterPlays = 3;
+    public Collider2D cashWall;
+    public Vector3 _ancPos;
+
+    public GalleryPlateController _clickedPlate;
+    public bool _isShowRate;
+    public bool _canEsc = true;
+
+    // A tap on a plate: the plate's character is remembered and the mode its item holds is opened
+    // (dance when it has a dance scenario, else drawing).
+    public void OpenPlate(GalleryPlateController plate)
+    {
+        var item = plate.GetComponentInChildren<GalleryItemController>(true);
+        _clickedPlate = plate;
+        plate.CharacterOriginal = item != null ? item.gameObject : plate.gameObject;
+        if (item != null && item.actScenario != null && danceMode != null)
+        {
+            OpenMode(danceMode, item.actScenario);
+        }
+        else
+        {
+            OpenMode(drawingMode, item != null ? item.drawScenario : null);
+        }
+    }
+
+    void OpenMode(GameObject mode, GameObject scenario)
+    {
+        PlayerPrefs.SetInt(PlaysPref, PlayerPrefs.GetInt(PlaysPref, 0) + 1);
+        PlayerPrefs.Save();
+        if (startScreen != null)
+        {
+            startScreen.SetActive(false);
+        }
+        if (mode != null)
+        {
+            mode.SetActive(true);
+        }
+        if (scenario != null)
+        {
+            scenario.SetActive(true);
+        }
+    }
+
+    public bool CheckShowRate()
+    {
+        return rateView != null && !_isShowRate && PlayerPrefs.GetInt(PlaysPref, 0) >= rateAfterPlays;
+    }
+
+    public void ShowRate()
+    {
+        _isShowRate = true;
+        PlayerPrefs.SetInt(PlaysPref, 0);
+        PlayerPrefs.Save();
+        rateView.SetActive(true);
+    }
+
+    public void SampleAnimation(Animation anim, string clipName)
+    {
+        var state = anim[clipName];
+        state.time = 0f;
+        state.enabled = true;
+        anim.Sample();
+        state.enabled = false;
+    }
+}

@@ -1,0 +1,200 @@
+using System.Linq;
+using Beldero.Utils;
+using UnityEngine;
+using Xunit;
+
+public class FlowTests : EngineTest
+{
+    const string Obj0 = "\u0003&object=0\u0002";
+
+    // A scenario object as the scene holds it: ScenarioPlayer with its text and object fields.
+    static ScenarioPlayer Scenario(string name, Object[] objects, params string[] lines)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        var player = go.AddComponent<ScenarioPlayer>();
+        player.UseText = true;
+        player.source_code = new TextWithFields { lines = lines, objects = objects };
+        go.SetActive(true);
+        return player;
+    }
+
+    static int Count(string line)
+    {
+        return Host.Log.Count(l => l == line);
+    }
+
+    [Fact]
+    public void ScenarioRunsThreadsOverFramesAndBroadcastsItsEnd()
+    {
+        Player.Scenes.MainCamera();
+        var door = new GameObject("Door");
+        door.SetActive(false);
+        int ends = 0;
+        Callback onEnd = () => ends++;
+        Messenger.AddListener(ScenarioStages.Stage_End.EventName, onEnd);
+        try
+        {
+            Scenario("Intro", new Object[] { door },
+                "set [flow.side] off",
+                "thread blink",
+                "\tset [flow.side] on",
+                "wait 0.5",
+                "repeat 3",
+                "\tlog flow tick [flow.side]",
+                Obj0 + "show",
+                "end",
+                "log flow after end");
+            Host.RunFrames(1);
+            Assert.Equal("on", ScenarioPlayer.GetVar("[flow.side]"));
+            Assert.Equal(0, ends);
+            Assert.False(door.activeSelf);
+
+            Host.RunSeconds(0.6f);
+            Assert.Equal(3, Count("flow tick on"));
+            Assert.True(door.activeSelf);
+            Assert.Equal(1, ends);
+            Assert.Equal(0, Count("flow after end"));
+            Assert.Contains("Intro (blink)", ScenarioPlayer.all_thread_tags);
+        }
+        finally
+        {
+            Messenger.RemoveListener(ScenarioStages.Stage_End.EventName, onEnd);
+        }
+    }
+
+    [Fact]
+    public void GotoLeavesNestedBlocksAndUnknownCommandsAreLoggedNotFatal()
+    {
+        Scenario("Jumps", new Object[0],
+            "jump around",
+            "repeat 100",
+            "\tlog flow loop",
+            "\tgoto out",
+            "log flow skipped",
+            "label out",
+            "goto nowhere",
+            "log flow done");
+        Host.RunFrames(2);
+        Assert.Contains("[Error] Scenario: unknown command 'jump around'", Host.Log);
+        Assert.Equal(1, Count("flow loop"));
+        Assert.Equal(0, Count("flow skipped"));
+        Assert.Contains("[Error] Scenario: no label 'nowhere'", Host.Log);
+        Assert.Equal(0, Count("flow done"));
+    }
+
+    [Fact]
+    public void AFailingCommandStopsItsThreadAndOpensTheTaggedLogWindow()
+    {
+        Scenario("Broken", new Object[0], "wait 0.1", "hide", "log flow never");
+        Host.RunSeconds(0.3f);
+        Assert.Contains(Host.Log, l => l.StartsWith("[Exception] NullReferenceException"));
+        Assert.Equal(0, Count("flow never"));
+        var logs = MonoBehaviourSingleton<DebugGUI>.Instance.wndLogs;
+        Assert.True(logs.is_visible);
+        Assert.Contains(logs.lines, l => l.tag == "Broken" && l.type == LogType.Exception);
+    }
+
+    [Fact]
+    public void DrawingStepsFollowTheArrowsAndTheLastNextEndsTheStage()
+    {
+        int ends = 0;
+        Callback onEnd = () => ends++;
+        Messenger.AddListener(ScenarioStages.Stage_End.EventName, onEnd);
+        try
+        {
+            Scenario("Draw", new Object[0],
+                "draw",
+                "\tstep one",
+                "\t\tset [flow.step] 1",
+                "\t\ttrigger_next random_color",
+                "\tstep two",
+                "\t\tset [flow.step] 2",
+                "end");
+            Host.RunFrames(1);
+            Assert.Equal("1", ScenarioPlayer.GetVar("[flow.step]"));
+            Assert.True(ScenarioStages.Stage_Draw.trigger_random_color);
+            Assert.True(ScenarioStages.Stage_Draw.NextIsPossible);
+            Assert.False(ScenarioStages.Stage_Draw.PrevIsPossible);
+
+            ScenarioStages.Stage_Draw.NextSequence();
+            Host.RunFrames(1);
+            Assert.Equal("2", ScenarioPlayer.GetVar("[flow.step]"));
+            Assert.True(ScenarioStages.Stage_Draw.PrevIsPossible);
+            ScenarioStages.Stage_Draw.PrevSequence();
+            Host.RunFrames(1);
+            Assert.Equal("1", ScenarioPlayer.GetVar("[flow.step]"));
+            Assert.Equal(0, ends);
+
+            ScenarioStages.Stage_Draw.NextSequence();
+            Host.RunFrames(1);
+            ScenarioStages.Stage_Draw.NextSequence();
+            Host.RunFrames(1);
+            Assert.Equal(1, ends);
+            Assert.False(ScenarioStages.Stage_Draw.NextIsPossible);
+        }
+        finally
+        {
+            Messenger.RemoveListener(ScenarioStages.Stage_End.EventName, onEnd);
+            ScenarioStages.Stage_Draw.Reset();
+        }
+    }
+
+    [Fact]
+    public void FocusonFliesTheMainCameraToTheObject()
+    {
+        var cam = Player.Scenes.MainCamera(5f);
+        cam.AddComponent<SuperCam2>();
+        var target = new GameObject("Target");
+        target.transform.position = new Vector3(3f, 2f, 0f);
+        target.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(200, 200), new Rect(0, 0, 200, 200), new Vector2(0.5f, 0.5f), 100f);
+        Scenario("Focus", new Object[] { target }, Obj0 + "focuson 0.5 0.9", "log flow focused");
+        Host.RunFrames(1);
+        Assert.Equal(0, Count("flow focused"));
+        Host.RunSeconds(0.6f);
+        Assert.Equal(1, Count("flow focused"));
+        Assert.Equal(3f, cam.transform.position.x, 2);
+        Assert.Equal(2f, cam.transform.position.y, 2);
+        Assert.InRange(cam.GetComponent<Camera>().orthographicSize, 1f, 2f);
+    }
+
+    [Fact]
+    public void TappingAGalleryPlateRemembersItAndOpensItsMode()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(2);
+        var plate = GameObject.Find("Plate_LOSHADKA");
+        var bubbles = plate.transform.Find("Unit/Bubbles").GetComponent<Animation>();
+        Assert.True(bubbles.IsPlaying("anim-Bubbles"));
+
+        var screen = Camera.main.WorldToScreenPoint(plate.transform.position);
+        Host.SetMouse(screen, true);
+        Host.RunFrames(1);
+        Host.SetMouse(screen, false);
+        Host.RunFrames(1);
+
+        var game = MonoBehaviourSingleton<GameController>.Instance;
+        Assert.Same(plate.GetComponent<GalleryPlateController>(), game._clickedPlate);
+        Assert.Equal("LOSHADKA", game._clickedPlate.CharacterOriginal.name);
+        Assert.False(GameObject.Find("StartScreen") != null);
+        Assert.True(GameObject.Find("DanceMode").activeSelf);
+        Assert.True(GameObject.Find("Scenario_LOSHADKA").activeSelf);
+        Assert.Equal(1, PlayerPrefs.GetInt(GameController.PlaysPref));
+    }
+
+    [Fact]
+    public void RateViewIsOfferedAfterEnoughPlaysOnlyOnce()
+    {
+        var game = new GameObject("GameController").AddComponent<GameController>();
+        game.rateView = new GameObject("Rate");
+        game.rateView.SetActive(false);
+        PlayerPrefs.SetInt(GameController.PlaysPref, 2);
+        Assert.False(game.CheckShowRate());
+        PlayerPrefs.SetInt(GameController.PlaysPref, 3);
+        Assert.True(game.CheckShowRate());
+        game.ShowRate();
+        Assert.True(game.rateView.activeSelf);
+        Assert.False(game.CheckShowRate());
+        Assert.Equal(0, PlayerPrefs.GetInt(GameController.PlaysPref));
+    }
+}
