@@ -198,3 +198,59 @@ public class FlowTests : EngineTest
         Assert.Equal(0, PlayerPrefs.GetInt(GameController.PlaysPref));
     }
 }
+
+public class FlowCameraTests : EngineTest
+{
+    [Fact]
+    public void MainCameraFramesTheDesignRectangleForTheScreen()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(1);
+        var cam = Camera.main;
+        Assert.Equal(12f / (1280f / 720f) / 2f, cam.orthographicSize, 3);
+        Assert.Equal(0f, cam.transform.position.y, 3);
+
+        Host.SetScreen(720, 1280, 320f);
+        Host.RunFrames(1);
+        Assert.Equal(8f / (720f / 1280f) / 2f, cam.orthographicSize, 3);
+        Assert.Equal(-0.5f, cam.transform.position.y, 3);
+    }
+
+    [Fact]
+    public void GlowFollowsTheTouchAndGoesHalfASecondAfterRelease()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(1);
+        var touchCam = GameObject.Find("TouchCamera").GetComponent<Camera>();
+        var at = new Vector2(900f, 500f);
+        Host.SetTouches(new Touch { fingerId = 0, position = at, phase = TouchPhase.Began });
+        Host.RunFrames(2);
+        var glow = GameObject.Find("Glow(Clone)");
+        Assert.NotNull(glow);
+        var expected = touchCam.ScreenToWorldPoint(at);
+        Assert.Equal(expected.x, glow.transform.position.x, 3);
+        Assert.Equal(expected.y, glow.transform.position.y, 3);
+        Assert.Equal(Camera.main.orthographicSize, touchCam.orthographicSize);
+
+        Host.SetTouches();
+        Host.RunSeconds(0.7f);
+        Assert.Null(GameObject.Find("Glow(Clone)"));
+    }
+
+    [Fact]
+    public void EyesFollowTheFingerAndReturn()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(1);
+        var pupil = GameObject.Find("Plate_LISA").transform.Find("Unit/Frame/LISA/Character/Eye/Pupil");
+        var eye = pupil.parent.position;
+        Host.SetMouse(Camera.main.WorldToScreenPoint(eye + new Vector3(3f, 0f, 0f)), true);
+        Host.RunFrames(2);
+        Assert.Equal(0.2f, pupil.localPosition.x, 2);
+        Assert.Equal(0f, pupil.localPosition.y, 2);
+
+        Host.SetMouse(Camera.main.WorldToScreenPoint(eye), false);
+        Host.RunSeconds(2.5f);
+        Assert.Equal(0f, pupil.localPosition.x, 2);
+    }
+}

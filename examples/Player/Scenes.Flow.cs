@@ -103,6 +103,19 @@ namespace Player
         {
             RegisterMusic("Audio/audioFon");
             var camera = MainCamera(5f);
+            var framing = camera.AddComponent<Caltavel_SuperCamera>();
+            framing.RectSize = new Vector2(12f, 6f);
+            framing.CamPos = new Vector3(0f, 0f, -10f);
+            framing.RectSize_small = new Vector2(8f, 6f);
+            framing.CamPos_small = new Vector3(0f, -0.5f, -10f);
+            framing.enable = true;
+            camera.AddComponent<SuperCam2>().cam = camera.GetComponent<Camera>();
+            var glow = Host.CreatePrefab("Glow");
+            glow.AddComponent<SpriteRenderer>();
+            var touchRoot = new GameObject("TouchEffects");
+            var touchCamera = Child(touchRoot, "TouchCamera", new Vector3(0f, 0f, -10f));
+            touchCamera.AddComponent<Camera>().orthographic = true;
+            touchCamera.AddComponent<TouchEffect>().effectTouch = glow;
             Script(camera, "MyAudioModeButton", ("uriAudioObject", "Audio/audioFon"));
 
             var game = new GameObject("GameController").AddComponent<GameController>();
@@ -141,6 +154,11 @@ namespace Player
                     }
                     Script(character, "Caltavel_Info", ("_animInfo", infos));
                 }
+                var looker = Child(Child(character, "Eye", new Vector3(0f, 0.5f, 0f)), "Pupil").AddComponent<Looker>();
+                looker.reactionRange = 2f;
+                looker.axisX = new Vector2(0.2f, 0f);
+                looker.axisY = new Vector2(0f, 0.2f);
+                looker.lookLag = 0f;
                 item.objectForPlay = character;
                 item.animationInGallery = character.GetComponent<Animation>().clip;
                 var plateController = plate.AddComponent<GalleryPlateController>();
