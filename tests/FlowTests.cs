@@ -254,3 +254,31 @@ public class FlowCameraTests : EngineTest
         Assert.Equal(0f, pupil.localPosition.x, 2);
     }
 }
+
+public class FlowComponentTests : EngineTest
+{
+    [Fact]
+    public void AnimationEventSwapsTheNamedPartsTexture()
+    {
+        var character = new GameObject("Fox");
+        var talk = new AnimationClip { name = "Talk" };
+        talk.SetCurve("", typeof(Transform), "localScale.x", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+        talk.AddEvent(new AnimationEvent { time = 0.5f, functionName = "ReplaceTexture", stringParameter = "Mouth", intParameter = 1 });
+        var anim = Player.Scenes.AddAnimation(character, talk);
+        character.AddComponent<Beldero.Anim.BnAnimEventDecorator>();
+        var mouth = new GameObject("Mouth");
+        mouth.transform.SetParent(character.transform, false);
+        mouth.AddComponent<MeshFilter>();
+        var closed = new Texture2D(2, 2);
+        var open = new Texture2D(2, 2);
+        mouth.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Texture")) { mainTexture = closed };
+        mouth.AddComponent<Beldero.Anim.BnAnimReplaceTextures>().textures = new Texture[] { closed, open };
+        Host.RunFrames(1);
+
+        anim.Play("Talk");
+        Host.RunSeconds(0.3f);
+        Assert.Same(closed, mouth.GetComponent<MeshRenderer>().material.mainTexture);
+        Host.RunSeconds(0.3f);
+        Assert.Same(open, mouth.GetComponent<MeshRenderer>().material.mainTexture);
+    }
+}

@@ -131,6 +131,7 @@ namespace Player
             var dance = new GameObject("DanceMode");
             drawing.SetActive(false);
             dance.SetActive(false);
+            var danceButtons = Script(Child(dance, "DanceButtons"), "Caltavel_Buttons_Anim", ("_buttons", new Animation[0]));
             for (int i = 0; i < Characters.Length; i++)
             {
                 var plate = Child(scroll, "Plate_" + Characters[i], new Vector3(-4.5f + 3f * i, 0f, 0f));
@@ -152,7 +153,7 @@ namespace Player
                     {
                         infos.SetValue(Beat("Dance"), k);
                     }
-                    Script(character, "Caltavel_Info", ("_animInfo", infos));
+                    Script(character, "Caltavel_Info", ("_animInfo", infos), ("_buttonsController", danceButtons));
                 }
                 var looker = Child(Child(character, "Eye", new Vector3(0f, 0.5f, 0f)), "Pupil").AddComponent<Looker>();
                 looker.reactionRange = 2f;
