@@ -99,6 +99,37 @@ namespace Player
             Script(logo, "LogoTap", ("levelToLoad", 1));
         }
 
+        // The character viewer (opened as a view, so it starts hidden): one item per character, shown at
+        // the centre in turn by the arrows; play runs the item's head animation (marked by Anim_Time_Debugger).
+        static void BuildViewer()
+        {
+            string[] heads = { "FOXC_HEAD", "HORS_HEAD", "MONKEY_LOOP", "Slon_3" };
+            var viewer = new GameObject("ViewerMode");
+            viewer.SetActive(false);
+            var characters = new GameObject[Characters.Length];
+            for (int i = 0; i < Characters.Length; i++)
+            {
+                var item = Child(viewer, Characters[i], new Vector3(-3000f, 0f, 0f));
+                item.AddComponent<GalleryItemController>();
+                item.AddComponent<Anim_Time_Debugger>();
+                AddAnimation(item, Clip(heads[i], 1f));
+                characters[i] = Child(item, "Character");
+                AddAnimation(characters[i], Clip("Dance", 1f, 0.3f));
+            }
+            var play = Child(viewer, "Play", new Vector3(0f, -3f, 0f));
+            play.AddComponent<BoxCollider2D>();
+            var playing = Child(play, "Playing");
+            playing.SetActive(false);
+            Script(play, "PlayPers", ("animIsPlay", playing));
+            var next = Child(viewer, "Next", new Vector3(5f, 0f, 0f));
+            var prev = Child(viewer, "Prev", new Vector3(-5f, 0f, 0f));
+            foreach (var arrow in new[] { next, prev })
+            {
+                arrow.AddComponent<BoxCollider2D>();
+                Script(arrow, "NextPrevPers", ("playObjets", characters), ("next", next), ("prev", prev));
+            }
+        }
+
         static void BuildMain()
         {
             RegisterMusic("Audio/audioFon");
@@ -175,6 +206,7 @@ namespace Player
                     item.drawScenario.SetActive(false);
                 }
             }
+            BuildViewer();
             game.startScreen = start;
             game.drawingMode = drawing;
             game.danceMode = dance;
