@@ -29,6 +29,7 @@ public class FlowTests : EngineTest
     {
         Player.Scenes.MainCamera();
         var door = new GameObject("Door");
+        var open = Player.Scenes.AddAnimation(door, Player.Scenes.Clip("Open", 0.4f));
         door.SetActive(false);
         int ends = 0;
         Callback onEnd = () => ends++;
@@ -43,6 +44,7 @@ public class FlowTests : EngineTest
                 "repeat 3",
                 "\tlog flow tick [flow.side]",
                 Obj0 + "show",
+                Obj0 + "play Open",
                 "end",
                 "log flow after end");
             Host.RunFrames(1);
@@ -53,6 +55,9 @@ public class FlowTests : EngineTest
             Host.RunSeconds(0.6f);
             Assert.Equal(3, Count("flow tick on"));
             Assert.True(door.activeSelf);
+            Assert.True(open.IsPlaying("Open"));
+            Assert.Equal(0, ends);
+            Host.RunSeconds(0.4f);
             Assert.Equal(1, ends);
             Assert.Equal(0, Count("flow after end"));
             Assert.Contains("Intro (blink)", ScenarioPlayer.all_thread_tags);
