@@ -20,9 +20,14 @@ public class GameController : MonoBehaviourSingleton<GameController>
     public bool _canEsc = true;
 
     // A tap on a plate: the plate's character is remembered and the mode its item holds is opened
-    // (dance when it has a dance scenario, else drawing).
-    public void OpenPlate(GalleryPlateController plate)
+    // (dance when it has a dance scenario, else drawing). A plate still under its purchase lock stays
+    // closed: the tap belongs to the lock's own button (the purchase path).
+    public bool OpenPlate(GalleryPlateController plate)
     {
+        if (plate.GetComponentInChildren<IAPUILinkedLock>() != null)
+        {
+            return false;
+        }
         var item = plate.GetComponentInChildren<GalleryItemController>(true);
         _clickedPlate = plate;
         plate.CharacterOriginal = item != null ? item.gameObject : plate.gameObject;
@@ -34,6 +39,7 @@ public class GameController : MonoBehaviourSingleton<GameController>
         {
             OpenMode(drawingMode, item != null ? item.drawScenario : null);
         }
+        return true;
     }
 
     void OpenMode(GameObject mode, GameObject scenario)

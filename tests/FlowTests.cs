@@ -188,6 +188,22 @@ public class FlowTests : EngineTest
     }
 
     [Fact]
+    public void ALockedPlateStaysClosed()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(2);
+        var plate = GameObject.Find("Plate_SLON");
+        var screen = Camera.main.WorldToScreenPoint(plate.transform.position);
+        Host.SetMouse(screen, true);
+        Host.RunFrames(1);
+        Host.SetMouse(screen, false);
+        Host.RunFrames(1);
+        Assert.NotNull(plate.transform.Find("Lock"));
+        Assert.Null(MonoBehaviourSingleton<GameController>.Instance._clickedPlate);
+        Assert.NotNull(GameObject.Find("StartScreen"));
+    }
+
+    [Fact]
     public void RateViewIsOfferedAfterEnoughPlaysOnlyOnce()
     {
         var game = new GameObject("GameController").AddComponent<GameController>();

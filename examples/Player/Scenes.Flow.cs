@@ -9,6 +9,7 @@ namespace Player
     public static partial class Scenes
     {
         public static readonly string[] Characters = { "LISA", "LOSHADKA", "OBEZJAN", "SLON" };
+        public const string LockedProduct = "full_version";
 
         public static void RegisterFlow()
         {
@@ -193,6 +194,10 @@ namespace Player
                 looker.lookLag = 0f;
                 item.objectForPlay = character;
                 item.animationInGallery = character.GetComponent<Animation>().clip;
+                if (i == Characters.Length - 1)
+                {
+                    Child(plate, "Lock").AddComponent<IAPUILinkedLock>().productId = LockedProduct;
+                }
                 var plateController = plate.AddComponent<GalleryPlateController>();
                 plateController.speedBubbles = 1f;
                 if (i % 2 == 1)
