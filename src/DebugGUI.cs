@@ -52,17 +52,11 @@ public class DebugGUI : MonoBehaviourSingleton<DebugGUI>
     // The tag of the next log lines (the scenario thread that is logging).
     public static string LogTag
     {
-        get { return logTag; }
         set { logTag = value; }
     }
 
     public LogWindow wndLogs;
     readonly List<GuiWindow> extraWindows = new List<GuiWindow>();
-
-    public IList<GuiWindow> ExtraWindows
-    {
-        get { return extraWindows; }
-    }
 
     public void InitWindows()
     {

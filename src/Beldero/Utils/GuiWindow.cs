@@ -30,11 +30,6 @@ namespace Beldero.Utils
             is_visible = true;
         }
 
-        public void Hide()
-        {
-            is_visible = false;
-        }
-
         public void Draw()
         {
             if (is_visible && BodyCallback != null)
