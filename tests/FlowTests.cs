@@ -1,0 +1,305 @@
+using System.Linq;
+using Beldero.Utils;
+using UnityEngine;
+using Xunit;
+
+public class FlowTests : EngineTest
+{
+    const string Obj0 = "\u0003&object=0\u0002";
+
+    // A scenario object as the scene holds it: ScenarioPlayer with its text and object fields.
+    static ScenarioPlayer Scenario(string name, Object[] objects, params string[] lines)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        var player = go.AddComponent<ScenarioPlayer>();
+        player.UseText = true;
+        player.source_code = new TextWithFields { lines = lines, objects = objects };
+        go.SetActive(true);
+        return player;
+    }
+
+    static int Count(string line)
+    {
+        return Host.Log.Count(l => l == line);
+    }
+
+    [Fact]
+    public void ScenarioRunsThreadsOverFramesAndBroadcastsItsEnd()
+    {
+        Player.Scenes.MainCamera();
+        var door = new GameObject("Door");
+        var open = Player.Scenes.AddAnimation(door, Player.Scenes.Clip("Open", 0.4f));
+        door.SetActive(false);
+        int ends = 0;
+        Callback onEnd = () => ends++;
+        Messenger.AddListener(ScenarioStages.Stage_End.EventName, onEnd);
+        try
+        {
+            Scenario("Intro", new Object[] { door },
+                "set [flow.side] off",
+                "thread blink",
+                "\tset [flow.side] on",
+                "wait 0.5",
+                "repeat 3",
+                "\tlog flow tick [flow.side]",
+                Obj0 + "show",
+                Obj0 + "play Open",
+                "end",
+                "log flow after end");
+            Host.RunFrames(1);
+            Assert.Equal("on", ScenarioPlayer.GetVar("[flow.side]"));
+            Assert.Equal(0, ends);
+            Assert.False(door.activeSelf);
+
+            Host.RunSeconds(0.6f);
+            Assert.Equal(3, Count("flow tick on"));
+            Assert.True(door.activeSelf);
+            Assert.True(open.IsPlaying("Open"));
+            Assert.Equal(0, ends);
+            Host.RunSeconds(0.4f);
+            Assert.Equal(1, ends);
+            Assert.Equal(0, Count("flow after end"));
+            Assert.Contains("Intro (blink)", ScenarioPlayer.all_thread_tags);
+        }
+        finally
+        {
+            Messenger.RemoveListener(ScenarioStages.Stage_End.EventName, onEnd);
+        }
+    }
+
+    [Fact]
+    public void GotoLeavesNestedBlocksAndUnknownCommandsAreLoggedNotFatal()
+    {
+        Scenario("Jumps", new Object[0],
+            "jump around",
+            "repeat 100",
+            "\tlog flow loop",
+            "\tgoto out",
+            "log flow skipped",
+            "label out",
+            "goto nowhere",
+            "log flow done");
+        Host.RunFrames(2);
+        Assert.Contains("[Error] Scenario: unknown command 'jump around'", Host.Log);
+        Assert.Equal(1, Count("flow loop"));
+        Assert.Equal(0, Count("flow skipped"));
+        Assert.Contains("[Error] Scenario: no label 'nowhere'", Host.Log);
+        Assert.Equal(0, Count("flow done"));
+    }
+
+    [Fact]
+    public void AFailingCommandStopsItsThreadAndOpensTheTaggedLogWindow()
+    {
+        Scenario("Broken", new Object[0], "wait 0.1", "hide", "log flow never");
+        Host.RunSeconds(0.3f);
+        Assert.Contains(Host.Log, l => l.StartsWith("[Exception] NullReferenceException"));
+        Assert.Equal(0, Count("flow never"));
+        var logs = MonoBehaviourSingleton<DebugGUI>.Instance.wndLogs;
+        Assert.True(logs.is_visible);
+        Assert.Contains(logs.lines, l => l.tag == "Broken" && l.type == LogType.Exception);
+    }
+
+    [Fact]
+    public void DrawingStepsFollowTheArrowsAndTheLastNextEndsTheStage()
+    {
+        int ends = 0;
+        Callback onEnd = () => ends++;
+        Messenger.AddListener(ScenarioStages.Stage_End.EventName, onEnd);
+        try
+        {
+            Scenario("Draw", new Object[0],
+                "draw",
+                "\tstep one",
+                "\t\tset [flow.step] 1",
+                "\t\ttrigger_next random_color",
+                "\tstep two",
+                "\t\tset [flow.step] 2",
+                "end");
+            Host.RunFrames(1);
+            Assert.Equal("1", ScenarioPlayer.GetVar("[flow.step]"));
+            Assert.True(ScenarioStages.Stage_Draw.trigger_random_color);
+            Assert.True(ScenarioStages.Stage_Draw.NextIsPossible);
+            Assert.False(ScenarioStages.Stage_Draw.PrevIsPossible);
+
+            ScenarioStages.Stage_Draw.NextSequence();
+            Host.RunFrames(1);
+            Assert.Equal("2", ScenarioPlayer.GetVar("[flow.step]"));
+            Assert.True(ScenarioStages.Stage_Draw.PrevIsPossible);
+            ScenarioStages.Stage_Draw.PrevSequence();
+            Host.RunFrames(1);
+            Assert.Equal("1", ScenarioPlayer.GetVar("[flow.step]"));
+            Assert.Equal(0, ends);
+
+            ScenarioStages.Stage_Draw.NextSequence();
+            Host.RunFrames(1);
+            ScenarioStages.Stage_Draw.NextSequence();
+            Host.RunFrames(1);
+            Assert.Equal(1, ends);
+            Assert.False(ScenarioStages.Stage_Draw.NextIsPossible);
+        }
+        finally
+        {
+            Messenger.RemoveListener(ScenarioStages.Stage_End.EventName, onEnd);
+            ScenarioStages.Stage_Draw.Reset();
+        }
+    }
+
+    [Fact]
+    public void FocusonFliesTheMainCameraToTheObject()
+    {
+        var cam = Player.Scenes.MainCamera(5f);
+        cam.AddComponent<SuperCam2>();
+        var target = new GameObject("Target");
+        target.transform.position = new Vector3(3f, 2f, 0f);
+        target.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(200, 200), new Rect(0, 0, 200, 200), new Vector2(0.5f, 0.5f), 100f);
+        Scenario("Focus", new Object[] { target }, Obj0 + "focuson 0.5 0.9", "log flow focused");
+        Host.RunFrames(1);
+        Assert.Equal(0, Count("flow focused"));
+        Host.RunSeconds(0.6f);
+        Assert.Equal(1, Count("flow focused"));
+        Assert.Equal(3f, cam.transform.position.x, 2);
+        Assert.Equal(2f, cam.transform.position.y, 2);
+        Assert.InRange(cam.GetComponent<Camera>().orthographicSize, 1f, 2f);
+    }
+
+    [Fact]
+    public void TappingAGalleryPlateRemembersItAndOpensItsMode()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(2);
+        var plate = GameObject.Find("Plate_LOSHADKA");
+        var bubbles = plate.transform.Find("Unit/Bubbles").GetComponent<Animation>();
+        Assert.True(bubbles.IsPlaying("anim-Bubbles"));
+
+        var screen = Camera.main.WorldToScreenPoint(plate.transform.position);
+        Host.SetMouse(screen, true);
+        Host.RunFrames(1);
+        Host.SetMouse(screen, false);
+        Host.RunFrames(1);
+
+        var game = MonoBehaviourSingleton<GameController>.Instance;
+        Assert.Same(plate.GetComponent<GalleryPlateController>(), game._clickedPlate);
+        Assert.Equal("LOSHADKA", game._clickedPlate.CharacterOriginal.name);
+        Assert.False(GameObject.Find("StartScreen") != null);
+        Assert.True(GameObject.Find("DanceMode").activeSelf);
+        Assert.True(GameObject.Find("Scenario_LOSHADKA").activeSelf);
+        Assert.Equal(1, PlayerPrefs.GetInt(GameController.PlaysPref));
+    }
+
+    [Fact]
+    public void ALockedPlateStaysClosed()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(2);
+        var plate = GameObject.Find("Plate_SLON");
+        var screen = Camera.main.WorldToScreenPoint(plate.transform.position);
+        Host.SetMouse(screen, true);
+        Host.RunFrames(1);
+        Host.SetMouse(screen, false);
+        Host.RunFrames(1);
+        Assert.NotNull(plate.transform.Find("Lock"));
+        Assert.Null(MonoBehaviourSingleton<GameController>.Instance._clickedPlate);
+        Assert.NotNull(GameObject.Find("StartScreen"));
+    }
+
+    [Fact]
+    public void RateViewIsOfferedAfterEnoughPlaysOnlyOnce()
+    {
+        var game = new GameObject("GameController").AddComponent<GameController>();
+        game.rateView = new GameObject("Rate");
+        game.rateView.SetActive(false);
+        PlayerPrefs.SetInt(GameController.PlaysPref, 2);
+        Assert.False(game.CheckShowRate());
+        PlayerPrefs.SetInt(GameController.PlaysPref, 3);
+        Assert.True(game.CheckShowRate());
+        game.ShowRate();
+        Assert.True(game.rateView.activeSelf);
+        Assert.False(game.CheckShowRate());
+        Assert.Equal(0, PlayerPrefs.GetInt(GameController.PlaysPref));
+    }
+}
+
+public class FlowCameraTests : EngineTest
+{
+    [Fact]
+    public void MainCameraFramesTheDesignRectangleForTheScreen()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(1);
+        var cam = Camera.main;
+        Assert.Equal(12f / (1280f / 720f) / 2f, cam.orthographicSize, 3);
+        Assert.Equal(0f, cam.transform.position.y, 3);
+
+        Host.SetScreen(720, 1280, 320f);
+        Host.RunFrames(1);
+        Assert.Equal(8f / (720f / 1280f) / 2f, cam.orthographicSize, 3);
+        Assert.Equal(-0.5f, cam.transform.position.y, 3);
+    }
+
+    [Fact]
+    public void GlowFollowsTheTouchAndGoesHalfASecondAfterRelease()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(1);
+        var touchCam = GameObject.Find("TouchCamera").GetComponent<Camera>();
+        var at = new Vector2(900f, 500f);
+        Host.SetTouches(new Touch { fingerId = 0, position = at, phase = TouchPhase.Began });
+        Host.RunFrames(2);
+        var glow = GameObject.Find("Glow(Clone)");
+        Assert.NotNull(glow);
+        var expected = touchCam.ScreenToWorldPoint(at);
+        Assert.Equal(expected.x, glow.transform.position.x, 3);
+        Assert.Equal(expected.y, glow.transform.position.y, 3);
+        Assert.Equal(Camera.main.orthographicSize, touchCam.orthographicSize);
+
+        Host.SetTouches();
+        Host.RunSeconds(0.7f);
+        Assert.Null(GameObject.Find("Glow(Clone)"));
+    }
+
+    [Fact]
+    public void EyesFollowTheFingerAndReturn()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(1);
+        var pupil = GameObject.Find("Plate_LISA").transform.Find("Unit/Frame/LISA/Character/Eye/Pupil");
+        var eye = pupil.parent.position;
+        Host.SetMouse(Camera.main.WorldToScreenPoint(eye + new Vector3(3f, 0f, 0f)), true);
+        Host.RunFrames(2);
+        Assert.Equal(0.2f, pupil.localPosition.x, 2);
+        Assert.Equal(0f, pupil.localPosition.y, 2);
+
+        Host.SetMouse(Camera.main.WorldToScreenPoint(eye), false);
+        Host.RunSeconds(2.5f);
+        Assert.Equal(0f, pupil.localPosition.x, 2);
+    }
+}
+
+public class FlowComponentTests : EngineTest
+{
+    [Fact]
+    public void AnimationEventSwapsTheNamedPartsTexture()
+    {
+        var character = new GameObject("Fox");
+        var talk = new AnimationClip { name = "Talk" };
+        talk.SetCurve("", typeof(Transform), "localScale.x", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+        talk.AddEvent(new AnimationEvent { time = 0.5f, functionName = "ReplaceTexture", stringParameter = "Mouth", intParameter = 1 });
+        var anim = Player.Scenes.AddAnimation(character, talk);
+        character.AddComponent<Beldero.Anim.BnAnimEventDecorator>();
+        var mouth = new GameObject("Mouth");
+        mouth.transform.SetParent(character.transform, false);
+        mouth.AddComponent<MeshFilter>();
+        var closed = new Texture2D(2, 2);
+        var open = new Texture2D(2, 2);
+        mouth.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Texture")) { mainTexture = closed };
+        mouth.AddComponent<Beldero.Anim.BnAnimReplaceTextures>().textures = new Texture[] { closed, open };
+        Host.RunFrames(1);
+
+        anim.Play("Talk");
+        Host.RunSeconds(0.3f);
+        Assert.Same(closed, mouth.GetComponent<MeshRenderer>().material.mainTexture);
+        Host.RunSeconds(0.3f);
+        Assert.Same(open, mouth.GetComponent<MeshRenderer>().material.mainTexture);
+    }
+}
