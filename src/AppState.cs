@@ -136,10 +136,14 @@ public class AppState : GlobalSingletonBehaviour<AppState>
         MgSvcFactory<IParentalGateService>.RegisterClass<ParentalGateService>();
         currentLang = StartLang();
         // With purchases off, locked content offers the full version through GFVController, which only its own
-        // views use otherwise.
+        // views use otherwise; with them on, the store proxy starts here.
         if (!AppSettings.instance.iap.enabled)
         {
             GlobalSingletonBehaviour<GFVController>.Run();
+        }
+        else
+        {
+            GlobalSingletonBehaviour<IAPProxyController>.Run();
         }
     }
 

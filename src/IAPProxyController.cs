@@ -59,10 +59,9 @@ public class IAPProxyController : GlobalSingletonBehaviour<IAPProxyController>, 
             result = baseProduct;
                              
 
-            if (!onlyBaseInfo && item.hasReceipt)
-                GetGoogleReceiptData(item, ref result, null);
+            bool validated = !onlyBaseInfo && item.hasReceipt && GetGoogleReceiptData(item, ref result, new CrossPlatformValidator());
 
-            result.isBoughtOrActive = item.hasReceipt || _InAppProducts.GetUnlockByID(result.bundle);
+            result.isBoughtOrActive = (onlyBaseInfo ? item.hasReceipt : validated) || _InAppProducts.GetUnlockByID(result.bundle);
 
             baseResult.Add(result);
         }
@@ -162,14 +161,14 @@ public class IAPProxyController : GlobalSingletonBehaviour<IAPProxyController>, 
             apple.RestoreTransactions(OnRestoreProductsFinished);
         else
             OnRestoreProductsFinished(false);
-
-        //send event to all that request complited
-        if (Messenger.eventTable.ContainsKey(MS.mg_iapActionComplete))
-            Messenger.Broadcast<IAPAction, string, bool, string>(MS.mg_iapActionComplete, IAPAction.Restore, string.Empty, true, "forceFlag");
     }
 
     private void OnRestoreProductsFinished(bool result)
     {
+        //send event to all that request complited
+        if (Messenger.eventTable.ContainsKey(MS.mg_iapActionComplete))
+            Messenger.Broadcast<IAPAction, string, bool, string>(MS.mg_iapActionComplete, IAPAction.Restore, string.Empty, result, string.Empty);
+
         if(result == false)
         {
             DebugUILog("IAPProxyController: RestorePurchases finished with fail.");
@@ -332,6 +331,10 @@ public class IAPProxyController : GlobalSingletonBehaviour<IAPProxyController>, 
     private void Start()
     {
         _InAppProducts.DoRunInit();
+
+        int lastCountryCode = 0;
+        if (localPrefs.GetInt(_lastCountryCodeKey, ref lastCountryCode))
+            _InAppProducts.CountryCode = (MageAppCountryCode)lastCountryCode;
 
         Initialize(_InAppProducts.GetInAppProducts());
     }

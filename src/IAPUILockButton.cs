@@ -76,8 +76,8 @@ public class IAPUILockButton : ButtonWidget
     }
 
     /// <summary>
-    /// Only a successful result for this same product triggers a recheck. None and Close results
-    /// are skipped.
+    /// A successful result triggers a recheck of this product (the store names its bundle id, not
+    /// the product name). None and Close results are skipped.
     /// </summary>
     private void OnActionComplete(IAPAction command, string a_productName, bool didSucceed, string error)
     {
@@ -85,9 +85,6 @@ public class IAPUILockButton : ButtonWidget
             return;
 
         if (!didSucceed)
-            return;
-
-        if (productName != a_productName)
             return;
 
         if (command == IAPAction.None || command == IAPAction.Close)

@@ -58,7 +58,7 @@ public class ParentalGateController : BaseParentalGateController
             // early.
             if (_isMoving) { return; }
             _isMoving = true;
-            _startPosY = Input.mousePosition.y;
+            _startPosY = r.touchLocation().y;
         };
         _recognizer.gestureCompleteEvent += r => {
             if (_isDestroying) { return; }
@@ -67,7 +67,7 @@ public class ParentalGateController : BaseParentalGateController
                 _isMoving = false;
                 // Screen Y grows upward, so a positive difference means downward movement. A start
                 // at 500 and an end at 460 give 40, which beats a threshold of 32.
-                if ( _startPosY - Input.mousePosition.y > _magnitudeMoving) {
+                if ( _startPosY - r.touchLocation().y > _magnitudeMoving) {
                     DoAction(true);
                     return;
                 }

@@ -9,6 +9,7 @@ namespace Player
         public static void Register()
         {
             Host.RegisterScene(0, "Logo", BuildLogo);
+            RegisterIap();
         }
 
         public static GameObject MainCamera(float orthographicSize = 5f)

@@ -1,0 +1,220 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using RENNOVIA.Services.IAP;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+// Purchases on the billing stand-in (it answers unpaid) and the parental gate.
+public class IapTests : EngineTest
+{
+    const string Product = "full_version";
+    const string Bundle = "com.example.dummyfreemium.full_version";
+
+    public IapTests()
+    {
+        ResetStatics();
+    }
+
+    static void ResetStatics()
+    {
+        // Statics that outlive Host.Reset: the local prefs store (and its file path), the store link, cached prefs.
+        foreach (var t in new[] { typeof(MgLocalPrefs), typeof(IAPProxyController), typeof(InAppProducts) })
+        {
+            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly))
+            {
+                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+            }
+        }
+    }
+
+    // The scene part the purchase path needs: camera, UI container; AppState's boot starts the store proxy.
+    static GameObject StartScene()
+    {
+        Player.Scenes.MainCamera();
+        var ui = new GameObject("UIContainer");
+        Assert.NotNull(AppState.instance);
+        Assert.NotNull(Beldero.Utils.MonoBehaviourSingleton<InputMT>.Instance);
+        Host.RunFrames(3);
+        return ui;
+    }
+
+    static void Tap(Vector3 world)
+    {
+        Vector2 screen = Camera.main.WorldToScreenPoint(world);
+        Host.SetMouse(screen, true);
+        Host.RunFrames(1);
+        Host.SetMouse(screen, false);
+        Host.RunFrames(2);
+    }
+
+    static void FingerTap(Vector2 screen)
+    {
+        Host.SetTouches(new Touch { fingerId = 0, position = screen, phase = TouchPhase.Began });
+        Host.RunFrames(1);
+        Host.SetTouches(new Touch { fingerId = 0, position = screen, phase = TouchPhase.Ended });
+        Host.RunFrames(1);
+        Host.SetTouches();
+        Host.RunFrames(2);
+    }
+
+    static void Fingers(float y, TouchPhase phase)
+    {
+        Host.SetTouches(new Touch { fingerId = 0, position = new Vector2(600f, y), phase = phase }, new Touch { fingerId = 1, position = new Vector2(700f, y), phase = phase });
+        Host.RunFrames(1);
+    }
+
+    // Two fingers from y=500 down to y=380 (the pan is recognized after 0.5 cm; the threshold at 720 px is 24 px).
+    static void SwipeDown()
+    {
+        Fingers(500f, TouchPhase.Began);
+        for (float y = 490f; y >= 380f; y -= 10f)
+        {
+            Fingers(y, TouchPhase.Moved);
+        }
+        Fingers(380f, TouchPhase.Ended);
+        Host.SetTouches();
+        Host.RunFrames(2);
+    }
+
+    static int Broadcasts(string message)
+    {
+        return Host.Log.Count(l => l.Contains(message));
+    }
+
+    [Fact]
+    public void StoreStartsWithTheProductsAndNothingOwned()
+    {
+        var requests = 0;
+        Messenger.AddListener<bool>(MS.mg_iapReqProductComplete, ok => requests += ok ? 1 : 100);
+        StartScene();
+
+        Assert.True(IAPProxyController.instance.IsInitialized);
+        Assert.Equal(1, requests);
+        Assert.Equal(new[] { Bundle }, IAPProxyController.instance.GetAllInitilizedProducts(false));
+        Assert.Empty(IAPProxyController.instance.GetAllInitilizedProducts(true));
+        Assert.False(InAppProducts.instance.GetUnlock(Product));
+        Assert.Empty(InAppProducts.instance.GetAllBoughtProductNames(false));
+    }
+
+    [Fact]
+    public void LockedPlateAsksTheGateThenOpensThePurchaseScreen()
+    {
+        var ui = StartScene();
+        var plate = Player.Scenes.LockPlate(ui, Product, Vector3.zero);
+        Host.RunFrames(1);
+
+        Tap(Vector3.zero);
+        var gate = GameObject.Find("ParentalGateUIView(Clone)");
+        Assert.NotNull(gate);
+        Assert.Null(GameObject.Find("InAppUIView"));
+
+        SwipeDown();
+        Assert.True(gate == null);
+        var view = GameObject.Find("InAppUIView");
+        Assert.NotNull(view);
+        Assert.Same(ui.transform, view.transform.parent);
+        Assert.True(AppState.instance.isShowInAppUIView);
+        Host.RunFrames(2);
+        Assert.True(view.transform.Find("Purchase").GetComponent<IAPUICommandButton>().widgetSettings.canExecute);
+        Assert.True(view.transform.Find("Restore").GetComponent<IAPUICommandButton>().widgetSettings.canExecute);
+        Assert.Equal("", view.transform.Find("TextIAPMessage").GetComponent<TextMesh>().text);
+        Assert.True(plate != null && plate.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void PurchaseFailsRestoreFindsNothingCloseCloses()
+    {
+        var ui = StartScene();
+        Messenger.Broadcast(MS.mg_iapCreateUIView, Product, ui);
+        Host.RunFrames(2);
+        var view = GameObject.Find("InAppUIView");
+        var text = view.transform.Find("TextIAPMessage").GetComponent<TextMesh>();
+
+        Tap(view.transform.Find("Purchase").position);
+        Host.RunFrames(2);
+        Assert.Contains("PURCHASES CANCELED!", text.text);
+        Assert.Contains("PurchasingUnavailable", text.text);
+        Assert.False(InAppProducts.instance.GetUnlock(Product));
+
+        var restored = new System.Collections.Generic.List<bool>();
+        Messenger.AddListener<IAPAction, string, bool, string>(MS.mg_iapActionComplete, (a, p, ok, e) => { if (a == IAPAction.Restore) restored.Add(ok); });
+        Tap(view.transform.Find("Restore").position);
+        Assert.Equal(new[] { true }, restored);
+        Assert.False(InAppProducts.instance.GetUnlock(Product));
+        Host.RunSeconds(0.5f);
+        Assert.True(view == null);
+        Assert.False(AppState.instance.isShowInAppUIView);
+
+        Messenger.Broadcast(MS.mg_iapCreateUIView, Product, ui);
+        Host.RunFrames(2);
+        view = GameObject.Find("InAppUIView");
+        Tap(view.transform.Find("Close").position);
+        Host.RunSeconds(0.5f);
+        Assert.True(view == null);
+        Assert.False(InAppProducts.instance.GetUnlock(Product));
+    }
+
+    [Fact]
+    public void OwnedProductUnlocksThePlatesAndItsLinkedLocks()
+    {
+        var ui = StartScene();
+        var plate = Player.Scenes.LockPlate(ui, Product, Vector3.zero);
+        var linked = new GameObject("LinkedLock");
+        linked.AddComponent<IAPUILinkedLock>().lockButton = plate.gameObject;
+        Host.RunFrames(1);
+        Messenger.Broadcast(MS.mg_iapCreateUIView, Product, ui);
+        Host.RunFrames(2);
+
+        UnityPurchasing.MarkOwned(Bundle);
+        Messenger.Broadcast("mg_iapUICommand", IAPAction.Purchase, "");
+        Host.RunSeconds(0.5f);
+
+        Assert.True(InAppProducts.instance.GetUnlock(Product));
+        Assert.True(InAppProducts.instance.GetUnlockByID(Bundle));
+        Assert.True(plate == null);
+        Assert.True(linked == null);
+        Assert.Null(GameObject.Find("InAppUIView"));
+        string cached = null;
+        Assert.True(MgLocalPrefs.instance.GetValue(Bundle + "_IAPBaseProduct", ref cached));
+    }
+
+    [Fact]
+    public void GateSwipeDownPassesTapRejectsBackScreenTinted()
+    {
+        StartScene();
+        string result = null;
+        Assert.True(AppState.instance.parentalGateSvc.CreateUIView(s => result = "pass", r => result = "reject"));
+        Assert.False(AppState.instance.parentalGateSvc.CreateUIView(s => result = "second"));
+        var back = GameObject.Find("BackScreen").GetComponent<MeshRenderer>();
+        Assert.Equal(new Color(0f, 0f, 0f, 0.67f), back.material.color);
+        Host.RunFrames(2);
+        SwipeDown();
+        Assert.Equal("pass", result);
+        Assert.False(AppState.instance.isShowParentalGate);
+
+        Assert.True(AppState.instance.parentalGateSvc.CreateUIView(s => result = "pass", r => result = "reject"));
+        Host.RunFrames(2);
+        FingerTap(new Vector2(300f, 200f));
+        Assert.Equal("reject", result);
+        Assert.Null(GameObject.Find("ParentalGateUIView(Clone)"));
+    }
+
+    [Fact]
+    public void CountryTierIsStoredAndReadBackAndSharingReachesNoSibling()
+    {
+        StartScene();
+        IAPProxyController.instance.ReceiveMageIAPMetaInfo("en_DE@currency=EUR");
+        Assert.Equal(MageAppCountryCode.DE, InAppProducts.instance.CountryCode);
+        Assert.Null(IAPProxyController.GetSharedInfo());
+
+        // A new start reads what was stored.
+        Host.Reset();
+        Host.SetDataFolders(DataDir, DataDir);
+        Player.Scenes.Register();
+        ResetStatics();
+        StartScene();
+        Assert.Equal(MageAppCountryCode.DE, InAppProducts.instance.CountryCode);
+    }
+}
