@@ -20,7 +20,7 @@ public class IapTests : EngineTest
     static void ResetStatics()
     {
         // Statics that outlive Host.Reset: the local prefs store (and its file path), the store link, cached prefs.
-        foreach (var t in new[] { typeof(MgLocalPrefs), typeof(IAPProxyController), typeof(InAppProducts) })
+        foreach (var t in new[] { typeof(MgLocalPrefs), typeof(IAPProxyController), typeof(InAppProducts), typeof(RENNOVIA.Services.Android.AndroidMessages) })
         {
             foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly))
             {
@@ -138,9 +138,13 @@ public class IapTests : EngineTest
         Assert.Contains("PurchasingUnavailable", text.text);
         Assert.False(InAppProducts.instance.GetUnlock(Product));
 
+        // Restore is reported when the store answers (a later frame), not when it is asked.
         var restored = new System.Collections.Generic.List<bool>();
         Messenger.AddListener<IAPAction, string, bool, string>(MS.mg_iapActionComplete, (a, p, ok, e) => { if (a == IAPAction.Restore) restored.Add(ok); });
-        Tap(view.transform.Find("Restore").position);
+        Messenger.Broadcast("mg_iapUICommand", IAPAction.Restore, "");
+        Assert.Empty(restored);
+        Assert.Equal("Please wait...", text.text);
+        Host.RunFrames(1);
         Assert.Equal(new[] { true }, restored);
         Assert.False(InAppProducts.instance.GetUnlock(Product));
         Host.RunSeconds(0.5f);
@@ -169,6 +173,10 @@ public class IapTests : EngineTest
 
         UnityPurchasing.MarkOwned(Bundle);
         Messenger.Broadcast("mg_iapUICommand", IAPAction.Purchase, "");
+        // The store's answer (it names the bundle id) unlocks the plate at once, before the view closes.
+        Host.RunFrames(2);
+        Assert.False(plate.gameObject.activeSelf);
+        Assert.NotNull(GameObject.Find("InAppUIView"));
         Host.RunSeconds(0.5f);
 
         Assert.True(InAppProducts.instance.GetUnlock(Product));
@@ -208,6 +216,8 @@ public class IapTests : EngineTest
         IAPProxyController.instance.ReceiveMageIAPMetaInfo("en_DE@currency=EUR");
         Assert.Equal(MageAppCountryCode.DE, InAppProducts.instance.CountryCode);
         Assert.Null(IAPProxyController.GetSharedInfo());
+        IAPProxyController.RequestSharedInfo();
+        Assert.Contains("AndroidMessages: Can't get android class or activity.", Host.Log);
 
         // A new start reads what was stored.
         Host.Reset();
@@ -216,5 +226,19 @@ public class IapTests : EngineTest
         ResetStatics();
         StartScene();
         Assert.Equal(MageAppCountryCode.DE, InAppProducts.instance.CountryCode);
+    }
+
+    [Fact]
+    public void ValidatedReceiptOfAnOwnedProductUnlocksOnRestore()
+    {
+        StartScene();
+        // What the remote setting "<store>_iap_useValidation" turns on for the Google and Apple stores.
+        typeof(IAPProxyController).GetField("_useValidation", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(IAPProxyController.instance, true);
+        UnityPurchasing.MarkOwned(Bundle);
+        IAPProxyController.instance.RestoreProducts();
+        Host.RunFrames(2);
+
+        Assert.True(InAppProducts.instance.GetUnlock(Product));
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
 }
