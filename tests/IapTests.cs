@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using RENNOVIA.Services.IAP;
@@ -212,9 +213,25 @@ public class IapTests : EngineTest
     [Fact]
     public void CountryTierIsStoredAndReadBackAndSharingReachesNoSibling()
     {
+        // The settings with a second price tier of the product, and the remote setting that picks it in Germany.
+        string resources = Path.Combine(DataDir, "Resources"), remote = Path.Combine(DataDir, "remote.json");
+        foreach (var file in Directory.GetFiles(Host.ResourcesRoot, "*", SearchOption.AllDirectories))
+        {
+            var copy = Path.Combine(resources, Path.GetRelativePath(Host.ResourcesRoot, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        var products = Path.Combine(resources, "Settings", "InAppProducts_unityeditor_std.json");
+        File.WriteAllText(products, File.ReadAllText(products).Replace("{ \"bundle\": \"" + Bundle + "\" }", "{ \"bundle\": \"" + Bundle + "\" }, { \"bundle\": \"" + Bundle + "_de\" }"));
+        File.WriteAllText(remote, "{ \"std_iap_full_version_DE\": \"" + Bundle + "_de\" }");
+        Host.ResourcesRoot = resources;
+        Host.RemoteSettingsFile = remote;
         StartScene();
+        Assert.Equal(Bundle, InAppProducts.instance.GetInAppProductID(Product));
+
         IAPProxyController.instance.ReceiveMageIAPMetaInfo("en_DE@currency=EUR");
         Assert.Equal(MageAppCountryCode.DE, InAppProducts.instance.CountryCode);
+        Assert.Equal(Bundle + "_de", InAppProducts.instance.GetInAppProductID(Product));
         Assert.Null(IAPProxyController.GetSharedInfo());
         IAPProxyController.RequestSharedInfo();
         Assert.Contains("AndroidMessages: Can't get android class or activity.", Host.Log);
@@ -224,8 +241,11 @@ public class IapTests : EngineTest
         Host.SetDataFolders(DataDir, DataDir);
         Player.Scenes.Register();
         ResetStatics();
+        Host.ResourcesRoot = resources;
+        Host.RemoteSettingsFile = remote;
         StartScene();
         Assert.Equal(MageAppCountryCode.DE, InAppProducts.instance.CountryCode);
+        Assert.Equal(Bundle + "_de", InAppProducts.instance.GetInAppProductID(Product));
     }
 
     [Fact]
