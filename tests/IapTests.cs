@@ -79,11 +79,6 @@ public class IapTests : EngineTest
         Host.RunFrames(2);
     }
 
-    static int Broadcasts(string message)
-    {
-        return Host.Log.Count(l => l.Contains(message));
-    }
-
     [Fact]
     public void StoreStartsWithTheProductsAndNothingOwned()
     {
@@ -122,6 +117,22 @@ public class IapTests : EngineTest
         Assert.True(view.transform.Find("Restore").GetComponent<IAPUICommandButton>().widgetSettings.canExecute);
         Assert.Equal("", view.transform.Find("TextIAPMessage").GetComponent<TextMesh>().text);
         Assert.True(plate != null && plate.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void OfflinePurchaseScreenSaysSoAndClosesItself()
+    {
+        var ui = StartScene();
+        Host.InternetReachability = NetworkReachability.NotReachable;
+        Messenger.Broadcast(MS.mg_iapCreateUIView, Product, ui);
+        Host.RunFrames(2);
+        var view = GameObject.Find("InAppUIView");
+        Assert.StartsWith("Cannot connect to Google Play!", view.transform.Find("TextIAPMessage").GetComponent<TextMesh>().text);
+        Assert.False(view.transform.Find("Purchase").GetComponent<IAPUICommandButton>().widgetSettings.canExecute);
+
+        Host.RunSeconds(3.5f);
+        Assert.True(view == null);
+        Assert.False(AppState.instance.isShowInAppUIView);
     }
 
     [Fact]
