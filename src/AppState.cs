@@ -138,10 +138,14 @@ public class AppState : GlobalSingletonBehaviour<AppState>
         RENNOVIA.FileStorage.AudioLoader.Init();
         currentLang = StartLang();
         // With purchases off, locked content offers the full version through GFVController, which only its own
-        // views use otherwise.
+        // views use otherwise; with them on, the store proxy starts here.
         if (!AppSettings.instance.iap.enabled)
         {
             GlobalSingletonBehaviour<GFVController>.Run();
+        }
+        else
+        {
+            GlobalSingletonBehaviour<IAPProxyController>.Run();
         }
     }
 

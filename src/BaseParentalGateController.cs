@@ -1,26 +1,34 @@
+// The base of a parental gate view: the subclass decides (DoAction); the caller's success or reject handlers run once,
+// "mg_pgSuccess"/"mg_pgReject" is sent and the gate view goes. It declares no Awake/OnDestroy: subclasses have their own.
 using System;
 using UnityEngine;
+using ZalteRex.EventTypes;
 
-// The parental gate view's base: tells the gate service whether the adult passed or gave up.
 public class BaseParentalGateController : MonoBehaviour
 {
     public event Action<MonoBehaviour> parentalGateSuccessEvent;
-
     public event Action<MonoBehaviour> parentalGateRejectEvent;
 
-    public void PassParentalGate()
-    {
-        if (parentalGateSuccessEvent != null)
-        {
-            parentalGateSuccessEvent(this);
-        }
-    }
+    protected bool _isDestroying;
 
     public void RejectParentalGate()
     {
-        if (parentalGateRejectEvent != null)
+        DoAction(false);
+    }
+
+    protected void DoAction(bool success)
+    {
+        if (_isDestroying)
         {
-            parentalGateRejectEvent(this);
+            return;
         }
+        _isDestroying = true;
+        var handler = success ? parentalGateSuccessEvent : parentalGateRejectEvent;
+        if (handler != null)
+        {
+            handler(this);
+        }
+        Messenger.Broadcast(success ? AMEvents.pgSuccess : AMEvents.pgReject);
+        Destroy(gameObject);
     }
 }

@@ -10,6 +10,7 @@ namespace Player
         {
             Host.RegisterScene(0, "Logo", BuildLogo);
             RegisterFlow();
+            RegisterIap();
         }
 
         public static GameObject MainCamera(float orthographicSize = 5f)
