@@ -1,0 +1,124 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+public class UITests : EngineTest
+{
+    static Vector2 Center { get { return new Vector2(Screen.width / 2f, Screen.height / 2f); } }
+
+    // A sprite-backed toggle button as the scene holds it: renderer, 2D collider, on/off children.
+    static ButtonToggleReaction Toggle(string name, Vector3 position)
+    {
+        var go = new GameObject(name, typeof(SpriteRenderer), typeof(BoxCollider2D));
+        go.SetActive(false);
+        go.transform.position = position;
+        var tex = new Texture2D(100, 100);
+        go.GetComponent<SpriteRenderer>().sprite = Sprite.Create(tex, new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f), 100f);
+        go.GetComponent<BoxCollider2D>().size = Vector2.one;
+        var toggle = go.AddComponent<ButtonToggleReaction>();
+        toggle.objOn = new GameObject(name + "On");
+        toggle.objOff = new GameObject(name + "Off");
+        toggle.objOn.transform.SetParent(go.transform);
+        toggle.objOff.transform.SetParent(go.transform);
+        go.SetActive(true);
+        return toggle;
+    }
+
+    static Camera Camera2D()
+    {
+        var cam = Player.Scenes.MainCamera().GetComponent<Camera>();
+        return cam;
+    }
+
+    [Fact]
+    public void MouseTapOnColliderSendsDownToIt()
+    {
+        Camera2D();
+        var toggle = Toggle("Toggle", Vector3.zero);
+        var other = Toggle("Other", new Vector3(3f, 0f, 0f));
+        Assert.NotNull(InputMT.Instance);
+        Host.RunFrames(2);
+        Assert.False(toggle.objOn.activeSelf);
+
+        Host.MoveMouse(Center);
+        Host.MouseDown();
+        Host.RunFrames(1);
+        Assert.True(toggle.objOn.activeSelf);
+        Assert.False(other.isOn);
+        Host.RunFrames(2);
+        Host.MouseUp();
+        Host.RunFrames(2);
+        Assert.True(toggle.isOn);
+        Assert.Equal(new Vector3(Center.x, Center.y, 0f), InputMT.mousePosition);
+    }
+
+    [Fact]
+    public void TouchBeganOnColliderSendsDownAndTracksFinger()
+    {
+        Camera2D();
+        var toggle = Toggle("Toggle", Vector3.zero);
+        Assert.NotNull(InputMT.Instance);
+        Host.RunFrames(1);
+        var pos = (Vector2)Camera.main.WorldToScreenPoint(Vector3.zero);
+        Host.SetTouches(new Touch { fingerId = 3, position = pos, phase = TouchPhase.Began, pressure = 0.5f });
+        Host.RunFrames(1);
+        Assert.True(toggle.isOn);
+        Host.SetTouches(new Touch { fingerId = 3, position = pos, phase = TouchPhase.Ended });
+        Host.RunFrames(2);
+        Host.SetTouches(new Touch { fingerId = 4, position = Vector2.zero, phase = TouchPhase.Began });
+        Host.RunFrames(2);
+        Assert.True(toggle.isOn);
+        Assert.Equal(Vector3.zero, InputMT.mousePosition);
+    }
+
+    [Fact]
+    public void MenuNavigationMovesSelectionAndSubmitPressesIt()
+    {
+        Camera2D();
+        var menu = new GameObject("Menu");
+        var left = Toggle("Left", new Vector3(-2f, 0f, 0f));
+        var right = Toggle("Right", new Vector3(2f, 0f, 0f));
+        left.transform.SetParent(menu.transform);
+        right.transform.SetParent(menu.transform);
+        left.gameObject.AddComponent<InputMTButton>();
+        right.gameObject.AddComponent<InputMTButton>();
+        var m = menu.AddComponent<InputMTMenu>();
+        m.FistItem = left.gameObject;
+        m.ResetSelection = InputMTMenu.ResetSelectionMode.AtStart;
+        Host.RunFrames(2);
+        Assert.Same(left.gameObject, m.Selected);
+
+        Host.SetAxis("Horizontal", 1f);
+        Host.RunFrames(1);
+        Host.SetAxis("Horizontal", 0f);
+        Host.RunFrames(1);
+        Assert.Same(right.gameObject, m.Selected);
+
+        Host.ButtonDown("Submit");
+        Host.RunFrames(1);
+        Host.ButtonUp("Submit");
+        Host.RunFrames(1);
+        Assert.True(right.isOn);
+        Assert.False(left.isOn);
+    }
+
+    [Fact]
+    public void MouseEmulatorFollowsHeldButtonInWorldSpace()
+    {
+        Camera2D();
+        var emulator = MouseEmulator.Instance;
+        Host.RunFrames(2);
+        var screen = new Vector2(Screen.width * 0.75f, Screen.height * 0.25f);
+        Host.MoveMouse(screen);
+        Host.MouseDown();
+        Host.RunFrames(1);
+        Assert.True(emulator.GetButton(0));
+        var world = Camera.main.ScreenToWorldPoint(screen);
+        Assert.Equal(world.x, emulator.GetPos().x, 3);
+        Assert.Equal(world.y, emulator.GetPos().y, 3);
+        Host.MouseUp();
+        Host.RunFrames(1);
+        Assert.True(emulator.GetButtonUp(0) || !emulator.GetButton(0));
+        Assert.False(emulator.GetButton(0));
+    }
+}
