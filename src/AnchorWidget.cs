@@ -320,8 +320,6 @@ public class AnchorWidget : BaseBehavior<FullSerializerSerializer>
     /// </summary>
 	public void ResizeWidget()
 	{
-		// Only this public entry checks the flag; the call that Start schedules reaches
-		// _ResizeWidget directly.
 		if (__isResize)
 			return;
 
@@ -341,7 +339,7 @@ public class AnchorWidget : BaseBehavior<FullSerializerSerializer>
 		}
         // The delay of waitFrameToResize gives the camera time to reach its correct value before
         // any position is computed from it.
-        StartCoroutine(MgCoroutineHelper.WaitThenCallback(waitFrameToResize, _ResizeWidget));
+        StartCoroutine(MgCoroutineHelper.WaitThenCallback(waitFrameToResize, ResizeWidget));
 	}
 
 	private Camera _workCamera;

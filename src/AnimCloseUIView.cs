@@ -59,7 +59,7 @@ public class AnimCloseUIView : CloseUIView
     protected override void Awake()
     {
         base.Awake();
-        if(string.IsNullOrEmpty(playGameName))
+        if(!string.IsNullOrEmpty(playGameName))
         {
             _inScn = GameObject.Find(playGameName);
             _scnBasic = AnimBasic.Create(_inScn, inSceneObjAnim.name);			

@@ -22,8 +22,9 @@ public class BuyMenuCloseUIView : CloseUIView
 
     private bool _isTap = false;
 
-    private void Awake()
+    protected override void Awake()
     {
+        base.Awake();
         if (!Instance)
         {
             Instance = this;
@@ -73,7 +74,7 @@ public class BuyMenuCloseUIView : CloseUIView
 
     }
 
-    private void OnDestroy()
+    protected override void DoDestroy()
     {
         Messenger.RemoveListener<bool>("mg_iapCloseUIView", CloseMenu);
         Messenger.RemoveListener<List<IAPAction>, bool>("mg_iapUICmdCanExecute", BlockButtonsWhenNoInternet);

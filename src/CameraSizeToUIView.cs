@@ -1,6 +1,6 @@
 /*
  * Once, in Awake, sets the orthographic size of the attached camera, or of the main camera if none
- * is attached, to what MgCommonUtils.CalcCamSizeToUIView returns.
+ * is attached, to what MgCommonUtils.CalcCamSizeToUIView returns, and tells the UI containers (mg_uiCamSizeToUIView).
  */
 using UnityEngine;
 
@@ -20,5 +20,6 @@ public class CameraSizeToUIView : MonoBehaviour
             _cam = Camera.main;
         }
         _cam.orthographicSize = MgCommonUtils.CalcCamSizeToUIView(_cam);
+        Messenger.Broadcast("mg_uiCamSizeToUIView");
     }
 }

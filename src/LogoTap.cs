@@ -53,7 +53,7 @@ public class LogoTap : MonoBehaviour {
 
             Messenger.AddListener(ScenarioStages.Stage_End.EventName, OnEndScenario);
 
-            StartCoroutine(MgCoroutineHelper.WaitThenCallback(1, delegate()
+            StartCoroutine(MgCoroutineHelper.WaitThenCallback(1f, delegate()
                 {
                     __lockTap = false;
                 }));

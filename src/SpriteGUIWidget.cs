@@ -797,6 +797,7 @@ public class SpriteGUIWidget : MonoBehaviour
             return false;
         }
 
+        Ray world_ray = ray;
         Matrix4x4 w2l = this.transform.worldToLocalMatrix;
         ray.origin = w2l.MultiplyPoint(ray.origin);
         ray.direction = w2l.MultiplyVector(ray.direction);
@@ -806,7 +807,7 @@ public class SpriteGUIWidget : MonoBehaviour
         if (mcollider != null)
         {
             RaycastHit hit;
-            if (!mcollider.Raycast(ray, out hit, distance))
+            if (!mcollider.Raycast(world_ray, out hit, distance))
             {
                 return false;
             }

@@ -50,7 +50,7 @@ public class Tester : MonoBehaviour
 
         debugMsg = @"New AssetBundles:";
         debugMsg += "\nThis bundles is not downloaded at all or appears after config update.";
-        foreach (BundleInfo bi in ShellManager.All)
+        foreach (BundleInfo bi in ShellManager.New)
             debugMsg += "\n   " + bi.ToDebugStr();
 
         Debug.Log(debugMsg);

@@ -33,7 +33,11 @@ public class UIViewRecognizer : MonoBehaviour
 		{
 			return;
 		}
-		_obj = GameObject.Find(name);
+		foreach (CloseUIView view in FindObjectsOfType<CloseUIView>())
+		{
+			if (view.UIViewMode != MageAppUIViewMode.Clean && (_appState.UIViewMode & view.UIViewMode) == view.UIViewMode) name = (view.UIView != null ? view.UIView : view.gameObject).name;
+		}
+		_obj = string.IsNullOrEmpty(name) ? null : GameObject.Find(name);
 		if (_obj != null)
 		{
 			CloseUIView componentInChildren = _obj.GetComponentInChildren<CloseUIView>();
@@ -161,6 +165,7 @@ public class UIViewRecognizer : MonoBehaviour
 
     private void OnDestroy()
     {
+        Messenger.RemoveListener<MageAppUIViewMode>("MageAppUIViewEvent.CloseUIView", OnCloseUIView);
         _appState = null;
         _exitView = null;
         _obj = null;

@@ -32,6 +32,7 @@ namespace Player
 
             var logo = new GameObject("Logo", typeof(BoxCollider));
             logo.GetComponent<BoxCollider>().size = new Vector3(6f, 3f, 1f);
+            LogoParts(logo);
             new GameObject("Splash").AddComponent<WaitForSplashScreen>().objects = new[] { logo };
         }
     }

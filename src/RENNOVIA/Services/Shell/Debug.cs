@@ -16,10 +16,12 @@ namespace RENNOVIA.Services.Shell
         
         public static void Log(params object[] message)
         {
+            UnityEngine.Debug.Log(string.Concat(message));
         }
 
         public static void LogError(params object[] message)
         {
+            UnityEngine.Debug.LogError(string.Concat(message));
         }
     }
 }
