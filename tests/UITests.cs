@@ -121,4 +121,73 @@ public class UITests : EngineTest
         Assert.True(emulator.GetButtonUp(0) || !emulator.GetButton(0));
         Assert.False(emulator.GetButton(0));
     }
+
+    // A sprite-GUI widget as a quad with an opaque texture, under the controller's root container.
+    static SpriteGUIWidget QuadWidget(Transform parent, string name, float size)
+    {
+        var go = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer));
+        go.SetActive(false);
+        go.transform.SetParent(parent, false);
+        var mesh = new Mesh();
+        float h = size / 2f;
+        mesh.vertices = new[] { new Vector3(-h, -h, 0), new Vector3(h, -h, 0), new Vector3(h, h, 0), new Vector3(-h, h, 0) };
+        mesh.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 1), new Vector2(0, 1) };
+        mesh.triangles = new[] { 0, 2, 1, 0, 3, 2 };
+        mesh.RecalculateBounds();
+        go.GetComponent<MeshFilter>().sharedMesh = mesh;
+        var tex = new Texture2D(4, 4);
+        var pixels = new Color32[16];
+        for (int i = 0; i < 16; i++) pixels[i] = new Color32(255, 255, 255, 255);
+        tex.SetPixels32(pixels);
+        tex.Apply();
+        go.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture")) { mainTexture = tex };
+        var widget = go.AddComponent<SpriteGUIWidget>();
+        return widget;
+    }
+
+    [Fact]
+    public void SpriteGuiAnchorsWidgetToCornerPicksItAndWobblesOnClick()
+    {
+        Camera2D();
+        var gui = new GameObject("SpriteGUI");
+        gui.SetActive(false);
+        gui.transform.position = new Vector3(0f, 0f, 100f);
+        var controller = gui.AddComponent<SpriteGUIController>();
+        var root = new GameObject("RootContainer");
+        root.transform.SetParent(gui.transform, false);
+        root.AddComponent<SpriteGUIWidget>();
+        var corner = QuadWidget(root.transform, "Corner", 100f);
+        corner.AlignmentX = SpriteGUIWidget.Alignments.End;
+        corner.AlignmentY = SpriteGUIWidget.Alignments.End;
+        corner.UseOriginX = corner.UseOriginY = true;
+        corner.Origin = Vector2.one;
+        corner.NormalizationUnitX = SpriteGUIWidget.CoordinateUnits.Self;
+        corner.NormalizationUnitY = SpriteGUIWidget.CoordinateUnits.Self;
+        var wobble = corner.gameObject.AddComponent<WidgetWobbleReaction>();
+        gui.SetActive(true);
+        corner.gameObject.SetActive(true);
+        Host.RunSeconds(0.5f);
+
+        var local = corner.transform.localPosition;
+        Assert.Equal(Screen.width / 2f - 50f, local.x, 1);
+        Assert.Equal(Screen.height / 2f - 50f, local.y, 1);
+
+        Host.MoveMouse(new Vector2(Screen.width - 20f, Screen.height - 30f));
+        Host.MouseDown();
+        Host.RunFrames(1);
+        Assert.Same(corner, controller.WidgetUnderMouse);
+        Host.RunFrames(3);
+        Assert.True(wobble.IsReacting);
+        Assert.NotEqual(Vector2.one, corner.NormalizationScale);
+        Host.MouseUp();
+        Host.RunSeconds(1f);
+        Assert.False(wobble.IsReacting);
+        Assert.Equal(Vector2.one, corner.NormalizationScale);
+
+        Host.MoveMouse(Center);
+        Host.MouseDown();
+        Host.RunFrames(2);
+        Assert.Null(controller.WidgetUnderMouse);
+        Assert.False(wobble.IsReacting);
+    }
 }
