@@ -35,7 +35,7 @@ public class AnimCloseUIView : CloseUIView
         _settingsUIView = GameObject.Find("SettingsUIView(Clone)");
 
         Anim.PlayWithSound(_bubbles, "InBubbles", -1, false, WrapMode.Default);
-        Anim.PlayWithSound(_settingsUIView, "InSettings_new", -1.5f, false, WrapMode.Default);
+        Anim.PlayWithSound(_settingsUIView, SetPosIphoneX.Instance ? "InSettings_iphoneX" : "InSettings_new", -1.5f, false, WrapMode.Default);
 
         _isTap = true;
 

@@ -34,6 +34,7 @@ public class CustomScreen
     //get a point corresponding to the mouse click
     public static Vector2 GetMousePos()
     {
+        if (!_cam) _cam = Camera.main;
         return _cam.ScreenToWorldPoint(InputMT.mousePosition);
     }
 

@@ -255,4 +255,52 @@ public class UITests : EngineTest
         Host.RunFrames(1);
         Assert.Equal(afterSecond, scroll.content.anchoredPosition.y, 1);
     }
+
+    [Fact]
+    public void HoverReactionGrowsWhileFingerIsOnButtonAndShrinksWhenItLeaves()
+    {
+        Camera2D();
+        var button = new GameObject("Hover", typeof(SpriteRenderer), typeof(BoxCollider2D));
+        button.SetActive(false);
+        button.GetComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
+        var hover = button.AddComponent<ButtonSelectReaction>();
+        hover.scaleAmount = 0.2f;
+        hover.duration = 0.1f;
+        button.SetActive(true);
+        Assert.NotNull(InputMT.Instance);
+        Host.RunFrames(2);
+
+        Host.MoveMouse(Center);
+        Host.MouseDown();
+        Host.RunSeconds(0.2f);
+        Assert.Equal(1.2f, button.transform.localScale.x, 3);
+
+        Host.MoveMouse(new Vector2(Screen.width - 10f, Center.y));
+        Host.RunSeconds(0.2f);
+        Assert.Equal(1f, button.transform.localScale.x, 3);
+        Host.MouseUp();
+        Host.RunFrames(1);
+    }
+
+    [Fact]
+    public void TapWorldPointUsesTheCameraOfTheSceneNowLoaded()
+    {
+        var first = Camera2D();
+        Assert.NotNull(InputMT.Instance);
+        Host.RunFrames(2);
+        Host.MoveMouse(Center);
+        Host.MouseDown();
+        Host.RunFrames(1);
+        Assert.Equal(0f, CustomScreen.GetMousePos().x, 3);
+        Host.MouseUp();
+        Host.RunFrames(1);
+
+        // The scene is built again (Home loads scene 2): a new main camera, elsewhere.
+        UnityEngine.Object.Destroy(first.gameObject);
+        Host.RunFrames(1);
+        Camera2D().transform.position = new Vector3(100f, 0f, -10f);
+        Host.MouseDown();
+        Host.RunFrames(1);
+        Assert.Equal(100f, CustomScreen.GetMousePos().x, 3);
+    }
 }
