@@ -303,4 +303,39 @@ public class UITests : EngineTest
         Host.RunFrames(1);
         Assert.Equal(100f, CustomScreen.GetMousePos().x, 3);
     }
+
+    [Fact]
+    public void IphoneXLayoutMovesButtonsClearOfTheNotchAndShrinksPlates()
+    {
+        var root = new GameObject("UI", typeof(RectTransform));
+        root.SetActive(false);
+        Func<string, GameObject> rt = name =>
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(root.transform, false);
+            ((RectTransform)go.transform).anchoredPosition = new Vector2(10f, 500f);
+            return go;
+        };
+        var fix = root.AddComponent<SetPosIphoneX>();
+        fix.infoMenuBut = rt("Menu"); fix.backBut = rt("Back"); fix.homeDrawBut = rt("HomeDraw");
+        fix.undoBut = rt("Undo"); fix.redoBut = rt("Redo"); fix.areaL = rt("AreaL"); fix.areaR = rt("AreaR");
+        fix.chMelody = rt("Melody"); fix.homeDanceBut = rt("HomeDance"); fix.cheatBut = rt("Cheat");
+        fix.chooseButtons = rt("Choose"); fix.BottomNotTouch = rt("BottomNotTouch");
+        fix.BottomNotTouch.SetActive(false);
+        var platesParent = rt("PlatesView");
+        ((RectTransform)platesParent.transform).sizeDelta = new Vector2(800f, 1000f);
+        fix.plates = new GameObject("Plates", typeof(RectTransform));
+        fix.plates.transform.SetParent(platesParent.transform, false);
+        root.SetActive(true);
+        Host.RunFrames(1);
+
+        Assert.Same(fix, SetPosIphoneX.Instance);
+        Assert.True(fix.BottomNotTouch.activeSelf);
+        Assert.Equal(425f, ((RectTransform)fix.infoMenuBut.transform).anchoredPosition.y, 3);
+        Assert.Equal(650f, ((RectTransform)fix.chooseButtons.transform).anchoredPosition.y, 3);
+        Assert.Equal(400f, ((RectTransform)fix.undoBut.transform).anchoredPosition.y, 3);
+        Assert.Equal(740f, ((RectTransform)fix.chMelody.transform).anchoredPosition.y, 3);
+        Assert.Equal(0.95f, fix.plates.transform.localScale.x, 3);
+        Assert.Equal(962f, ((RectTransform)platesParent.transform).sizeDelta.y, 3);
+    }
 }
