@@ -29,6 +29,7 @@ public class FlowTests : EngineTest
     {
         Player.Scenes.MainCamera();
         var door = new GameObject("Door");
+        var open = Player.Scenes.AddAnimation(door, Player.Scenes.Clip("Open", 0.4f));
         door.SetActive(false);
         int ends = 0;
         Callback onEnd = () => ends++;
@@ -43,6 +44,7 @@ public class FlowTests : EngineTest
                 "repeat 3",
                 "\tlog flow tick [flow.side]",
                 Obj0 + "show",
+                Obj0 + "play Open",
                 "end",
                 "log flow after end");
             Host.RunFrames(1);
@@ -53,6 +55,9 @@ public class FlowTests : EngineTest
             Host.RunSeconds(0.6f);
             Assert.Equal(3, Count("flow tick on"));
             Assert.True(door.activeSelf);
+            Assert.True(open.IsPlaying("Open"));
+            Assert.Equal(0, ends);
+            Host.RunSeconds(0.4f);
             Assert.Equal(1, ends);
             Assert.Equal(0, Count("flow after end"));
             Assert.Contains("Intro (blink)", ScenarioPlayer.all_thread_tags);
@@ -180,6 +185,22 @@ public class FlowTests : EngineTest
         Assert.True(GameObject.Find("DanceMode").activeSelf);
         Assert.True(GameObject.Find("Scenario_LOSHADKA").activeSelf);
         Assert.Equal(1, PlayerPrefs.GetInt(GameController.PlaysPref));
+    }
+
+    [Fact]
+    public void ALockedPlateStaysClosed()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(2);
+        var plate = GameObject.Find("Plate_SLON");
+        var screen = Camera.main.WorldToScreenPoint(plate.transform.position);
+        Host.SetMouse(screen, true);
+        Host.RunFrames(1);
+        Host.SetMouse(screen, false);
+        Host.RunFrames(1);
+        Assert.NotNull(plate.transform.Find("Lock"));
+        Assert.Null(MonoBehaviourSingleton<GameController>.Instance._clickedPlate);
+        Assert.NotNull(GameObject.Find("StartScreen"));
     }
 
     [Fact]
