@@ -146,7 +146,7 @@ public class UITests : EngineTest
     }
 
     [Fact]
-    public void SpriteGuiAnchorsWidgetToCornerPicksItAndWobblesOnClick()
+    public void SpriteGuiAnchorsWidgetToCornerPicksItAndWobblesAndSwirlsOnClick()
     {
         Camera2D();
         var gui = new GameObject("SpriteGUI");
@@ -164,6 +164,7 @@ public class UITests : EngineTest
         corner.NormalizationUnitX = SpriteGUIWidget.CoordinateUnits.Self;
         corner.NormalizationUnitY = SpriteGUIWidget.CoordinateUnits.Self;
         var wobble = corner.gameObject.AddComponent<WidgetWobbleReaction>();
+        var swirl = corner.gameObject.AddComponent<WidgetSwirlReaction>();
         gui.SetActive(true);
         corner.gameObject.SetActive(true);
         Host.RunSeconds(0.5f);
@@ -179,6 +180,8 @@ public class UITests : EngineTest
         Host.RunFrames(3);
         Assert.True(wobble.IsReacting);
         Assert.NotEqual(Vector2.one, corner.NormalizationScale);
+        Assert.True(swirl.IsReacting);
+        Assert.NotEqual(0f, corner.transform.localEulerAngles.z);
         Host.MouseUp();
         Host.RunSeconds(1f);
         Assert.False(wobble.IsReacting);
