@@ -1,0 +1,344 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+public class UITests : EngineTest
+{
+    static Vector2 Center { get { return new Vector2(Screen.width / 2f, Screen.height / 2f); } }
+
+    // A sprite-backed toggle button as the scene holds it: renderer, 2D collider, on/off children.
+    static ButtonToggleReaction Toggle(string name, Vector3 position)
+    {
+        var go = new GameObject(name, typeof(SpriteRenderer), typeof(BoxCollider2D));
+        go.SetActive(false);
+        go.transform.position = position;
+        var tex = new Texture2D(100, 100);
+        go.GetComponent<SpriteRenderer>().sprite = Sprite.Create(tex, new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f), 100f);
+        go.GetComponent<BoxCollider2D>().size = Vector2.one;
+        var toggle = go.AddComponent<ButtonToggleReaction>();
+        toggle.objOn = new GameObject(name + "On");
+        toggle.objOff = new GameObject(name + "Off");
+        toggle.objOn.transform.SetParent(go.transform);
+        toggle.objOff.transform.SetParent(go.transform);
+        go.SetActive(true);
+        return toggle;
+    }
+
+    static Camera Camera2D()
+    {
+        var cam = Player.Scenes.MainCamera().GetComponent<Camera>();
+        return cam;
+    }
+
+    [Fact]
+    public void MouseTapOnColliderSendsDownToIt()
+    {
+        Camera2D();
+        var toggle = Toggle("Toggle", Vector3.zero);
+        var other = Toggle("Other", new Vector3(3f, 0f, 0f));
+        Assert.NotNull(InputMT.Instance);
+        Host.RunFrames(2);
+        Assert.False(toggle.objOn.activeSelf);
+
+        Host.MoveMouse(Center);
+        Host.MouseDown();
+        Host.RunFrames(1);
+        Assert.True(toggle.objOn.activeSelf);
+        Assert.False(other.isOn);
+        Host.RunFrames(2);
+        Host.MouseUp();
+        Host.RunFrames(2);
+        Assert.True(toggle.isOn);
+        Assert.Equal(new Vector3(Center.x, Center.y, 0f), InputMT.mousePosition);
+    }
+
+    [Fact]
+    public void TouchBeganOnColliderSendsDownAndTracksFinger()
+    {
+        Camera2D();
+        var toggle = Toggle("Toggle", Vector3.zero);
+        Assert.NotNull(InputMT.Instance);
+        Host.RunFrames(1);
+        var pos = (Vector2)Camera.main.WorldToScreenPoint(Vector3.zero);
+        Host.SetTouches(new Touch { fingerId = 3, position = pos, phase = TouchPhase.Began, pressure = 0.5f });
+        Host.RunFrames(1);
+        Assert.True(toggle.isOn);
+        Host.SetTouches(new Touch { fingerId = 3, position = pos, phase = TouchPhase.Ended });
+        Host.RunFrames(2);
+        Host.SetTouches(new Touch { fingerId = 4, position = Vector2.zero, phase = TouchPhase.Began });
+        Host.RunFrames(2);
+        Assert.True(toggle.isOn);
+        Assert.Equal(Vector3.zero, InputMT.mousePosition);
+    }
+
+    [Fact]
+    public void MenuNavigationMovesSelectionAndSubmitPressesIt()
+    {
+        Camera2D();
+        var menu = new GameObject("Menu");
+        var left = Toggle("Left", new Vector3(-2f, 0f, 0f));
+        var right = Toggle("Right", new Vector3(2f, 0f, 0f));
+        left.transform.SetParent(menu.transform);
+        right.transform.SetParent(menu.transform);
+        left.gameObject.AddComponent<InputMTButton>();
+        right.gameObject.AddComponent<InputMTButton>();
+        var m = menu.AddComponent<InputMTMenu>();
+        m.FistItem = left.gameObject;
+        m.ResetSelection = InputMTMenu.ResetSelectionMode.AtStart;
+        Host.RunFrames(2);
+        Assert.Same(left.gameObject, m.Selected);
+
+        Host.SetAxis("Horizontal", 1f);
+        Host.RunFrames(1);
+        Host.SetAxis("Horizontal", 0f);
+        Host.RunFrames(1);
+        Assert.Same(right.gameObject, m.Selected);
+
+        Host.ButtonDown("Submit");
+        Host.RunFrames(1);
+        Host.ButtonUp("Submit");
+        Host.RunFrames(1);
+        Assert.True(right.isOn);
+        Assert.False(left.isOn);
+    }
+
+    [Fact]
+    public void MouseEmulatorFollowsHeldButtonInWorldSpace()
+    {
+        Camera2D();
+        var emulator = MouseEmulator.Instance;
+        Host.RunFrames(2);
+        var screen = new Vector2(Screen.width * 0.75f, Screen.height * 0.25f);
+        Host.MoveMouse(screen);
+        Host.MouseDown();
+        Host.RunFrames(1);
+        Assert.True(emulator.GetButton(0));
+        var world = Camera.main.ScreenToWorldPoint(screen);
+        Assert.Equal(world.x, emulator.GetPos().x, 3);
+        Assert.Equal(world.y, emulator.GetPos().y, 3);
+        Host.MouseUp();
+        Host.RunFrames(1);
+        Assert.True(emulator.GetButtonUp(0) || !emulator.GetButton(0));
+        Assert.False(emulator.GetButton(0));
+    }
+
+    // A sprite-GUI widget as a quad with an opaque texture, under the controller's root container.
+    static SpriteGUIWidget QuadWidget(Transform parent, string name, float size)
+    {
+        var go = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer));
+        go.SetActive(false);
+        go.transform.SetParent(parent, false);
+        var mesh = new Mesh();
+        float h = size / 2f;
+        mesh.vertices = new[] { new Vector3(-h, -h, 0), new Vector3(h, -h, 0), new Vector3(h, h, 0), new Vector3(-h, h, 0) };
+        mesh.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 1), new Vector2(0, 1) };
+        mesh.triangles = new[] { 0, 2, 1, 0, 3, 2 };
+        mesh.RecalculateBounds();
+        go.GetComponent<MeshFilter>().sharedMesh = mesh;
+        var tex = new Texture2D(4, 4);
+        var pixels = new Color32[16];
+        for (int i = 0; i < 16; i++) pixels[i] = new Color32(255, 255, 255, 255);
+        tex.SetPixels32(pixels);
+        tex.Apply();
+        go.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture")) { mainTexture = tex };
+        var widget = go.AddComponent<SpriteGUIWidget>();
+        return widget;
+    }
+
+    [Fact]
+    public void SpriteGuiAnchorsWidgetToCornerPicksItAndWobblesAndSwirlsOnClick()
+    {
+        Camera2D();
+        var gui = new GameObject("SpriteGUI");
+        gui.SetActive(false);
+        gui.transform.position = new Vector3(0f, 0f, 100f);
+        var controller = gui.AddComponent<SpriteGUIController>();
+        var root = new GameObject("RootContainer");
+        root.transform.SetParent(gui.transform, false);
+        root.AddComponent<SpriteGUIWidget>();
+        var corner = QuadWidget(root.transform, "Corner", 100f);
+        corner.AlignmentX = SpriteGUIWidget.Alignments.End;
+        corner.AlignmentY = SpriteGUIWidget.Alignments.End;
+        corner.UseOriginX = corner.UseOriginY = true;
+        corner.Origin = Vector2.one;
+        corner.NormalizationUnitX = SpriteGUIWidget.CoordinateUnits.Self;
+        corner.NormalizationUnitY = SpriteGUIWidget.CoordinateUnits.Self;
+        var wobble = corner.gameObject.AddComponent<WidgetWobbleReaction>();
+        var swirl = corner.gameObject.AddComponent<WidgetSwirlReaction>();
+        gui.SetActive(true);
+        corner.gameObject.SetActive(true);
+        Host.RunSeconds(0.5f);
+
+        var local = corner.transform.localPosition;
+        Assert.Equal(Screen.width / 2f - 50f, local.x, 1);
+        Assert.Equal(Screen.height / 2f - 50f, local.y, 1);
+
+        Host.MoveMouse(new Vector2(Screen.width - 20f, Screen.height - 30f));
+        Host.MouseDown();
+        Host.RunFrames(1);
+        Assert.Same(corner, controller.WidgetUnderMouse);
+        Host.RunFrames(3);
+        Assert.True(wobble.IsReacting);
+        Assert.NotEqual(Vector2.one, corner.NormalizationScale);
+        Assert.True(swirl.IsReacting);
+        Assert.NotEqual(0f, corner.transform.localEulerAngles.z);
+        Host.MouseUp();
+        Host.RunSeconds(1f);
+        Assert.False(wobble.IsReacting);
+        Assert.Equal(Vector2.one, corner.NormalizationScale);
+
+        Host.MoveMouse(Center);
+        Host.MouseDown();
+        Host.RunFrames(2);
+        Assert.Null(controller.WidgetUnderMouse);
+        Assert.False(wobble.IsReacting);
+    }
+
+    // The gallery as the main scene holds it: an overlay canvas, a full-screen ScrollRectMT with a tall content.
+    static ScrollRectMT Gallery()
+    {
+        var es = new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+        var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
+        canvas.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        var view = new GameObject("ScrollView", typeof(RectTransform));
+        view.SetActive(false);
+        view.transform.SetParent(canvas.transform, false);
+        ((RectTransform)view.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+        view.AddComponent<UnityEngine.UI.Text>();
+        var content = new GameObject("Content", typeof(RectTransform));
+        content.transform.SetParent(view.transform, false);
+        ((RectTransform)content.transform).sizeDelta = new Vector2(Screen.width, 3000f);
+        var scroll = view.AddComponent<ScrollRectMT>();
+        scroll.content = (RectTransform)content.transform;
+        scroll.horizontal = false;
+        scroll.movementType = UnityEngine.UI.ScrollRect.MovementType.Unrestricted;
+        scroll.inertia = false;
+        view.SetActive(true);
+        return scroll;
+    }
+
+    static Touch Finger(int id, float y, TouchPhase phase)
+    {
+        return new Touch { fingerId = id, position = new Vector2(640f, y), phase = phase };
+    }
+
+    [Fact]
+    public void GalleryScrollFollowsTheLastFingerWithoutJumping()
+    {
+        Camera2D();
+        var scroll = Gallery();
+        Host.RunFrames(1);
+        Host.SetTouches(Finger(0, 200f, TouchPhase.Began));
+        Host.RunFrames(1);
+        for (float y = 220f; y <= 300f; y += 20f)
+        {
+            Host.SetTouches(Finger(0, y, TouchPhase.Moved));
+            Host.RunFrames(1);
+        }
+        float afterFirst = scroll.content.anchoredPosition.y;
+        Assert.True(afterFirst > 50f);
+
+        // A second finger lands far away: the content does not jump to it, then follows its moves.
+        Host.SetTouches(Finger(0, 300f, TouchPhase.Stationary), Finger(1, 600f, TouchPhase.Began));
+        Host.RunFrames(1);
+        Host.SetTouches(Finger(0, 300f, TouchPhase.Stationary), Finger(1, 620f, TouchPhase.Moved));
+        Host.RunFrames(1);
+        Host.SetTouches(Finger(0, 300f, TouchPhase.Stationary), Finger(1, 640f, TouchPhase.Moved));
+        Host.RunFrames(1);
+        float afterSecond = scroll.content.anchoredPosition.y;
+        Assert.InRange(afterSecond - afterFirst, 20f, 60f);
+
+        // While the gallery is locked (the exit dialog disables it) a drag does not move it.
+        scroll.enabled = false;
+        Host.SetTouches(Finger(0, 300f, TouchPhase.Ended), Finger(1, 640f, TouchPhase.Ended));
+        Host.RunFrames(2);
+        Host.SetTouches(Finger(2, 200f, TouchPhase.Began));
+        Host.RunFrames(1);
+        Host.SetTouches(Finger(2, 400f, TouchPhase.Moved));
+        Host.RunFrames(1);
+        Assert.Equal(afterSecond, scroll.content.anchoredPosition.y, 1);
+    }
+
+    [Fact]
+    public void HoverReactionGrowsWhileFingerIsOnButtonAndShrinksWhenItLeaves()
+    {
+        Camera2D();
+        var button = new GameObject("Hover", typeof(SpriteRenderer), typeof(BoxCollider2D));
+        button.SetActive(false);
+        button.GetComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
+        var hover = button.AddComponent<ButtonSelectReaction>();
+        hover.scaleAmount = 0.2f;
+        hover.duration = 0.1f;
+        button.SetActive(true);
+        Assert.NotNull(InputMT.Instance);
+        Host.RunFrames(2);
+
+        Host.MoveMouse(Center);
+        Host.MouseDown();
+        Host.RunSeconds(0.2f);
+        Assert.Equal(1.2f, button.transform.localScale.x, 3);
+
+        Host.MoveMouse(new Vector2(Screen.width - 10f, Center.y));
+        Host.RunSeconds(0.2f);
+        Assert.Equal(1f, button.transform.localScale.x, 3);
+        Host.MouseUp();
+        Host.RunFrames(1);
+    }
+
+    [Fact]
+    public void TapWorldPointUsesTheCameraOfTheSceneNowLoaded()
+    {
+        var first = Camera2D();
+        Assert.NotNull(InputMT.Instance);
+        Host.RunFrames(2);
+        Host.MoveMouse(Center);
+        Host.MouseDown();
+        Host.RunFrames(1);
+        Assert.Equal(0f, CustomScreen.GetMousePos().x, 3);
+        Host.MouseUp();
+        Host.RunFrames(1);
+
+        // The scene is built again (Home loads scene 2): a new main camera, elsewhere.
+        UnityEngine.Object.Destroy(first.gameObject);
+        Host.RunFrames(1);
+        Camera2D().transform.position = new Vector3(100f, 0f, -10f);
+        Host.MouseDown();
+        Host.RunFrames(1);
+        Assert.Equal(100f, CustomScreen.GetMousePos().x, 3);
+    }
+
+    [Fact]
+    public void IphoneXLayoutMovesButtonsClearOfTheNotchAndShrinksPlates()
+    {
+        var root = new GameObject("UI", typeof(RectTransform));
+        root.SetActive(false);
+        Func<string, GameObject> rt = name =>
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(root.transform, false);
+            ((RectTransform)go.transform).anchoredPosition = new Vector2(10f, 500f);
+            return go;
+        };
+        var fix = root.AddComponent<SetPosIphoneX>();
+        fix.infoMenuBut = rt("Menu"); fix.backBut = rt("Back"); fix.homeDrawBut = rt("HomeDraw");
+        fix.undoBut = rt("Undo"); fix.redoBut = rt("Redo"); fix.areaL = rt("AreaL"); fix.areaR = rt("AreaR");
+        fix.chMelody = rt("Melody"); fix.homeDanceBut = rt("HomeDance"); fix.cheatBut = rt("Cheat");
+        fix.chooseButtons = rt("Choose"); fix.BottomNotTouch = rt("BottomNotTouch");
+        fix.BottomNotTouch.SetActive(false);
+        var platesParent = rt("PlatesView");
+        ((RectTransform)platesParent.transform).sizeDelta = new Vector2(800f, 1000f);
+        fix.plates = new GameObject("Plates", typeof(RectTransform));
+        fix.plates.transform.SetParent(platesParent.transform, false);
+        root.SetActive(true);
+        Host.RunFrames(1);
+
+        Assert.Same(fix, SetPosIphoneX.Instance);
+        Assert.True(fix.BottomNotTouch.activeSelf);
+        Assert.Equal(425f, ((RectTransform)fix.infoMenuBut.transform).anchoredPosition.y, 3);
+        Assert.Equal(650f, ((RectTransform)fix.chooseButtons.transform).anchoredPosition.y, 3);
+        Assert.Equal(400f, ((RectTransform)fix.undoBut.transform).anchoredPosition.y, 3);
+        Assert.Equal(740f, ((RectTransform)fix.chMelody.transform).anchoredPosition.y, 3);
+        Assert.Equal(0.95f, fix.plates.transform.localScale.x, 3);
+        Assert.Equal(962f, ((RectTransform)platesParent.transform).sizeDelta.y, 3);
+    }
+}
