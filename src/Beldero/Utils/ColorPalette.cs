@@ -19,7 +19,7 @@ namespace Beldero.Utils
 
 			for(int i=0; i<palette_size; i++) {
 				Color	p=palette[i];
-				var		dr=c.r-p.r, dg=c.g-p.g, db=c.b-p.b, da=c.a-p.a;
+				float		dr=c.r-p.r, dg=c.g-p.g, db=c.b-p.b, da=c.a-p.a;
 				float	ds=dr*dr + dg*dg + db*db + da*da;
 				if (ds < min) {
 					min = ds;
@@ -34,7 +34,7 @@ namespace Beldero.Utils
 
 			for(int i=0; i<palette_size; i++) {
 				Color	p=palette[i];
-				var		dr=c.r-p.r, dg=c.g-p.g, db=c.b-p.b;
+				float		dr=c.r-p.r, dg=c.g-p.g, db=c.b-p.b;
 				float	ds=dr*dr + dg*dg + db*db;
 				if (ds < min) {
 					min = ds;
