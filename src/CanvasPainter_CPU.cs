@@ -36,7 +36,7 @@ public class CanvasPainter_CPU : CanvasPainter
 
     static byte Lerp(byte a, byte b, int t)
     {
-        return (byte)(a + ((b - a) * t + 127) / 255);
+        return (byte)((a * (255 - t) + b * t + 127) / 255);
     }
 
     // source over destination

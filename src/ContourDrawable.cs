@@ -28,7 +28,6 @@ public class ContourDrawable : MonoBehaviour
 
     public Texture2D LineArt;
     public Rect DrawingZoneFullRect = new Rect(-2f, -2f, 4f, 4f);
-    public int Resolution = 128;
     public float BrushSize = 0.08f;
     public bool ShowHintAnimation = true;
     public bool DrawingEnabled = true;
@@ -67,8 +66,11 @@ public class ContourDrawable : MonoBehaviour
     void Start()
     {
         var s = cas;
-        float res = Resolution * (s ? s.SpatialResolution : 1f) / Mathf.Max(1f, ContourAnalyzisSettings.AutoSpatialResolution);
-        int w = Mathf.Max(8, Mathf.RoundToInt(res));
+        // screen pixels per canvas pixel: the settings' resolution times the benchmark's factor, within its bounds
+        var cam = Camera.main;
+        float screen_w = DrawingZoneFullRect.width * transform.lossyScale.x * (cam && cam.orthographic ? Screen.height / (2f * cam.orthographicSize) : 100f);
+        float sr = s ? Mathf.Clamp(s.SpatialResolution * ContourAnalyzisSettings.AutoSpatialResolution, s.SpatialResolutionMin, s.SpatialResolutionMax) : 2f;
+        int w = s && s.DrawableResolutionOverride > 0 ? s.DrawableResolutionOverride : Mathf.Max(8, Mathf.RoundToInt(screen_w / sr));
         canvas_size = new Vector2i(w, Mathf.Max(8, Mathf.RoundToInt(w * DrawingZoneFullRect.height / DrawingZoneFullRect.width)));
         if (LineArt)
         {

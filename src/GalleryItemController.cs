@@ -20,10 +20,12 @@ public class GalleryItemController : MonoBehaviour {
 
 	// Animation
 	public void PlayAnimation () {
+		if (objectForPlay != null && animationInGallery != null) Beldero.Utils.Anim.PlayWithSound(objectForPlay, animationInGallery.name, 1f, false);
 	}
 
 	// Scenario
 	public void PlayScenario () {
+		if (scenarioInGallery != null) scenarioInGallery.SetActive(true);
 	}
 	
 	// Scale items

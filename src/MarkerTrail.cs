@@ -100,7 +100,7 @@ public class MarkerTrail : MonoBehaviour
 			mesh.Clear();
 
 		if (segments.Count == 0)
-			return;
+			{ last_count = 0; return; }
 
 		List<Vector3> vertices = new List<Vector3>();
 		List<Vector2> uv = new List<Vector2>();

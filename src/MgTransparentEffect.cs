@@ -98,7 +98,7 @@ public class MgTransparentEffect : MonoBehaviour {
         _startAlpha = 1.0f - _endAlpha;
         _alpha = _startAlpha;
 
-        _delta = Time.fixedDeltaTime * speed / _duration;
+        _delta = 1f / _duration;
 
         // Opposite direction?
         if (_startAlpha > _endAlpha)
@@ -147,7 +147,7 @@ public class MgTransparentEffect : MonoBehaviour {
         {
             SetTransparent(_alpha);
 
-            _alpha += _delta;
+            _alpha += _delta * Time.deltaTime;
 
             return;
         }

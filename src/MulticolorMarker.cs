@@ -210,7 +210,7 @@ public class MulticolorMarker : MonoBehaviour
 		else
 		{
 			node = spots.AddLast(new Spot());
-			node.Value.index = spots.Count + 1;
+			node.Value.index = spots.Count;
 		}
 
 		node.Value.pos = pos;

@@ -150,6 +150,15 @@ public class Screenshotter : MonoBehaviour
 
 	private void ScreenshotEncode()
 	{
+		var tex = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
+		tex.ReadPixels(new Rect(0f, 0f, Screen.width, Screen.height), 0, 0, false);
+		tex.Apply(false);
+		if (ensure_dirs)
+		{
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path)));
+		}
+		System.IO.File.WriteAllBytes(path, tex.EncodeToPNG());
+		Destroy(tex);
 	}
 
 	private IEnumerator Registration()

@@ -102,7 +102,7 @@ public class TexturePainter : MonoBehaviour
 	private Vector3 ViewPoint(float x, float y)
 	{
 		Vector3 position = cam.ViewportToWorldPoint(new Vector3(x, y));
-		return tile.tfm.worldToLocalMatrix.MultiplyVector(position);
+		return tile.tfm.worldToLocalMatrix.MultiplyPoint3x4(position);
 	}
 
 	private void OnPostRender()

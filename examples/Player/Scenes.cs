@@ -33,6 +33,7 @@ namespace Player
             var logo = new GameObject("Logo", typeof(BoxCollider));
             logo.GetComponent<BoxCollider>().size = new Vector3(6f, 3f, 1f);
             new GameObject("Splash").AddComponent<WaitForSplashScreen>().objects = new[] { logo };
+            BuildPaintingBenchmark();
         }
     }
 }

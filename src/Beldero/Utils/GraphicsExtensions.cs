@@ -12,7 +12,7 @@ namespace Beldero.Utils {
 		//Color Pixmap resampling
 		public static Pixmap<Color> Resampled(this Pixmap<Color> pixmap, int w_new, int h_new, bool keep_aspect = false) {
 			if(pixmap._AspectSizeSame(ref w_new, ref h_new, keep_aspect)) {
-				pixmap.Copy();
+				return pixmap.Copy();
 			}
 			MagicKernel.CalcKernels(pixmap.w, pixmap.h, w_new, h_new);
 
@@ -64,7 +64,7 @@ namespace Beldero.Utils {
 		// Color32 Pixmap resampling
 		public static Pixmap<Color32> Resampled(this Pixmap<Color32> pixmap, int w_new, int h_new, bool keep_aspect = false) {
 			if (pixmap._AspectSizeSame(ref w_new, ref h_new, keep_aspect)) {
-				pixmap.Copy();
+				return pixmap.Copy();
 			}
 			MagicKernel.CalcKernels(pixmap.w, pixmap.h, w_new, h_new);
 

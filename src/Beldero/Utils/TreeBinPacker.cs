@@ -137,7 +137,7 @@ namespace Beldero.Utils
 				rectangle top, bottom, left, right;
 
 				split_vert(h, out top, out bottom);
-				split_horz(h, out left, out right);
+				split_horz(w, out left, out right);
 
 				return (bottom.area() > right.area());
 			}

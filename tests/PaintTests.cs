@@ -1,0 +1,244 @@
+using System.IO;
+using System.Linq;
+using Beldero.Utils;
+using UnityEngine;
+using Xunit;
+
+public class PaintTests : EngineTest
+{
+    const int DrawingScene = 60;
+
+    ContourDrawable drawable;
+    ContourAnalyzisSettings cas;
+
+    // The drawing as the Main scene holds it, entered as DrawingUIController.Start does (casGO activated).
+    void LoadDrawing()
+    {
+        Host.RegisterScene(DrawingScene, "DrawingTest", () =>
+        {
+            Player.Scenes.MainCamera();
+            Player.Scenes.BuildDrawing(new GameObject("CanvasDrawingScene").transform).SetActive(true);
+        });
+        Host.LoadScene(DrawingScene);
+        Host.RunFrames(1);
+        drawable = Object.FindObjectOfType<ContourDrawable>();
+        cas = MonoBehaviourSingleton<ContourAnalyzisSettings>.Instance;
+    }
+
+    static Vector2 Screen(Vector2 local)
+    {
+        var p = Camera.main.WorldToScreenPoint(new Vector3(local.x, local.y, 0f));
+        return new Vector2(p.x, p.y);
+    }
+
+    // A finger drags through the points (picture-local units), one frame per 0.1 unit.
+    static void Stroke(params Vector2[] points)
+    {
+        Host.MoveMouse(Screen(points[0]));
+        Host.MouseDown();
+        Host.RunFrames(1);
+        for (int i = 1; i < points.Length; i++)
+        {
+            int n = Mathf.CeilToInt(Vector2.Distance(points[i - 1], points[i]) / 0.1f);
+            for (int k = 1; k <= n; k++)
+            {
+                Host.MoveMouse(Screen(Vector2.Lerp(points[i - 1], points[i], (float)k / n)));
+                Host.RunFrames(1);
+            }
+        }
+        Host.MouseUp();
+        Host.RunFrames(1);
+    }
+
+    // The pixel the player sees at a picture-local point: read from the tile texture that covers it.
+    Color32 Pixel(Vector2 local)
+    {
+        var r = drawable.DrawingZoneFullRect;
+        int x = (int)((local.x - r.xMin) / r.width * drawable.CanvasSize.x);
+        int y = (int)((local.y - r.yMin) / r.height * drawable.CanvasSize.y);
+        int n = drawable.Painter.TileSize - 1;
+        CanvasPainter.TextureTile tile;
+        if (!drawable.Painter.Tiles.TryGetValue(new Vector2i(x / n, y / n), out tile)) return new Color32(0, 0, 0, 0);
+        return tile.texture_front_2d.GetPixel(x - tile.tx * n, y - tile.ty * n);
+    }
+
+    [Fact]
+    public void StrokePaintsTheChosenColourAndTheEraserClearsIt()
+    {
+        LoadDrawing();
+        cas.MarkerColor = new Color32(255, 0, 0, 255);
+        cas.MarkerIsEraser = false;
+        Stroke(new Vector2(-1f, 0f), new Vector2(1f, 0f));
+
+        var on = Pixel(Vector2.zero);
+        Assert.Equal(new Color32(255, 0, 0, 255), on);
+        Assert.Equal(0, Pixel(new Vector2(0f, 1.2f)).a);
+        Assert.True(drawable.Completeness > 0f && drawable.Completeness < 0.5f);
+
+        cas.MarkerColor = new Color32(0, 0, 255, 255);
+        Stroke(new Vector2(0f, -1f), new Vector2(0f, 1f));
+        Assert.Equal(new Color32(0, 0, 255, 255), Pixel(new Vector2(0f, 0.5f)));
+
+        cas.MarkerIsEraser = true;
+        Stroke(new Vector2(-1f, 0f), new Vector2(1f, 0f));
+        Assert.Equal(0, Pixel(new Vector2(-0.5f, 0f)).a);
+        Assert.False(drawable.IsAccepted);
+    }
+
+    [Fact]
+    public void ColouringMostOfThePictureIsAcceptedAfterTheDelay()
+    {
+        LoadDrawing();
+        GameObject accepted = null;
+        Callback<GameObject> listener = go => accepted = go;
+        Messenger.AddListener(ContourDrawable.EventAccepted, listener);
+        try
+        {
+            cas.MarkerScale = 3f;
+            for (float y = -1.6f; y <= 1.6f; y += 0.4f)
+            {
+                Stroke(new Vector2(-1.8f, y), new Vector2(1.8f, y));
+            }
+            Assert.True(drawable.Completeness >= cas.RequiredCompleteness, "completeness " + drawable.Completeness);
+            Assert.False(drawable.IsAccepted);
+            Host.RunSeconds(cas.DelayBeforeAccept + 0.1f);
+            Assert.True(drawable.IsAccepted);
+            Assert.Same(drawable.gameObject, accepted);
+            Assert.False(drawable.IsLiving);
+        }
+        finally
+        {
+            Messenger.RemoveListener(ContourDrawable.EventAccepted, listener);
+        }
+    }
+
+    [Fact]
+    public void CheatAutoCompletesTheLivingPicture()
+    {
+        LoadDrawing();
+        cas.MarkerColor = new Color32(0, 200, 0, 255);
+        Assert.True(drawable.IsLiving);
+
+        // DrawingUIController.Cheat: AutoWin on every enabled living drawable
+        foreach (var d in SceneObjects.Components<ContourDrawable>(true).Where(d => d.enabled && d.IsLiving))
+        {
+            d.AutoWin();
+        }
+
+        Assert.Equal(1f, drawable.Completeness);
+        Assert.True(drawable.IsAccepted);
+        Assert.Equal(new Color32(0, 200, 0, 255), Pixel(new Vector2(0.7f, -0.9f)));
+        Assert.Equal(0, Pixel(new Vector2(1.95f, 1.95f)).a);
+    }
+
+    [Fact]
+    public void HintHandAppearsAndTracesThePathWhenTheChildIdles()
+    {
+        LoadDrawing();
+        var hint = MonoBehaviourSingleton<DrawableHintAnimator>.Instance;
+        var hand = hint.GetComponentInChildren<Renderer>();
+        Assert.False(hand.enabled);
+
+        Host.RunSeconds(hint.wait_initial + 1f);
+        Assert.True(hand.enabled);
+        var a = hint.transform.position;
+        Host.RunSeconds(0.5f);
+        var b = hint.transform.position;
+        Assert.NotEqual(a, b);
+        // the path is a circle of radius 0.3 of the 4-unit picture around its centre
+        Assert.InRange(((Vector2)b).magnitude, 0.6f, 1.8f);
+    }
+
+    [Fact]
+    public void FrameAnimationShowsTheFrameTextureOfTheDrawable()
+    {
+        LoadDrawing();
+        var go = drawable.gameObject;
+        var frames = new[] { new Texture2D(4, 4), new Texture2D(4, 4) };
+        go.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture")) { mainTexture = frames[0] };
+        var replacer = go.AddComponent<Beldero.Anim.BnAnimReplaceTextures>();
+        replacer.textures = frames;
+        go.AddComponent<ContourFrameAnim>();
+        Host.RunFrames(1);
+
+        replacer.activeTextureIndex = 1;
+        Host.RunFrames(1);
+        Assert.Same(frames[1], go.GetComponent<MeshRenderer>().material.mainTexture);
+        Assert.False(replacer.enabled);
+    }
+
+    [Fact]
+    public void BootBenchmarkStoresItsResultAndTheNextBootReadsIt()
+    {
+        ContourAnalyzisSettings.PerformanceMeasured = false;
+        Host.RegisterScene(1, "Main", () => Player.Scenes.MainCamera());
+        Host.LoadScene(0);
+        Host.RunFrames(2);
+
+        Assert.Equal("Main", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal("CPU:RGBA", PlayerPrefs.GetString("PaintingTest:Mode"));
+        float asr = PlayerPrefs.GetFloat("PaintingTest:ASR");
+        Assert.True(asr >= 1f);
+        Assert.True(PlayerPrefs.GetFloat("PaintingTest:MBR") > 0f);
+        Assert.Contains(Host.Log, l => l.Contains("Painting total"));
+
+        // next start of the app: statics fresh, prefs kept
+        ContourAnalyzisSettings.PerformanceMeasured = false;
+        ContourAnalyzisSettings.AutoSpatialResolution = 1f;
+        Host.Log.Clear();
+        Host.LoadScene(0);
+        Host.RunFrames(2);
+        Assert.Equal(asr, ContourAnalyzisSettings.AutoSpatialResolution);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Painting total"));
+        Assert.Equal("Main", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void ScreenshotWritesAPngOfTheScreen()
+    {
+        var cam = Player.Scenes.MainCamera();
+        var shot = cam.AddComponent<Screenshotter>();
+        Host.RunFrames(1);
+        string path = Path.Combine(DataDir, "shots", "frame.png");
+        shot.GrabFrame(path, true);
+        Host.RunFrames(2);
+
+        var png = File.ReadAllBytes(path);
+        Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4).ToArray());
+        var tex = new Texture2D(2, 2);
+        Assert.True(tex.LoadImage(png));
+        Assert.Equal(1280, tex.width);
+        Assert.Equal(720, tex.height);
+    }
+
+    [Fact]
+    public void RoundRectMeshCoversItsSizeAndSoftEdge()
+    {
+        Player.Scenes.MainCamera();
+        var go = new GameObject("Panel");
+        var rr = go.AddComponent<RoundRectMesh>();
+        rr.size = new Vector2(4f, 2f);
+        rr.roundRect.radius = 0.5f;
+        rr.roundRect.blur = 0.1f;
+        Host.RunFrames(2);
+
+        var mesh = go.GetComponent<MeshFilter>().sharedMesh;
+        var b = mesh.bounds;
+        Assert.Equal(4.2f, b.size.x, 3);
+        Assert.Equal(2.2f, b.size.y, 3);
+        var mat = go.GetComponent<MeshRenderer>().sharedMaterial;
+        Assert.Equal(0.5f, mat.GetFloat("_BorderRadius"));
+        Assert.True(RoundRect.Dependent(mat));
+    }
+
+    [Fact]
+    public void ResampleToTheSameSizeKeepsEveryValue()
+    {
+        var pm = new Pixmap<Color32>(3, 3);
+        pm.Fill((int i) => new Color32((byte)(i * 25 + 3), 7, 200, 255));
+        var same = pm.Resampled(3, 3);
+        Assert.Equal(pm.pixels, same.pixels);
+        var half = new Pixmap<float>(4, 4, 1f).Resampled(Accumulator<float>.Create(), 2, 2);
+        Assert.All(half.pixels, v => Assert.Equal(1f, v, 4));
+    }
+}
