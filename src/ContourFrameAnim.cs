@@ -67,6 +67,7 @@ public class ContourFrameAnim : MonoBehaviour
 
     void OnDisable()
     {
+        Messenger.RemoveListener<int, GameObject>("AE_ReplaceTexture", AE_ReplaceTexture);
         ReplaceTexture(-1);
     }
 
@@ -101,7 +102,7 @@ public class ContourFrameAnim : MonoBehaviour
         }
         current_frame = index;
 
-        tex_replacer.activeTextureIndex = index;
+        if (tex_replacer != null) tex_replacer.activeTextureIndex = index;
 
         if (drawable == null || rndr == null)
         {

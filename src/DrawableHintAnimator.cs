@@ -317,7 +317,7 @@ public class DrawableHintAnimator : MonoBehaviourSingleton<DrawableHintAnimator>
 	void Broadcast(string evt_name) {
 		evt_name = "DrawableHintAnimator_" + evt_name;
 		if (Messenger.eventTable.ContainsKey(evt_name))
-			Messenger.Broadcast(evt_name, drawable.gameObject);
+			Messenger.Broadcast(evt_name, drawable != null ? drawable.gameObject : null);
 		
 	}
 	

@@ -241,4 +241,55 @@ public class PaintTests : EngineTest
         var half = new Pixmap<float>(4, 4, 1f).Resampled(Accumulator<float>.Create(), 2, 2);
         Assert.All(half.pixels, v => Assert.Equal(1f, v, 4));
     }
+
+    [Fact]
+    public void FrameAnimationStopsListeningOnceItsPictureIsGone()
+    {
+        LoadDrawing();
+        var go = drawable.gameObject;
+        go.AddComponent<ContourFrameAnim>();
+        Host.RunFrames(1);
+        Object.Destroy(go);
+        Host.RunFrames(1);
+
+        Messenger.Broadcast<int, GameObject>("AE_ReplaceTexture", 1, go);
+        Assert.DoesNotContain(Host.Log, l => l.StartsWith("[Exception]"));
+    }
+
+    [Fact]
+    public void GalleryItemTakesItsPresetAndPlaysItsAnimation()
+    {
+        var item = new GameObject("Item").AddComponent<GalleryItemController>();
+        item.positionB = new Vector3(1f, 2f, 0f);
+        item.scaleB = Vector3.one * 1.5f;
+        var clip = new AnimationClip { name = "dance" };
+        clip.SetCurve("", typeof(Transform), "localPosition.x", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+        item.animationInGallery = clip;
+        item.objectForPlay = new GameObject("Character", typeof(Animation));
+        item.objectForPlay.GetComponent<Animation>().AddClip(clip, "dance");
+        Host.RunFrames(1);
+
+        item.SetB();
+        item.PlayAnimation();
+        Host.RunFrames(1);
+        Assert.Equal(new Vector3(1f, 2f, 0f), item.transform.localPosition);
+        Assert.Equal(1.5f, item.transform.localScale.x);
+        Assert.True(item.objectForPlay.GetComponent<Animation>().IsPlaying("dance"));
+    }
+
+    [Fact]
+    public void TransparentFadeLastsItsFramesAtAnyFrameRate()
+    {
+        var go = new GameObject("Fader", typeof(MeshRenderer));
+        go.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Transparent")) { color = Color.white };
+        var effect = go.AddComponent<MgTransparentEffect>();
+        effect.speed = 2f;
+        Host.RunFrames(1);
+
+        effect.OnTransparent(0f, 60); // 60 frames at 60 fps, twice as fast: half a second
+        Host.RunSeconds(0.25f, 1f / 120f);
+        Assert.InRange(go.GetComponent<MeshRenderer>().material.color.a, 0.4f, 0.6f);
+        Host.RunSeconds(0.3f, 1f / 120f);
+        Assert.Equal(0f, go.GetComponent<MeshRenderer>().material.color.a);
+    }
 }
