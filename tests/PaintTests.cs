@@ -292,4 +292,24 @@ public class PaintTests : EngineTest
         Host.RunSeconds(0.3f, 1f / 120f);
         Assert.Equal(0f, go.GetComponent<MeshRenderer>().material.color.a);
     }
+
+    [Fact]
+    public void GalleryRendersAnItemToAFlatTexturedQuad()
+    {
+        var item = new GameObject("Bear", typeof(MeshFilter), typeof(MeshRenderer)).AddComponent<GalleryItemController>();
+        item.GetComponent<MeshFilter>().sharedMesh = MeshUtils.SpriteMesh(new Rect(-30f, -20f, 60f, 40f));
+        var gallery = new GameObject("Gallery").AddComponent<GalleryRenderController>();
+        Host.RunFrames(1);
+
+        var quad = gallery.StartRendering(item);
+        Host.RunSeconds(0.1f);
+
+        Assert.False(item.gameObject.activeSelf);
+        var mat = quad.GetComponent<MeshRenderer>().sharedMaterial;
+        Assert.Equal("BelderoUber/RGBA/TC/Blend: Alpha", mat.shader.name);
+        Assert.Equal(60, mat.mainTexture.width);
+        Assert.Equal(40, mat.mainTexture.height);
+        Assert.Equal(new Vector3(60f, 40f, 0f), quad.GetComponent<MeshFilter>().sharedMesh.bounds.size);
+        Assert.Null(GameObject.Find("rCam_Bear"));
+    }
 }
