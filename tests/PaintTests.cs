@@ -312,4 +312,26 @@ public class PaintTests : EngineTest
         Assert.Equal(new Vector3(60f, 40f, 0f), quad.GetComponent<MeshFilter>().sharedMesh.bounds.size);
         Assert.Null(GameObject.Find("rCam_Bear"));
     }
+
+    [Fact]
+    public void GlowRendersItsRectIntoATextureShownInTheGlowColour()
+    {
+        Player.Scenes.MainCamera();
+        var glow = new GameObject("Glow").AddComponent<Glow2DObject>();
+        glow.sizeMode = Glow2DObject.SizeMode.Static;
+        glow.staticRect = new Rect(-2f, -1f, 4f, 2f);
+        glow.PixelsPerUnit = 32f;
+        glow.GlowColor = Color.red;
+        glow.GlowShader = Shader.Find("Glow2D/Glow");
+        glow.BlurShader = Shader.Find("Glow2D/Blur");
+        glow.AccumShader = Shader.Find("Glow2D/Accum");
+        Host.RunFrames(3);
+
+        var mat = glow.GetComponent<MeshRenderer>().sharedMaterial;
+        Assert.Equal(Color.red, mat.color);
+        var rt = Assert.IsType<RenderTexture>(mat.mainTexture);
+        Assert.Equal(128, rt.width);
+        Assert.Equal(64, rt.height);
+        Assert.Equal(new Vector2(4f, 2f), (Vector2)glow.GetComponent<MeshFilter>().sharedMesh.bounds.size);
+    }
 }
