@@ -120,7 +120,7 @@ public class ContourDrawable : MonoBehaviour
         else if (stroke)
         {
             stroke = false;
-            stroke_preset.UpdateSound(s.MarkerIsEraser, 0f);
+            stroke_preset.UpdateSound(s && s.MarkerIsEraser, 0f);
             Measure();
         }
         if (s && s.NonstopCompletenessCalculations && pressed) Measure();
