@@ -334,4 +334,25 @@ public class PaintTests : EngineTest
         Assert.Equal(64, rt.height);
         Assert.Equal(new Vector2(4f, 2f), (Vector2)glow.GetComponent<MeshFilter>().sharedMesh.bounds.size);
     }
+
+    [Fact]
+    public void ShadowPlaneTakesTheCasterShadowInItsColour()
+    {
+        Player.Scenes.MainCamera();
+        var plane = new GameObject("ShadowPlane").AddComponent<Shadow2DPlane>();
+        plane.transform.position = new Vector3(0f, 0f, 2f);
+        plane.ShadowColor = new Color(0f, 0f, 0.2f, 0.4f);
+        var caster = new GameObject("Caster", typeof(MeshFilter), typeof(MeshRenderer)).AddComponent<Shadow2DCaster>();
+        caster.GetComponent<MeshFilter>().sharedMesh = MeshUtils.SpriteMesh(new Rect(-1f, -1f, 2f, 2f));
+        caster.DistanceToPlane = 0.5f;
+        caster.SetShadowPlane(plane);
+        Host.RunFrames(3);
+
+        var renderer = plane.GetComponent<MeshRenderer>();
+        Assert.True(renderer.enabled);
+        Assert.True(plane.cam.enabled);
+        Assert.Equal(new Color(0f, 0f, 0.2f, 0.4f), renderer.sharedMaterial.color);
+        Assert.NotNull(renderer.sharedMaterial.mainTexture);
+        Assert.Equal(Vector3.zero, caster.transform.position);
+    }
 }
