@@ -14,6 +14,7 @@ public class PaintTests : EngineTest
     // The drawing as the Main scene holds it, entered as DrawingUIController.Start does (casGO activated).
     void LoadDrawing()
     {
+        ContourAnalyzisSettings.AutoSpatialResolution = 4f; // a slow device as the boot benchmark may find: coarser canvas
         Host.RegisterScene(DrawingScene, "DrawingTest", () =>
         {
             Player.Scenes.MainCamera();
