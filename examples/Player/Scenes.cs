@@ -36,6 +36,7 @@ namespace Player
             logo.GetComponent<BoxCollider>().size = new Vector3(6f, 3f, 1f);
             new GameObject("Splash").AddComponent<WaitForSplashScreen>().objects = new[] { logo };
             AddLogoTap(logo);
+            BuildPaintingBenchmark();
         }
     }
 }
