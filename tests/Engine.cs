@@ -43,7 +43,8 @@ public abstract class EngineTest : IDisposable
     }
 }
 
-// The values the app's static fields hold before anything runs, put back before each test.
+// The values the app's flags, strings, singletons and engine-object fields hold before anything
+// runs, put back before each test; caches (collections, pools) stay as in a warm process.
 static class AppStatics
 {
     static readonly List<(FieldInfo field, object value)> initial = Capture();
@@ -64,6 +65,9 @@ static class AppStatics
             foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 if (f.IsLiteral || f.IsInitOnly)
+                    continue;
+                var ft = f.FieldType;
+                if (!ft.IsValueType && ft != typeof(string) && ft != type && !typeof(UnityEngine.Object).IsAssignableFrom(ft))
                     continue;
                 try { fields.Add((f, f.GetValue(null))); }
                 catch (TargetInvocationException) { }
