@@ -10,6 +10,7 @@ public class CoreTests : EngineTest
     {
         Assert.True(PrjSettings.instance.activePlatformSettings.usingInputMT);
         Assert.Equal("AppSettings_unityeditor_std", PrjSettings.GetAssetNameToActivePlatform("AppSettings"));
+        Assert.Equal(3, AppSettings.instance.scene.bannerIndex);
     }
 
     [Fact]
@@ -69,5 +70,28 @@ public class CoreTests : EngineTest
         Host.RunFrames(1);
         Assert.True(marked == null);
         Assert.False(kept == null);
+    }
+}
+
+public class PoolTests : EngineTest
+{
+    [Fact]
+    public void PoolReusesReleasedObjectsDecaysTheExcessAndClears()
+    {
+        Host.LoadScene(0);
+        var pool = new Pool<Transform>(new CanvasPainter.TextureTile.Gate_Transform(), "tiles-test", decay: 0.5f);
+        var taken = new[] { pool.Take(), pool.Take(), pool.Take(), pool.Take() };
+        Assert.Equal(4, pool.countActive);
+        foreach (var t in taken)
+            pool.Release(t);
+        Assert.False(taken[0].gameObject.activeSelf);
+        Assert.Contains(pool.Take(), taken);
+        Assert.Equal(1, pool.countActive);
+
+        Host.RunSeconds(5f);
+        Assert.True(pool.count < 4);
+
+        pool.Clear();
+        Assert.Equal(pool.countActive, pool.count);
     }
 }
