@@ -197,6 +197,7 @@ namespace Player
                 if (i == Characters.Length - 1)
                 {
                     Child(plate, "Lock").AddComponent<IAPUILinkedLock>().productId = LockedProduct;
+                    LockPlate(plate, LockedProduct, new Vector3(0f, 0f, -1f));
                 }
                 var plateController = plate.AddComponent<GalleryPlateController>();
                 plateController.speedBubbles = 1f;
