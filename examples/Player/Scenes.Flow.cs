@@ -185,7 +185,9 @@ namespace Player
                     {
                         infos.SetValue(Beat("Dance"), k);
                     }
-                    Script(character, "Caltavel_Info", ("_animInfo", infos), ("_buttonsController", danceButtons));
+                    var song = (Caltavel_Info.SoundInfo)Data("SoundInfo", ("soundName", "dance1"));
+                    Script(character, "Caltavel_Info", ("_animInfo", infos), ("_buttonsController", danceButtons),
+                        ("_anim", character.GetComponent<Animation>()), ("_soundInfo", new[] { song, (Caltavel_Info.SoundInfo)Data("SoundInfo", ("soundName", "dance2")) }), ("_currSound", song));
                 }
                 var looker = Child(Child(character, "Eye", new Vector3(0f, 0.5f, 0f)), "Pupil").AddComponent<Looker>();
                 looker.reactionRange = 2f;
@@ -215,6 +217,7 @@ namespace Player
             game.startScreen = start;
             game.drawingMode = drawing;
             game.danceMode = dance;
+            BuildDanceUI(dance, (Caltavel_Buttons_Anim)danceButtons);
         }
     }
 }
