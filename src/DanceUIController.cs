@@ -12,7 +12,6 @@ public class DanceUIController : MonoBehaviourSingleton<DanceUIController>
     public GameObject home;
     public Caltavel_Buttons_Anim buttonsAnim;
     public float fadeTime = 0.5f;
-    internal bool isClickHomeButt;
 
     private AudioSource _audioFon;
     private AudioClip _mainSound;
@@ -21,7 +20,6 @@ public class DanceUIController : MonoBehaviourSingleton<DanceUIController>
     public void Home()
     {
         Fading.instance.BeginFade(1);
-        isClickHomeButt = true;
 
         StartCoroutine(MgCoroutineHelper.WaitThenCallback(1f, () =>
         {

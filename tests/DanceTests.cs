@@ -35,4 +35,33 @@ public class DanceTests : EngineTest
         Assert.Equal(0.8f, GameObject.Find("B_3A").transform.Find("NB").localScale.x, 3);
         Assert.Equal(2, MonoBehaviourSingleton<DanceUIController>.Instance.buttonsAnim._lastIndex);
     }
+
+    [Fact]
+    public void RadioFadesTheMelodyOutAndTheNextOneIn()
+    {
+        OpenDance();
+        var music = GameObject.Find("_fvtAuto_audioFon").GetComponent<AudioSource>();
+        var radio = GameObject.Find("Radio");
+        Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), radio);
+        Assert.False(radio.GetComponent<BoxCollider2D>().enabled);
+        Host.RunSeconds(0.25f);
+        Assert.InRange(music.volume, 0.1f, 0.9f);
+
+        Host.RunSeconds(7f);
+        Assert.Equal("dance2", music.clip.name);
+        Assert.True(music.isPlaying);
+        Assert.Equal(1f, music.volume, 3);
+        Assert.True(radio.GetComponent<BoxCollider2D>().enabled);
+    }
+
+    [Fact]
+    public void HomeLeavesTheDanceScreenForTheGallery()
+    {
+        OpenDance();
+        Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), GameObject.Find("Home"));
+        Host.RunSeconds(1.2f);
+        Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.NotNull(GameObject.Find("StartScreen"));
+        Assert.Equal("fon", GameObject.Find("_fvtAuto_audioFon").GetComponent<AudioSource>().clip.name);
+    }
 }

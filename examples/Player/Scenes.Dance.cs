@@ -31,6 +31,11 @@ namespace Player
                 new GameObject("Fading").AddComponent<Fading>();
             }
             Host.RegisterResource("Animation/Dance", Clip("Dance", 1f, 0.3f));
+            foreach (var song in new[] { "dance1", "dance2" })
+            {
+                var clip = AudioClip.Create(song, 44100 * 12, 1, 44100, false);
+                Host.RegisterResource("Sounds/" + song, clip);
+            }
             var ui = Child(dance, "DanceUI");
             var buttons = new GameObject[8];
             var anims = new Animation[8];
