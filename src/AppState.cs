@@ -1,6 +1,7 @@
 // The app-wide state: UI language (kept in the local prefs), the open-view flags, widget locks, the UI container,
 // the screen aspect, the parental-gate service, scene loading. Its first use (the logo scene) boots the services
 // nothing else creates.
+using System;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -137,6 +138,7 @@ public class AppState : GlobalSingletonBehaviour<AppState>
         RENNOVIA.Services.Shell.ShellManager.Init(); // the remote bundle catalogue and the audio config follow the remote settings
         RENNOVIA.FileStorage.AudioLoader.Init();
         currentLang = StartLang();
+        GlobalSingletonBehaviour<RENNOVIA.Services.CrossPromotion.UA_LangSwitchesCounter>.Run(); // counts the language menu's switches
         // With purchases off, locked content offers the full version through GFVController, which only its own
         // views use otherwise; with them on, the store proxy starts here.
         if (!AppSettings.instance.iap.enabled)
@@ -161,8 +163,10 @@ public class AppState : GlobalSingletonBehaviour<AppState>
                 return saved;
             }
         }
-        // The device language by its ISO 639-1 code, which is how MageAppUILang names its base languages.
-        var device = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName.ConvertToEnum(MageAppUILang.none);
+        // The device language by its ISO 639-1 code, which is how MageAppUILang names its base languages; a code it
+        // lacks (the invariant culture's "iv") leaves none, so the default language follows quietly.
+        MageAppUILang device;
+        Enum.TryParse(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, out device);
         return IsSupported(device) ? device : defaultLang;
     }
 
