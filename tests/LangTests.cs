@@ -5,14 +5,13 @@ using Xunit;
 
 public class LangTests : EngineTest
 {
+    // The Player's main scene, which holds the language menu.
     static GameObject StartMenu()
     {
-        Player.Scenes.MainCamera();
-        Assert.NotNull(AppState.instance);
+        Host.LoadScene(1);
         Assert.NotNull(Beldero.Utils.MonoBehaviourSingleton<InputMT>.Instance);
-        var menu = Player.Scenes.BuildLangMenu();
         Host.RunFrames(3);
-        return menu;
+        return GameObject.Find("LangMenu");
     }
 
     static void Tap(GameObject go)

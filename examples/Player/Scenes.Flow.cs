@@ -212,6 +212,7 @@ namespace Player
                 }
             }
             BuildViewer();
+            BuildLangMenu();
             game.startScreen = start;
             game.drawingMode = drawing;
             game.danceMode = dance;
