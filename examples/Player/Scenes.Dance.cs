@@ -25,6 +25,7 @@ namespace Player
                 uiCam.GetComponent<Camera>().orthographic = true;
                 uiCam.GetComponent<Camera>().orthographicSize = 5f;
                 uiCam.GetComponent<Camera>().depth = 10f;
+                uiCam.GetComponent<Camera>().clearFlags = CameraClearFlags.Depth; // an overlay: what it misses is looked for below it
             }
             if (Object.FindObjectOfType<Fading>() == null)
             {

@@ -146,7 +146,9 @@ namespace Player
             glow.AddComponent<SpriteRenderer>();
             var touchRoot = new GameObject("TouchEffects");
             var touchCamera = Child(touchRoot, "TouchCamera", new Vector3(0f, 0f, -10f));
-            touchCamera.AddComponent<Camera>().orthographic = true;
+            var touchCam = touchCamera.AddComponent<Camera>();
+            touchCam.orthographic = true;
+            touchCam.clearFlags = CameraClearFlags.Depth; // the glow is drawn over the scene
             touchCamera.AddComponent<TouchEffect>().effectTouch = glow;
             Script(camera, "MyAudioModeButton", ("uriAudioObject", "Audio/audioFon"));
 
