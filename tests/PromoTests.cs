@@ -1,0 +1,66 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// Push, cross-promotion, app links, review, URL buttons, analytics and remote settings (issue 11).
+public class PromoTests : EngineTest
+{
+    public PromoTests()
+    {
+        foreach (var t in new[] { typeof(MgLocalPrefs) })
+        {
+            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly))
+            {
+                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+            }
+        }
+    }
+
+    static GameObject StartScene()
+    {
+        Player.Scenes.MainCamera();
+        var ui = new GameObject("UIContainer");
+        Assert.NotNull(AppState.instance);
+        Assert.NotNull(Beldero.Utils.MonoBehaviourSingleton<InputMT>.Instance);
+        Host.RunFrames(3);
+        return ui;
+    }
+
+    static T Button<T>(GameObject parent, Vector3 position) where T : ButtonWidget
+    {
+        var go = new GameObject(typeof(T).Name, typeof(BoxCollider));
+        go.transform.parent = parent.transform;
+        go.transform.localPosition = position;
+        go.GetComponent<BoxCollider>().size = new Vector3(2f, 2f, 1f);
+        var button = go.AddComponent<T>();
+        button.widgetSettings = new ButtonWidget.ButtonWidgetSettings { isTouchEffect = false, parentalGate = false, touchEffect = new TouchEffectParameters() };
+        return button;
+    }
+
+    static void Tap(Vector3 world)
+    {
+        Vector2 screen = Camera.main.WorldToScreenPoint(world);
+        Host.SetMouse(screen, true);
+        Host.RunFrames(1);
+        Host.SetMouse(screen, false);
+        Host.RunFrames(2);
+    }
+
+    [Fact]
+    public void UrlHomeAndSupportButtonsOpenTheirAddresses()
+    {
+        var ui = StartScene();
+        Button<UrlHomeButton>(ui, new Vector3(-4f, 0f, 0f));
+        Button<SupportButton>(ui, new Vector3(4f, 0f, 0f));
+        Host.RunFrames(2);
+
+        Tap(new Vector3(-4f, 0f, 0f));
+        Assert.Equal(new[] { AppSettings.instance.ui.uriHome }, Host.OpenedUrls);
+        Tap(new Vector3(4f, 0f, 0f));
+        Assert.Equal(2, Host.OpenedUrls.Count);
+        Assert.StartsWith("mailto:", Host.OpenedUrls[1]);
+        Assert.Contains(Host.Log, l => l.StartsWith("Analytics.CustomEvent") && l.Contains("UrlHomeButton") && l.Contains("action=touch"));
+    }
+}
