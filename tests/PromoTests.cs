@@ -63,4 +63,21 @@ public class PromoTests : EngineTest
         Assert.StartsWith("mailto:", Host.OpenedUrls[1]);
         Assert.Contains(Host.Log, l => l.StartsWith("Analytics.CustomEvent") && l.Contains("UrlHomeButton") && l.Contains("action=touch"));
     }
+
+    [Fact]
+    public void RemoteSettingsAreCopiedIntoPlayerPrefs()
+    {
+        var file = System.IO.Path.Combine(DataDir, "remote.json");
+        System.IO.File.WriteAllText(file, "{\"ViewRate\":7,\"FlagShow\":1,\"Locks_Android\":20,\"RateType\":1}");
+        Host.RemoteSettingsFile = file;
+        StartScene();
+        new GameObject("RemoteSettings").AddComponent<RemoteSettingsController>();
+        Host.RunSeconds(2f);
+
+        Assert.Equal(7, PlayerPrefs.GetInt("ViewRate"));
+        Assert.Equal(1, PlayerPrefs.GetInt("FlagShow"));
+        Assert.Equal(12, PlayerPrefs.GetInt("Locks"));
+        Assert.Equal(1, PlayerPrefs.GetInt("RateType"));
+        Assert.Equal(1, PlayerPrefs.GetInt("isFirstZapusk"));
+    }
 }
