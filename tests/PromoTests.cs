@@ -80,4 +80,34 @@ public class PromoTests : EngineTest
         Assert.Equal(1, PlayerPrefs.GetInt("RateType"));
         Assert.Equal(1, PlayerPrefs.GetInt("isFirstZapusk"));
     }
+
+    [Fact]
+    public void OpenedPushDownloadsItsBannerAndKeepsTheAdvertisedApp()
+    {
+        var tex = new Texture2D(128, 128, TextureFormat.ARGB32, false);
+        var rnd = new System.Random(1);
+        for (int y = 0; y < 128; y++)
+        {
+            for (int x = 0; x < 128; x++)
+            {
+                tex.SetPixel(x, y, new Color32((byte)rnd.Next(256), (byte)rnd.Next(256), (byte)rnd.Next(256), 255));
+            }
+        }
+        var png = System.IO.Path.Combine(DataDir, "banner.png");
+        System.IO.File.WriteAllBytes(png, tex.EncodeToPNG());
+        StartScene();
+        new GameObject("Push").AddComponent<ZalteRex.Services.Push.OneSignalPushController>();
+        Host.RunSeconds(1f);
+
+        OneSignal.DeliverOpened(new OSNotificationOpenedResult { notification = new OSNotification { payload = new OSNotificationPayload
+        {
+            title = "New app",
+            additionalData = new System.Collections.Generic.Dictionary<string, object> { { "banner", "file://" + png }, { "bundleID", "com.example.other" } },
+        } } });
+        Host.RunFrames(10);
+
+        Assert.Equal(128, ZalteRex.Services.Push.PushNotificationState.banner.width);
+        Assert.Equal("com.example.other", ZalteRex.Services.Push.PushNotificationState.appID);
+        Assert.Contains(Host.Log, l => l.Contains("state=banner_loaded"));
+    }
 }
