@@ -104,7 +104,11 @@ public class PromoTests : EngineTest
             title = "New app",
             additionalData = new System.Collections.Generic.Dictionary<string, object> { { "banner", "file://" + png }, { "bundleID", "com.example.other" } },
         } } });
-        Host.RunFrames(10);
+        for (int i = 0; i < 300 && !Host.Log.Any(l => l.Contains("state=banner_")); i++)
+        {
+            Host.RunFrames(1);
+            System.Threading.Thread.Sleep(5);
+        }
 
         Assert.Equal(128, ZalteRex.Services.Push.PushNotificationState.banner.width);
         Assert.Equal("com.example.other", ZalteRex.Services.Push.PushNotificationState.appID);
