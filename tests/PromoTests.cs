@@ -114,4 +114,23 @@ public class PromoTests : EngineTest
         Assert.Equal("com.example.other", ZalteRex.Services.Push.PushNotificationState.appID);
         Assert.Contains(Host.Log, l => l.Contains("state=banner_loaded"));
     }
+
+    [Fact]
+    public void ReviewButtonsOpenTheStorePage()
+    {
+        var ui = StartScene();
+        Button<ReviewButton>(ui, new Vector3(-4f, 0f, 0f));
+        PlayerPrefs.SetInt("RateType", 2);
+        Button<ReviewButtonIOS>(ui, new Vector3(4f, 0f, 0f)).widgetSettings.parentalGate = true;
+        Host.RunFrames(2);
+
+        Tap(new Vector3(4f, 0f, 0f));
+        Assert.Null(GameObject.Find("ParentalGateUIView(Clone)"));
+        Assert.Single(Host.OpenedUrls);
+        Assert.StartsWith("market://details?id=", Host.OpenedUrls[0]);
+        Tap(new Vector3(4f, 0f, 0f));
+        Assert.Single(Host.OpenedUrls);
+        Tap(new Vector3(-4f, 0f, 0f));
+        Assert.Equal(new[] { Host.OpenedUrls[0], Host.OpenedUrls[0] }, Host.OpenedUrls);
+    }
 }
