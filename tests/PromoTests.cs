@@ -113,6 +113,7 @@ public class PromoTests : EngineTest
         Assert.Equal(128, ZalteRex.Services.Push.PushNotificationState.banner.width);
         Assert.Equal("com.example.other", ZalteRex.Services.Push.PushNotificationState.appID);
         Assert.Contains(Host.Log, l => l.Contains("state=banner_loaded"));
+        Assert.DoesNotContain(Host.Log, l => l.StartsWith("[Exception]"));
     }
 
     [Fact]
