@@ -232,7 +232,7 @@ public class DrawingUIController : MonoBehaviourSingleton<DrawingUIController>
         switch (_senderType.btnType)
         {
             case ButtonType.color:
-                if (_cas.MarkerColor == _senderType.color && _goRandom)
+                if (_cas.MarkerColor == _senderType.color && _goRandom && !_cas.MarkerIsEraser)
                     return;
                 SetColor(_senderType.color);
 				_goRandom = false;

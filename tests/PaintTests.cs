@@ -114,21 +114,16 @@ public class PaintTests : EngineTest
     }
 
     [Fact]
-    public void CheatAutoCompletesTheLivingPicture()
+    public void CheatButtonAutoCompletesTheLivingPicture()
     {
-        LoadDrawing();
-        cas.MarkerColor = new Color32(0, 200, 0, 255);
+        OpenDrawing();
+        TapUI("Green");
         Assert.True(drawable.IsLiving);
 
-        // DrawingUIController.Cheat: AutoWin on every enabled living drawable
-        foreach (var d in SceneObjects.Components<ContourDrawable>(true).Where(d => d.enabled && d.IsLiving))
-        {
-            d.AutoWin();
-        }
-
+        TapUI("Cheat");
         Assert.Equal(1f, drawable.Completeness);
         Assert.True(drawable.IsAccepted);
-        Assert.Equal(new Color32(0, 200, 0, 255), Pixel(new Vector2(0.7f, -0.9f)));
+        Assert.Equal(new Color32(0, 255, 0, 255), Pixel(new Vector2(0.7f, -0.9f)));
         Assert.Equal(0, Pixel(new Vector2(1.95f, 1.95f)).a);
     }
 
@@ -355,5 +350,113 @@ public class PaintTests : EngineTest
         Assert.Equal(new Color(0f, 0f, 0.2f, 0.4f), renderer.sharedMaterial.color);
         Assert.NotNull(renderer.sharedMaterial.mainTexture);
         Assert.Equal(Vector3.zero, caster.transform.position);
+    }
+
+    // The drawing mode of the Main scene, opened from its gallery plate as the child reaches it.
+    void OpenDrawing()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(40);
+        Tap(Camera.main, GameObject.Find("Plate_LISA"));
+        Host.RunFrames(2);
+        drawable = Object.FindObjectOfType<ContourDrawable>();
+        cas = MonoBehaviourSingleton<ContourAnalyzisSettings>.Instance;
+    }
+
+    static void Tap(Camera cam, GameObject go)
+    {
+        var screen = cam.WorldToScreenPoint(go.transform.position);
+        Host.SetMouse(screen, true);
+        Host.RunFrames(1);
+        Host.SetMouse(screen, false);
+        Host.RunFrames(1);
+    }
+
+    static void TapUI(string name)
+    {
+        Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), GameObject.Find(name));
+    }
+
+    [Fact]
+    public void ColourRandomAndEraserTapsChooseWhatTheNextStrokePaints()
+    {
+        OpenDrawing();
+        TapUI("Red");
+        Stroke(new Vector2(-1f, 0f), new Vector2(1f, 0f));
+        Assert.Equal(new Color32(255, 0, 0, 255), Pixel(Vector2.zero));
+
+        TapUI("Random");
+        Stroke(new Vector2(0f, -1f), new Vector2(0f, 1f));
+        var shown = (Color32)GameObject.Find("Active").GetComponentInChildren<DrawingButton>().color;
+        Assert.Equal(shown, Pixel(new Vector2(0f, 0.5f)));
+        Assert.Contains(MonoBehaviourSingleton<DrawingUIController>.Instance.forRandomSelect, b => shown.Equals((Color32)b.GetComponent<DrawingButton>().color));
+
+        TapUI("Eraser");
+        Stroke(new Vector2(-1f, 0f), new Vector2(1f, 0f));
+        Assert.Equal(0, Pixel(new Vector2(-0.5f, 0f)).a);
+    }
+
+    [Fact]
+    public void ArrowsWalkTheDrawingStepsAndLookEnabledOnlyWhenTheyCanGo()
+    {
+        OpenDrawing();
+        var next = GameObject.Find("NextStep");
+        var prev = GameObject.Find("PrevStep");
+        var finished = GameObject.Find("DrawingMode").FindChild("Finished");
+        Assert.True(next.FindChild("Arrow").activeInHierarchy);
+        Assert.True(prev.FindChild("do_button").activeSelf);
+        Assert.False(prev.FindChild("Arrow").activeInHierarchy);
+        Assert.False(prev.GetComponent<BoxCollider2D>().enabled);
+
+        TapUI("NextStep");
+        Assert.False(drawable.gameObject.activeSelf);
+        Assert.True(finished.activeSelf);
+        Assert.True(prev.FindChild("Arrow").activeInHierarchy);
+        Assert.False(prev.FindChild("do_button").activeSelf);
+        Assert.True(prev.GetComponent<BoxCollider2D>().enabled);
+
+        TapUI("PrevStep");
+        Assert.True(drawable.gameObject.activeSelf);
+        Assert.False(finished.activeSelf);
+        Assert.False(prev.GetComponent<BoxCollider2D>().enabled);
+
+        // next on the last step ends the drawing: no arrow can go on
+        TapUI("NextStep");
+        TapUI("NextStep");
+        Assert.False(next.GetComponent<BoxCollider2D>().enabled);
+        Assert.True(next.FindChild("do_button").activeSelf);
+    }
+
+    [Fact]
+    public void HomeFadesOutToTheGalleryAndItsMusic()
+    {
+        OpenDrawing();
+        var music = GameObject.Find("_fvtAuto_audioFon").GetComponent<AudioSource>();
+        Assert.Equal("drawing", music.clip.name);
+        TapUI("HomeDraw");
+        float before = GUI.color.a;
+        Host.RunSeconds(0.5f);
+        Assert.True(GUI.color.a > before + 0.2f, "fade " + before + " -> " + GUI.color.a);
+        Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+
+        Host.RunSeconds(0.7f);
+        Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.NotNull(GameObject.Find("StartScreen"));
+        Assert.Equal("fon", music.clip.name);
+        Assert.True(music.isPlaying);
+    }
+
+    [Fact]
+    public void TappingTheRandomlyChosenColourAfterTheEraserPaintsAgain()
+    {
+        OpenDrawing();
+        TapUI("Random");
+        var chosen = MonoBehaviourSingleton<DrawingUIController>.Instance.forRandomSelect
+            .First(b => cas.MarkerColor.Equals((Color32)b.GetComponent<DrawingButton>().color));
+        TapUI("Eraser");
+        TapUI(chosen.name);
+        Stroke(new Vector2(-1f, 0f), new Vector2(1f, 0f));
+        Assert.Equal(cas.MarkerColor, Pixel(Vector2.zero));
+        Assert.Equal(255, Pixel(Vector2.zero).a);
     }
 }

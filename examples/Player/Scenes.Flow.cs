@@ -222,6 +222,7 @@ namespace Player
             game.drawingMode = drawing;
             game.danceMode = dance;
             BuildDanceUI(dance, (Caltavel_Buttons_Anim)danceButtons);
+            BuildDrawingUI(drawing);
         }
     }
 }

@@ -54,6 +54,79 @@ namespace Player
             return casGO;
         }
 
+        const string Obj0 = "\u0003&object=0\u0002", Obj1 = "\u0003&object=1\u0002";
+
+        static DrawingButton DrawBtn(GameObject parent, string name, ButtonType type, Vector3 pos, Color color = default(Color))
+        {
+            var go = Child(parent, name, pos);
+            go.AddComponent<BoxCollider2D>();
+            var btn = go.AddComponent<DrawingButton>();
+            btn.btnType = type;
+            btn.color = color;
+            btn.animGo = go;
+            btn.animAfterTap = AddAnimation(go, Clip("Select", 0.3f)).clip;
+            return btn;
+        }
+
+        // The drawing mode's UI (DrawingUIController under the UI camera): colour buttons, the random-colour
+        // wheel (its chosen colour under "Active", one "Segments" child per colour), the eraser, the step arrows
+        // (on look "do_redo_button", off look "do_button"), home and cheat; the picture, and a two-step scenario
+        // on each drawing plate: step 1 shows the picture to colour, step 2 the finished one.
+        static void BuildDrawingUI(GameObject drawing)
+        {
+            if (GameObject.FindGameObjectWithTag("UICamera") == null)
+            {
+                var uiCam = new GameObject("UICamera", typeof(Camera));
+                uiCam.tag = "UICamera";
+                uiCam.transform.position = new Vector3(0f, 0f, -10f);
+                uiCam.GetComponent<Camera>().orthographic = true;
+                uiCam.GetComponent<Camera>().depth = 10f;
+                uiCam.GetComponent<Camera>().clearFlags = CameraClearFlags.Depth;
+            }
+            if (Object.FindObjectOfType<Fading>() == null)
+            {
+                new GameObject("Fading").AddComponent<Fading>();
+            }
+            var ui = Child(drawing, "DrawingUI");
+            var c = ui.AddComponent<DrawingUIController>();
+            var colours = new[] { ("Red", Color.red), ("Yellow", new Color(1f, 1f, 0f)), ("Green", Color.green), ("Blue", Color.blue) };
+            var random = DrawBtn(ui, "Random", ButtonType.random, new Vector3(4.5f, -4.2f, 0f)).gameObject;
+            Child(random, "Active");
+            var segments = Child(random, "Segments");
+            for (int i = 0; i < colours.Length; i++)
+            {
+                c.forRandomSelect.Add(DrawBtn(ui, colours[i].Item1, ButtonType.color, new Vector3(-1.5f + i, -4.2f, 0f), colours[i].Item2).gameObject);
+                Child(segments, colours[i].Item1, new Vector3(0f, 0f, -1f));
+            }
+            c.randomBtn = random;
+            c.eraser = DrawBtn(ui, "Eraser", ButtonType.eraser, new Vector3(-4.5f, -4.2f, 0f)).gameObject;
+            c.eraser.GetComponent<Animation>().AddClip(Clip("Eraser_act", 0.3f), "Eraser_act");
+            c.nextBtn = DrawBtn(ui, "NextStep", ButtonType.next, new Vector3(5.5f, 0f, 0f)).gameObject;
+            c.prevBtn = DrawBtn(ui, "PrevStep", ButtonType.prev, new Vector3(-5.5f, 0f, 0f)).gameObject;
+            foreach (var arrow in new[] { c.nextBtn, c.prevBtn })
+            {
+                Child(Child(arrow, "do_redo_button"), "Arrow");
+                Child(arrow, "do_button");
+            }
+            c.home = DrawBtn(ui, "HomeDraw", ButtonType.home, new Vector3(-5.5f, 4f, 0f)).gameObject;
+            DrawBtn(ui, "Cheat", ButtonType.cheat, new Vector3(5.5f, 4f, 0f));
+            c.drawingSound = AudioClip.Create("drawing", 44100 * 8, 1, 44100, false);
+            c.casGO = BuildDrawing(Child(drawing, "CanvasDrawingScene").transform);
+            var picture = c.casGO.transform.parent.Find("Picture").gameObject;
+            var finished = Child(drawing, "Finished");
+            finished.SetActive(false);
+            foreach (Transform scenario in drawing.transform)
+            {
+                if (scenario.name.StartsWith("Scenario_"))
+                {
+                    var player = scenario.gameObject.AddComponent<ScenarioPlayer>();
+                    player.source_code = new TextWithFields { objects = new Object[] { picture, finished },
+                        lines = new[] { "draw", "\tstep 1", "\t\t" + Obj0 + "show", "\t\t" + Obj1 + "hide",
+                            "\tstep 2", "\t\t" + Obj0 + "hide", "\t\t" + Obj1 + "show", "end" } };
+                }
+            }
+        }
+
         // Line art of a round picture: clear inside the circle (the zone to colour), a dark ring, white around.
         static Texture2D RingLineArt(int size)
         {
