@@ -459,4 +459,15 @@ public class PaintTests : EngineTest
         Assert.Equal(cas.MarkerColor, Pixel(Vector2.zero));
         Assert.Equal(255, Pixel(Vector2.zero).a);
     }
+
+    [Fact]
+    public void NextStepInRandomModeBringsANewRandomColour()
+    {
+        OpenDrawing();
+        TapUI("Random");
+        var first = cas.MarkerColor;
+        TapUI("NextStep");
+        Assert.NotEqual(first, cas.MarkerColor);
+        Assert.Equal(cas.MarkerColor, (Color32)GameObject.Find("Active").GetComponentInChildren<DrawingButton>().color);
+    }
 }
