@@ -1,21 +1,68 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using RENNOVIA.FileStorage;
+using RENNOVIA.Services.DynamicLinks;
 using UnityEngine;
 using Xunit;
 
 // Push, cross-promotion, app links, review, URL buttons, analytics and remote settings (issue 11).
-public class PromoTests : EngineTest
+public class PromoTests : EngineTest, IDisposable
 {
+    readonly Dictionary<string, object> settings = new Dictionary<string, object>();
+    readonly int port = StorageServer.Server.FreePort();
+    StorageServer.Server server;
+
     public PromoTests()
     {
-        foreach (var t in new[] { typeof(MgLocalPrefs) })
+        foreach (var t in new[] { typeof(MgLocalPrefs), typeof(Client), typeof(RENNOVIA.Services.Shell.PathUtil) })
         {
             foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly))
             {
-                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : f.FieldType == typeof(string) ? "" : null);
             }
         }
+    }
+
+    public new void Dispose()
+    {
+        server?.Dispose();
+        base.Dispose();
+    }
+
+    // Remote settings from a file, the storage address among them pointing at the in-process storage server.
+    void Remote(params (string key, object value)[] values)
+    {
+        settings[new RennoviaAnalyticsKey("ss", "ovhUrl").SetStore().ToString()] = "http://127.0.0.1:" + port + "/v1/";
+        settings[new RennoviaAnalyticsKey("ss", "ovhAcc").SetStore().ToString()] = "acc";
+        foreach (var (key, value) in values)
+            settings[key] = value;
+        var file = Path.Combine(DataDir, "remote.json");
+        File.WriteAllText(file, Newtonsoft.Json.JsonConvert.SerializeObject(settings));
+        Host.RemoteSettingsFile = file;
+        RemoteSettings.ForceUpdate();
+        Host.RunFrames(1);
+    }
+
+    void Put(string path, byte[] data)
+    {
+        var file = Path.Combine(DataDir, "storage/v1/AUTH_acc/U4D", path);
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllBytes(file, data);
+        server = server ?? new StorageServer.Server(Path.Combine(DataDir, "storage"), port);
+    }
+
+    static void RunUntil(Func<bool> done, double seconds = 5)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!done() && DateTime.UtcNow < end)
+        {
+            Host.RunFrames(1);
+            System.Threading.Thread.Sleep(2);
+        }
+        Assert.True(done(), "timed out");
     }
 
     static GameObject StartScene()
@@ -34,8 +81,10 @@ public class PromoTests : EngineTest
         go.transform.parent = parent.transform;
         go.transform.localPosition = position;
         go.GetComponent<BoxCollider>().size = new Vector3(2f, 2f, 1f);
+        go.SetActive(false);
         var button = go.AddComponent<T>();
         button.widgetSettings = new ButtonWidget.ButtonWidgetSettings { isTouchEffect = false, parentalGate = false, touchEffect = new TouchEffectParameters() };
+        go.SetActive(true);
         return button;
     }
 
@@ -133,5 +182,41 @@ public class PromoTests : EngineTest
         Assert.Single(Host.OpenedUrls);
         Tap(new Vector3(-4f, 0f, 0f));
         Assert.Equal(new[] { Host.OpenedUrls[0], Host.OpenedUrls[0] }, Host.OpenedUrls);
+    }
+
+    [Fact]
+    public void AppLinkOpensTheInstalledSiblingElseItsStorePageAndFollowsTheRemoteList()
+    {
+        Host.AppIdentifier = "com.example.sibling";
+        var ui = StartScene();
+        Button<OpenAppLinkButton>(ui, new Vector3(-4f, 0f, 0f)).appKey = "sibling";
+        Button<OpenAppLinkButton>(ui, new Vector3(4f, 0f, 0f)).appKey = "newapp";
+        Host.RunFrames(2);
+        Tap(new Vector3(-4f, 0f, 0f));
+        Tap(new Vector3(4f, 0f, 0f));
+        Assert.Equal(new[] { "com.example.sibling://" }, Host.OpenedUrls);
+
+        Put("app-config/release/appsidentifiersstate-2.json", System.Text.Encoding.UTF8.GetBytes("{\"_codeVersion\":1001,\"_identifiers\":[{\"tag\":\"newapp\",\"appId\":\"com.example.newapp\"}]}"));
+        Remote((MgCommonUtils.GetTypeForPlayerPrefs<AppsIdentifiersState>() + "_codeVersion", 1001));
+        RunUntil(() => File.Exists(AppsIdentifiersState.localResource));
+        Tap(new Vector3(4f, 0f, 0f));
+        Assert.Equal(2, Host.OpenedUrls.Count);
+        Assert.StartsWith("market://details?id=com.example.newapp&referrer=", Host.OpenedUrls[1]);
+        Assert.Equal(1001, AppSettings.instance.dynamicLinks.appsIndetifersState.codeVersion);
+    }
+
+    [Fact]
+    public void PushStartSendsTheAppTypeAndWhichSiblingsAreInstalled()
+    {
+        OneSignal.tags.Clear();
+        Host.AppIdentifier = "com.example.sibling";
+        StartScene();
+        new GameObject("Push").AddComponent<ZalteRex.Services.Push.OneSignalPushController>();
+        Host.RunSeconds(1.5f);
+
+        Assert.DoesNotContain(Host.Log, l => l.StartsWith("[Exception]"));
+        Assert.Equal(AppSettings.instance.appInfo.activeAppTypeStr, OneSignal.tags["appType"]);
+        Assert.Equal("1", OneSignal.tags["sibling"]);
+        Assert.Equal("0", OneSignal.tags["sibling-paid"]);
     }
 }
