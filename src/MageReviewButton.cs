@@ -11,14 +11,14 @@ public class MageReviewButton : BaseOpenUrlButton
     private void OpenReview()
     {
 		ReviewRequestProxy.OpenReview ();
-        MgCoroutineHelper.WaitThenCallback(1, ()=> 
+        StartCoroutine(MgCoroutineHelper.WaitThenCallback(1, ()=> 
         {
 			if (uiView != null) 
 			{
 		            GameObject.Destroy (uiView);
 				uiView = null;
 			}
-        });
+        }));
     }
 
     protected override void DoAwake ()
@@ -30,7 +30,7 @@ public class MageReviewButton : BaseOpenUrlButton
 
     protected override void DoTouch() 
     {
-		if (uiView != null) {
+		if (uiView == null) { // the prompt is closing: the review was asked for
 			return;
 		}
 

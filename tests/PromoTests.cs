@@ -54,6 +54,21 @@ public class PromoTests : EngineTest, IDisposable
         server = server ?? new StorageServer.Server(Path.Combine(DataDir, "storage"), port);
     }
 
+    // A bundle as the stand-in reads it: a zip, one entry per asset.
+    static byte[] Bundle(params (string entry, string text)[] assets)
+    {
+        var ms = new MemoryStream();
+        using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create, true))
+        {
+            foreach (var (entry, text) in assets)
+            {
+                using (var w = new StreamWriter(zip.CreateEntry(entry).Open()))
+                    w.Write(text);
+            }
+        }
+        return ms.ToArray();
+    }
+
     static void RunUntil(Func<bool> done, double seconds = 5)
     {
         var end = DateTime.UtcNow.AddSeconds(seconds);
@@ -94,6 +109,24 @@ public class PromoTests : EngineTest, IDisposable
         Host.SetMouse(screen, true);
         Host.RunFrames(1);
         Host.SetMouse(screen, false);
+        Host.RunFrames(2);
+    }
+
+    static void Fingers(float y, TouchPhase phase)
+    {
+        Host.SetTouches(new Touch { fingerId = 0, position = new Vector2(600f, y), phase = phase }, new Touch { fingerId = 1, position = new Vector2(700f, y), phase = phase });
+        Host.RunFrames(1);
+    }
+
+    // Passes the parental gate: two fingers down the screen.
+    static void SwipeDown()
+    {
+        Assert.NotNull(GameObject.Find("ParentalGateUIView(Clone)"));
+        Fingers(500f, TouchPhase.Began);
+        for (float y = 490f; y >= 380f; y -= 10f)
+            Fingers(y, TouchPhase.Moved);
+        Fingers(380f, TouchPhase.Ended);
+        Host.SetTouches();
         Host.RunFrames(2);
     }
 
@@ -218,5 +251,107 @@ public class PromoTests : EngineTest, IDisposable
         Assert.Equal(AppSettings.instance.appInfo.activeAppTypeStr, OneSignal.tags["appType"]);
         Assert.Equal("1", OneSignal.tags["sibling"]);
         Assert.Equal("0", OneSignal.tags["sibling-paid"]);
+    }
+
+    // A promo prefab as the bundles hold it: its intro and background animation, and the given children.
+    static string PromoPrefab(string path, params string[] children)
+    {
+        var prefab = Host.CreatePrefab(path);
+        foreach (var child in children)
+            new GameObject(child).transform.parent = prefab.transform;
+        Player.Scenes.AddAnimation(prefab, Player.Scenes.Clip("intro", 0.2f), Player.Scenes.Clip("background", 0.2f));
+        Host.RegisterResource(path, prefab);
+        return path;
+    }
+
+    [Fact]
+    public void CrossPromoLoadsTheCatalogueAndBundlesShowsIconsAndTheirBanner()
+    {
+        Put("app-communication/release/crosspromostate-dummy.json", System.Text.Encoding.UTF8.GetBytes(
+            "{\"_codeVersion\":2,\"promo\":[{\"appTag\":\"empty\",\"langs\":[\"en\"]},{\"appTag\":\"friend\",\"langs\":[\"en\"]}]}"));
+        Put("app-communication/release/empty/promo-empty-ico-en.unity3d", Bundle());
+        Put("app-communication/release/friend/promo-friend-ico-en.unity3d", Bundle(("friend.prefab", PromoPrefab("Promo/friend-ico"))));
+        Put("app-communication/release/friend/promo-friend-banner-en.unity3d", Bundle(("friend.prefab", PromoPrefab("Promo/friend-banner", "ScalingContainer", "CloseButton", "OpenAppLink"))));
+        StartScene();
+        var services = new GameObject("Services");
+        services.AddComponent<RemoteSettingsController>();
+        services.AddComponent<RENNOVIA.Services.CrossPromotion.CrossPromoStateController>();
+        Remote(("PromoPosition", "1,2"), (MgCommonUtils.GetTypeForPlayerPrefs<RENNOVIA.Services.CrossPromotion.CrossPromoState>() + "_codeVersion_google", 2));
+        RunUntil(() => GameObject.Find("friend-banner-en") != null);
+        Host.RunFrames(3);
+
+        Assert.True(File.Exists(RENNOVIA.Services.CrossPromotion.CrossPromoState.localResource));
+        Assert.True(Caching.IsVersionCached("promo-friend-ico-en.unity3d", new Hash128(1, 1, 1, 1)));
+        var icon = RENNOVIA.Services.CrossPromotion.CrossManager.instance.GetIconCopiesForCurrentLanguage().Single();
+        Assert.Equal("friend", icon.appTag);
+        Assert.True(icon.gameObject.activeInHierarchy);
+        icon.transform.position = Vector3.zero;
+        Host.RunFrames(2);
+        Tap(Vector3.zero);
+        Host.RunSeconds(1f);
+        var banner = UnityEngine.Object.FindObjectOfType<RENNOVIA.Services.CrossPromotion.PromoBannerCopy>();
+        Assert.True(banner != null && banner.gameObject.activeInHierarchy);
+        Assert.Contains(Host.Log, l => l.Contains("rennovia.cp.icon.google") && l.Contains("action=touch"));
+        Assert.Contains(Host.Log, l => l.Contains("rennovia.cp.banner.custom.google") && l.Contains("action=show"));
+        Host.KeyDown(KeyCode.Escape);
+        Host.RunFrames(1);
+        Host.KeyUp(KeyCode.Escape);
+        Host.RunSeconds(1f);
+        Assert.True(banner == null);
+    }
+
+    [Fact]
+    public void PushBannerSceneShowsThePictureAndItsButtonOpensTheStorePage()
+    {
+        var tex = new Texture2D(8, 8);
+        StartScene();
+        ZalteRex.Services.Push.PushNotificationState.banner = tex;
+        ZalteRex.Services.Push.PushNotificationState.bundleID = "com.example.other";
+        AppState.instance.LoadScene(true);
+        Host.RunFrames(3);
+
+        Assert.Same(tex, GameObject.Find("PushBanner").GetComponent<Renderer>().sharedMaterial.mainTexture);
+        Tap(Vector3.zero);
+        SwipeDown();
+        Assert.StartsWith("market://details?id=com.example.other&referrer=", Host.OpenedUrls.Single());
+        Assert.Contains(Host.Log, l => l.Contains("state=banner_open"));
+        Host.RunFrames(2);
+        Assert.NotEqual("Banner", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Null(ZalteRex.Services.Push.PushNotificationState.banner);
+    }
+
+    [Fact]
+    public void TimedReviewPromptOpensOnTheThirdEventAndClosesAfterTheStorePage()
+    {
+        StartScene();
+        var review = RENNOVIA.Services.ReviewRequest.ReviewRequestController.instance;
+        int done = 0, skipped = 0;
+        for (int i = 0; i < 3; i++)
+            review.RequestReview(b => done++, () => skipped++);
+        Assert.Equal(2, skipped);
+        var view = GameObject.Find("reviewUIView(Clone)");
+        Assert.NotNull(view);
+        Host.RunFrames(2);
+
+        Tap(view.transform.Find("MageReviewButton").position);
+        SwipeDown();
+        Assert.StartsWith("market://details?id=", Host.OpenedUrls.Single());
+        Assert.True(view == null);
+        Assert.Equal(1, done);
+    }
+
+    [Fact]
+    public void CatalogueUpdateIsAwaitedUntilTheFallbackAddressAnswers()
+    {
+        Put("app-communication/release/crosspromostate.json", System.Text.Encoding.UTF8.GetBytes("{\"_codeVersion\":3,\"promo\":[{\"appTag\":\"friend\",\"langs\":[\"en\"]}]}"));
+        StartScene();
+        Remote((MgCommonUtils.GetTypeForPlayerPrefs<RENNOVIA.Services.CrossPromotion.CrossPromoState>() + "_codeVersion_google", 3));
+        var state = RENNOVIA.Services.CrossPromotion.CrossPromoStateController.instance;
+        RunUntil(() => server.Requests.Any(r => r.EndsWith("/crosspromostate.json")));
+        Assert.True(state.waitingForUpdate);
+
+        RunUntil(() => !state.waitingForUpdate);
+        Assert.Equal(3, state.dataInstance._codeVersion);
+        Assert.Equal("friend", state.GetPromoAppList(MageAppUILang.en).Single().appTag);
     }
 }

@@ -19,7 +19,8 @@ namespace UnityEngine
 
     // Entries are assets named by their path without extension, also found by file name alone (case-insensitive).
     // They load as Resources files of that extension do (.txt/.json/.bytes/.xml TextAsset, .png/.jpg Texture2D or
-    // Sprite, .wav AudioClip); anything else is a blank object of the asked type (a prefab for GameObject).
+    // Sprite, .wav AudioClip); anything else is a blank object of the asked type (a prefab for GameObject). A .prefab entry
+    // may hold the Resources path of a prefab the host registered: that prefab is the bundle's asset.
     // Two bundles of one name cannot be loaded at once.
     public sealed class AssetBundle : Object
     {
@@ -186,7 +187,8 @@ namespace UnityEngine
         {
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) || (type == typeof(Object) && ext == ".prefab"))
             {
-                var go = Host.CreatePrefab(name);
+                var text = ext == ".prefab" ? System.Text.Encoding.UTF8.GetString(data).Trim() : "";
+                var go = (text.Length > 0 ? Resources.Load(text, typeof(GameObject)) as GameObject : null) ?? Host.CreatePrefab(name);
                 return type == typeof(GameObject) || type == typeof(Object) ? go : type == typeof(Transform) ? go.transform : (Object)go.AddComponent(type);
             }
             if (type.IsAbstract || type == typeof(Object))

@@ -94,19 +94,19 @@ namespace RENNOVIA.Services.CrossPromotion{
 		
 		private IEnumerator LoadItemAsync (MageAppUILang lang, AppBundleInfo appData, AssetBundle bundle, Action <MageAppUILang, AppBundleInfo, GameObject, PromoIconOriginal> callback, PromoIconOriginal iconCtrlComp = null) {
 			if (bundle == null) {
-				yield break;
+				_requestedLangsLoaderState [lang] = false; yield break; // lets the next item of the language load
 			}
 			
 			AssetBundleRequest request = bundle.LoadAssetAsync<GameObject> (appData.appTag);
 			yield return request;
 			
 			if (request.asset == null) {
-				yield break;
+				_requestedLangsLoaderState [lang] = false; yield break;
 			}
 			
 			var prefab = Instantiate (request.asset) as GameObject;
 			if (prefab == null) {
-				yield break;
+				_requestedLangsLoaderState [lang] = false; yield break;
 			}
 			
 			CrossUtils.SetParent (prefab.transform, transform, true);

@@ -122,9 +122,9 @@ namespace RENNOVIA.Services.CrossPromotion
                 RENNOVIA.FileStorage.FileLoader.GetTextBlob (RENNOVIA.FileStorage.FileLoader.LoadSet.CROSS_PROMO,
                 delegate (RESTClient.RestResponse xx) {
                     ProcessRequestResponce (xx, newCodeVersion);
+                    _waitingForUpdate = false; // the fallback has answered
                     return;
                 }, CrossPromoState.BuildRemoteUri (string.Empty));
-                _waitingForUpdate = false;
                 return;
             }, CrossPromoState.BuildRemoteUri(AppSettings.instance.appInfo.appTag));
         }

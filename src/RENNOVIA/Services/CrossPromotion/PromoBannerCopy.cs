@@ -33,7 +33,7 @@ namespace RENNOVIA.Services.CrossPromotion
 			this._baseSize = baseSize;
 			this._centerShift = centerShift;
 
-			OpenAppLinkButton btn = base.gameObject.GetComponentInChildren<OpenAppLinkButton>();
+			OpenAppLinkButton btn = base.gameObject.GetComponentInChildren<OpenAppLinkButton>(true);
 			if(btn != null)
 			{
 				btn.uaEventType = uaEventType;

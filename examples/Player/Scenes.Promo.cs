@@ -1,0 +1,58 @@
+using RENNOVIA.Services.CrossPromotion;
+using UnityEngine;
+
+namespace Player
+{
+    // The push banner scene, and the promotion and review views the code loads from Resources, in their plainest form
+    // (blank art, the buttons they are made of).
+    public static partial class Scenes
+    {
+        public static void RegisterPromo()
+        {
+            Host.RegisterScene(AppSettings.instance.scene.bannerIndex, "Banner", BuildBanner);
+            var settings = ScriptableObject.CreateInstance<AdditionalBannerSettings>();
+            settings.closeButtonPrefab = Quad(Host.CreatePrefab("cp_close_button"), new Vector3(0.1f, 0.1f, 0f));
+            settings.lockScreenPrefab = Quad(Host.CreatePrefab("cp_lock_screen"), new Vector3(40f, 30f, 0f));
+            Host.RegisterResource("UI/cp_banner_settings", settings);
+            Host.RegisterResource("UI/cp_default_banner", DefaultPromoBanner());
+            Host.RegisterResource("UI/reviewUIView", ReviewView());
+        }
+
+        // A blank quad of the given size, drawn with a plain material.
+        static GameObject Quad(GameObject go, Vector3 size)
+        {
+            go.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { -0.5f * size, new Vector3(0.5f * size.x, -0.5f * size.y, 0f), 0.5f * size, new Vector3(-0.5f * size.x, 0.5f * size.y, 0f) }, triangles = new[] { 0, 2, 1, 0, 3, 2 } };
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
+            return go;
+        }
+
+        // The banner of an opened push notification: its picture over the screen, a tap opens the advertised app's store page.
+        static void BuildBanner()
+        {
+            MainCamera();
+            var picture = Quad(new GameObject("PushBanner"), new Vector3(16f, 9f, 0f));
+            picture.AddComponent<MagePushGetTexure>();
+            Button<MagePushOpenButton>(picture, "Open", Vector3.zero, new Vector3(16f, 9f, 1f)).widgetSettings.parentalGate = true;
+        }
+
+        // The banner a promo icon opens when its own banner has not been downloaded: a store link and a close button.
+        static GameObject DefaultPromoBanner()
+        {
+            var banner = Host.CreatePrefab("cp_default_banner");
+            Button<OpenAppLinkButton>(banner, "OpenAppLink", new Vector3(0f, -1f, -1f), new Vector3(4f, 2f, 1f)).widgetSettings.parentalGate = true;
+            var close = Button<CloseUIView>(banner, "Close", new Vector3(6f, 3.5f, -1f), new Vector3(1f, 1f, 1f));
+            close.UIView = banner;
+            close.UIViewMode = MageAppUIViewMode.CrossPromotionView;
+            close.isHookEsc = true;
+            return banner;
+        }
+
+        // The review prompt: a "rate us" button that opens the store page behind the parental gate.
+        static GameObject ReviewView()
+        {
+            var view = Host.CreatePrefab("reviewUIView");
+            Button<MageReviewButton>(view, "MageReviewButton", Vector3.zero, new Vector3(4f, 2f, 1f)).widgetSettings.parentalGate = true;
+            return view;
+        }
+    }
+}
