@@ -17,7 +17,7 @@ public class PromoTests : EngineTest, IDisposable
 
     public PromoTests()
     {
-        foreach (var t in new[] { typeof(MgLocalPrefs), typeof(Client), typeof(RENNOVIA.Services.Shell.PathUtil) })
+        foreach (var t in new[] { typeof(MgLocalPrefs), typeof(Client), typeof(RENNOVIA.Services.Shell.PathUtil), typeof(IAPProxyController), typeof(InAppProducts), typeof(RENNOVIA.Services.Android.AndroidMessages) })
         {
             foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly))
             {
@@ -264,19 +264,26 @@ public class PromoTests : EngineTest, IDisposable
         return path;
     }
 
-    [Fact]
-    public void CrossPromoLoadsTheCatalogueAndBundlesShowsIconsAndTheirBanner()
+    // The promo services as the first scene holds them; the remote settings turn promotion on and name catalogue
+    // version 2, served with the given lists and the banner of "friend".
+    GameObject StartPromo(string lists)
     {
-        Put("app-communication/release/crosspromostate-dummy.json", System.Text.Encoding.UTF8.GetBytes(
-            "{\"_codeVersion\":2,\"promo\":[{\"appTag\":\"empty\",\"langs\":[\"en\"]},{\"appTag\":\"friend\",\"langs\":[\"en\"]}]}"));
-        Put("app-communication/release/empty/promo-empty-ico-en.unity3d", Bundle());
-        Put("app-communication/release/friend/promo-friend-ico-en.unity3d", Bundle(("friend.prefab", PromoPrefab("Promo/friend-ico"))));
+        Put("app-communication/release/crosspromostate-dummy.json", System.Text.Encoding.UTF8.GetBytes("{\"_codeVersion\":2," + lists + "}"));
         Put("app-communication/release/friend/promo-friend-banner-en.unity3d", Bundle(("friend.prefab", PromoPrefab("Promo/friend-banner", "ScalingContainer", "CloseButton", "OpenAppLink"))));
-        StartScene();
+        var ui = StartScene();
         var services = new GameObject("Services");
         services.AddComponent<RemoteSettingsController>();
         services.AddComponent<RENNOVIA.Services.CrossPromotion.CrossPromoStateController>();
         Remote(("PromoPosition", "1,2"), (MgCommonUtils.GetTypeForPlayerPrefs<RENNOVIA.Services.CrossPromotion.CrossPromoState>() + "_codeVersion_google", 2));
+        return ui;
+    }
+
+    [Fact]
+    public void CrossPromoLoadsTheCatalogueAndBundlesShowsIconsAndTheirBanner()
+    {
+        Put("app-communication/release/empty/promo-empty-ico-en.unity3d", Bundle());
+        Put("app-communication/release/friend/promo-friend-ico-en.unity3d", Bundle(("friend.prefab", PromoPrefab("Promo/friend-ico"))));
+        StartPromo("\"promo\":[{\"appTag\":\"empty\",\"langs\":[\"en\"]},{\"appTag\":\"friend\",\"langs\":[\"en\"]}]");
         RunUntil(() => GameObject.Find("friend-banner-en") != null);
         Host.RunFrames(3);
 
@@ -353,5 +360,24 @@ public class PromoTests : EngineTest, IDisposable
         RunUntil(() => !state.waitingForUpdate);
         Assert.Equal(3, state.dataInstance._codeVersion);
         Assert.Equal("friend", state.GetPromoAppList(MageAppUILang.en).Single().appTag);
+    }
+
+    [Fact]
+    public void ThankYouBannerShowsOnceThePurchaseViewCloses()
+    {
+        var ui = StartPromo("\"inapp\":[{\"appTag\":\"friend\",\"langs\":[\"en\"]}]");
+        RunUntil(() => GameObject.Find("friend-banner-en") != null);
+        Host.RunFrames(3);
+        Messenger.Broadcast(RENNOVIA.Services.IAP.MS.mg_iapCreateUIView, "full_version", ui);
+        Host.RunFrames(2);
+        UnityEngine.Purchasing.UnityPurchasing.MarkOwned("com.example.dummyfreemium.full_version");
+        Messenger.Broadcast("mg_iapUICommand", IAPAction.Purchase, "");
+        Host.RunSeconds(0.5f);
+
+        Assert.Null(GameObject.Find("InAppUIView"));
+        var banner = UnityEngine.Object.FindObjectOfType<RENNOVIA.Services.CrossPromotion.PromoBannerCopy>();
+        Assert.True(banner != null && banner.gameObject.activeInHierarchy);
+        Assert.Contains(Host.Log, l => l.StartsWith("Analytics.CustomEvent rennovia.cp.banner.inapp.google") && l.Contains("tag=friend"));
+        Assert.False(RENNOVIA.Services.CrossPromotion.CrossManager.instance.isInappBannerEnabled);
     }
 }

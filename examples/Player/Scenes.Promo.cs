@@ -11,15 +11,15 @@ namespace Player
         {
             Host.RegisterScene(AppSettings.instance.scene.bannerIndex, "Banner", BuildBanner);
             var settings = ScriptableObject.CreateInstance<AdditionalBannerSettings>();
-            settings.closeButtonPrefab = Quad(Host.CreatePrefab("cp_close_button"), new Vector3(0.1f, 0.1f, 0f));
-            settings.lockScreenPrefab = Quad(Host.CreatePrefab("cp_lock_screen"), new Vector3(40f, 30f, 0f));
+            settings.closeButtonPrefab = BlankQuad(Host.CreatePrefab("cp_close_button"), new Vector3(0.1f, 0.1f, 0f));
+            settings.lockScreenPrefab = BlankQuad(Host.CreatePrefab("cp_lock_screen"), new Vector3(40f, 30f, 0f));
             Host.RegisterResource("UI/cp_banner_settings", settings);
             Host.RegisterResource("UI/cp_default_banner", DefaultPromoBanner());
             Host.RegisterResource("UI/reviewUIView", ReviewView());
         }
 
         // A blank quad of the given size, drawn with a plain material.
-        static GameObject Quad(GameObject go, Vector3 size)
+        static GameObject BlankQuad(GameObject go, Vector3 size)
         {
             go.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { -0.5f * size, new Vector3(0.5f * size.x, -0.5f * size.y, 0f), 0.5f * size, new Vector3(-0.5f * size.x, 0.5f * size.y, 0f) }, triangles = new[] { 0, 2, 1, 0, 3, 2 } };
             go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
@@ -30,7 +30,7 @@ namespace Player
         static void BuildBanner()
         {
             MainCamera();
-            var picture = Quad(new GameObject("PushBanner"), new Vector3(16f, 9f, 0f));
+            var picture = BlankQuad(new GameObject("PushBanner"), new Vector3(16f, 9f, 0f));
             picture.AddComponent<MagePushGetTexure>();
             Button<MagePushOpenButton>(picture, "Open", Vector3.zero, new Vector3(16f, 9f, 1f)).widgetSettings.parentalGate = true;
         }

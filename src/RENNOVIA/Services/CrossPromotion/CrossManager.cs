@@ -151,6 +151,15 @@ namespace RENNOVIA.Services.CrossPromotion
         {
             return _inappBannerLoader.RequestBanner();
         }
+        // The thank-you banner: a bought product is registered, and the banner shows once the purchase view has closed.
+        void OnPurchaseComplete(IAPAction action, string productId, bool didSucceed, string error)
+        {
+            if (didSucceed && (action == IAPAction.Purchase || action == IAPAction.PurchasePick)) RegisterInappPurchase(productId);
+        }
+        void OnPurchaseViewClosed(bool refreshedPurchases)
+        {
+            if (refreshedPurchases) GetInappBannerCopy();
+        }
 
 
         void CheckIconsList()
@@ -270,6 +279,8 @@ namespace RENNOVIA.Services.CrossPromotion
         protected override void DoAwake ()
         {
             _loadedIcons = new Dictionary <MageAppUILang, List <PromoIconOriginal>>();
+            Messenger.AddListener<IAPAction, string, bool, string>(RENNOVIA.Services.IAP.MS.mg_iapActionComplete, OnPurchaseComplete);
+            Messenger.AddListener<bool>(RENNOVIA.Services.IAP.MS.mg_iapUIViewAfterClose, OnPurchaseViewClosed);
             transform.position = AppSettings.instance.promo.containerPosition;
             transform.localScale = Vector3.one;
             transform.rotation = Quaternion.identity;
@@ -309,6 +320,8 @@ namespace RENNOVIA.Services.CrossPromotion
             if (_subscribedToRemoteSettingsUpdate) {
                 RemoteSettings.Updated -= OnRemoteSettingsUpdated;
             }
+            Messenger.RemoveListener<IAPAction, string, bool, string>(RENNOVIA.Services.IAP.MS.mg_iapActionComplete, OnPurchaseComplete);
+            Messenger.RemoveListener<bool>(RENNOVIA.Services.IAP.MS.mg_iapUIViewAfterClose, OnPurchaseViewClosed);
         }
     }
 }
