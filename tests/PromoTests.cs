@@ -239,7 +239,7 @@ public class PromoTests : EngineTest, IDisposable
     }
 
     [Fact]
-    public void PushStartSendsTheAppTypeAndWhichSiblingsAreInstalled()
+    public void PushStartSendsItsTagsAndAPushWithoutBannerIsReported()
     {
         OneSignal.tags.Clear();
         Host.AppIdentifier = "com.example.sibling";
@@ -251,6 +251,14 @@ public class PromoTests : EngineTest, IDisposable
         Assert.Equal(AppSettings.instance.appInfo.activeAppTypeStr, OneSignal.tags["appType"]);
         Assert.Equal("1", OneSignal.tags["sibling"]);
         Assert.Equal("0", OneSignal.tags["sibling-paid"]);
+
+        OneSignal.DeliverOpened(new OSNotificationOpenedResult { notification = new OSNotification { payload = new OSNotificationPayload
+        {
+            additionalData = new Dictionary<string, object> { { "bundleID", "com.example.other" } },
+        } } });
+        Host.RunFrames(2);
+        Assert.Contains(Host.Log, l => l.Contains("state=banner_path_is_null"));
+        Assert.DoesNotContain(Host.Log, l => l.StartsWith("[Exception]"));
     }
 
     // A promo prefab as the bundles hold it: its intro and background animation, and the given children.
@@ -379,5 +387,29 @@ public class PromoTests : EngineTest, IDisposable
         Assert.True(banner != null && banner.gameObject.activeInHierarchy);
         Assert.Contains(Host.Log, l => l.StartsWith("Analytics.CustomEvent rennovia.cp.banner.inapp.google") && l.Contains("tag=friend"));
         Assert.False(RENNOVIA.Services.CrossPromotion.CrossManager.instance.isInappBannerEnabled);
+    }
+
+    [Fact]
+    public void IconWithoutItsBannerOpensTheDefaultBannerWithTheStoreLink()
+    {
+        Put("app-communication/release/sibling/promo-sibling-ico-en.unity3d", Bundle(("sibling.prefab", PromoPrefab("Promo/sibling-ico"))));
+        StartPromo("\"promo\":[{\"appTag\":\"sibling\",\"langs\":[\"en\"]}]");
+        RunUntil(() => server.Requests.Any(r => r.EndsWith("/promo-sibling-banner-en.unity3d")));
+        var cross = RENNOVIA.Services.CrossPromotion.CrossManager.instance;
+        RunUntil(() => cross.CountIconsForCurrentLanguage() == 1);
+        cross.GetIconCopyByIndex(0).transform.position = Vector3.zero;
+        Host.RunFrames(2);
+        Tap(Vector3.zero);
+        Host.RunSeconds(1f);
+
+        var banner = GameObject.Find("cp_default_banner(Clone)");
+        Assert.NotNull(banner);
+        Tap(new Vector3(0f, -1f, -1f));
+        SwipeDown();
+        Assert.StartsWith("market://details?id=com.example.sibling&referrer=", Host.OpenedUrls.Single());
+        Assert.Contains(Host.Log, l => l.StartsWith("Analytics.CustomEvent rennovia.cp.banner.default.google {action=openStore"));
+        Tap(new Vector3(6f, 3.5f, -1f));
+        Assert.True(banner == null);
+        Assert.False(AppState.instance.isShowUIView);
     }
 }

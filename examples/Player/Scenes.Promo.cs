@@ -9,7 +9,7 @@ namespace Player
     {
         public static void RegisterPromo()
         {
-            Host.RegisterScene(AppSettings.instance.scene.bannerIndex, "Banner", BuildBanner);
+            Host.RegisterScene(3, "Banner", BuildBanner); // the build index AppSettings names as scene.bannerIndex
             var settings = ScriptableObject.CreateInstance<AdditionalBannerSettings>();
             settings.closeButtonPrefab = BlankQuad(Host.CreatePrefab("cp_close_button"), new Vector3(0.1f, 0.1f, 0f));
             settings.lockScreenPrefab = BlankQuad(Host.CreatePrefab("cp_lock_screen"), new Vector3(40f, 30f, 0f));

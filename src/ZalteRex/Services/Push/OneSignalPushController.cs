@@ -85,7 +85,7 @@ namespace ZalteRex.Services.Push
             }
             if (string.IsNullOrEmpty(uri))
             {
-                uri = payload.additionalData.SafeGet("banner", payload.bigPicture).ToString();
+                uri = (payload.additionalData.SafeGet<string, object>("banner", payload.bigPicture) ?? string.Empty).ToString(); // no banner key and no big picture: no path
             }
             if (string.IsNullOrEmpty(uri))
             {
