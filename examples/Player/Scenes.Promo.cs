@@ -18,6 +18,18 @@ namespace Player
             Host.RegisterResource("UI/reviewUIView", ReviewView());
         }
 
+        // The services the first scene holds, kept across scenes: the remote settings (which start cross-promotion),
+        // push notifications, the app links and the promotion catalogue.
+        static void AddPromoServices()
+        {
+            var services = new GameObject("Services");
+            Object.DontDestroyOnLoad(services);
+            services.AddComponent<RemoteSettingsController>();
+            services.AddComponent<ZalteRex.Services.Push.OneSignalPushController>();
+            services.AddComponent<RENNOVIA.Services.DynamicLinks.AppsIdentifiersContoller>();
+            services.AddComponent<CrossPromoStateController>();
+        }
+
         // A blank quad of the given size, drawn with a plain material.
         static GameObject BlankQuad(GameObject go, Vector3 size)
         {

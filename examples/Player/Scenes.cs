@@ -38,6 +38,7 @@ namespace Player
             new GameObject("Splash").AddComponent<WaitForSplashScreen>().objects = new[] { logo };
             AddLogoTap(logo);
             BuildPaintingBenchmark();
+            AddPromoServices();
         }
     }
 }
