@@ -223,18 +223,27 @@ public class PromoTests : EngineTest, IDisposable
         Host.AppIdentifier = "com.example.sibling";
         var ui = StartScene();
         Button<OpenAppLinkButton>(ui, new Vector3(-4f, 0f, 0f)).appKey = "sibling";
-        Button<OpenAppLinkButton>(ui, new Vector3(4f, 0f, 0f)).appKey = "newapp";
+        Button<OpenAppLinkButton>(ui, new Vector3(4f, 0f, 0f)).appKey = "sibling-paid";
+        var fresh = Button<OpenAppLinkButton>(ui, new Vector3(0f, 3f, 0f));
+        fresh.appKey = "newapp";
+        fresh.localAppLink = new GameObject("Open");
+        fresh.storeAppLink = new GameObject("Store");
         Host.RunFrames(2);
         Tap(new Vector3(-4f, 0f, 0f));
         Tap(new Vector3(4f, 0f, 0f));
-        Assert.Equal(new[] { "com.example.sibling://" }, Host.OpenedUrls);
+        Tap(new Vector3(0f, 3f, 0f));
+        Assert.Equal(2, Host.OpenedUrls.Count);
+        Assert.Equal("com.example.sibling://", Host.OpenedUrls[0]);
+        Assert.StartsWith("market://details?id=com.example.sibling.paid&referrer=", Host.OpenedUrls[1]);
+        Assert.False(fresh.localAppLink.activeSelf);
 
-        Put("app-config/release/appsidentifiersstate-2.json", System.Text.Encoding.UTF8.GetBytes("{\"_codeVersion\":1001,\"_identifiers\":[{\"tag\":\"newapp\",\"appId\":\"com.example.newapp\"}]}"));
+        Put("app-config/release/appsidentifiersstate-2.json", System.Text.Encoding.UTF8.GetBytes("{\"_codeVersion\":1001,\"_identifiers\":[{\"tag\":\"newapp\",\"appId\":\"com.example.sibling\"}]}"));
         Remote((MgCommonUtils.GetTypeForPlayerPrefs<AppsIdentifiersState>() + "_codeVersion", 1001));
         RunUntil(() => File.Exists(AppsIdentifiersState.localResource));
-        Tap(new Vector3(4f, 0f, 0f));
-        Assert.Equal(2, Host.OpenedUrls.Count);
-        Assert.StartsWith("market://details?id=com.example.newapp&referrer=", Host.OpenedUrls[1]);
+        Assert.True(fresh.localAppLink.activeSelf);
+        Assert.False(fresh.storeAppLink.activeSelf);
+        Tap(new Vector3(0f, 3f, 0f));
+        Assert.Equal("com.example.sibling://", Host.OpenedUrls[2]);
         Assert.Equal(1001, AppSettings.instance.dynamicLinks.appsIndetifersState.codeVersion);
     }
 

@@ -71,6 +71,7 @@ namespace RENNOVIA.Services.DynamicLinks
                         appInfo.UpdateAppTag(getAppTag);
                     }
                 }
+                foreach (string key in _appLinksInDevice.Keys) Messenger.Broadcast<string, bool>("mg_adChangeStateAppLink", key, IsInstalled(key, false)); // buttons follow the list
             }
         }
 
