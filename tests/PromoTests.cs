@@ -195,6 +195,8 @@ public class PromoTests : EngineTest, IDisposable
         Assert.Equal(128, ZalteRex.Services.Push.PushNotificationState.banner.width);
         Assert.Equal("com.example.other", ZalteRex.Services.Push.PushNotificationState.appID);
         Assert.Contains(Host.Log, l => l.Contains("state=banner_loaded"));
+        Host.RunFrames(2);
+        Assert.Same(ZalteRex.Services.Push.PushNotificationState.banner, GameObject.Find("PushBanner").GetComponent<Renderer>().sharedMaterial.mainTexture);
         Assert.DoesNotContain(Host.Log, l => l.StartsWith("[Exception]"));
     }
 
@@ -325,16 +327,14 @@ public class PromoTests : EngineTest, IDisposable
     }
 
     [Fact]
-    public void PushBannerSceneShowsThePictureAndItsButtonOpensTheStorePage()
+    public void PushBannerSceneButtonOpensTheStorePageBehindTheGate()
     {
-        var tex = new Texture2D(8, 8);
         StartScene();
-        ZalteRex.Services.Push.PushNotificationState.banner = tex;
+        ZalteRex.Services.Push.PushNotificationState.banner = new Texture2D(8, 8);
         ZalteRex.Services.Push.PushNotificationState.bundleID = "com.example.other";
         AppState.instance.LoadScene(true);
         Host.RunFrames(3);
 
-        Assert.Same(tex, GameObject.Find("PushBanner").GetComponent<Renderer>().sharedMaterial.mainTexture);
         Tap(Vector3.zero);
         SwipeDown();
         Assert.StartsWith("market://details?id=com.example.other&referrer=", Host.OpenedUrls.Single());
