@@ -1,21 +1,83 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using RENNOVIA.FileStorage;
+using RENNOVIA.Services.DynamicLinks;
 using UnityEngine;
 using Xunit;
 
 // Push, cross-promotion, app links, review, URL buttons, analytics and remote settings (issue 11).
-public class PromoTests : EngineTest
+public class PromoTests : EngineTest, IDisposable
 {
+    readonly Dictionary<string, object> settings = new Dictionary<string, object>();
+    readonly int port = StorageServer.Server.FreePort();
+    StorageServer.Server server;
+
     public PromoTests()
     {
-        foreach (var t in new[] { typeof(MgLocalPrefs) })
+        foreach (var t in new[] { typeof(MgLocalPrefs), typeof(Client), typeof(RENNOVIA.Services.Shell.PathUtil), typeof(IAPProxyController), typeof(InAppProducts), typeof(RENNOVIA.Services.Android.AndroidMessages) })
         {
             foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly))
             {
-                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : f.FieldType == typeof(string) ? "" : null);
             }
         }
+    }
+
+    public new void Dispose()
+    {
+        server?.Dispose();
+        base.Dispose();
+    }
+
+    // Remote settings from a file, the storage address among them pointing at the in-process storage server.
+    void Remote(params (string key, object value)[] values)
+    {
+        settings[new RennoviaAnalyticsKey("ss", "ovhUrl").SetStore().ToString()] = "http://127.0.0.1:" + port + "/v1/";
+        settings[new RennoviaAnalyticsKey("ss", "ovhAcc").SetStore().ToString()] = "acc";
+        foreach (var (key, value) in values)
+            settings[key] = value;
+        var file = Path.Combine(DataDir, "remote.json");
+        File.WriteAllText(file, Newtonsoft.Json.JsonConvert.SerializeObject(settings));
+        Host.RemoteSettingsFile = file;
+        RemoteSettings.ForceUpdate();
+        Host.RunFrames(1);
+    }
+
+    void Put(string path, byte[] data)
+    {
+        var file = Path.Combine(DataDir, "storage/v1/AUTH_acc/U4D", path);
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllBytes(file, data);
+        server = server ?? new StorageServer.Server(Path.Combine(DataDir, "storage"), port);
+    }
+
+    // A bundle as the stand-in reads it: a zip, one entry per asset.
+    static byte[] Bundle(params (string entry, string text)[] assets)
+    {
+        var ms = new MemoryStream();
+        using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create, true))
+        {
+            foreach (var (entry, text) in assets)
+            {
+                using (var w = new StreamWriter(zip.CreateEntry(entry).Open()))
+                    w.Write(text);
+            }
+        }
+        return ms.ToArray();
+    }
+
+    static void RunUntil(Func<bool> done, double seconds = 5)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!done() && DateTime.UtcNow < end)
+        {
+            Host.RunFrames(1);
+            System.Threading.Thread.Sleep(2);
+        }
+        Assert.True(done(), "timed out");
     }
 
     static GameObject StartScene()
@@ -34,8 +96,10 @@ public class PromoTests : EngineTest
         go.transform.parent = parent.transform;
         go.transform.localPosition = position;
         go.GetComponent<BoxCollider>().size = new Vector3(2f, 2f, 1f);
+        go.SetActive(false);
         var button = go.AddComponent<T>();
         button.widgetSettings = new ButtonWidget.ButtonWidgetSettings { isTouchEffect = false, parentalGate = false, touchEffect = new TouchEffectParameters() };
+        go.SetActive(true);
         return button;
     }
 
@@ -45,6 +109,24 @@ public class PromoTests : EngineTest
         Host.SetMouse(screen, true);
         Host.RunFrames(1);
         Host.SetMouse(screen, false);
+        Host.RunFrames(2);
+    }
+
+    static void Fingers(float y, TouchPhase phase)
+    {
+        Host.SetTouches(new Touch { fingerId = 0, position = new Vector2(600f, y), phase = phase }, new Touch { fingerId = 1, position = new Vector2(700f, y), phase = phase });
+        Host.RunFrames(1);
+    }
+
+    // Passes the parental gate: two fingers down the screen.
+    static void SwipeDown()
+    {
+        Assert.NotNull(GameObject.Find("ParentalGateUIView(Clone)"));
+        Fingers(500f, TouchPhase.Began);
+        for (float y = 490f; y >= 380f; y -= 10f)
+            Fingers(y, TouchPhase.Moved);
+        Fingers(380f, TouchPhase.Ended);
+        Host.SetTouches();
         Host.RunFrames(2);
     }
 
@@ -113,6 +195,8 @@ public class PromoTests : EngineTest
         Assert.Equal(128, ZalteRex.Services.Push.PushNotificationState.banner.width);
         Assert.Equal("com.example.other", ZalteRex.Services.Push.PushNotificationState.appID);
         Assert.Contains(Host.Log, l => l.Contains("state=banner_loaded"));
+        Host.RunFrames(2);
+        Assert.Same(ZalteRex.Services.Push.PushNotificationState.banner, GameObject.Find("PushBanner").GetComponent<Renderer>().sharedMaterial.mainTexture);
         Assert.DoesNotContain(Host.Log, l => l.StartsWith("[Exception]"));
     }
 
@@ -133,5 +217,208 @@ public class PromoTests : EngineTest
         Assert.Single(Host.OpenedUrls);
         Tap(new Vector3(-4f, 0f, 0f));
         Assert.Equal(new[] { Host.OpenedUrls[0], Host.OpenedUrls[0] }, Host.OpenedUrls);
+    }
+
+    [Fact]
+    public void AppLinkOpensTheInstalledSiblingElseItsStorePageAndFollowsTheRemoteList()
+    {
+        Host.AppIdentifier = "com.example.sibling";
+        var ui = StartScene();
+        Button<OpenAppLinkButton>(ui, new Vector3(-4f, 0f, 0f)).appKey = "sibling";
+        Button<OpenAppLinkButton>(ui, new Vector3(4f, 0f, 0f)).appKey = "sibling-paid";
+        var fresh = Button<OpenAppLinkButton>(ui, new Vector3(0f, 3f, 0f));
+        fresh.appKey = "newapp";
+        fresh.localAppLink = new GameObject("Open");
+        fresh.storeAppLink = new GameObject("Store");
+        Host.RunFrames(2);
+        Tap(new Vector3(-4f, 0f, 0f));
+        Tap(new Vector3(4f, 0f, 0f));
+        Tap(new Vector3(0f, 3f, 0f));
+        Assert.Equal(2, Host.OpenedUrls.Count);
+        Assert.Equal("com.example.sibling://", Host.OpenedUrls[0]);
+        Assert.StartsWith("market://details?id=com.example.sibling.paid&referrer=", Host.OpenedUrls[1]);
+        Assert.False(fresh.localAppLink.activeSelf);
+
+        Put("app-config/release/appsidentifiersstate-2.json", System.Text.Encoding.UTF8.GetBytes("{\"_codeVersion\":1001,\"_identifiers\":[{\"tag\":\"newapp\",\"appId\":\"com.example.sibling\"}]}"));
+        Remote((MgCommonUtils.GetTypeForPlayerPrefs<AppsIdentifiersState>() + "_codeVersion", 1001));
+        RunUntil(() => File.Exists(AppsIdentifiersState.localResource));
+        Assert.True(fresh.localAppLink.activeSelf);
+        Assert.False(fresh.storeAppLink.activeSelf);
+        Tap(new Vector3(0f, 3f, 0f));
+        Assert.Equal("com.example.sibling://", Host.OpenedUrls[2]);
+        Assert.Equal(1001, AppSettings.instance.dynamicLinks.appsIndetifersState.codeVersion);
+    }
+
+    [Fact]
+    public void PushStartSendsItsTagsAndAPushWithoutBannerIsReported()
+    {
+        OneSignal.tags.Clear();
+        Host.AppIdentifier = "com.example.sibling";
+        StartScene();
+        new GameObject("Push").AddComponent<ZalteRex.Services.Push.OneSignalPushController>();
+        Host.RunSeconds(1.5f);
+
+        Assert.DoesNotContain(Host.Log, l => l.StartsWith("[Exception]"));
+        Assert.Equal(AppSettings.instance.appInfo.activeAppTypeStr, OneSignal.tags["appType"]);
+        Assert.Equal("1", OneSignal.tags["sibling"]);
+        Assert.Equal("0", OneSignal.tags["sibling-paid"]);
+
+        OneSignal.DeliverOpened(new OSNotificationOpenedResult { notification = new OSNotification { payload = new OSNotificationPayload
+        {
+            additionalData = new Dictionary<string, object> { { "bundleID", "com.example.other" } },
+        } } });
+        Host.RunFrames(2);
+        Assert.Contains(Host.Log, l => l.Contains("state=banner_path_is_null"));
+        Assert.DoesNotContain(Host.Log, l => l.StartsWith("[Exception]"));
+    }
+
+    // A promo prefab as the bundles hold it: its intro and background animation, and the given children.
+    static string PromoPrefab(string path, params string[] children)
+    {
+        var prefab = Host.CreatePrefab(path);
+        foreach (var child in children)
+            new GameObject(child).transform.parent = prefab.transform;
+        Player.Scenes.AddAnimation(prefab, Player.Scenes.Clip("intro", 0.2f), Player.Scenes.Clip("background", 0.2f));
+        Host.RegisterResource(path, prefab);
+        return path;
+    }
+
+    // The promo services as the first scene holds them; the remote settings turn promotion on and name catalogue
+    // version 2, served with the given lists and the banner of "friend".
+    GameObject StartPromo(string lists)
+    {
+        Put("app-communication/release/crosspromostate-dummy.json", System.Text.Encoding.UTF8.GetBytes("{\"_codeVersion\":2," + lists + "}"));
+        Put("app-communication/release/friend/promo-friend-banner-en.unity3d", Bundle(("friend.prefab", PromoPrefab("Promo/friend-banner", "ScalingContainer", "CloseButton", "OpenAppLink"))));
+        var ui = StartScene();
+        var services = new GameObject("Services");
+        services.AddComponent<RemoteSettingsController>();
+        services.AddComponent<RENNOVIA.Services.CrossPromotion.CrossPromoStateController>();
+        Remote(("PromoPosition", "1,2"), (MgCommonUtils.GetTypeForPlayerPrefs<RENNOVIA.Services.CrossPromotion.CrossPromoState>() + "_codeVersion_google", 2));
+        return ui;
+    }
+
+    [Fact]
+    public void CrossPromoLoadsTheCatalogueAndBundlesShowsIconsAndTheirBanner()
+    {
+        Put("app-communication/release/empty/promo-empty-ico-en.unity3d", Bundle());
+        Put("app-communication/release/friend/promo-friend-ico-en.unity3d", Bundle(("friend.prefab", PromoPrefab("Promo/friend-ico"))));
+        StartPromo("\"promo\":[{\"appTag\":\"empty\",\"langs\":[\"en\"]},{\"appTag\":\"friend\",\"langs\":[\"en\"]}]");
+        RunUntil(() => GameObject.Find("friend-banner-en") != null);
+        Host.RunFrames(3);
+
+        Assert.True(File.Exists(RENNOVIA.Services.CrossPromotion.CrossPromoState.localResource));
+        Assert.True(Caching.IsVersionCached("promo-friend-ico-en.unity3d", new Hash128(1, 1, 1, 1)));
+        var icon = RENNOVIA.Services.CrossPromotion.CrossManager.instance.GetIconCopiesForCurrentLanguage().Single();
+        Assert.Equal("friend", icon.appTag);
+        Assert.True(icon.gameObject.activeInHierarchy);
+        icon.transform.position = Vector3.zero;
+        Host.RunFrames(2);
+        Tap(Vector3.zero);
+        Host.RunSeconds(1f);
+        var banner = UnityEngine.Object.FindObjectOfType<RENNOVIA.Services.CrossPromotion.PromoBannerCopy>();
+        Assert.True(banner != null && banner.gameObject.activeInHierarchy);
+        Assert.Contains(Host.Log, l => l.Contains("rennovia.cp.icon.google") && l.Contains("action=touch"));
+        Assert.Contains(Host.Log, l => l.Contains("rennovia.cp.banner.custom.google") && l.Contains("action=show"));
+        Host.KeyDown(KeyCode.Escape);
+        Host.RunFrames(1);
+        Host.KeyUp(KeyCode.Escape);
+        Host.RunSeconds(1f);
+        Assert.True(banner == null);
+    }
+
+    [Fact]
+    public void PushBannerSceneButtonOpensTheStorePageBehindTheGate()
+    {
+        StartScene();
+        ZalteRex.Services.Push.PushNotificationState.banner = new Texture2D(8, 8);
+        ZalteRex.Services.Push.PushNotificationState.bundleID = "com.example.other";
+        AppState.instance.LoadScene(true);
+        Host.RunFrames(3);
+
+        Tap(Vector3.zero);
+        SwipeDown();
+        Assert.StartsWith("market://details?id=com.example.other&referrer=", Host.OpenedUrls.Single());
+        Assert.Contains(Host.Log, l => l.Contains("state=banner_open"));
+        Host.RunFrames(2);
+        Assert.NotEqual("Banner", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Null(ZalteRex.Services.Push.PushNotificationState.banner);
+    }
+
+    [Fact]
+    public void TimedReviewPromptOpensOnTheThirdEventAndClosesAfterTheStorePage()
+    {
+        StartScene();
+        var review = RENNOVIA.Services.ReviewRequest.ReviewRequestController.instance;
+        int done = 0, skipped = 0;
+        for (int i = 0; i < 3; i++)
+            review.RequestReview(b => done++, () => skipped++);
+        Assert.Equal(2, skipped);
+        var view = GameObject.Find("reviewUIView(Clone)");
+        Assert.NotNull(view);
+        Host.RunFrames(2);
+
+        Tap(view.transform.Find("MageReviewButton").position);
+        SwipeDown();
+        Assert.StartsWith("market://details?id=", Host.OpenedUrls.Single());
+        Assert.True(view == null);
+        Assert.Equal(1, done);
+    }
+
+    [Fact]
+    public void CatalogueUpdateIsAwaitedUntilTheFallbackAddressAnswers()
+    {
+        Put("app-communication/release/crosspromostate.json", System.Text.Encoding.UTF8.GetBytes("{\"_codeVersion\":3,\"promo\":[{\"appTag\":\"friend\",\"langs\":[\"en\"]}]}"));
+        StartScene();
+        Remote((MgCommonUtils.GetTypeForPlayerPrefs<RENNOVIA.Services.CrossPromotion.CrossPromoState>() + "_codeVersion_google", 3));
+        var state = RENNOVIA.Services.CrossPromotion.CrossPromoStateController.instance;
+        RunUntil(() => server.Requests.Any(r => r.EndsWith("/crosspromostate.json")));
+        Assert.True(state.waitingForUpdate);
+
+        RunUntil(() => !state.waitingForUpdate);
+        Assert.Equal(3, state.dataInstance._codeVersion);
+        Assert.Equal("friend", state.GetPromoAppList(MageAppUILang.en).Single().appTag);
+    }
+
+    [Fact]
+    public void ThankYouBannerShowsOnceThePurchaseViewCloses()
+    {
+        var ui = StartPromo("\"inapp\":[{\"appTag\":\"friend\",\"langs\":[\"en\"]}]");
+        RunUntil(() => GameObject.Find("friend-banner-en") != null);
+        Host.RunFrames(3);
+        Messenger.Broadcast(RENNOVIA.Services.IAP.MS.mg_iapCreateUIView, "full_version", ui);
+        Host.RunFrames(2);
+        UnityEngine.Purchasing.UnityPurchasing.MarkOwned("com.example.dummyfreemium.full_version");
+        Messenger.Broadcast("mg_iapUICommand", IAPAction.Purchase, "");
+        Host.RunSeconds(0.5f);
+
+        Assert.Null(GameObject.Find("InAppUIView"));
+        var banner = UnityEngine.Object.FindObjectOfType<RENNOVIA.Services.CrossPromotion.PromoBannerCopy>();
+        Assert.True(banner != null && banner.gameObject.activeInHierarchy);
+        Assert.Contains(Host.Log, l => l.StartsWith("Analytics.CustomEvent rennovia.cp.banner.inapp.google") && l.Contains("tag=friend"));
+        Assert.False(RENNOVIA.Services.CrossPromotion.CrossManager.instance.isInappBannerEnabled);
+    }
+
+    [Fact]
+    public void IconWithoutItsBannerOpensTheDefaultBannerWithTheStoreLink()
+    {
+        Put("app-communication/release/sibling/promo-sibling-ico-en.unity3d", Bundle(("sibling.prefab", PromoPrefab("Promo/sibling-ico"))));
+        StartPromo("\"promo\":[{\"appTag\":\"sibling\",\"langs\":[\"en\"]}]");
+        RunUntil(() => server.Requests.Any(r => r.EndsWith("/promo-sibling-banner-en.unity3d")));
+        var cross = RENNOVIA.Services.CrossPromotion.CrossManager.instance;
+        RunUntil(() => cross.CountIconsForCurrentLanguage() == 1);
+        cross.GetIconCopyByIndex(0).transform.position = Vector3.zero;
+        Host.RunFrames(2);
+        Tap(Vector3.zero);
+        Host.RunSeconds(1f);
+
+        var banner = GameObject.Find("cp_default_banner(Clone)");
+        Assert.NotNull(banner);
+        Tap(new Vector3(0f, -1f, -1f));
+        SwipeDown();
+        Assert.StartsWith("market://details?id=com.example.sibling&referrer=", Host.OpenedUrls.Single());
+        Assert.Contains(Host.Log, l => l.StartsWith("Analytics.CustomEvent rennovia.cp.banner.default.google {action=openStore"));
+        Tap(new Vector3(6f, 3.5f, -1f));
+        Assert.True(banner == null);
+        Assert.False(AppState.instance.isShowUIView);
     }
 }

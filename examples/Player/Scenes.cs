@@ -11,6 +11,7 @@ namespace Player
             Host.RegisterScene(0, "Logo", BuildLogo);
             RegisterFlow();
             RegisterIap();
+            RegisterPromo();
         }
 
         public static GameObject MainCamera(float orthographicSize = 5f)
@@ -37,6 +38,7 @@ namespace Player
             new GameObject("Splash").AddComponent<WaitForSplashScreen>().objects = new[] { logo };
             AddLogoTap(logo);
             BuildPaintingBenchmark();
+            AddPromoServices();
         }
     }
 }
