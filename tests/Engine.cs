@@ -43,8 +43,9 @@ public abstract class EngineTest : IDisposable
     }
 }
 
-// The values the app's flags, strings, singletons and engine-object fields hold before anything
-// runs, put back before each test; caches (collections, pools) stay as in a warm process.
+// The values the app's flags, strings, own-class and interface references (singletons, prefs stores,
+// the store controller) and engine-object fields hold before anything runs, put back before each
+// test; caches (collections, pools) stay as in a warm process.
 static class AppStatics
 {
     static readonly List<(FieldInfo field, object value)> initial = Capture();
@@ -67,7 +68,7 @@ static class AppStatics
                 if (f.IsLiteral || f.IsInitOnly)
                     continue;
                 var ft = f.FieldType;
-                if (!ft.IsValueType && ft != typeof(string) && ft != type && !typeof(UnityEngine.Object).IsAssignableFrom(ft))
+                if (!ft.IsValueType && ft != typeof(string) && ft.Assembly != assembly && !ft.IsInterface && !typeof(UnityEngine.Object).IsAssignableFrom(ft))
                     continue;
                 try { fields.Add((f, f.GetValue(null))); }
                 catch (TargetInvocationException) { }
