@@ -1,5 +1,6 @@
 using System.Linq;
 using Beldero.Utils;
+using RENNOVIA.Services.IAP;
 using UnityEngine;
 using Xunit;
 
@@ -201,6 +202,114 @@ public class FlowTests : EngineTest
         Assert.NotNull(plate.transform.Find("Lock"));
         Assert.Null(MonoBehaviourSingleton<GameController>.Instance._clickedPlate);
         Assert.NotNull(GameObject.Find("StartScreen"));
+    }
+
+    static void Tap(Camera cam, GameObject go, float wait = 0.4f)
+    {
+        var screen = cam.WorldToScreenPoint(go.transform.position);
+        Host.SetMouse(screen, true);
+        Host.RunFrames(1);
+        Host.SetMouse(screen, false);
+        Host.RunSeconds(wait);
+    }
+
+    // How far the beat clock is from the nearest beat.
+    static float OffBeat(Caltavel_Info.SoundInfo music)
+    {
+        return Mathf.Min(music.currTactTime, music.tactTime - music.currTactTime);
+    }
+
+    // Runs frames until the animation plays (at most 4 s of the app's time).
+    static void UntilPlaying(Animation anim)
+    {
+        while (!anim.isPlaying && Time.time < 4f)
+        {
+            Host.RunFrames(1);
+        }
+        Assert.True(anim.isPlaying);
+    }
+
+    [Fact]
+    public void StartScreenDancesARandomCharacterAndItsFrameOnTheBeat()
+    {
+        Host.LoadScene(1);
+        var start = Caltavel_StartScrn.Instance;
+        var dancers = Player.Scenes.Characters.Select(c => GameObject.Find("Plate_" + c).transform.Find("Unit/Frame/" + c + "/Character").GetComponent<Animation>()).ToArray();
+        Animation dance = null;
+        while (dance == null && Time.time < 4f)
+        {
+            Host.RunFrames(1);
+            dance = dancers.FirstOrDefault(a => a.IsPlaying("Dance"));
+        }
+        Assert.NotNull(dance);
+        Assert.InRange(OffBeat(start.bckgInfo), 0f, 3f / 60f);
+        var plate = dance.GetComponentInParent<GalleryPlateController>().transform;
+        var bubbles = plate.Find("Unit/Bubbles").GetComponent<Animation>();
+        Assert.True(bubbles.IsPlaying("Bubbles-explosion"));
+        var frame = plate.Find("Unit/Frame");
+        Host.RunSeconds(0.5f);
+        Assert.True(frame.GetComponent<Animation>().IsPlaying("Frame-dance"));
+        Assert.InRange(dance.transform.localScale.y, 1.05f, 1.3f);
+        Assert.InRange(frame.localScale.y, 1.01f, 1.1f);
+        Assert.True(bubbles.IsPlaying("anim-Bubbles"));
+        Host.RunSeconds(1.2f);
+        Assert.False(dance.isPlaying);
+        Assert.Equal(1f, dance.transform.localScale.y, 3);
+    }
+
+    [Fact]
+    public void BuyAndRestorePulseOnTheBeatWhileThePurchaseScreenIsOpen()
+    {
+        Host.LoadScene(1);
+        Host.RunSeconds(3f);
+        Messenger.Broadcast<string, GameObject>(MS.mg_iapCreateUIView, Player.Scenes.LockedProduct, null);
+        var view = GameObject.Find("InAppUIView").transform;
+        var buy = view.Find("Purchase").GetComponent<Animation>();
+        UntilPlaying(buy);
+        Assert.InRange(OffBeat(Caltavel_StartScrn.Instance.bckgInfo), 0f, 3f / 60f);
+        Host.RunSeconds(0.5f);
+        Assert.InRange(buy.transform.localScale.y, 1.05f, 1.1f);
+        Assert.Equal(buy.transform.localScale.y, view.Find("Restore").localScale.y, 4);
+    }
+
+    [Fact]
+    public void TheDanceModeDancesItsOwnCharacterOnTheBeat()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(40);
+        Tap(Camera.main, GameObject.Find("Plate_LOSHADKA"));
+        var dancer = GameObject.Find("Scenario_LOSHADKA").transform.Find("LOSHADKA");
+        Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), GameObject.Find("B_3A"), 0f);
+        var anim = dancer.GetComponent<Animation>();
+        UntilPlaying(anim);
+        Assert.InRange(OffBeat(dancer.GetComponent<Caltavel_Info>()._currSound), 0f, 3f / 60f);
+        Host.RunSeconds(0.5f);
+        Assert.InRange(dancer.localScale.y, 1.05f, 1.3f);
+        Assert.DoesNotContain(Host.Log, l => l.StartsWith("[Error]"));
+    }
+
+    [Fact]
+    public void ViewerArrowsBrowseTheCharactersAndPlayRunsTheShownOne()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(2);
+        GameObject.Find("StartScreen").SetActive(false);
+        var viewer = Resources.FindObjectsOfTypeAll<GameObject>().First(g => g.name == "ViewerMode").transform;
+        viewer.gameObject.SetActive(true);
+        Host.RunFrames(1);
+        Tap(Camera.main, GameObject.Find("Prev"));
+        Assert.Equal(Vector3.zero, viewer.Find("SLON").localPosition);
+        Assert.Equal(-3000f, viewer.Find("LISA").localPosition.x);
+        Tap(Camera.main, GameObject.Find("Next"));
+        Tap(Camera.main, GameObject.Find("Next"));
+        Assert.Equal(Vector3.zero, viewer.Find("LOSHADKA").localPosition);
+        Assert.Equal(-3000f, viewer.Find("SLON").localPosition.x);
+
+        Tap(Camera.main, GameObject.Find("Play"));
+        Assert.True(viewer.Find("LOSHADKA").GetComponent<Animation>().IsPlaying("HORS_HEAD"));
+        Assert.True(viewer.Find("Play/Playing").gameObject.activeSelf);
+        Host.RunSeconds(1f);
+        Assert.False(viewer.Find("Play/Playing").gameObject.activeSelf);
     }
 
     [Fact]

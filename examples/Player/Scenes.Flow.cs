@@ -131,6 +131,47 @@ namespace Player
             }
         }
 
+        // A character that dances on the beat: its Caltavel_Info (seven dances, two melodies) makes itself the
+        // dance buttons' character when it wakes, so the dance mode's own one (woken when its scenario opens) wins
+        // over the gallery's.
+        static GameObject Dancer(GameObject character, Component danceButtons)
+        {
+            AddAnimation(character, Clip("Dance", 1f, 0.3f));
+            var beat = Beat("Dance");
+            if (beat != null)
+            {
+                var infos = Array.CreateInstance(beat.GetType(), 7);
+                for (int k = 0; k < infos.Length; k++)
+                {
+                    infos.SetValue(Beat("Dance"), k);
+                }
+                var song = (Caltavel_Info.SoundInfo)Data("SoundInfo", ("soundName", "dance1"));
+                Script(character, "Caltavel_Info", ("_animInfo", infos), ("_buttonsController", danceButtons),
+                    ("_anim", character.GetComponent<Animation>()), ("_soundInfo", new[] { song, (Caltavel_Info.SoundInfo)Data("SoundInfo", ("soundName", "dance2")) }), ("_currSound", song));
+            }
+            return character;
+        }
+
+        // The purchase screen's AnimMenuBuy: its panel, plates, bubbles and clouds animate in, and its Buy and Restore
+        // buttons pulse on the start screen's beat while it is open.
+        static void AddBuyMenuAnim(GameObject view)
+        {
+            var menu = view.AddComponent<AnimMenuBuy>();
+            menu.inAPPClip = Clip("InApp-in", 0.5f);
+            menu.platesClip = Clip("Plates-in", 0.5f);
+            menu.plates_cickleClip = Clip("Plates-cycle", 2f, 0.05f);
+            menu.bubblesClip = Clip("Bubbles-cycle", 2f, 0.05f);
+            menu.cloudsClip = Clip("Clouds-in", 0.5f);
+            menu.clouds_cickleClip = Clip("Clouds-cycle", 4f, 0.05f);
+            AddAnimation(menu.inAPPGameObject = Child(view, "InApp"), menu.inAPPClip);
+            AddAnimation(menu.platesGameObject = Child(view, "Plates"), menu.platesClip, menu.plates_cickleClip);
+            AddAnimation(menu.bublesGameObject = Child(view, "Bubbles"), menu.bubblesClip);
+            AddAnimation(menu.cloudsGameObject = Child(view, "Clouds"), menu.cloudsClip, menu.clouds_cickleClip);
+            menu.inAPPAnimSpeed = menu.plates_cickleAnimSpeed = menu.bubblesAnimSpeed = menu.cloudesAnimSpeed = menu.cloudes_cickleAnimSpeed = 1f;
+            AddAnimation((menu.buyButton = view.transform.Find("Purchase").gameObject), Clip("Buy-pulse", 1f, 0.1f));
+            AddAnimation((menu.restoreButton = view.transform.Find("Restore").gameObject), Clip("Restore-pulse", 1f, 0.1f));
+        }
+
         static void BuildMain()
         {
             RegisterMusic("Audio/audioFon");
@@ -177,20 +218,7 @@ namespace Player
                 AddAnimation(frame, Clip("Frame-dance", 1f, 0.1f));
                 AddAnimation(Child(unit, "Bubbles"), Clip("anim-Bubbles", 2f, 0.05f), Clip("Bubbles-explosion", 0.5f, 0.5f));
                 var item = Child(frame, Characters[i]).AddComponent<GalleryItemController>();
-                var character = Child(item.gameObject, "Character");
-                AddAnimation(character, Clip("Dance", 1f, 0.3f));
-                var beat = Beat("Dance");
-                if (beat != null)
-                {
-                    var infos = Array.CreateInstance(beat.GetType(), 7);
-                    for (int k = 0; k < infos.Length; k++)
-                    {
-                        infos.SetValue(Beat("Dance"), k);
-                    }
-                    var song = (Caltavel_Info.SoundInfo)Data("SoundInfo", ("soundName", "dance1"));
-                    Script(character, "Caltavel_Info", ("_animInfo", infos), ("_buttonsController", danceButtons),
-                        ("_anim", character.GetComponent<Animation>()), ("_soundInfo", new[] { song, (Caltavel_Info.SoundInfo)Data("SoundInfo", ("soundName", "dance2")) }), ("_currSound", song));
-                }
+                var character = Dancer(Child(item.gameObject, "Character"), danceButtons);
                 var looker = Child(Child(character, "Eye", new Vector3(0f, 0.5f, 0f)), "Pupil").AddComponent<Looker>();
                 looker.reactionRange = 2f;
                 looker.axisX = new Vector2(0.2f, 0f);
@@ -209,6 +237,7 @@ namespace Player
                 {
                     item.actScenario = Child(dance, "Scenario_" + Characters[i]);
                     item.actScenario.SetActive(false);
+                    Dancer(Child(item.actScenario, Characters[i]), danceButtons);
                 }
                 else
                 {

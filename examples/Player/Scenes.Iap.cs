@@ -46,6 +46,7 @@ namespace Player
                 button.widgetSettings.parentalGate = false;
             }
             view.AddComponent<IAPUIViewController>();
+            AddBuyMenuAnim(view);
             return view;
         }
 
