@@ -368,6 +368,25 @@ public class FlowCameraTests : EngineTest
     }
 
     [Fact]
+    public void RestrictedAnimatorZoomsNoWiderThanTheLimitAndBack()
+    {
+        var cam = Player.Scenes.MainCamera(5f);
+        var zoom = cam.AddComponent<RestrictedCameraAnimator>();
+        Host.RunFrames(1);
+        zoom.RunForward(new Vector3(2f, 1f, -10f), 4f, 6f, 0.5f);
+        Host.RunSeconds(0.6f);
+        Assert.False(zoom.IsRunning);
+        Assert.Equal(0.5f * 6f / (1280f / 720f), cam.GetComponent<Camera>().orthographicSize, 3);
+        Assert.Equal(new Vector3(2f, 1f, -10f), cam.transform.localPosition);
+        zoom.RunReverse(0.5f);
+        Host.RunSeconds(0.25f);
+        Assert.True(zoom.IsRunning);
+        Host.RunSeconds(0.35f);
+        Assert.Equal(5f, cam.GetComponent<Camera>().orthographicSize, 3);
+        Assert.Equal(new Vector3(0f, 0f, -10f), cam.transform.localPosition);
+    }
+
+    [Fact]
     public void EyesFollowTheFingerAndReturn()
     {
         Host.LoadScene(1);
@@ -387,6 +406,154 @@ public class FlowCameraTests : EngineTest
 
 public class FlowComponentTests : EngineTest
 {
+    static GameObject Child(GameObject parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    // The language panel as the scene holds it: the current language's entries (name, flag) and the choice's
+    // entries (name, tick, flag).
+    static Transform FlagPanel()
+    {
+        var panel = new GameObject("LangPanel");
+        panel.SetActive(false);
+        var flags = panel.AddComponent<FlagOnOff>();
+        flags.langActive = Child(panel, "Active");
+        flags.langSelection = Child(panel, "Selection");
+        foreach (var lang in new[] { "en", "ru" })
+        {
+            var current = Child(flags.langActive, lang);
+            Child(current, "Name");
+            Child(current, "Flag");
+            var entry = Child(flags.langSelection, lang);
+            Child(entry, "Name");
+            Child(entry, "Tick");
+            Child(entry, "Flag");
+        }
+        panel.SetActive(true);
+        return panel.transform;
+    }
+
+    [Fact]
+    public void LanguageFlagsShowOnlyOnceTheRemoteSettingSaysSo()
+    {
+        var file = System.IO.Path.Combine(DataDir, "remote.json");
+        System.IO.File.WriteAllText(file, "{\"FlagShow\":1}");
+        Host.RemoteSettingsFile = file;
+        var before = FlagPanel();
+        new GameObject("RemoteSettings").AddComponent<RemoteSettingsController>();
+        Host.RunSeconds(1.5f);
+        var after = FlagPanel();
+        Host.RunFrames(1);
+        Assert.False(before.Find("Active/en/Flag").gameObject.activeSelf);
+        Assert.False(before.Find("Selection/ru/Flag").gameObject.activeSelf);
+        Assert.Equal(90f, before.Find("Selection/ru").localPosition.x);
+        Assert.True(after.Find("Active/en/Flag").gameObject.activeSelf);
+        Assert.True(after.Find("Selection/ru/Flag").gameObject.activeSelf);
+        Assert.Equal(0f, after.Find("Selection/ru").localPosition.x);
+    }
+
+    [Fact]
+    public void EditionOnlyObjectsStayOnlyInTheirEdition()
+    {
+        GameObject Only(MageAppType type)
+        {
+            var go = new GameObject("Only_" + type);
+            go.SetActive(false);
+            go.AddComponent<JustToAppType>().appType = type;
+            go.SetActive(true);
+            return go;
+        }
+        var freemium = Only(MageAppType.freemium);
+        var paid = Only(MageAppType.paid);
+        Host.RunFrames(1);
+        Assert.True(freemium != null && freemium.activeSelf);
+        Assert.True(paid == null);
+    }
+
+    [Fact]
+    public void FadeOverlayClearsAtStartAndCoversOnBeginFade()
+    {
+        var fading = new GameObject("Fading").AddComponent<Fading>();
+        Host.RunSeconds(0.5f);
+        Assert.InRange(GUI.color.a, 0.4f, 0.6f);
+        Host.RunSeconds(0.6f);
+        Assert.Equal(0f, GUI.color.a);
+        fading.BeginFade(1);
+        Host.RunSeconds(1.1f);
+        Assert.Equal(1f, GUI.color.a);
+    }
+
+    [Fact]
+    public void ShuffleBagGivesEveryValueOncePerRound()
+    {
+        var bag = new RandomNotRepeat(2, 5);
+        for (int round = 0; round < 3; round++)
+        {
+            Assert.Equal(new[] { 2, 3, 4, 5 }, Enumerable.Range(0, 4).Select(_ => bag.Next()).OrderBy(v => v));
+        }
+    }
+
+    [Fact]
+    public void AnimatedAlphaFadesTheMaterial()
+    {
+        var shadow = new GameObject("Shadow");
+        shadow.AddComponent<MeshFilter>();
+        var renderer = shadow.AddComponent<MeshRenderer>();
+        renderer.material = new Material(Shader.Find("Unlit/Color")) { color = Color.red };
+        shadow.AddComponent<MileNor.Anim.AlphaController>();
+        var fade = new AnimationClip { name = "FadeOut" };
+        fade.SetCurve("", typeof(MileNor.Anim.AlphaController), "alpha", AnimationCurve.Linear(0f, 1f, 1f, 0f));
+        Player.Scenes.AddAnimation(shadow, fade).Play("FadeOut");
+        Host.RunSeconds(0.5f);
+        Assert.InRange(renderer.material.color.a, 0.4f, 0.6f);
+        Assert.Equal(1f, renderer.material.color.r);
+        Host.RunSeconds(0.6f);
+        Assert.Equal(0f, renderer.material.color.a);
+    }
+
+    [Fact]
+    public void AnimationEventPutsTheRigControllerBack()
+    {
+        var rig = new GameObject("ArmCtrl");
+        rig.transform.localPosition = new Vector3(3f, 1f, 0f);
+        var marker = Child(rig, "Reseter");
+        marker.AddComponent<ControllerReseter>();
+        var reset = new AnimationClip { name = "Reset" };
+        reset.SetCurve("", typeof(Transform), "localPosition.z", AnimationCurve.Linear(0f, 0f, 0.2f, 0f));
+        reset.AddEvent(new AnimationEvent { time = 0.1f, functionName = "ResetController", stringParameter = "ArmCtrl:p=0,0.5,0;s=2,2,1;" });
+        Player.Scenes.AddAnimation(marker, reset).Play("Reset");
+        Host.RunSeconds(0.05f);
+        Assert.Equal(new Vector3(3f, 1f, 0f), rig.transform.localPosition);
+        Host.RunSeconds(0.1f);
+        Assert.Equal(new Vector3(0f, 0.5f, 0f), rig.transform.localPosition);
+        Assert.Equal(new Vector3(2f, 2f, 1f), rig.transform.localScale);
+    }
+
+    [Fact]
+    public void ClipListPlaysEachAfterItsFrameDelayAndRepeats()
+    {
+        var door = new GameObject("Door");
+        var anim = Player.Scenes.AddAnimation(door, Player.Scenes.Clip("Open", 0.25f));
+        var intro = new GameObject("Intro");
+        intro.SetActive(false);
+        intro.AddComponent<Mage.Anim.AnimClipsPlayManager>().animClipItems = new[]
+        {
+            new Mage.Anim.AnimClipsPlayManager.AnimationClipItem { clip = anim.clip, frameStart = 30f, repeat = 2 }
+        };
+        intro.SetActive(true);
+        Host.RunSeconds(0.4f);
+        Assert.False(anim.isPlaying);
+        Host.RunSeconds(0.2f);
+        Assert.True(anim.IsPlaying("Open"));
+        Host.RunSeconds(0.3f);
+        Assert.True(anim.IsPlaying("Open"));
+        Host.RunSeconds(0.3f);
+        Assert.False(anim.isPlaying);
+    }
+
     [Fact]
     public void AnimationEventSwapsTheNamedPartsTexture()
     {
