@@ -515,6 +515,25 @@ public class FlowComponentTests : EngineTest
     }
 
     [Fact]
+    public void AnimatedIndexSwapsThePartsTexture()
+    {
+        var mouth = new GameObject("Mouth");
+        mouth.AddComponent<MeshFilter>();
+        var closed = new Texture2D(2, 2);
+        var open = new Texture2D(2, 2);
+        var renderer = mouth.AddComponent<MeshRenderer>();
+        renderer.material = new Material(Shader.Find("Unlit/Texture")) { mainTexture = closed };
+        mouth.AddComponent<Beldero.Anim.BnAnimReplaceTextures>().textures = new Texture[] { closed, open };
+        var talk = new AnimationClip { name = "Talk" };
+        talk.SetCurve("", typeof(Beldero.Anim.BnAnimReplaceTextures), "activeTextureIndex", AnimationCurve.Linear(0f, 0f, 1f, 2f));
+        Player.Scenes.AddAnimation(mouth, talk).Play("Talk");
+        Host.RunSeconds(0.3f);
+        Assert.Same(closed, renderer.material.mainTexture);
+        Host.RunSeconds(0.4f);
+        Assert.Same(open, renderer.material.mainTexture);
+    }
+
+    [Fact]
     public void AnimationEventPutsTheRigControllerBack()
     {
         var rig = new GameObject("ArmCtrl");
