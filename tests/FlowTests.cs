@@ -1,5 +1,6 @@
 using System.Linq;
 using Beldero.Utils;
+using RENNOVIA.Services.IAP;
 using UnityEngine;
 using Xunit;
 
@@ -203,6 +204,114 @@ public class FlowTests : EngineTest
         Assert.NotNull(GameObject.Find("StartScreen"));
     }
 
+    static void Tap(Camera cam, GameObject go, float wait = 0.4f)
+    {
+        var screen = cam.WorldToScreenPoint(go.transform.position);
+        Host.SetMouse(screen, true);
+        Host.RunFrames(1);
+        Host.SetMouse(screen, false);
+        Host.RunSeconds(wait);
+    }
+
+    // How far the beat clock is from the nearest beat.
+    static float OffBeat(Caltavel_Info.SoundInfo music)
+    {
+        return Mathf.Min(music.currTactTime, music.tactTime - music.currTactTime);
+    }
+
+    // Runs frames until the animation plays (at most 4 s of the app's time).
+    static void UntilPlaying(Animation anim)
+    {
+        while (!anim.isPlaying && Time.time < 4f)
+        {
+            Host.RunFrames(1);
+        }
+        Assert.True(anim.isPlaying);
+    }
+
+    [Fact]
+    public void StartScreenDancesARandomCharacterAndItsFrameOnTheBeat()
+    {
+        Host.LoadScene(1);
+        var start = Caltavel_StartScrn.Instance;
+        var dancers = Player.Scenes.Characters.Select(c => GameObject.Find("Plate_" + c).transform.Find("Unit/Frame/" + c + "/Character").GetComponent<Animation>()).ToArray();
+        Animation dance = null;
+        while (dance == null && Time.time < 4f)
+        {
+            Host.RunFrames(1);
+            dance = dancers.FirstOrDefault(a => a.IsPlaying("Dance"));
+        }
+        Assert.NotNull(dance);
+        Assert.InRange(OffBeat(start.bckgInfo), 0f, 3f / 60f);
+        var plate = dance.GetComponentInParent<GalleryPlateController>().transform;
+        var bubbles = plate.Find("Unit/Bubbles").GetComponent<Animation>();
+        Assert.True(bubbles.IsPlaying("Bubbles-explosion"));
+        var frame = plate.Find("Unit/Frame");
+        Host.RunSeconds(0.5f);
+        Assert.True(frame.GetComponent<Animation>().IsPlaying("Frame-dance"));
+        Assert.InRange(dance.transform.localScale.y, 1.05f, 1.3f);
+        Assert.InRange(frame.localScale.y, 1.01f, 1.1f);
+        Assert.True(bubbles.IsPlaying("anim-Bubbles"));
+        Host.RunSeconds(1.2f);
+        Assert.False(dance.isPlaying);
+        Assert.Equal(1f, dance.transform.localScale.y, 3);
+    }
+
+    [Fact]
+    public void BuyAndRestorePulseOnTheBeatWhileThePurchaseScreenIsOpen()
+    {
+        Host.LoadScene(1);
+        Host.RunSeconds(3f);
+        Messenger.Broadcast<string, GameObject>(MS.mg_iapCreateUIView, Player.Scenes.LockedProduct, null);
+        var view = GameObject.Find("InAppUIView").transform;
+        var buy = view.Find("Purchase").GetComponent<Animation>();
+        UntilPlaying(buy);
+        Assert.InRange(OffBeat(Caltavel_StartScrn.Instance.bckgInfo), 0f, 3f / 60f);
+        Host.RunSeconds(0.5f);
+        Assert.InRange(buy.transform.localScale.y, 1.05f, 1.1f);
+        Assert.Equal(buy.transform.localScale.y, view.Find("Restore").localScale.y, 4);
+    }
+
+    [Fact]
+    public void TheDanceModeDancesItsOwnCharacterOnTheBeat()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(40);
+        Tap(Camera.main, GameObject.Find("Plate_LOSHADKA"));
+        var dancer = GameObject.Find("Scenario_LOSHADKA").transform.Find("LOSHADKA");
+        Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), GameObject.Find("B_3A"), 0f);
+        var anim = dancer.GetComponent<Animation>();
+        UntilPlaying(anim);
+        Assert.InRange(OffBeat(dancer.GetComponent<Caltavel_Info>()._currSound), 0f, 3f / 60f);
+        Host.RunSeconds(0.5f);
+        Assert.InRange(dancer.localScale.y, 1.05f, 1.3f);
+        Assert.DoesNotContain(Host.Log, l => l.StartsWith("[Error]"));
+    }
+
+    [Fact]
+    public void ViewerArrowsBrowseTheCharactersAndPlayRunsTheShownOne()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(2);
+        GameObject.Find("StartScreen").SetActive(false);
+        var viewer = Resources.FindObjectsOfTypeAll<GameObject>().First(g => g.name == "ViewerMode").transform;
+        viewer.gameObject.SetActive(true);
+        Host.RunFrames(1);
+        Tap(Camera.main, GameObject.Find("Prev"));
+        Assert.Equal(Vector3.zero, viewer.Find("SLON").localPosition);
+        Assert.Equal(-3000f, viewer.Find("LISA").localPosition.x);
+        Tap(Camera.main, GameObject.Find("Next"));
+        Tap(Camera.main, GameObject.Find("Next"));
+        Assert.Equal(Vector3.zero, viewer.Find("LOSHADKA").localPosition);
+        Assert.Equal(-3000f, viewer.Find("SLON").localPosition.x);
+
+        Tap(Camera.main, GameObject.Find("Play"));
+        Assert.True(viewer.Find("LOSHADKA").GetComponent<Animation>().IsPlaying("HORS_HEAD"));
+        Assert.True(viewer.Find("Play/Playing").gameObject.activeSelf);
+        Host.RunSeconds(1f);
+        Assert.False(viewer.Find("Play/Playing").gameObject.activeSelf);
+    }
+
     [Fact]
     public void RateViewIsOfferedAfterEnoughPlaysOnlyOnce()
     {
@@ -259,6 +368,25 @@ public class FlowCameraTests : EngineTest
     }
 
     [Fact]
+    public void RestrictedAnimatorZoomsNoWiderThanTheLimitAndBack()
+    {
+        var cam = Player.Scenes.MainCamera(5f);
+        var zoom = cam.AddComponent<RestrictedCameraAnimator>();
+        Host.RunFrames(1);
+        zoom.RunForward(new Vector3(2f, 1f, -10f), 4f, 6f, 0.5f);
+        Host.RunSeconds(0.6f);
+        Assert.False(zoom.IsRunning);
+        Assert.Equal(0.5f * 6f / (1280f / 720f), cam.GetComponent<Camera>().orthographicSize, 3);
+        Assert.Equal(new Vector3(2f, 1f, -10f), cam.transform.localPosition);
+        zoom.RunReverse(0.5f);
+        Host.RunSeconds(0.25f);
+        Assert.True(zoom.IsRunning);
+        Host.RunSeconds(0.35f);
+        Assert.Equal(5f, cam.GetComponent<Camera>().orthographicSize, 3);
+        Assert.Equal(new Vector3(0f, 0f, -10f), cam.transform.localPosition);
+    }
+
+    [Fact]
     public void EyesFollowTheFingerAndReturn()
     {
         Host.LoadScene(1);
@@ -278,6 +406,173 @@ public class FlowCameraTests : EngineTest
 
 public class FlowComponentTests : EngineTest
 {
+    static GameObject Child(GameObject parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    // The language panel as the scene holds it: the current language's entries (name, flag) and the choice's
+    // entries (name, tick, flag).
+    static Transform FlagPanel()
+    {
+        var panel = new GameObject("LangPanel");
+        panel.SetActive(false);
+        var flags = panel.AddComponent<FlagOnOff>();
+        flags.langActive = Child(panel, "Active");
+        flags.langSelection = Child(panel, "Selection");
+        foreach (var lang in new[] { "en", "ru" })
+        {
+            var current = Child(flags.langActive, lang);
+            Child(current, "Name");
+            Child(current, "Flag");
+            var entry = Child(flags.langSelection, lang);
+            Child(entry, "Name");
+            Child(entry, "Tick");
+            Child(entry, "Flag");
+        }
+        panel.SetActive(true);
+        return panel.transform;
+    }
+
+    [Fact]
+    public void LanguageFlagsShowOnlyOnceTheRemoteSettingSaysSo()
+    {
+        var file = System.IO.Path.Combine(DataDir, "remote.json");
+        System.IO.File.WriteAllText(file, "{\"FlagShow\":1}");
+        Host.RemoteSettingsFile = file;
+        var before = FlagPanel();
+        new GameObject("RemoteSettings").AddComponent<RemoteSettingsController>();
+        Host.RunSeconds(1.5f);
+        var after = FlagPanel();
+        Host.RunFrames(1);
+        Assert.False(before.Find("Active/en/Flag").gameObject.activeSelf);
+        Assert.False(before.Find("Selection/ru/Flag").gameObject.activeSelf);
+        Assert.Equal(90f, before.Find("Selection/ru").localPosition.x);
+        Assert.True(after.Find("Active/en/Flag").gameObject.activeSelf);
+        Assert.True(after.Find("Selection/ru/Flag").gameObject.activeSelf);
+        Assert.Equal(0f, after.Find("Selection/ru").localPosition.x);
+    }
+
+    [Fact]
+    public void EditionOnlyObjectsStayOnlyInTheirEdition()
+    {
+        GameObject Only(MageAppType type)
+        {
+            var go = new GameObject("Only_" + type);
+            go.SetActive(false);
+            go.AddComponent<JustToAppType>().appType = type;
+            go.SetActive(true);
+            return go;
+        }
+        var freemium = Only(MageAppType.freemium);
+        var paid = Only(MageAppType.paid);
+        Host.RunFrames(1);
+        Assert.True(freemium != null && freemium.activeSelf);
+        Assert.True(paid == null);
+    }
+
+    [Fact]
+    public void FadeOverlayClearsAtStartAndCoversOnBeginFade()
+    {
+        var fading = new GameObject("Fading").AddComponent<Fading>();
+        Host.RunSeconds(0.5f);
+        Assert.InRange(GUI.color.a, 0.4f, 0.6f);
+        Host.RunSeconds(0.6f);
+        Assert.Equal(0f, GUI.color.a);
+        fading.BeginFade(1);
+        Host.RunSeconds(1.1f);
+        Assert.Equal(1f, GUI.color.a);
+    }
+
+    [Fact]
+    public void ShuffleBagGivesEveryValueOncePerRound()
+    {
+        var bag = new RandomNotRepeat(2, 5);
+        for (int round = 0; round < 3; round++)
+        {
+            Assert.Equal(new[] { 2, 3, 4, 5 }, Enumerable.Range(0, 4).Select(_ => bag.Next()).OrderBy(v => v));
+        }
+    }
+
+    [Fact]
+    public void AnimatedAlphaFadesTheMaterial()
+    {
+        var shadow = new GameObject("Shadow");
+        shadow.AddComponent<MeshFilter>();
+        var renderer = shadow.AddComponent<MeshRenderer>();
+        renderer.material = new Material(Shader.Find("Unlit/Color")) { color = Color.red };
+        shadow.AddComponent<MileNor.Anim.AlphaController>();
+        var fade = new AnimationClip { name = "FadeOut" };
+        fade.SetCurve("", typeof(MileNor.Anim.AlphaController), "alpha", AnimationCurve.Linear(0f, 1f, 1f, 0f));
+        Player.Scenes.AddAnimation(shadow, fade).Play("FadeOut");
+        Host.RunSeconds(0.5f);
+        Assert.InRange(renderer.material.color.a, 0.4f, 0.6f);
+        Assert.Equal(1f, renderer.material.color.r);
+        Host.RunSeconds(0.6f);
+        Assert.Equal(0f, renderer.material.color.a);
+    }
+
+    [Fact]
+    public void AnimatedIndexSwapsThePartsTexture()
+    {
+        var mouth = new GameObject("Mouth");
+        mouth.AddComponent<MeshFilter>();
+        var closed = new Texture2D(2, 2);
+        var open = new Texture2D(2, 2);
+        var renderer = mouth.AddComponent<MeshRenderer>();
+        renderer.material = new Material(Shader.Find("Unlit/Texture")) { mainTexture = closed };
+        mouth.AddComponent<Beldero.Anim.BnAnimReplaceTextures>().textures = new Texture[] { closed, open };
+        var talk = new AnimationClip { name = "Talk" };
+        talk.SetCurve("", typeof(Beldero.Anim.BnAnimReplaceTextures), "activeTextureIndex", AnimationCurve.Linear(0f, 0f, 1f, 2f));
+        Player.Scenes.AddAnimation(mouth, talk).Play("Talk");
+        Host.RunSeconds(0.3f);
+        Assert.Same(closed, renderer.material.mainTexture);
+        Host.RunSeconds(0.4f);
+        Assert.Same(open, renderer.material.mainTexture);
+    }
+
+    [Fact]
+    public void AnimationEventPutsTheRigControllerBack()
+    {
+        var rig = new GameObject("ArmCtrl");
+        rig.transform.localPosition = new Vector3(3f, 1f, 0f);
+        var marker = Child(rig, "Reseter");
+        marker.AddComponent<ControllerReseter>();
+        var reset = new AnimationClip { name = "Reset" };
+        reset.SetCurve("", typeof(Transform), "localPosition.z", AnimationCurve.Linear(0f, 0f, 0.2f, 0f));
+        reset.AddEvent(new AnimationEvent { time = 0.1f, functionName = "ResetController", stringParameter = "ArmCtrl:p=0,0.5,0;s=2,2,1;" });
+        Player.Scenes.AddAnimation(marker, reset).Play("Reset");
+        Host.RunSeconds(0.05f);
+        Assert.Equal(new Vector3(3f, 1f, 0f), rig.transform.localPosition);
+        Host.RunSeconds(0.1f);
+        Assert.Equal(new Vector3(0f, 0.5f, 0f), rig.transform.localPosition);
+        Assert.Equal(new Vector3(2f, 2f, 1f), rig.transform.localScale);
+    }
+
+    [Fact]
+    public void ClipListPlaysEachAfterItsFrameDelayAndRepeats()
+    {
+        var door = new GameObject("Door");
+        var anim = Player.Scenes.AddAnimation(door, Player.Scenes.Clip("Open", 0.25f));
+        var intro = new GameObject("Intro");
+        intro.SetActive(false);
+        intro.AddComponent<Mage.Anim.AnimClipsPlayManager>().animClipItems = new[]
+        {
+            new Mage.Anim.AnimClipsPlayManager.AnimationClipItem { clip = anim.clip, frameStart = 30f, repeat = 2 }
+        };
+        intro.SetActive(true);
+        Host.RunSeconds(0.4f);
+        Assert.False(anim.isPlaying);
+        Host.RunSeconds(0.2f);
+        Assert.True(anim.IsPlaying("Open"));
+        Host.RunSeconds(0.3f);
+        Assert.True(anim.IsPlaying("Open"));
+        Host.RunSeconds(0.3f);
+        Assert.False(anim.isPlaying);
+    }
+
     [Fact]
     public void AnimationEventSwapsTheNamedPartsTexture()
     {
