@@ -341,4 +341,110 @@ public class UITests : EngineTest
         Assert.Equal(0.95f, fix.plates.transform.localScale.x, 3);
         Assert.Equal(962f, ((RectTransform)platesParent.transform).sizeDelta.y, 3);
     }
+
+    static void Tap(Vector3 world)
+    {
+        Vector2 screen = Camera.main.WorldToScreenPoint(world);
+        Host.SetMouse(screen, true);
+        Host.RunFrames(1);
+        Host.SetMouse(screen, false);
+        Host.RunFrames(1);
+    }
+
+    // A tap button as a scene holds it: a box collider and the widget's default settings.
+    static T TapButton<T>(string name, Vector3 position) where T : ButtonWidget
+    {
+        var go = new GameObject(name, typeof(BoxCollider));
+        go.transform.position = position;
+        return go.AddComponent<T>();
+    }
+
+    [Fact]
+    public void ButtonsWobbleClickAndTakeOneTouchAtATime()
+    {
+        Camera2D();
+        var dot = TapButton<PaginationButton>("Dot", new Vector3(-3f, 0f, 0f));
+        dot.activeState = new GameObject("DotActive");
+        dot.activeState.SetActive(false);
+        var quit = TapButton<QuitAppBtn>("Quit", new Vector3(3f, 0f, 0f));
+        var dev = TapButton<DevPageButton>("Developer", new Vector3(0f, 3f, 0f));
+        Assert.NotNull(InputMT.Instance);
+        Host.RunFrames(2);
+
+        Tap(dot.transform.position);
+        var click = GameObject.Find("_auto_AudioClick").GetComponent<AudioSource>();
+        Assert.True(click.isPlaying);
+        Assert.Equal("click", click.clip.name);
+        Host.RunFrames(3);
+        Assert.NotEqual(1f, dot.transform.localScale.x);
+        Tap(quit.transform.position); // refused while the dot's touch is in progress
+        Host.RunSeconds(0.5f);
+        Assert.False(Host.QuitRequested);
+        Assert.Equal(Vector3.one, dot.transform.localScale);
+        dot.SetBtnState(true);
+        Assert.True(dot.activeState.activeSelf);
+
+        // The developer page opens behind the parental gate (two fingers swiped down).
+        Tap(dev.transform.position);
+        Host.RunSeconds(0.5f);
+        Assert.NotNull(GameObject.Find("ParentalGateUIView(Clone)"));
+        Assert.Empty(Host.OpenedUrls);
+        for (float y = 500f; y >= 370f; y -= 10f)
+        {
+            var phase = y == 500f ? TouchPhase.Began : y < 380f ? TouchPhase.Ended : TouchPhase.Moved;
+            Host.SetTouches(new Touch { fingerId = 0, position = new Vector2(600f, y), phase = phase }, new Touch { fingerId = 1, position = new Vector2(700f, y), phase = phase });
+            Host.RunFrames(1);
+        }
+        Host.SetTouches();
+        Host.RunFrames(2);
+        Assert.Equal(new[] { MgCommonUtils.GetAppsDevUri() }, Host.OpenedUrls);
+
+        Tap(quit.transform.position);
+        Host.RunSeconds(0.5f);
+        Assert.True(Host.QuitRequested);
+    }
+
+    // The logo scene's tap and fader as scene 0 holds them (the Player's scene 0 also runs the painting benchmark,
+    // which loads scene 1 by itself at once).
+    [Fact]
+    public void LogoTapAfterItsLockFlashesIntoTheMainScene()
+    {
+        Camera2D();
+        var logo = new GameObject("Logo", typeof(BoxCollider));
+        logo.GetComponent<BoxCollider>().size = new Vector3(6f, 3f, 1f);
+        logo.AddComponent<LogoTap>();
+        new GameObject("SceneFader").AddComponent<SceneFader>();
+        Host.RunFrames(1);
+        Tap(logo.transform.position); // within the first second: ignored
+        Host.RunSeconds(0.5f);
+        Assert.NotNull(GameObject.Find("Logo"));
+
+        Host.RunSeconds(0.6f);
+        Tap(logo.transform.position);
+        Assert.NotNull(GameObject.Find("Logo"));
+        Host.RunSeconds(0.3f);
+        Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.Null(GameObject.Find("Logo"));
+        Assert.NotNull(GameObject.Find("StartScreen"));
+    }
+
+    [Fact]
+    public void ScreenFaderCoversTheScreenAndFlagsTheFadingView()
+    {
+        Camera2D();
+        MgScreenFaderController.Run(Mage.Effects.MageAppFadingMode.Out, 0.5f);
+        Assert.True((AppState.instance.uiViewMode & MageAppUIViewMode.FadingView) != 0);
+        var overlay = GameObject.Find("_fvtAuto_MgScreenFader").GetComponent<GUITexture>();
+        Host.RunSeconds(0.25f);
+        Assert.True(overlay.enabled);
+        Assert.InRange(overlay.color.a, 0.3f, 0.7f);
+        Host.RunSeconds(0.4f);
+        Assert.False(overlay.enabled);
+        Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
+
+        Messenger.Broadcast("mg_uiRunFading", Mage.Effects.MageAppFadingMode.InContinued);
+        Host.RunSeconds(0.6f);
+        Assert.True(overlay.enabled);
+        Assert.Equal(0f, overlay.color.a);
+    }
 }
