@@ -11,7 +11,8 @@ public partial class GalleryController : MonoBehaviourSingleton<GalleryControlle
     public float tapDistance = 20f;
 
     internal RandomNotRepeat rndm;
-    internal Vector3 _saveMousePos;
+    internal Vector3 _saveMousePos; // world point of the press (MenuBuyOpenUIView compares it with CustomScreen.GetMousePos)
+    Vector3 pressPos;
     internal readonly List<GalleryPlateController> plates = new List<GalleryPlateController>();
     int dancers;
 
@@ -40,9 +41,10 @@ public partial class GalleryController : MonoBehaviourSingleton<GalleryControlle
     {
         if (InputMT.GetMouseButtonDown(0))
         {
-            _saveMousePos = InputMT.mousePosition;
+            pressPos = InputMT.mousePosition;
+            _saveMousePos = CustomScreen.GetMousePos();
         }
-        else if (InputMT.GetMouseButtonUp(0) && Vector2.Distance(_saveMousePos, InputMT.mousePosition) <= tapDistance)
+        else if (InputMT.GetMouseButtonUp(0) && Vector2.Distance(pressPos, InputMT.mousePosition) <= tapDistance)
         {
             var plate = PlateAt(InputMT.mousePosition);
             if (plate != null)

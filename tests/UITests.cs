@@ -342,9 +342,9 @@ public class UITests : EngineTest
         Assert.Equal(962f, ((RectTransform)platesParent.transform).sizeDelta.y, 3);
     }
 
-    static void Tap(Vector3 world)
+    static void Tap(Vector3 world, Camera cam = null)
     {
-        Vector2 screen = Camera.main.WorldToScreenPoint(world);
+        Vector2 screen = (cam ?? Camera.main).WorldToScreenPoint(world);
         Host.SetMouse(screen, true);
         Host.RunFrames(1);
         Host.SetMouse(screen, false);
@@ -446,5 +446,79 @@ public class UITests : EngineTest
         Host.RunSeconds(0.6f);
         Assert.True(overlay.enabled);
         Assert.Equal(0f, overlay.color.a);
+    }
+
+    static void FingerTap(Vector3 world)
+    {
+        Vector2 screen = Camera.main.WorldToScreenPoint(world);
+        Host.SetTouches(new Touch { fingerId = 0, position = screen, phase = TouchPhase.Began });
+        Host.RunFrames(1);
+        Host.SetTouches(new Touch { fingerId = 0, position = screen, phase = TouchPhase.Ended });
+        Host.RunFrames(1);
+        Host.SetTouches();
+        Host.RunFrames(2);
+    }
+
+    // The Main scene with its UI, at the gallery.
+    static UIViewRecognizer MainWithUI()
+    {
+        Host.LoadScene(1);
+        var recognizer = Player.Scenes.BuildUI();
+        Host.RunFrames(40);
+        return recognizer;
+    }
+
+    // A tap on a UI object, through the UI's camera.
+    static void TapUI(string name)
+    {
+        Tap(GameObject.Find(name).transform.position, GameObject.Find("UIViewCamera").GetComponent<Camera>());
+    }
+
+    [Fact]
+    public void SettingsViewOpensAnimatedAndClosesAfterTheSceneClip()
+    {
+        MainWithUI();
+        TapUI("Settings");
+        var view = GameObject.Find("SettingsUIView(Clone)");
+        Assert.Same(GameObject.Find("UIContainer").transform, view.transform.parent);
+        Assert.Equal(MageAppUIViewMode.SettingsView, AppState.instance.uiViewMode);
+        Assert.True(view.GetComponent<Animation>().IsPlaying("InSettings_new"));
+        Assert.True(GameController.Instance.cashWall.enabled);
+        TapUI("Settings"); // a second view is not opened over it
+        Assert.Single(GameObject.FindObjectsOfType<AnimCloseUIView>());
+        Host.RunSeconds(1.2f);
+        Assert.True(view.transform.Find("SettingsForm/settings_form/Bubbles").GetComponent<Animation>().IsPlaying("Bubbles"));
+
+        TapUI("CloseSettings");
+        Assert.True(view.GetComponent<Animation>().IsPlaying("InSettings_new"));
+        Host.RunSeconds(0.3f);
+        Assert.True(GameObject.Find("Settings").GetComponent<Animation>().IsPlaying("Settings-back"));
+        Assert.NotNull(view);
+        Host.RunSeconds(0.3f);
+        Assert.True(view == null);
+        Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
+    }
+
+    [Fact]
+    public void BuyMenuOpensOverTheLockedPlateAsksTheGateAndCloses()
+    {
+        MainWithUI();
+        Tap(GameObject.Find("BuyMenuOpen").transform.position);
+        var menu = GameObject.Find("MenuBuy(Clone)");
+        Assert.Same(GameObject.Find("MenuBuy").transform, menu.transform.parent);
+        Assert.True(AppState.instance.isShowDummyView);
+        Assert.True(menu.transform.Find("Plates").GetComponent<Animation>().IsPlaying("Plates-in"));
+        Assert.NotNull(GameObject.Find("ParentalGateUIView(Clone)")); // the lock's own purchase path
+        Host.RunFrames(2);
+        FingerTap(new Vector3(-4f, -3f, 0f)); // a tap refuses the gate
+        Assert.Null(GameObject.Find("ParentalGateUIView(Clone)"));
+        Host.RunSeconds(0.6f);
+        Assert.True(menu.transform.Find("Plates").GetComponent<Animation>().IsPlaying("Plates-loop"));
+
+        TapUI("CloseMenu");
+        Assert.True(GameObject.Find("Lock_" + Player.Scenes.LockedProduct).GetComponent<Animation>().IsPlaying("Lock-back"));
+        Host.RunSeconds(0.5f);
+        Assert.True(menu == null);
+        Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
     }
 }

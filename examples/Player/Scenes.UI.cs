@@ -6,6 +6,17 @@ namespace Player
     // (container, settings view, buy menu, back key and its exit dialog, choose screen).
     public static partial class Scenes
     {
+        public const int UILayer = 5;
+
+        static GameObject OnUILayer(GameObject go)
+        {
+            go.layer = UILayer;
+            foreach (Transform child in go.transform)
+            {
+                OnUILayer(child.gameObject);
+            }
+            return go;
+        }
         public static void RegisterUI()
         {
             Host.RegisterResource(AppSettings.instance.ui.uriClick, AudioClip.Create("click", 4410, 1, 44100, false));
@@ -13,6 +24,143 @@ namespace Player
             fader.AddComponent<GUITexture>();
             fader.AddComponent<MgScreenFader>();
             Host.RegisterResource("UI/MgScreenFader", fader);
+        }
+
+        // A view button with its box collider, no wobble, no parental gate (added to an inactive object, whose
+        // activation wakes it with its fields set).
+        static T ViewButton<T>(GameObject parent, string name, Vector3 localPos) where T : ButtonWidget
+        {
+            var go = Child(parent, name, localPos);
+            go.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 1f);
+            var button = go.AddComponent<T>();
+            button.widgetSettings = new ButtonWidget.ButtonWidgetSettings { widget = go, isTouchEffect = false, parentalGate = false, touchEffect = new TouchEffectParameters() };
+            return button;
+        }
+
+        // The settings view prefab: its entry clips, the form with its bubbles, and the close button that plays the
+        // settings button's clip in the scene before closing.
+        static GameObject SettingsView(AnimationClip buttonBack)
+        {
+            var view = Host.CreatePrefab("SettingsUIView");
+            var form = Child(Child(view, "SettingsForm"), "settings_form", new Vector3(0f, 0f, -2f));
+            var bubbles = Child(form, "Bubbles");
+            var close = ViewButton<AnimCloseUIView>(form, "CloseSettings", new Vector3(4f, 3.5f, -3f));
+            AddAnimation(view, Clip("InSettings_new", 0.5f), Clip("InSettings_iphoneX", 0.5f));
+            AddAnimation(bubbles, Clip("InBubbles_new", 0.5f), Clip("Bubbles", 1f), Clip("InBubbles", 0.5f));
+            close.UIView = view;
+            close.UIViewMode = MageAppUIViewMode.SettingsView;
+            close.playGameName = "Settings";
+            close.inSceneObjAnim = buttonBack;
+            close.animSpeed = 1f;
+            close.delay = 0.2f;
+            return OnUILayer(view);
+        }
+
+        // The buy menu prefab: plates, in-app panel, bubbles and clouds with their clips, buy/restore buttons, and the
+        // close button that plays the lock's clip before closing.
+        static GameObject BuyMenu(GameObject lockPlate)
+        {
+            var menu = Host.CreatePrefab("MenuBuy");
+            var anim = menu.AddComponent<AnimMenuBuy>();
+            anim.platesGameObject = Child(menu, "Plates");
+            anim.inAPPGameObject = Child(menu, "InApp");
+            anim.bublesGameObject = Child(menu, "Bubbles");
+            anim.cloudsGameObject = Child(menu, "Clouds");
+            anim.buyButton = Child(menu, "Buy");
+            anim.restoreButton = Child(menu, "Restore");
+            AddAnimation(anim.platesGameObject, anim.platesClip = Clip("Plates-in", 0.5f), anim.plates_cickleClip = Clip("Plates-loop", 1f));
+            AddAnimation(anim.inAPPGameObject, anim.inAPPClip = Clip("InApp-in", 0.5f));
+            AddAnimation(anim.bublesGameObject, anim.bubblesClip = Clip("Bubbles-loop", 1f));
+            AddAnimation(anim.cloudsGameObject, anim.cloudsClip = Clip("Clouds-in", 0.5f), anim.clouds_cickleClip = Clip("Clouds-loop", 2f));
+            anim.inAPPAnimSpeed = anim.plates_cickleAnimSpeed = anim.bubblesAnimSpeed = anim.cloudesAnimSpeed = anim.cloudes_cickleAnimSpeed = 1f;
+            AddAnimation(anim.buyButton, Clip("Buy-pulse", 0.5f));
+            AddAnimation(anim.restoreButton, Clip("Restore-pulse", 0.5f));
+            anim.buyButton.AddComponent<BoxCollider2D>();
+            anim.restoreButton.AddComponent<BoxCollider2D>();
+            var close = ViewButton<BuyMenuCloseUIView>(menu, "CloseMenu", new Vector3(5f, 3.5f, -3f));
+            close.UIView = menu;
+            close.UIViewMode = MageAppUIViewMode.DummyView;
+            close.playGameObject = lockPlate;
+            close.inSceneObjAnim = Clip("Lock-back", 0.4f);
+            close.animSpeed = 1f;
+            close.buyButton = anim.buyButton;
+            close.restoreButton = anim.restoreButton;
+            AddAnimation(lockPlate, close.inSceneObjAnim);
+            return OnUILayer(menu);
+        }
+
+        // The Main scene's UI over what BuildMain made, on the UI layer seen by its own camera over the others: the UI container, the touch wall views switch on, the settings
+        // button, the buy menu over the locked plate, the choose screen, and the back-key recognizer with the exit
+        // dialog (a close button "No" and the quit button "Yes").
+        public static UIViewRecognizer BuildUI()
+        {
+            var game = GameController.Instance;
+            var ui = new GameObject("UI");
+            ui.SetActive(false);
+            var cam = Child(ui, "UIViewCamera", new Vector3(0f, 0f, -10f)).AddComponent<Camera>();
+            cam.orthographic = true;
+            cam.orthographicSize = 5f;
+            cam.depth = 11f;
+            cam.clearFlags = CameraClearFlags.Depth;
+            cam.cullingMask = 1 << UILayer;
+            var container = Child(ui, "UIContainer");
+            var wall = Child(ui, "CashWall", new Vector3(0f, 0f, -1f)).AddComponent<BoxCollider2D>();
+            wall.size = new Vector2(20f, 12f);
+            wall.enabled = false;
+            game.cashWall = wall;
+
+            // The wall stops taps on what lies behind an open view (nothing in the code switches it off again).
+            var settings = ViewButton<AnimOpenUIView>(ui, "Settings", new Vector3(5.5f, 3.5f, -2f));
+            var press = Clip("Settings-press", 0.3f);
+            var back = Clip("Settings-back", 0.3f);
+            AddAnimation(settings.gameObject, press, back);
+            settings.animClip = press;
+            settings.playGameObject = settings.gameObject;
+            settings.animSpeed = 1f;
+            settings.modeUIView = MageAppUIViewMode.SettingsView;
+            settings.prefabUIView = SettingsView(back);
+
+            var menuBuy = Child(container, "MenuBuy");
+            var lockButton = Object.FindObjectOfType<IAPUILockButton>();
+            var buy = ViewButton<MenuBuyOpenUIView>(lockButton.transform.parent.gameObject, "BuyMenuOpen", new Vector3(0f, 0f, -2f));
+            buy.GetComponent<BoxCollider>().size = new Vector3(2.5f, 2.5f, 1f);
+            buy.rootPathLock = lockButton.gameObject;
+            buy.modeUIView = MageAppUIViewMode.DummyView;
+            buy.autoBindUIContainer = false;
+            buy.uiContainer = menuBuy;
+            buy.prefabUIView = BuyMenu(lockButton.gameObject);
+
+            var gallery = GalleryController.Instance.scrollView;
+            if (gallery.GetComponent<ScrollRectMT>() == null)
+            {
+                gallery.AddComponent<ScrollRectMT>();
+            }
+            var choose = new GameObject("ChooseMode");
+            choose.SetActive(false);
+            var drawingUI = game.drawingMode.GetComponentInChildren<DrawingUIController>(true);
+            if (drawingUI == null)
+            {
+                drawingUI = Child(game.drawingMode, "DrawingUI").AddComponent<DrawingUIController>();
+                drawingUI.home = Child(drawingUI.gameObject, "HomeDraw");
+                drawingUI.home.AddComponent<BoxCollider2D>();
+            }
+            OnUILayer(ui);
+            var exit = Host.CreatePrefab("Exit");
+            var no = ViewButton<CloseUIView>(exit, "No", new Vector3(-2f, 0f, -1f));
+            no.UIView = exit;
+            no.UIViewMode = MageAppUIViewMode.InfoView;
+            ViewButton<QuitAppBtn>(exit, "Yes", new Vector3(2f, 0f, -1f));
+            OnUILayer(exit);
+            var recognizer = ui.AddComponent<UIViewRecognizer>();
+            recognizer.exitView = exit;
+            recognizer.ExitViewMode = MageAppUIViewMode.InfoView;
+            recognizer.drawingScene = drawingUI.gameObject;
+            recognizer.danceScene = game.danceMode.GetComponentInChildren<DanceUIController>(true).gameObject;
+            recognizer.chooseScene = Child(choose, "ChooseUI");
+            recognizer.chooseScene.AddComponent<ChooseUIController>();
+            recognizer.menuBuy = menuBuy;
+            ui.SetActive(true);
+            return recognizer;
         }
     }
 }
