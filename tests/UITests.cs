@@ -521,4 +521,46 @@ public class UITests : EngineTest
         Assert.True(menu == null);
         Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
     }
+
+    static void Back()
+    {
+        Host.KeyDown(KeyCode.Escape);
+        Host.RunFrames(1);
+        Host.KeyUp(KeyCode.Escape);
+        Host.RunFrames(1);
+    }
+
+    [Fact]
+    public void BackKeyClosesTheViewAsksToExitAndLeavesTheDanceScreen()
+    {
+        MainWithUI();
+        var scroll = GalleryController.Instance.scrollView.GetComponent<ScrollRectMT>();
+        TapUI("Settings");
+        Host.RunSeconds(1f);
+        Back();
+        Host.RunSeconds(0.7f);
+        Assert.Null(GameObject.Find("SettingsUIView(Clone)"));
+        Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
+
+        Back();
+        var exit = GameObject.Find("Exit(Clone)");
+        Assert.Same(GameObject.Find("UIContainer").transform, exit.transform.parent);
+        Assert.Equal(MageAppUIViewMode.InfoView, AppState.instance.uiViewMode);
+        Assert.False(scroll.enabled);
+        Back(); // the dialog is already there
+        Assert.Single(GameObject.FindObjectsOfType<QuitAppBtn>());
+        TapUI("No");
+        Host.RunFrames(1);
+        Assert.True(exit == null);
+        Assert.True(scroll.enabled);
+        Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
+
+        Tap(GameObject.Find("Plate_LOSHADKA").transform.position);
+        Host.RunFrames(2);
+        Assert.True(GameController.Instance.danceMode.activeSelf);
+        Back();
+        Host.RunSeconds(1.2f);
+        Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.NotNull(GameObject.Find("StartScreen"));
+    }
 }

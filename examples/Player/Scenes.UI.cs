@@ -104,12 +104,13 @@ namespace Player
             cam.clearFlags = CameraClearFlags.Depth;
             cam.cullingMask = 1 << UILayer;
             var container = Child(ui, "UIContainer");
-            var wall = Child(ui, "CashWall", new Vector3(0f, 0f, -1f)).AddComponent<BoxCollider2D>();
+            var wall = Child(ui, "CashWall", new Vector3(0f, 0f, 2000f)).AddComponent<BoxCollider2D>();
             wall.size = new Vector2(20f, 12f);
             wall.enabled = false;
             game.cashWall = wall;
 
-            // The wall stops taps on what lies behind an open view (nothing in the code switches it off again).
+            // The wall behind every view (and the exit dialog at z 1000) stops taps reaching the scene's cameras while a
+            // view is open; nothing in the code switches it off again.
             var settings = ViewButton<AnimOpenUIView>(ui, "Settings", new Vector3(5.5f, 3.5f, -2f));
             var press = Clip("Settings-press", 0.3f);
             var back = Clip("Settings-back", 0.3f);
@@ -146,10 +147,10 @@ namespace Player
             }
             OnUILayer(ui);
             var exit = Host.CreatePrefab("Exit");
-            var no = ViewButton<CloseUIView>(exit, "No", new Vector3(-2f, 0f, -1f));
+            var no = ViewButton<CloseUIView>(exit, "No", new Vector3(-2f, -3f, -1f));
             no.UIView = exit;
             no.UIViewMode = MageAppUIViewMode.InfoView;
-            ViewButton<QuitAppBtn>(exit, "Yes", new Vector3(2f, 0f, -1f));
+            ViewButton<QuitAppBtn>(exit, "Yes", new Vector3(2f, -3f, -1f));
             OnUILayer(exit);
             var recognizer = ui.AddComponent<UIViewRecognizer>();
             recognizer.exitView = exit;
