@@ -563,4 +563,57 @@ public class UITests : EngineTest
         Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
         Assert.NotNull(GameObject.Find("StartScreen"));
     }
+
+    static GameObject SpriteObject(string name, float size)
+    {
+        var go = new GameObject(name, typeof(SpriteRenderer));
+        go.GetComponent<SpriteRenderer>().sprite = UnityEngine.Sprite.Create(new Texture2D(100, 100), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f), 100f / size);
+        go.SetActive(false);
+        return go;
+    }
+
+    // A 5:4 screen: the camera grows to fit the 4:3 design, the container and a visual follow it, and a corner
+    // widget that a neighbour anchors to gets its aspect scale once.
+    [Fact]
+    public void UiFitsANarrowScreenAndAnchorsScaleOnce()
+    {
+        Host.SetScreen(1280, 1024);
+        var container = new GameObject("UIContainer");
+        container.SetActive(false);
+        container.AddComponent<AdaptUIContainer>();
+        var visual = new GameObject("Visual");
+        visual.SetActive(false);
+        var resizer = visual.AddComponent<MgResizerX>();
+        resizer.aspectPosCorrect = resizer.aspectScaleCorrect = new[] { MageAppAspectRatio.Aspect5by4 };
+        var cam = Player.Scenes.MainCamera(768f);
+        cam.SetActive(false);
+        cam.AddComponent<CameraSizeToUIView>();
+        var neighbour = SpriteObject("Neighbour", 100f);
+        var corner = SpriteObject("Corner", 100f);
+        var left = neighbour.AddComponent<AnchorWidget>();
+        left.anchor = AnchorWidget.AnchorType.RelativeRight;
+        left.relativeWidget = corner;
+        var anchor = corner.AddComponent<AnchorWidget>();
+        anchor.applyScaleCoef = true;
+        anchor.scaleCoef[MageAppAspectRatio.Aspect5by4] = new Vector3(2f, 2f, 1f);
+        foreach (var go in new[] { cam, container, visual, neighbour, corner })
+        {
+            go.SetActive(true);
+        }
+        Host.RunFrames(3);
+
+        Assert.Equal(819.2f, cam.GetComponent<Camera>().orthographicSize, 2);
+        Assert.Equal(Vector3.one, container.transform.localScale);
+        Assert.Equal(51.2f, container.transform.localPosition.y, 2);
+        Assert.Equal(51.2f, visual.transform.localPosition.y, 2);
+        Assert.Equal(1280f / 1024f / 1.5f, visual.transform.localScale.x, 3);
+        Assert.Equal(new Vector3(2f, 2f, 1f), corner.transform.localScale);
+        Assert.Equal(1024f - 50f, corner.transform.position.x, 1);
+        Assert.Equal(819.2f - 50f, corner.transform.position.y, 1);
+        Assert.Equal(1024f - 50f - 150f, neighbour.transform.position.x, 1); // beside the corner at its new size
+
+        cam.GetComponent<Camera>().orthographicSize = 1638.4f; // a zoom: the container follows
+        Host.RunFrames(1);
+        Assert.Equal(2f, container.transform.localScale.x, 3);
+    }
 }
