@@ -616,4 +616,41 @@ public class UITests : EngineTest
         Host.RunFrames(1);
         Assert.Equal(2f, container.transform.localScale.x, 3);
     }
+
+    // The TouchKit carousel: a tap on the right arrow slides the strip one item, a tap on the centre item names it.
+    [Fact]
+    public void CarouselSlidesOneItemOnAnArrowTapAndReportsTheCentreTap()
+    {
+        Camera2D();
+        Func<string, float, GameObject> zone = (name, x) =>
+        {
+            var go = new GameObject(name, typeof(BoxCollider));
+            go.transform.position = new Vector3(x, 0f, 0f);
+            go.GetComponent<BoxCollider>().size = new Vector3(2f, 4f, 1f);
+            return go;
+        };
+        var strip = new GameObject("Strip");
+        strip.SetActive(false);
+        var carousel = strip.AddComponent<HScrollProxyWidget>();
+        carousel.settings = new HScrollProxyWidget.HScrollSettings
+        {
+            itemWidth = 4f,
+            moving = new HScrollProxyWidget.MovingData(),
+            boundFrameData = new HScrollProxyWidget.BoundFrameData { toPanFrame = new System.Collections.Generic.Dictionary<MageAppAspectRatio, Bounds>(), toTapFrame = new System.Collections.Generic.Dictionary<MageAppAspectRatio, Bounds>() },
+            tapObjects = new HScrollProxyWidget.TapData { tapLeft = new[] { zone("Left", -5f) }, tapCenter = new[] { zone("Centre", 0f) }, tapRight = new[] { zone("Right", 5f) } },
+        };
+        var taps = new System.Collections.Generic.List<string>();
+        Messenger.AddListener<int, int>("mg_uiSPTapActiveItem", (item, zoneIndex) => taps.Add(item + ":" + zoneIndex));
+        strip.SetActive(true);
+        Host.RunFrames(2);
+
+        Tap(new Vector3(5f, 0f, 0f));
+        Host.RunSeconds(0.2f);
+        Assert.InRange(strip.transform.localPosition.x, 0.5f, 3.99f);
+        Host.RunSeconds(0.5f);
+        Assert.Equal(4f, strip.transform.localPosition.x, 3);
+
+        Tap(Vector3.zero);
+        Assert.Equal(new[] { "1:0" }, taps);
+    }
 }
