@@ -1,4 +1,12 @@
 using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using OVH.StorageServices;
+using RENNOVIA.FileStorage;
+using RENNOVIA.Services.Shell;
+using RESTClient;
 using UnityEngine;
 using Xunit;
 
@@ -652,5 +660,53 @@ public class UITests : EngineTest
 
         Tap(Vector3.zero);
         Assert.Equal(new[] { "1:0" }, taps);
+    }
+
+    // The bundle download tester against the storage server replacement: it prints the shell's lists, then fetches
+    // each bundle and prints what it holds.
+    [Fact]
+    public void TesterPrintsTheShellListsAndDownloadsEachBundle()
+    {
+        foreach (var t in new[] { typeof(ShellManager), typeof(ConfigManager), typeof(RemoteSettingsManager), typeof(PathUtil), typeof(Client), typeof(AudioLoader), typeof(MgLocalPrefs) })
+        {
+            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly))
+            {
+                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : f.FieldType == typeof(string) ? "" : f.FieldType == typeof(AssetBundleCache) ? new AssetBundleCache() : null);
+            }
+        }
+        Host.AppVersion = "1.0.0";
+        int port = StorageServer.Server.FreePort();
+        string root = Path.Combine(DataDir, "storage");
+        string shell = Path.Combine(root, "v1/AUTH_acc/U4D/shell", PrjSettings.instance.activePlatformSettings.appStore.ToString(), AppSettings.instance.appInfo.appTag, "1.0.0/release");
+        Directory.CreateDirectory(Path.Combine(shell, "packs"));
+        File.WriteAllText(Path.Combine(shell, "config.json"), "{\"VersionOfFile\":7,\"VersionsInfo\":[{\"name\":\"ab_one\",\"subpath\":\"packs\",\"hash\":\"0123456789abcdef0123456789abcdef\",\"crc\":0}]}");
+        using (var zip = ZipFile.Open(Path.Combine(shell, "packs/ab_one"), ZipArchiveMode.Create))
+        using (var w = new StreamWriter(zip.CreateEntry("one.txt").Open()))
+        {
+            w.Write("1");
+        }
+        Host.RemoteSettingsFile = Path.Combine(DataDir, "remote.json");
+        File.WriteAllText(Host.RemoteSettingsFile, Newtonsoft.Json.JsonConvert.SerializeObject(new System.Collections.Generic.Dictionary<string, object>
+        {
+            [new RennoviaAnalyticsKey("ss", "ovhUrl").SetStore().ToString()] = "http://127.0.0.1:" + port + "/v1/",
+            [new RennoviaAnalyticsKey("ss", "ovhAcc").SetStore().ToString()] = "acc",
+            ["SHELLCONFIG"] = "1.0.0 7",
+        }));
+        using (new StorageServer.Server(root, port))
+        {
+            new GameObject("Tester").AddComponent<Tester>();
+            Assert.NotNull(AppState.instance);
+            var end = DateTime.UtcNow.AddSeconds(10);
+            while (!Host.Log.Any(l => l.Contains("is dowloaded")) && DateTime.UtcNow < end)
+            {
+                Host.RunFrames(1);
+                System.Threading.Thread.Sleep(2);
+            }
+        }
+        Assert.Contains("Bundle information was not loaded.", Host.Log);
+        Assert.Contains(Host.Log, l => l.StartsWith("Data was updated! All AssetBundles:") && l.Contains("ab_one"));
+        Assert.Contains(Host.Log, l => l.StartsWith("Not cached AssetBundles:") && l.Contains("ab_one"));
+        Assert.Contains(Host.Log, l => l.StartsWith("New AssetBundles:") && l.Contains("ab_one"));
+        Assert.Contains(Host.Log, l => l.StartsWith("Bundle Name: \"ab_one\" is dowloaded") && l.Contains("one.txt"));
     }
 }
