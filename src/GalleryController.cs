@@ -13,6 +13,7 @@ public partial class GalleryController : MonoBehaviourSingleton<GalleryControlle
     internal RandomNotRepeat rndm;
     internal Vector3 _saveMousePos; // world point of the press (MenuBuyOpenUIView compares it with CustomScreen.GetMousePos)
     Vector3 pressPos;
+    bool pressOnView;
     internal readonly List<GalleryPlateController> plates = new List<GalleryPlateController>();
     int dancers;
 
@@ -43,8 +44,9 @@ public partial class GalleryController : MonoBehaviourSingleton<GalleryControlle
         {
             pressPos = InputMT.mousePosition;
             _saveMousePos = CustomScreen.GetMousePos();
+            pressOnView = AppState.instance.isShowUIView; // a press on an open view (dialog, gate) is no plate tap
         }
-        else if (InputMT.GetMouseButtonUp(0) && Vector2.Distance(pressPos, InputMT.mousePosition) <= tapDistance)
+        else if (InputMT.GetMouseButtonUp(0) && !pressOnView && Vector2.Distance(pressPos, InputMT.mousePosition) <= tapDistance)
         {
             var plate = PlateAt(InputMT.mousePosition);
             if (plate != null)

@@ -557,9 +557,10 @@ public class UITests : EngineTest
         Assert.False(scroll.enabled);
         Back(); // the dialog is already there
         Assert.Single(GameObject.FindObjectsOfType<QuitAppBtn>());
-        TapUI("No");
+        TapUI("No"); // over a plate: only the dialog takes it
         Host.RunFrames(1);
         Assert.True(exit == null);
+        Assert.False(GameController.Instance.danceMode.activeSelf);
         Assert.True(scroll.enabled);
         Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
 

@@ -147,10 +147,10 @@ namespace Player
             }
             OnUILayer(ui);
             var exit = Host.CreatePrefab("Exit");
-            var no = ViewButton<CloseUIView>(exit, "No", new Vector3(-2f, -3f, -1f));
+            var no = ViewButton<CloseUIView>(exit, "No", new Vector3(-2f, 0f, -1f));
             no.UIView = exit;
             no.UIViewMode = MageAppUIViewMode.InfoView;
-            ViewButton<QuitAppBtn>(exit, "Yes", new Vector3(2f, -3f, -1f));
+            ViewButton<QuitAppBtn>(exit, "Yes", new Vector3(2f, 0f, -1f));
             OnUILayer(exit);
             var recognizer = ui.AddComponent<UIViewRecognizer>();
             recognizer.exitView = exit;
