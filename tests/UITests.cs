@@ -468,12 +468,10 @@ public class UITests : EngineTest
     }
 
     // The Main scene with its UI, at the gallery.
-    static UIViewRecognizer MainWithUI()
+    static void MainWithUI()
     {
         Host.LoadScene(1);
-        var recognizer = Player.Scenes.BuildUI();
         Host.RunFrames(40);
-        return recognizer;
     }
 
     // A tap on a UI object, through the UI's camera.

@@ -6,7 +6,7 @@ namespace Player
     // (container, settings view, buy menu, back key and its exit dialog, choose screen).
     public static partial class Scenes
     {
-        public const int UILayer = 5;
+        const int UILayer = 5;
 
         static GameObject OnUILayer(GameObject go)
         {
@@ -17,8 +17,12 @@ namespace Player
             }
             return go;
         }
+
+        // Also scenes 1 and 2 ("Main") get their UI once BuildMain has made the rest.
         public static void RegisterUI()
         {
+            Host.RegisterScene(1, "Main", BuildMainWithUI);
+            Host.RegisterScene(2, "Main", BuildMainWithUI);
             Host.RegisterResource(AppSettings.instance.ui.uriClick, AudioClip.Create("click", 4410, 1, 44100, false));
             var fader = Host.CreatePrefab("MgScreenFader");
             fader.AddComponent<GUITexture>();
@@ -26,8 +30,8 @@ namespace Player
             Host.RegisterResource("UI/MgScreenFader", fader);
         }
 
-        // A view button with its box collider, no wobble, no parental gate (added to an inactive object, whose
-        // activation wakes it with its fields set).
+        // A view button with its box collider, no wobble, no parental gate (its fields set before the inactive parent
+        // wakes it).
         static T ViewButton<T>(GameObject parent, string name, Vector3 localPos) where T : ButtonWidget
         {
             var go = Child(parent, name, localPos);
@@ -89,10 +93,16 @@ namespace Player
             return OnUILayer(menu);
         }
 
-        // The Main scene's UI over what BuildMain made, on the UI layer seen by its own camera over the others: the UI container, the touch wall views switch on, the settings
-        // button, the buy menu over the locked plate, the choose screen, and the back-key recognizer with the exit
-        // dialog (a close button "No" and the quit button "Yes").
-        public static UIViewRecognizer BuildUI()
+        static void BuildMainWithUI()
+        {
+            BuildMain();
+            BuildUI();
+        }
+
+        // The Main scene's UI over what BuildMain made, on the UI layer seen by its own camera over the others: the
+        // UI container, the touch wall views switch on, the settings button, the buy menu over the locked plate, the
+        // choose screen, and the back-key recognizer with the exit dialog (a close button "No", the quit button "Yes").
+        static void BuildUI()
         {
             var game = GameController.Instance;
             var ui = new GameObject("UI");
@@ -104,14 +114,14 @@ namespace Player
             cam.clearFlags = CameraClearFlags.Depth;
             cam.cullingMask = 1 << UILayer;
             var container = Child(ui, "UIContainer");
+            // The wall behind every view (and the exit dialog at z 1000) stops taps reaching the scene's cameras while a
+            // view is open; nothing in the code switches it off again.
             var wall = Child(ui, "CashWall", new Vector3(0f, 0f, 2000f)).AddComponent<BoxCollider2D>();
             wall.size = new Vector2(20f, 12f);
             wall.enabled = false;
             game.cashWall = wall;
 
-            // The wall behind every view (and the exit dialog at z 1000) stops taps reaching the scene's cameras while a
-            // view is open; nothing in the code switches it off again.
-            var settings = ViewButton<AnimOpenUIView>(ui, "Settings", new Vector3(5.5f, 3.5f, -2f));
+            var settings = ViewButton<AnimOpenUIView>(ui, "Settings", new Vector3(-5.5f, -3.5f, -2f));
             var press = Clip("Settings-press", 0.3f);
             var back = Clip("Settings-back", 0.3f);
             AddAnimation(settings.gameObject, press, back);
@@ -138,6 +148,7 @@ namespace Player
             }
             var choose = new GameObject("ChooseMode");
             choose.SetActive(false);
+            // The drawing screen's controller, or a stand holding only its home button when the scene has none.
             var drawingUI = game.drawingMode.GetComponentInChildren<DrawingUIController>(true);
             if (drawingUI == null)
             {
@@ -161,7 +172,7 @@ namespace Player
             recognizer.chooseScene.AddComponent<ChooseUIController>();
             recognizer.menuBuy = menuBuy;
             ui.SetActive(true);
-            return recognizer;
+            settings.transform.SetParent(game.startScreen.transform, true); // shown with the start screen only
         }
     }
 }
