@@ -10,8 +10,8 @@ namespace Player
         {
             Host.RegisterScene(0, "Logo", BuildLogo);
             RegisterFlow();
-            RegisterIap();
             RegisterUI();
+            RegisterIap();
         }
 
         public static GameObject MainCamera(float orthographicSize = 5f)
