@@ -1,4 +1,12 @@
 using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using OVH.StorageServices;
+using RENNOVIA.FileStorage;
+using RENNOVIA.Services.Shell;
+using RESTClient;
 using UnityEngine;
 using Xunit;
 
@@ -340,5 +348,364 @@ public class UITests : EngineTest
         Assert.Equal(740f, ((RectTransform)fix.chMelody.transform).anchoredPosition.y, 3);
         Assert.Equal(0.95f, fix.plates.transform.localScale.x, 3);
         Assert.Equal(962f, ((RectTransform)platesParent.transform).sizeDelta.y, 3);
+    }
+
+    static void Tap(Vector3 world, Camera cam = null)
+    {
+        Vector2 screen = (cam ?? Camera.main).WorldToScreenPoint(world);
+        Host.SetMouse(screen, true);
+        Host.RunFrames(1);
+        Host.SetMouse(screen, false);
+        Host.RunFrames(1);
+    }
+
+    // A tap button as a scene holds it: a box collider and the widget's default settings.
+    static T TapButton<T>(string name, Vector3 position) where T : ButtonWidget
+    {
+        var go = new GameObject(name, typeof(BoxCollider));
+        go.transform.position = position;
+        return go.AddComponent<T>();
+    }
+
+    [Fact]
+    public void ButtonsWobbleClickAndTakeOneTouchAtATime()
+    {
+        Camera2D();
+        var dot = TapButton<PaginationButton>("Dot", new Vector3(-3f, 0f, 0f));
+        dot.activeState = new GameObject("DotActive");
+        dot.activeState.SetActive(false);
+        var quit = TapButton<QuitAppBtn>("Quit", new Vector3(3f, 0f, 0f));
+        var dev = TapButton<DevPageButton>("Developer", new Vector3(0f, 3f, 0f));
+        Assert.NotNull(InputMT.Instance);
+        Host.RunFrames(2);
+
+        Tap(dot.transform.position);
+        var click = GameObject.Find("_auto_AudioClick").GetComponent<AudioSource>();
+        Assert.True(click.isPlaying);
+        Assert.Equal("click", click.clip.name);
+        Host.RunFrames(3);
+        Assert.NotEqual(1f, dot.transform.localScale.x);
+        Tap(quit.transform.position); // refused while the dot's touch is in progress
+        Host.RunSeconds(0.5f);
+        Assert.False(Host.QuitRequested);
+        Assert.Equal(Vector3.one, dot.transform.localScale);
+        dot.SetBtnState(true);
+        Assert.True(dot.activeState.activeSelf);
+
+        // The developer page opens behind the parental gate (two fingers swiped down).
+        Tap(dev.transform.position);
+        Host.RunSeconds(0.5f);
+        Assert.NotNull(GameObject.Find("ParentalGateUIView(Clone)"));
+        Assert.Empty(Host.OpenedUrls);
+        for (float y = 500f; y >= 370f; y -= 10f)
+        {
+            var phase = y == 500f ? TouchPhase.Began : y < 380f ? TouchPhase.Ended : TouchPhase.Moved;
+            Host.SetTouches(new Touch { fingerId = 0, position = new Vector2(600f, y), phase = phase }, new Touch { fingerId = 1, position = new Vector2(700f, y), phase = phase });
+            Host.RunFrames(1);
+        }
+        Host.SetTouches();
+        Host.RunFrames(2);
+        Assert.Equal(new[] { MgCommonUtils.GetAppsDevUri() }, Host.OpenedUrls);
+
+        Tap(quit.transform.position);
+        Host.RunSeconds(0.5f);
+        Assert.True(Host.QuitRequested);
+    }
+
+    // The logo scene's tap and fader as scene 0 holds them (the Player's scene 0 also runs the painting benchmark,
+    // which loads scene 1 by itself at once).
+    [Fact]
+    public void LogoTapAfterItsLockFlashesIntoTheMainScene()
+    {
+        Camera2D();
+        var logo = new GameObject("Logo", typeof(BoxCollider));
+        logo.GetComponent<BoxCollider>().size = new Vector3(6f, 3f, 1f);
+        logo.AddComponent<LogoTap>();
+        new GameObject("SceneFader").AddComponent<SceneFader>();
+        Host.RunFrames(1);
+        Tap(logo.transform.position); // within the first second: ignored
+        Host.RunSeconds(0.5f);
+        Assert.NotNull(GameObject.Find("Logo"));
+
+        Host.RunSeconds(0.6f);
+        Tap(logo.transform.position);
+        Assert.NotNull(GameObject.Find("Logo"));
+        Host.RunSeconds(0.3f);
+        Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.Null(GameObject.Find("Logo"));
+        Assert.NotNull(GameObject.Find("StartScreen"));
+    }
+
+    [Fact]
+    public void ScreenFaderCoversTheScreenAndFlagsTheFadingView()
+    {
+        Camera2D();
+        MgScreenFaderController.Run(Mage.Effects.MageAppFadingMode.Out, 0.5f);
+        Assert.True((AppState.instance.uiViewMode & MageAppUIViewMode.FadingView) != 0);
+        var overlay = GameObject.Find("_fvtAuto_MgScreenFader").GetComponent<GUITexture>();
+        Host.RunSeconds(0.25f);
+        Assert.True(overlay.enabled);
+        Assert.InRange(overlay.color.a, 0.3f, 0.7f);
+        Host.RunSeconds(0.4f);
+        Assert.False(overlay.enabled);
+        Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
+
+        Messenger.Broadcast("mg_uiRunFading", Mage.Effects.MageAppFadingMode.InContinued);
+        Host.RunSeconds(0.6f);
+        Assert.True(overlay.enabled);
+        Assert.Equal(0f, overlay.color.a);
+    }
+
+    static void FingerTap(Vector3 world)
+    {
+        Vector2 screen = Camera.main.WorldToScreenPoint(world);
+        Host.SetTouches(new Touch { fingerId = 0, position = screen, phase = TouchPhase.Began });
+        Host.RunFrames(1);
+        Host.SetTouches(new Touch { fingerId = 0, position = screen, phase = TouchPhase.Ended });
+        Host.RunFrames(1);
+        Host.SetTouches();
+        Host.RunFrames(2);
+    }
+
+    // The Main scene with its UI, at the gallery.
+    static void MainWithUI()
+    {
+        Host.LoadScene(1);
+        Host.RunFrames(40);
+    }
+
+    // A tap on a UI object, through the UI's camera.
+    static void TapUI(string name)
+    {
+        Tap(GameObject.Find(name).transform.position, GameObject.Find("UIViewCamera").GetComponent<Camera>());
+    }
+
+    [Fact]
+    public void SettingsViewOpensAnimatedAndClosesAfterTheSceneClip()
+    {
+        MainWithUI();
+        TapUI("Settings");
+        var view = GameObject.Find("SettingsUIView(Clone)");
+        Assert.Same(GameObject.Find("UIContainer").transform, view.transform.parent);
+        Assert.Equal(MageAppUIViewMode.SettingsView, AppState.instance.uiViewMode);
+        Assert.True(view.GetComponent<Animation>().IsPlaying("InSettings_new"));
+        Assert.True(GameController.Instance.cashWall.enabled);
+        TapUI("Settings"); // a second view is not opened over it
+        Assert.Single(GameObject.FindObjectsOfType<AnimCloseUIView>());
+        Host.RunSeconds(1.2f);
+        Assert.True(view.transform.Find("SettingsForm/settings_form/Bubbles").GetComponent<Animation>().IsPlaying("Bubbles"));
+
+        TapUI("CloseSettings");
+        Assert.True(view.GetComponent<Animation>().IsPlaying("InSettings_new"));
+        Host.RunSeconds(0.3f);
+        Assert.True(GameObject.Find("Settings").GetComponent<Animation>().IsPlaying("Settings-back"));
+        Assert.NotNull(view);
+        Host.RunSeconds(0.3f);
+        Assert.True(view == null);
+        Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
+    }
+
+    [Fact]
+    public void BuyMenuOpensOverTheLockedPlateAsksTheGateAndCloses()
+    {
+        MainWithUI();
+        Tap(GameObject.Find("BuyMenuOpen").transform.position);
+        var menu = GameObject.Find("MenuBuy(Clone)");
+        Assert.Same(GameObject.Find("MenuBuy").transform, menu.transform.parent);
+        Assert.True(AppState.instance.isShowDummyView);
+        Assert.True(menu.transform.Find("Plates").GetComponent<Animation>().IsPlaying("Plates-in"));
+        Assert.NotNull(GameObject.Find("ParentalGateUIView(Clone)")); // the lock's own purchase path
+        Host.RunFrames(2);
+        FingerTap(new Vector3(-4f, -3f, 0f)); // a tap refuses the gate
+        Assert.Null(GameObject.Find("ParentalGateUIView(Clone)"));
+        Host.RunSeconds(0.6f);
+        Assert.True(menu.transform.Find("Plates").GetComponent<Animation>().IsPlaying("Plates-loop"));
+
+        TapUI("CloseMenu");
+        Assert.True(GameObject.Find("Lock_" + Player.Scenes.LockedProduct).GetComponent<Animation>().IsPlaying("Lock-back"));
+        Host.RunSeconds(0.5f);
+        Assert.True(menu == null);
+        Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
+    }
+
+    static void Back()
+    {
+        Host.KeyDown(KeyCode.Escape);
+        Host.RunFrames(1);
+        Host.KeyUp(KeyCode.Escape);
+        Host.RunFrames(1);
+    }
+
+    [Fact]
+    public void BackKeyClosesTheViewAsksToExitAndLeavesTheDanceScreen()
+    {
+        MainWithUI();
+        var scroll = GalleryController.Instance.scrollView.GetComponent<ScrollRectMT>();
+        TapUI("Settings");
+        Host.RunSeconds(1f);
+        Back();
+        Host.RunSeconds(0.7f);
+        Assert.Null(GameObject.Find("SettingsUIView(Clone)"));
+        Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
+
+        Back();
+        var exit = GameObject.Find("Exit(Clone)");
+        Assert.Same(GameObject.Find("UIContainer").transform, exit.transform.parent);
+        Assert.Equal(MageAppUIViewMode.InfoView, AppState.instance.uiViewMode);
+        Assert.False(scroll.enabled);
+        Back(); // the dialog is already there
+        Assert.Single(GameObject.FindObjectsOfType<QuitAppBtn>());
+        TapUI("No"); // over a plate: only the dialog takes it
+        Host.RunFrames(1);
+        Assert.True(exit == null);
+        Assert.False(GameController.Instance.danceMode.activeSelf);
+        Assert.True(scroll.enabled);
+        Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
+
+        Tap(GameObject.Find("Plate_LOSHADKA").transform.position);
+        Host.RunFrames(2);
+        Assert.True(GameController.Instance.danceMode.activeSelf);
+        Back();
+        Host.RunSeconds(1.2f);
+        Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.NotNull(GameObject.Find("StartScreen"));
+    }
+
+    static GameObject SpriteObject(string name, float size)
+    {
+        var go = new GameObject(name, typeof(SpriteRenderer));
+        go.GetComponent<SpriteRenderer>().sprite = UnityEngine.Sprite.Create(new Texture2D(100, 100), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f), 100f / size);
+        go.SetActive(false);
+        return go;
+    }
+
+    // A 5:4 screen: the camera grows to fit the 4:3 design, the container and a visual follow it, and a corner
+    // widget that a neighbour anchors to gets its aspect scale once.
+    [Fact]
+    public void UiFitsANarrowScreenAndAnchorsScaleOnce()
+    {
+        Host.SetScreen(1280, 1024);
+        var container = new GameObject("UIContainer");
+        container.SetActive(false);
+        container.AddComponent<AdaptUIContainer>();
+        var visual = new GameObject("Visual");
+        visual.SetActive(false);
+        var resizer = visual.AddComponent<MgResizerX>();
+        resizer.aspectPosCorrect = resizer.aspectScaleCorrect = new[] { MageAppAspectRatio.Aspect5by4 };
+        var cam = Player.Scenes.MainCamera(768f);
+        cam.SetActive(false);
+        cam.AddComponent<CameraSizeToUIView>();
+        var neighbour = SpriteObject("Neighbour", 100f);
+        var corner = SpriteObject("Corner", 100f);
+        var left = neighbour.AddComponent<AnchorWidget>();
+        left.anchor = AnchorWidget.AnchorType.RelativeRight;
+        left.relativeWidget = corner;
+        var anchor = corner.AddComponent<AnchorWidget>();
+        anchor.applyScaleCoef = true;
+        anchor.scaleCoef[MageAppAspectRatio.Aspect5by4] = new Vector3(2f, 2f, 1f);
+        foreach (var go in new[] { cam, container, visual, neighbour, corner })
+        {
+            go.SetActive(true);
+        }
+        Host.RunFrames(3);
+
+        Assert.Equal(819.2f, cam.GetComponent<Camera>().orthographicSize, 2);
+        Assert.Equal(Vector3.one, container.transform.localScale);
+        Assert.Equal(51.2f, container.transform.localPosition.y, 2);
+        Assert.Equal(51.2f, visual.transform.localPosition.y, 2);
+        Assert.Equal(1280f / 1024f / 1.5f, visual.transform.localScale.x, 3);
+        Assert.Equal(new Vector3(2f, 2f, 1f), corner.transform.localScale);
+        Assert.Equal(1024f - 50f, corner.transform.position.x, 1);
+        Assert.Equal(819.2f - 50f, corner.transform.position.y, 1);
+        Assert.Equal(1024f - 50f - 150f, neighbour.transform.position.x, 1); // beside the corner at its new size
+
+        cam.GetComponent<Camera>().orthographicSize = 1638.4f; // a zoom: the container follows
+        Host.RunFrames(1);
+        Assert.Equal(2f, container.transform.localScale.x, 3);
+    }
+
+    // The TouchKit carousel: a tap on the right arrow slides the strip one item, a tap on the centre item names it.
+    [Fact]
+    public void CarouselSlidesOneItemOnAnArrowTapAndReportsTheCentreTap()
+    {
+        Camera2D();
+        Func<string, float, GameObject> zone = (name, x) =>
+        {
+            var go = new GameObject(name, typeof(BoxCollider));
+            go.transform.position = new Vector3(x, 0f, 0f);
+            go.GetComponent<BoxCollider>().size = new Vector3(2f, 4f, 1f);
+            return go;
+        };
+        var strip = new GameObject("Strip");
+        strip.SetActive(false);
+        var carousel = strip.AddComponent<HScrollProxyWidget>();
+        carousel.settings = new HScrollProxyWidget.HScrollSettings
+        {
+            itemWidth = 4f,
+            moving = new HScrollProxyWidget.MovingData(),
+            boundFrameData = new HScrollProxyWidget.BoundFrameData { toPanFrame = new System.Collections.Generic.Dictionary<MageAppAspectRatio, Bounds>(), toTapFrame = new System.Collections.Generic.Dictionary<MageAppAspectRatio, Bounds>() },
+            tapObjects = new HScrollProxyWidget.TapData { tapLeft = new[] { zone("Left", -5f) }, tapCenter = new[] { zone("Centre", 0f) }, tapRight = new[] { zone("Right", 5f) } },
+        };
+        var taps = new System.Collections.Generic.List<string>();
+        Messenger.AddListener<int, int>("mg_uiSPTapActiveItem", (item, zoneIndex) => taps.Add(item + ":" + zoneIndex));
+        strip.SetActive(true);
+        Host.RunFrames(2);
+
+        Tap(new Vector3(5f, 0f, 0f));
+        Host.RunSeconds(0.2f);
+        Assert.InRange(strip.transform.localPosition.x, 0.5f, 3.99f);
+        Host.RunSeconds(0.5f);
+        Assert.Equal(4f, strip.transform.localPosition.x, 3);
+
+        Tap(Vector3.zero);
+        Assert.Equal(new[] { "1:0" }, taps);
+    }
+
+    // The bundle download tester against the storage server replacement: it prints the shell's lists, then fetches
+    // each bundle and prints what it holds.
+    [Fact]
+    public void TesterPrintsTheShellListsAndDownloadsEachBundle()
+    {
+        foreach (var t in new[] { typeof(ShellManager), typeof(ConfigManager), typeof(RemoteSettingsManager), typeof(PathUtil), typeof(Client), typeof(AudioLoader), typeof(MgLocalPrefs) })
+        {
+            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly))
+            {
+                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : f.FieldType == typeof(string) ? "" : f.FieldType == typeof(AssetBundleCache) ? new AssetBundleCache() : null);
+            }
+        }
+        Host.AppVersion = "1.0.0";
+        int port = StorageServer.Server.FreePort();
+        string root = Path.Combine(DataDir, "storage");
+        string shell = Path.Combine(root, "v1/AUTH_acc/U4D/shell", PrjSettings.instance.activePlatformSettings.appStore.ToString(), AppSettings.instance.appInfo.appTag, "1.0.0/release");
+        Directory.CreateDirectory(Path.Combine(shell, "packs"));
+        File.WriteAllText(Path.Combine(shell, "config.json"), "{\"VersionOfFile\":7,\"VersionsInfo\":[{\"name\":\"ab_one\",\"subpath\":\"packs\",\"hash\":\"0123456789abcdef0123456789abcdef\",\"crc\":0}]}");
+        using (var zip = ZipFile.Open(Path.Combine(shell, "packs/ab_one"), ZipArchiveMode.Create))
+        using (var w = new StreamWriter(zip.CreateEntry("one.txt").Open()))
+        {
+            w.Write("1");
+        }
+        Host.RemoteSettingsFile = Path.Combine(DataDir, "remote.json");
+        File.WriteAllText(Host.RemoteSettingsFile, Newtonsoft.Json.JsonConvert.SerializeObject(new System.Collections.Generic.Dictionary<string, object>
+        {
+            [new RennoviaAnalyticsKey("ss", "ovhUrl").SetStore().ToString()] = "http://127.0.0.1:" + port + "/v1/",
+            [new RennoviaAnalyticsKey("ss", "ovhAcc").SetStore().ToString()] = "acc",
+            ["SHELLCONFIG"] = "1.0.0 7",
+        }));
+        using (new StorageServer.Server(root, port))
+        {
+            new GameObject("Tester").AddComponent<Tester>();
+            Assert.NotNull(AppState.instance);
+            var end = DateTime.UtcNow.AddSeconds(10);
+            while (!Host.Log.Any(l => l.Contains("is dowloaded")) && DateTime.UtcNow < end)
+            {
+                Host.RunFrames(1);
+                System.Threading.Thread.Sleep(2);
+            }
+        }
+        Assert.Contains("Bundle information was not loaded.", Host.Log);
+        Assert.Contains(Host.Log, l => l.StartsWith("Data was updated! All AssetBundles:") && l.Contains("ab_one"));
+        Assert.Contains(Host.Log, l => l.StartsWith("Not cached AssetBundles:") && l.Contains("ab_one"));
+        Assert.Contains(Host.Log, l => l.StartsWith("New AssetBundles:") && l.Contains("ab_one"));
+        Assert.Contains(Host.Log, l => l.StartsWith("Bundle Name: \"ab_one\" is dowloaded") && l.Contains("one.txt"));
     }
 }

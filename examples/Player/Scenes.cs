@@ -10,6 +10,7 @@ namespace Player
         {
             Host.RegisterScene(0, "Logo", BuildLogo);
             RegisterFlow();
+            RegisterUI();
             RegisterIap();
             RegisterPromo();
         }
