@@ -60,6 +60,15 @@ public class GameController : MonoBehaviourSingleton<GameController>
         }
     }
 
+    // The views raise the touch wall when they open; it drops once no view is open.
+    void Update()
+    {
+        if (cashWall != null && cashWall.enabled && AppState.instance.uiViewMode == MageAppUIViewMode.none)
+        {
+            cashWall.enabled = false;
+        }
+    }
+
     public bool CheckShowRate()
     {
         return rateView != null && !_isShowRate && PlayerPrefs.GetInt(PlaysPref, 0) >= rateAfterPlays;

@@ -503,6 +503,8 @@ public class UITests : EngineTest
         Host.RunSeconds(0.3f);
         Assert.True(view == null);
         Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
+        Host.RunFrames(1);
+        Assert.False(GameController.Instance.cashWall.enabled);
     }
 
     [Fact]

@@ -115,7 +115,7 @@ namespace Player
             cam.cullingMask = 1 << UILayer;
             var container = Child(ui, "UIContainer");
             // The wall behind every view (and the exit dialog at z 1000) stops taps reaching the scene's cameras while a
-            // view is open; nothing in the code switches it off again.
+            // view is open; GameController drops it once none is.
             var wall = Child(ui, "CashWall", new Vector3(0f, 0f, 2000f)).AddComponent<BoxCollider2D>();
             wall.size = new Vector2(20f, 12f);
             wall.enabled = false;
