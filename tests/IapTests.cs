@@ -13,23 +13,6 @@ public class IapTests : EngineTest
     const string Product = "full_version";
     const string Bundle = "com.example.dummyfreemium.full_version";
 
-    public IapTests()
-    {
-        ResetStatics();
-    }
-
-    static void ResetStatics()
-    {
-        // Statics that outlive Host.Reset: the local prefs store (and its file path), the store link, cached prefs.
-        foreach (var t in new[] { typeof(MgLocalPrefs), typeof(IAPProxyController), typeof(InAppProducts), typeof(RENNOVIA.Services.Android.AndroidMessages) })
-        {
-            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly))
-            {
-                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-            }
-        }
-    }
-
     // The scene part the purchase path needs: camera, UI container; AppState's boot starts the store proxy.
     static GameObject StartScene()
     {
@@ -248,10 +231,7 @@ public class IapTests : EngineTest
         Assert.Contains("AndroidMessages: Can't get android class or activity.", Host.Log);
 
         // A new start reads what was stored.
-        Host.Reset();
-        Host.SetDataFolders(DataDir, DataDir);
-        Player.Scenes.Register();
-        ResetStatics();
+        Restart();
         Host.ResourcesRoot = resources;
         Host.RemoteSettingsFile = remote;
         StartScene();
