@@ -143,7 +143,7 @@ public class PipeSystemAnimListener : PipeSystemFlowListener
 			// Play Sound
 			if (evt_data.audioClip != null)
 				MgAudioHelper.Play (evt_data.audioClip, volume: evt_data.volume, loop: (evt_data.animClip.wrapMode == WrapMode.Loop),
-				                    speed: evt_data.speed, autoDestroy: (evt_data.animClip.wrapMode == WrapMode.Loop));
+				                    speed: evt_data.speed, autoDestroy: (evt_data.animClip.wrapMode != WrapMode.Loop));
 		}
 
 		if ( this._autoDisable == true )

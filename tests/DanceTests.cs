@@ -64,4 +64,33 @@ public class DanceTests : EngineTest
         Assert.NotNull(GameObject.Find("StartScreen"));
         Assert.Equal("fon", GameObject.Find("_fvtAuto_audioFon").GetComponent<AudioSource>().clip.name);
     }
+
+    // The pipes puzzle (scene 3): the water waits in the pipe until dragged; from the balloon on it flows by
+    // itself, fills the balloon, and the flower's listener plays its clip and its one-shot sound, which is then cleared.
+    [Fact]
+    public void DraggingTheWaterAlongThePipeFillsTheBalloonAndTheFlowerBlooms()
+    {
+        Host.LoadScene(3);
+        Host.RunSeconds(1f);
+        var system = Object.FindObjectOfType<PipeSystem>();
+        var balloon = GameObject.Find("Balloon").transform.Find("water_drops").GetComponent<MeshRenderer>().sharedMaterial;
+        Assert.Equal(63, GameObject.Find("Pipe").GetComponent<MeshFilter>().sharedMesh.vertexCount);
+        Assert.Equal(0f, system.PipeProgress);
+        for (int k = 0; k <= 50; k++)
+        {
+            var w = k <= 40 ? new Vector3(-500f + 10f * k, 2.5f * k, 0f) : new Vector3(-100f + 10f * (k - 40), 100f, 0f);
+            Host.SetMouse(Camera.main.WorldToScreenPoint(w), true);
+            Host.RunFrames(1);
+        }
+        Host.SetMouse(Vector2.zero, false);
+        Assert.InRange(system.PipeProgress, 460f, 500f);
+        Host.RunSeconds(4.5f);
+        Assert.True(balloon.GetFloat("_FillAmount") > 1f);
+        var flower = GameObject.Find("Flower");
+        Assert.True(flower.GetComponent<Animation>().IsPlaying("Flower-bloom"));
+        Assert.True(GameObject.Find("_auto_audio_Flower-bloom").GetComponent<AudioSource>().isPlaying);
+        Assert.False(flower.GetComponent<PipeSystemAnimListener>().enabled);
+        Host.RunSeconds(1.5f);
+        Assert.Null(GameObject.Find("_auto_audio_Flower-bloom"));
+    }
 }

@@ -3,7 +3,8 @@ using UnityEngine;
 namespace Player
 {
     // The dance mode's UI (DanceUIController): eight dance buttons (NB/AB children, pulse clip), the radio
-    // (three children before the helper hands), home, the tutorial hands, the UI camera and the fade overlay.
+    // (three children before the helper hands), home, the tutorial hands, the UI camera and the fade overlay; and the
+    // pipes puzzle (scene 3).
     public static partial class Scenes
     {
         static DanceButton DanceBtn(GameObject parent, string name, DanceButtonType type, Vector3 pos)
@@ -68,6 +69,79 @@ namespace Player
             controller.radio = radio;
             controller.home = home;
             controller.buttonsAnim = buttonsAnim;
+        }
+
+        // Scene 3, the pipes puzzle (in screen points: the camera shows 1280x720 units): a pipe whose water the child
+        // drags from its open end into a balloon, which then fills by itself and passes the water on through the exit
+        // pipe; a flower blooms (clip and sound) when the water is through. "0 <" makes the first pipe a manual segment.
+        public static void RegisterDance()
+        {
+            Host.RegisterScene(3, "Pipes", BuildPipes);
+        }
+
+        static Pipe.PipeEnd PipeEnd(GameObject pipe, int id, Vector3 pos, float size)
+        {
+            return new Pipe.PipeEnd { id = id, tfm = Child(pipe, "_end" + id, pos).transform, dropSize = size, inflation = 1f };
+        }
+
+        // A straight pipe from a to b, 40 wide: 9 rows of 7 vertices across it, a bone transform at each end.
+        static Pipe PipeMesh(GameObject root, string name, Vector2 a, Vector2 b, Material material)
+        {
+            var go = Child(root, name);
+            var vertices = new Vector3[63];
+            var uv = new Vector2[63];
+            var across = new Vector2(a.y - b.y, b.x - a.x).normalized * 40f;
+            for (int k = 0; k < 63; k++)
+            {
+                vertices[k] = Vector2.Lerp(a, b, k / 7 / 8f) + across * (k % 7 / 6f - 0.5f);
+                uv[k] = new Vector2(k / 7 / 8f, k % 7 / 6f);
+            }
+            var skin = go.AddComponent<SkinnedMeshRenderer>();
+            skin.sharedMesh = new Mesh { vertices = vertices, uv = uv };
+            skin.sharedMaterial = material;
+            var pipe = go.AddComponent<Pipe>();
+            pipe.end0 = PipeEnd(go, 0, a, 40f);
+            pipe.end1 = PipeEnd(go, 1, b, 40f);
+            return pipe;
+        }
+
+        static void BuildPipes()
+        {
+            MainCamera(360f);
+            var material = new Material(Shader.Find("Unlit/Color"));
+            for (int i = 0; i < 2; i++)
+            {
+                Host.RegisterResource("Pipes/Water/frame" + i, new Texture2D(4, 4));
+            }
+            var root = new GameObject("Pipes");
+            root.SetActive(false); // Awake once the pipes are linked, as in the scene file
+            var system = root.AddComponent<PipeSystem>();
+            system.WaterTexPath = "Pipes/Water";
+            system.WaterMaterial = material;
+            system.ProgressEventsInfo = new[] { "0 <", "900 <out_Flower" };
+
+            var pipe = PipeMesh(root, "Pipe", new Vector2(-500f, 0f), new Vector2(-100f, 100f), material);
+            var balloon = Child(root, "Balloon", new Vector3(0f, 100f, 0f));
+            var b = balloon.AddComponent<Pipe>();
+            b.isBallon = true;
+            b.drops_data = new[] { new Vector3(-50f, 0f, 40f), new Vector3(0f, 0f, 80f), new Vector3(50f, 0f, 40f) };
+            var exit = PipeMesh(root, "Exit", new Vector2(100f, 100f), new Vector2(500f, 100f), material);
+            b.end0 = new Pipe.PipeEnd { id = 0, pipe = pipe, side = 1 };
+            b.end1 = new Pipe.PipeEnd { id = 1, pipe = exit, side = 0 };
+            pipe.end1.pipe = exit.end0.pipe = b;
+            exit.end0.side = 1;
+            system.StartingPipe = pipe;
+
+            var flower = Child(root, "Flower", new Vector3(300f, 100f, 0f));
+            var bloom = Clip("Flower-bloom", 1f, 0.5f);
+            AddAnimation(flower, bloom);
+            var listener = flower.AddComponent<PipeSystemAnimListener>();
+            listener.isDirectlyListner = true;
+            listener.foneAnim[PipeSystemFlowListener.FlowDirection.Forward] = new AnimClipItemData
+            {
+                animClip = bloom, audioClip = AudioClip.Create("Flower-bloom", 44100, 1, 44100, false)
+            };
+            root.SetActive(true);
         }
     }
 }

@@ -11,6 +11,7 @@ namespace Player
             Host.RegisterScene(0, "Logo", BuildLogo);
             RegisterFlow();
             RegisterIap();
+            RegisterDance();
         }
 
         public static GameObject MainCamera(float orthographicSize = 5f)
