@@ -93,4 +93,29 @@ public class DanceTests : EngineTest
         Host.RunSeconds(1.5f);
         Assert.Null(GameObject.Find("_auto_audio_Flower-bloom"));
     }
+
+    // The hands show the first taps; a dance button starts the opened character's dance on the next beat, then
+    // the beat drives it (an accent a beat), and the button hands stop.
+    [Fact]
+    public void TheTappedDanceStartsOnTheBeatAfterTheHandsShowTheButtons()
+    {
+        OpenDance();
+        Host.RunSeconds(4.5f);
+        Assert.True(GameObject.Find("Radio").transform.GetChild(3).GetComponent<Animation>().IsPlaying("ShowHand-Radio"));
+        Host.RunSeconds(3f);
+        Assert.True(GameObject.Find("B_3A").transform.GetChild(2).GetComponent<Animation>().IsPlaying("ShowHand-L"));
+
+        var anim = GameObject.Find("Scenario_LOSHADKA").transform.Find("Character").GetComponent<Animation>();
+        var beat = anim.GetComponent<Caltavel_Info>()._currSound;
+        Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), GameObject.Find("B_5A"));
+        for (int i = 0; i < 30 && !anim.IsPlaying("Dance"); i++)
+            Host.RunFrames(1);
+        Assert.InRange(beat.currTactTime, 0f, 3f / 60f);
+        Host.RunSeconds(beat.tactTime);
+        Assert.Equal(0.25f, anim["Dance"].time, 0.03f); // the next accent (frame 15)
+
+        var nextHand = GameObject.Find("B_6A").transform.GetChild(2).GetComponent<Animation>();
+        for (int i = 0; i < 360; i++, Host.RunFrames(1))
+            Assert.False(nextHand.isPlaying);
+    }
 }

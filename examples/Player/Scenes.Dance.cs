@@ -60,10 +60,36 @@ namespace Player
             buttonsAnim._animInfoRadio = (Caltavel_Info.AnimInfo)Beat("Radio-dance");
             buttonsAnim.radio = AddAnimation(radio, Clip("Radio-dance", 1f, 0.1f));
             var hands = ui.AddComponent<DanceHandHelper>();
+            hands.showHandHelper_L = Clip("ShowHand-L", 1f);
+            hands.showHandHelper_R = Clip("ShowHand-R", 1f);
+            hands.showHandHelper_Radio = Clip("ShowHand-Radio", 1f);
             hands.handHelper = Host.CreatePrefab("HandHelper");
+            AddAnimation(hands.handHelper, hands.showHandHelper_L, hands.showHandHelper_R, hands.showHandHelper_Radio);
             hands.touchHelper = Host.CreatePrefab("TouchHelper");
+            AddAnimation(hands.touchHelper, Clip("Touch", 0.5f));
             hands.buttonBounce = Clip("Button-bounce", 0.5f);
             hands.radioBounce = Clip("Radio-bounce", 0.5f);
+            Host.RegisterResource("Animation/Button-bounce", hands.buttonBounce);
+            Host.RegisterResource("Animation/Radio-bounce", hands.radioBounce);
+            // Each dance scenario holds the character that dances: awoken when its plate opens the dance, it
+            // becomes the one the buttons drive.
+            foreach (Transform scenario in dance.transform)
+            {
+                if (scenario.name.StartsWith("Scenario_"))
+                {
+                    var character = Child(scenario.gameObject, "Character", new Vector3(0f, 0.5f, 0f));
+                    var info = character.AddComponent<Caltavel_Info>();
+                    info._anim = AddAnimation(character, Clip("Dance", 1f, 0.3f));
+                    info._animInfo = new Caltavel_Info.AnimInfo[8];
+                    for (int i = 0; i < 8; i++)
+                    {
+                        info._animInfo[i] = new Caltavel_Info.AnimInfo { animName = "Dance" };
+                    }
+                    info._soundInfo = new[] { new Caltavel_Info.SoundInfo { soundName = "dance1" }, new Caltavel_Info.SoundInfo { soundName = "dance2" } };
+                    info._currSound = info._soundInfo[0];
+                    info._buttonsController = buttonsAnim;
+                }
+            }
             var controller = ui.AddComponent<DanceUIController>();
             controller.buttons = buttons;
             controller.radio = radio;
