@@ -118,4 +118,29 @@ public class DanceTests : EngineTest
         for (int i = 0; i < 360; i++, Host.RunFrames(1))
             Assert.False(nextHand.isPlaying);
     }
+
+    // With purchases off, the locked plate offers the full version (GFVController, booted by AppState); its close
+    // button files the event and the view goes after the close delay, clearing its view flag.
+    [Fact]
+    public void WithPurchasesOffTheLockOpensTheFullVersionOfferAndItsButtonClosesIt()
+    {
+        AppSettings.instance.iap.enabled = false;
+        Player.Scenes.MainCamera();
+        var ui = new GameObject("UIContainer");
+        Assert.NotNull(AppState.instance); // booted by the logo scene in the app
+        Assert.NotNull(MonoBehaviourSingleton<InputMT>.Instance);
+        Player.Scenes.LockPlate(ui, "full_version", Vector3.zero).widgetSettings.parentalGate = false;
+        Host.RunFrames(3);
+        Tap(Camera.main, ui);
+        Host.RunFrames(1);
+        var offer = GameObject.Find("GetFullVersionUIView");
+        Assert.Same(ui.transform, offer.transform.parent);
+        Assert.True(AppState.instance.isShowUIView);
+
+        Tap(Camera.main, offer.transform.Find("Close").gameObject);
+        Assert.Contains(Host.Log, l => l.Contains("Analytics.CustomEvent GetFullVersionButton {action=close}"));
+        Host.RunSeconds(0.3f);
+        Assert.True(offer == null);
+        Assert.False(AppState.instance.isShowUIView);
+    }
 }

@@ -97,12 +97,18 @@ namespace Player
             controller.buttonsAnim = buttonsAnim;
         }
 
-        // Scene 3, the pipes puzzle (in screen points: the camera shows 1280x720 units): a pipe whose water the child
+        // The full-version offer, and scene 3, the pipes puzzle (in screen points: the camera shows 1280x720 units): a pipe whose water the child
         // drags from its open end into a balloon, which then fills by itself and passes the water on through the exit
         // pipe; a flower blooms (clip and sound) when the water is through. "0 <" makes the first pipe a manual segment.
         public static void RegisterDance()
         {
             Host.RegisterScene(3, "Pipes", BuildPipes);
+            // The full-version offer GFVController opens when purchases are off: its close button at the top right.
+            var offer = Host.CreatePrefab("GetFullVersionUIView");
+            offer.transform.localPosition = new Vector3(0f, 0f, -1f);
+            Button<GFVCloseView>(offer, "Close", new Vector3(4f, 2f, 0f), Vector3.one).widgetSettings.parentalGate = false;
+            Host.RegisterResource("UI/GetFullVersionUIView_en", offer);
+            Host.RegisterResource("UI/GetFullVersionUIView_ru", offer);
         }
 
         static Pipe.PipeEnd PipeEnd(GameObject pipe, int id, Vector3 pos, float size)
