@@ -119,8 +119,8 @@ public class DanceTests : EngineTest
             Assert.False(nextHand.isPlaying);
     }
 
-    // With purchases off, the locked plate offers the full version (GFVController, booted by AppState); its close
-    // button files the event and the view goes after the close delay, clearing its view flag.
+    // With purchases off, the locked plate (with its click) offers the full version (GFVController, booted by
+    // AppState); its close button files the event and the view goes after the close delay, clearing its view flag.
     [Fact]
     public void WithPurchasesOffTheLockOpensTheFullVersionOfferAndItsButtonClosesIt()
     {
@@ -134,6 +134,7 @@ public class DanceTests : EngineTest
         Tap(Camera.main, ui);
         Host.RunFrames(1);
         var offer = GameObject.Find("GetFullVersionUIView");
+        Assert.True(GameObject.Find("_auto_AudioClick").GetComponent<AudioSource>().isPlaying);
         Assert.Same(ui.transform, offer.transform.parent);
         Assert.True(AppState.instance.isShowUIView);
 
@@ -142,5 +143,43 @@ public class DanceTests : EngineTest
         Host.RunSeconds(0.3f);
         Assert.True(offer == null);
         Assert.False(AppState.instance.isShowUIView);
+    }
+
+    // The main scene's camera starts the background music once; it outlives reloads of the main scene without
+    // restarting, pauses in another scene (its RestartFonAudio, set to the main scene) and goes on when back.
+    [Fact]
+    public void BackgroundMusicStartsOnceAndPausesOutsideItsScene()
+    {
+        Host.LoadScene(1);
+        Host.RunSeconds(1f);
+        var music = GameObject.Find("_fvtAuto_audioFon").GetComponent<AudioSource>();
+        music.gameObject.AddComponent<RestartFonAudio>().foneAudioLevel = 1;
+        Host.LoadScene(1);
+        Host.RunSeconds(1f);
+        Assert.Single(Object.FindObjectsOfType<AudioSource>(), a => a.name == "_fvtAuto_audioFon");
+        Assert.True(music.isPlaying);
+        Assert.InRange(music.time, 1.9f, 2.1f);
+
+        Host.LoadScene(3);
+        Host.RunSeconds(1f);
+        Assert.False(music.isPlaying);
+        Host.LoadScene(1);
+        Host.RunSeconds(0.5f);
+        Assert.True(music.isPlaying);
+        Assert.InRange(music.time, 2.4f, 2.6f);
+    }
+
+    // A scenario sound sent to a mixer group plays through that group of the app's mixer, and its object goes
+    // when the clip ends.
+    [Fact]
+    public void AScenarioSoundPlaysThroughItsMixerGroupAndEnds()
+    {
+        Host.RegisterResource("Sounds/splash", AudioClip.Create("splash", 22050, 1, 44100, false));
+        var sound = ScenarioUtils.PlaySound("Sounds/splash", 0.5f, group_name: "SFX");
+        var source = sound.GetComponent<AudioSource>();
+        Assert.Equal("SFX", source.outputAudioMixerGroup.name);
+        Assert.True(source.isPlaying);
+        Host.RunSeconds(0.6f);
+        Assert.True(sound == null);
     }
 }

@@ -103,6 +103,7 @@ namespace Player
         public static void RegisterDance()
         {
             Host.RegisterScene(3, "Pipes", BuildPipes);
+            Host.RegisterResource("UI/Sounds/SingleClick", AudioClip.Create("SingleClick", 4410, 1, 44100, false)); // every button's click
             // The full-version offer GFVController opens when purchases are off: its close button at the top right.
             var offer = Host.CreatePrefab("GetFullVersionUIView");
             offer.transform.localPosition = new Vector3(0f, 0f, -1f);
