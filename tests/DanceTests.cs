@@ -64,4 +64,122 @@ public class DanceTests : EngineTest
         Assert.NotNull(GameObject.Find("StartScreen"));
         Assert.Equal("fon", GameObject.Find("_fvtAuto_audioFon").GetComponent<AudioSource>().clip.name);
     }
+
+    // The pipes puzzle (scene 4): the water waits in the pipe until dragged; from the balloon on it flows by
+    // itself, fills the balloon, and the flower's listener plays its clip and its one-shot sound, which is then cleared.
+    [Fact]
+    public void DraggingTheWaterAlongThePipeFillsTheBalloonAndTheFlowerBlooms()
+    {
+        Host.LoadScene(4);
+        Host.RunSeconds(1f);
+        var system = Object.FindObjectOfType<PipeSystem>();
+        var balloon = GameObject.Find("Balloon").transform.Find("water_drops").GetComponent<MeshRenderer>().sharedMaterial;
+        Assert.Equal(63, GameObject.Find("Pipe").GetComponent<MeshFilter>().sharedMesh.vertexCount);
+        Assert.Equal(0f, system.PipeProgress);
+        for (int k = 0; k <= 50; k++)
+        {
+            var w = k <= 40 ? new Vector3(-500f + 10f * k, 2.5f * k, 0f) : new Vector3(-100f + 10f * (k - 40), 100f, 0f);
+            Host.SetMouse(Camera.main.WorldToScreenPoint(w), true);
+            Host.RunFrames(1);
+        }
+        Host.SetMouse(Vector2.zero, false);
+        Assert.InRange(system.PipeProgress, 460f, 500f);
+        Host.RunSeconds(4.5f);
+        Assert.True(balloon.GetFloat("_FillAmount") > 1f);
+        var flower = GameObject.Find("Flower");
+        Assert.True(flower.GetComponent<Animation>().IsPlaying("Flower-bloom"));
+        Assert.True(GameObject.Find("_auto_audio_Flower-bloom").GetComponent<AudioSource>().isPlaying);
+        Assert.False(flower.GetComponent<PipeSystemAnimListener>().enabled);
+        Host.RunSeconds(1.5f);
+        Assert.Null(GameObject.Find("_auto_audio_Flower-bloom"));
+    }
+
+    // The hands show the first taps; a dance button starts the opened character's dance on the next beat, then
+    // the beat drives it (an accent a beat), and the button hands stop.
+    [Fact]
+    public void TheTappedDanceStartsOnTheBeatAfterTheHandsShowTheButtons()
+    {
+        OpenDance();
+        Host.RunSeconds(4.5f);
+        Assert.True(GameObject.Find("Radio").transform.GetChild(3).GetComponent<Animation>().IsPlaying("ShowHand-Radio"));
+        Host.RunSeconds(3f);
+        Assert.True(GameObject.Find("B_3A").transform.GetChild(2).GetComponent<Animation>().IsPlaying("ShowHand-L"));
+
+        var anim = GameObject.Find("Scenario_LOSHADKA").transform.Find("LOSHADKA").GetComponent<Animation>();
+        var beat = anim.GetComponent<Caltavel_Info>()._currSound;
+        Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), GameObject.Find("B_5A"));
+        for (int i = 0; i < 30 && !anim.IsPlaying("Dance"); i++)
+            Host.RunFrames(1);
+        Assert.InRange(beat.currTactTime, 0f, 3f / 60f);
+        Host.RunSeconds(beat.tactTime);
+        Assert.Equal(0.25f, anim["Dance"].time, 0.03f); // the next accent (frame 15)
+
+        var nextHand = GameObject.Find("B_6A").transform.GetChild(2).GetComponent<Animation>();
+        for (int i = 0; i < 360; i++, Host.RunFrames(1))
+            Assert.False(nextHand.isPlaying);
+    }
+
+    // With purchases off, the locked plate (with its click) offers the full version (GFVController, booted by
+    // AppState); its close button files the event and the view goes after the close delay, clearing its view flag.
+    [Fact]
+    public void WithPurchasesOffTheLockOpensTheFullVersionOfferAndItsButtonClosesIt()
+    {
+        AppSettings.instance.iap.enabled = false;
+        Player.Scenes.MainCamera();
+        var ui = new GameObject("UIContainer");
+        Assert.NotNull(AppState.instance); // booted by the logo scene in the app
+        Assert.NotNull(MonoBehaviourSingleton<InputMT>.Instance);
+        Player.Scenes.LockPlate(ui, "full_version", Vector3.zero).widgetSettings.parentalGate = false;
+        Host.RunFrames(3);
+        Tap(Camera.main, ui);
+        Host.RunFrames(1);
+        var offer = GameObject.Find("GetFullVersionUIView");
+        Assert.True(GameObject.Find("_auto_AudioClick").GetComponent<AudioSource>().isPlaying);
+        Assert.Same(ui.transform, offer.transform.parent);
+        Assert.True(AppState.instance.isShowUIView);
+
+        Tap(Camera.main, offer.transform.Find("Close").gameObject);
+        Assert.Contains(Host.Log, l => l.Contains("Analytics.CustomEvent GetFullVersionButton {action=close}"));
+        Host.RunSeconds(0.3f);
+        Assert.True(offer == null);
+        Assert.False(AppState.instance.isShowUIView);
+    }
+
+    // The main scene's camera starts the background music once; it outlives reloads of the main scene without
+    // restarting, pauses in another scene (its RestartFonAudio, set to the main scene) and goes on when back.
+    [Fact]
+    public void BackgroundMusicStartsOnceAndPausesOutsideItsScene()
+    {
+        Host.LoadScene(1);
+        Host.RunSeconds(1f);
+        var music = GameObject.Find("_fvtAuto_audioFon").GetComponent<AudioSource>();
+        music.gameObject.AddComponent<RestartFonAudio>().foneAudioLevel = 1;
+        Host.LoadScene(1);
+        Host.RunSeconds(1f);
+        Assert.Single(Object.FindObjectsOfType<AudioSource>(), a => a.name == "_fvtAuto_audioFon");
+        Assert.True(music.isPlaying);
+        Assert.InRange(music.time, 1.9f, 2.1f);
+
+        Host.LoadScene(4);
+        Host.RunSeconds(1f);
+        Assert.False(music.isPlaying);
+        Host.LoadScene(1);
+        Host.RunSeconds(0.5f);
+        Assert.True(music.isPlaying);
+        Assert.InRange(music.time, 2.4f, 2.6f);
+    }
+
+    // A scenario sound sent to a mixer group plays through that group of the app's mixer, and its object goes
+    // when the clip ends.
+    [Fact]
+    public void AScenarioSoundPlaysThroughItsMixerGroupAndEnds()
+    {
+        Host.RegisterResource("Sounds/splash", AudioClip.Create("splash", 22050, 1, 44100, false));
+        var sound = ScenarioUtils.PlaySound("Sounds/splash", 0.5f, group_name: "SFX");
+        var source = sound.GetComponent<AudioSource>();
+        Assert.Equal("SFX", source.outputAudioMixerGroup.name);
+        Assert.True(source.isPlaying);
+        Host.RunSeconds(0.6f);
+        Assert.True(sound == null);
+    }
 }

@@ -13,6 +13,7 @@ namespace Player
             RegisterUI();
             RegisterIap();
             RegisterPromo();
+            RegisterDance();
         }
 
         public static GameObject MainCamera(float orthographicSize = 5f)
