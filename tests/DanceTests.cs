@@ -143,6 +143,7 @@ public class DanceTests : EngineTest
         Host.RunSeconds(0.3f);
         Assert.True(offer == null);
         Assert.False(AppState.instance.isShowUIView);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
 
     // The main scene's camera starts the background music once; it outlives reloads of the main scene without

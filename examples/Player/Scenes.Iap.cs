@@ -24,7 +24,8 @@ namespace Player
             go.transform.localPosition = position;
             go.GetComponent<BoxCollider>().size = size;
             var button = go.AddComponent<T>();
-            button.widgetSettings = new ButtonWidget.ButtonWidgetSettings { isTouchEffect = false, touchEffect = new TouchEffectParameters() };
+            button.widgetSettings = button.widgetSettings ?? new ButtonWidget.ButtonWidgetSettings { touchEffect = new TouchEffectParameters() };
+            button.widgetSettings.isTouchEffect = false; // on an awake button the settings Awake filled in (widget, collider) stay
             return button;
         }
 
