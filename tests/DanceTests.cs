@@ -65,6 +65,22 @@ public class DanceTests : EngineTest
         Assert.Equal("fon", GameObject.Find("_fvtAuto_audioFon").GetComponent<AudioSource>().clip.name);
     }
 
+    // After enough plays the way home passes the "rate us" view; its button goes on home.
+    [Fact]
+    public void AfterEnoughPlaysHomeShowsTheRateViewWhoseButtonGoesHome()
+    {
+        PlayerPrefs.SetInt(GameController.PlaysPref, 5);
+        OpenDance();
+        var uiCam = GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>();
+        Tap(uiCam, GameObject.Find("Home"));
+        Host.RunSeconds(1.2f);
+        Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Tap(uiCam, GameObject.Find("RateView/RateClose"));
+        Host.RunSeconds(1.2f);
+        Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.Equal(0, PlayerPrefs.GetInt(GameController.PlaysPref));
+    }
+
     // The pipes puzzle (scene 4): the water waits in the pipe until dragged; from the balloon on it flows by
     // itself, fills the balloon, and the flower's listener plays its clip and its one-shot sound, which is then cleared.
     [Fact]

@@ -194,6 +194,10 @@ namespace Player
             Script(camera, "MyAudioModeButton", ("uriAudioObject", "Audio/audioFon"));
 
             var game = new GameObject("GameController").AddComponent<GameController>();
+            // The "rate us" view shown on the way home after enough plays: its button goes on home.
+            game.rateView = new GameObject("RateView");
+            Child(game.rateView, "RateClose", new Vector3(0f, 0f, -1f)).AddComponent<BoxCollider2D>().gameObject.AddComponent<Caltavel_DestroyView>();
+            game.rateView.SetActive(false);
             var start = new GameObject("StartScreen");
             Script(start, "Caltavel_StartScrn", ("bckgInfo", Data("SoundInfo", ("length", 12f), ("tactCount", 32))),
                 ("frameAnimInfo", Beat("Frame-dance")), ("buyButtAnimInfo", Beat("Buy-pulse")), ("restoreButtAnimInfo", Beat("Restore-pulse")),
