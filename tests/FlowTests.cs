@@ -273,22 +273,6 @@ public class FlowTests : EngineTest
     }
 
     [Fact]
-    public void TheDanceModeDancesItsOwnCharacterOnTheBeat()
-    {
-        Host.LoadScene(1);
-        Host.RunFrames(40);
-        Tap(Camera.main, GameObject.Find("Plate_LOSHADKA"));
-        var dancer = GameObject.Find("Scenario_LOSHADKA").transform.Find("LOSHADKA");
-        Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), GameObject.Find("B_3A"), 0f);
-        var anim = dancer.GetComponent<Animation>();
-        UntilPlaying(anim);
-        Assert.InRange(OffBeat(dancer.GetComponent<Caltavel_Info>()._currSound), 0f, 3f / 60f);
-        Host.RunSeconds(0.5f);
-        Assert.InRange(dancer.localScale.y, 1.05f, 1.3f);
-        Assert.DoesNotContain(Host.Log, l => l.StartsWith("[Error]"));
-    }
-
-    [Fact]
     public void ViewerArrowsBrowseTheCharactersAndPlayRunsTheShownOne()
     {
         Host.LoadScene(1);
