@@ -252,4 +252,27 @@ public class IapTests : EngineTest
         Assert.True(InAppProducts.instance.GetUnlock(Product));
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
+
+    [Fact]
+    public void FullVersionButtonOpensThePaidAppsStorePageAndCloses()
+    {
+        var ui = StartScene();
+        Messenger.Broadcast(MS.mg_iapCreateUIView, Product, ui);
+        var view = GameObject.Find("InAppUIView");
+        var full = new GameObject("PurchaseFull", typeof(BoxCollider));
+        full.transform.parent = view.transform;
+        full.transform.localPosition = new Vector3(0f, 3f, 0f);
+        full.SetActive(false);
+        var button = full.AddComponent<IAPUICommandButton>();
+        button.action = IAPAction.PurchaseFull;
+        button.widgetSettings = new ButtonWidget.ButtonWidgetSettings { isTouchEffect = false, parentalGate = false, touchEffect = new TouchEffectParameters() };
+        full.SetActive(true);
+        Host.RunFrames(2);
+
+        Tap(full.transform.position);
+        Assert.Equal(new[] { AppSettings.instance.appInfo.GetFullVersionUri() }, Host.OpenedUrls);
+        Host.RunSeconds(0.5f);
+        Assert.True(view == null);
+        Assert.False(InAppProducts.instance.GetUnlock(Product));
+    }
 }

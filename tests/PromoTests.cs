@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using RENNOVIA.FileStorage;
 using RENNOVIA.Services.DynamicLinks;
 using UnityEngine;
@@ -14,17 +13,6 @@ public class PromoTests : EngineTest, IDisposable
     readonly Dictionary<string, object> settings = new Dictionary<string, object>();
     readonly int port = StorageServer.Server.FreePort();
     StorageServer.Server server;
-
-    public PromoTests()
-    {
-        foreach (var t in new[] { typeof(MgLocalPrefs), typeof(Client), typeof(RENNOVIA.Services.Shell.PathUtil), typeof(IAPProxyController), typeof(InAppProducts), typeof(RENNOVIA.Services.Android.AndroidMessages) })
-        {
-            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly))
-            {
-                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : f.FieldType == typeof(string) ? "" : null);
-            }
-        }
-    }
 
     public new void Dispose()
     {
@@ -136,6 +124,9 @@ public class PromoTests : EngineTest, IDisposable
         var ui = StartScene();
         Button<UrlHomeButton>(ui, new Vector3(-4f, 0f, 0f));
         Button<SupportButton>(ui, new Vector3(4f, 0f, 0f));
+        var uri = Button<UriOpenButton>(ui, new Vector3(0f, 3f, 0f));
+        uri.defaultUri = "https://example.org/help";
+        uri.uri[MgUnityHelper.platform] = "https://example.org/help/editor";
         Host.RunFrames(2);
 
         Tap(new Vector3(-4f, 0f, 0f));
@@ -143,6 +134,8 @@ public class PromoTests : EngineTest, IDisposable
         Tap(new Vector3(4f, 0f, 0f));
         Assert.Equal(2, Host.OpenedUrls.Count);
         Assert.StartsWith("mailto:", Host.OpenedUrls[1]);
+        Tap(new Vector3(0f, 3f, 0f));
+        Assert.Equal("https://example.org/help/editor", Host.OpenedUrls[2]);
         Assert.Contains(Host.Log, l => l.StartsWith("Analytics.CustomEvent") && l.Contains("UrlHomeButton") && l.Contains("action=touch"));
     }
 
@@ -420,5 +413,17 @@ public class PromoTests : EngineTest, IDisposable
         Tap(new Vector3(6f, 3.5f, -1f));
         Assert.True(banner == null);
         Assert.False(AppState.instance.isShowUIView);
+    }
+
+    [Fact]
+    public void UserIdIsKeptAcrossRestarts()
+    {
+        var id = RENNOVIA.Services.UserIdentification.IdentificationManager.UserID;
+        Assert.False(string.IsNullOrEmpty(id));
+        Restart();
+        string stored = null;
+        Assert.True(MgLocalPrefs.instance.GetValue("MAGEUSERID", ref stored));
+        Assert.Equal(id, stored);
+        Assert.Equal(id, RENNOVIA.Services.UserIdentification.IdentificationManager.UserID);
     }
 }
