@@ -54,10 +54,9 @@ public class BuyMenuCloseUIView : CloseUIView
 
     private void BlockButtonsWhenNoInternet(List<IAPAction> iapActionLst, bool isWork)
     {
-            if (!isWork)
             {
-                buyButton.GetComponent<BoxCollider2D>().enabled = false;
-                restoreButton.GetComponent<BoxCollider2D>().enabled = false;
+                buyButton.GetComponent<BoxCollider2D>().enabled = isWork;
+                restoreButton.GetComponent<BoxCollider2D>().enabled = isWork;
             }           
     }
 

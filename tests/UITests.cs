@@ -530,6 +530,30 @@ public class UITests : EngineTest
         Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
     }
 
+    // A purchase cancelled in the store's view (the billing stand-in answers unpaid) gives the buy menu's buttons back.
+    [Fact]
+    public void BuyMenuButtonsComeBackAfterACancelledPurchase()
+    {
+        MainWithUI();
+        Tap(GameObject.Find("BuyMenuOpen").transform.position);
+        var buy = GameObject.Find("MenuBuy(Clone)").transform.Find("Buy").GetComponent<BoxCollider2D>();
+        Host.RunFrames(2);
+        for (float y = 500f; y >= 370f; y -= 10f) // the gate: two fingers swiped down
+        {
+            var phase = y == 500f ? TouchPhase.Began : y < 380f ? TouchPhase.Ended : TouchPhase.Moved;
+            Host.SetTouches(new Touch { fingerId = 0, position = new Vector2(600f, y), phase = phase }, new Touch { fingerId = 1, position = new Vector2(700f, y), phase = phase });
+            Host.RunFrames(1);
+        }
+        Host.SetTouches();
+        Host.RunFrames(2);
+        var view = GameObject.Find("InAppUIView");
+        Messenger.Broadcast("mg_iapUICommand", IAPAction.Purchase, ""); // what its Purchase button sends
+        Assert.False(buy.enabled);
+        Host.RunFrames(2);
+        Assert.Contains("PURCHASES CANCELED!", view.transform.Find("TextIAPMessage").GetComponent<TextMesh>().text);
+        Assert.True(buy.enabled);
+    }
+
     static void Back()
     {
         Host.KeyDown(KeyCode.Escape);
