@@ -16,4 +16,24 @@ public class LogoSceneTests : EngineTest
         Assert.Equal(1f, Time.timeScale);
         Assert.False(GameObject.Find("Splash").GetComponent<WaitForSplashScreen>().enabled);
     }
+
+    // The logo's scenario reaching its end loads the main scene through the fader, no tap needed.
+    [Fact]
+    public void LogoScenarioEndFlashesIntoTheMainScene()
+    {
+        Player.Scenes.MainCamera();
+        new GameObject("Logo", typeof(BoxCollider)).AddComponent<LogoTap>();
+        new GameObject("SceneFader").AddComponent<SceneFader>();
+        var scenario = new GameObject("LogoScenario");
+        scenario.SetActive(false);
+        var player = scenario.AddComponent<ScenarioPlayer>();
+        player.UseText = true;
+        player.source_code = new TextWithFields { lines = new[] { "wait 1.2", "end" }, objects = new Object[0] };
+        scenario.SetActive(true);
+        Host.RunSeconds(1.1f);
+        Assert.NotNull(GameObject.Find("Logo"));
+        Host.RunSeconds(0.5f);
+        Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.NotNull(GameObject.Find("StartScreen"));
+    }
 }
