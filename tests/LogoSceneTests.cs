@@ -15,6 +15,7 @@ public class LogoSceneTests : EngineTest
         Assert.True(GameObject.Find("Logo").activeSelf);
         Assert.Equal(1f, Time.timeScale);
         Assert.False(GameObject.Find("Splash").GetComponent<WaitForSplashScreen>().enabled);
+        Assert.Same(GameObject.Find("EventSystem").GetComponent<UnityEngine.EventSystems.EventSystem>(), UnityEngine.EventSystems.EventSystem.current); // the guard woke the scene's one
     }
 
     // The logo's scenario reaching its end loads the main scene through the fader, no tap needed.
