@@ -202,6 +202,38 @@ public class UITests : EngineTest
         Assert.False(wobble.IsReacting);
     }
 
+    // A game camera fitted below a 100 px GUI bar at the top: the target rect fills the screen area the bar leaves.
+    [Fact]
+    public void CamFitterFitsTheTargetRectBelowTheGuiBar()
+    {
+        var game = Camera2D().GetComponent<Camera>();
+        var gui = new GameObject("SpriteGUI");
+        gui.SetActive(false);
+        gui.transform.position = new Vector3(0f, 0f, 100f);
+        gui.AddComponent<SpriteGUIController>();
+        var guiCam = new GameObject("GUI Camera", typeof(Camera));
+        guiCam.transform.SetParent(gui.transform, false);
+        var root = new GameObject("RootContainer");
+        root.transform.SetParent(gui.transform, false);
+        root.AddComponent<SpriteGUIWidget>();
+        var bar = QuadWidget(root.transform, "Bar", 100f);
+        bar.AlignmentY = SpriteGUIWidget.Alignments.End;
+        bar.UseOriginY = true;
+        bar.Origin = Vector2.one;
+        bar.NormalizationUnitX = bar.NormalizationUnitY = SpriteGUIWidget.CoordinateUnits.Self;
+        var fitter = game.gameObject.AddComponent<SpriteGUICamFitter>();
+        fitter.AnchorUp = bar;
+        fitter.TargetRect = new Rect(-4f, -3f, 8f, 6f);
+        fitter.GUI_Camera = guiCam.GetComponent<Camera>();
+        gui.SetActive(true);
+        bar.gameObject.SetActive(true);
+        Host.RunFrames(3);
+
+        Assert.Equal(Screen.height - 100f, game.WorldToScreenPoint(new Vector3(0f, 3f, 0f)).y, 1);
+        Assert.Equal(0f, game.WorldToScreenPoint(new Vector3(0f, -3f, 0f)).y, 1);
+        Assert.Equal(Screen.width / 2f, game.WorldToScreenPoint(Vector3.zero).x, 1);
+    }
+
     // The gallery as the main scene holds it: an overlay canvas, a full-screen ScrollRectMT with a tall content.
     static ScrollRectMT Gallery()
     {
