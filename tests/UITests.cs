@@ -380,6 +380,19 @@ public class UITests : EngineTest
         Assert.Equal(740f, ((RectTransform)fix.chMelody.transform).anchoredPosition.y, 3);
         Assert.Equal(0.95f, fix.plates.transform.localScale.x, 3);
         Assert.Equal(962f, ((RectTransform)platesParent.transform).sizeDelta.y, 3);
+
+        // The buy menu opened later: its close button moves down, its centre shrinks, its restore command is on.
+        var restore = new GameObject("Restore", typeof(BoxCollider)).AddComponent<IAPUICommandButton>();
+        restore.action = IAPAction.Restore;
+        var inApp = new GameObject("MenuBuy").AddComponent<SetInAppIphoneX>();
+        inApp.close = rt("Close");
+        inApp.center = rt("Center");
+        inApp.restore = restore.gameObject;
+        Assert.False(restore.widgetSettings.canExecute);
+        Host.RunFrames(1);
+        Assert.Equal(425f, ((RectTransform)inApp.close.transform).anchoredPosition.y, 3);
+        Assert.Equal(0.9f, inApp.center.transform.localScale.x, 3);
+        Assert.True(restore.widgetSettings.canExecute);
     }
 
     static void Tap(Vector3 world, Camera cam = null)
