@@ -202,6 +202,38 @@ public class UITests : EngineTest
         Assert.False(wobble.IsReacting);
     }
 
+    // A game camera fitted below a 100 px GUI bar at the top: the target rect fills the screen area the bar leaves.
+    [Fact]
+    public void CamFitterFitsTheTargetRectBelowTheGuiBar()
+    {
+        var game = Camera2D().GetComponent<Camera>();
+        var gui = new GameObject("SpriteGUI");
+        gui.SetActive(false);
+        gui.transform.position = new Vector3(0f, 0f, 100f);
+        gui.AddComponent<SpriteGUIController>();
+        var guiCam = new GameObject("GUI Camera", typeof(Camera));
+        guiCam.transform.SetParent(gui.transform, false);
+        var root = new GameObject("RootContainer");
+        root.transform.SetParent(gui.transform, false);
+        root.AddComponent<SpriteGUIWidget>();
+        var bar = QuadWidget(root.transform, "Bar", 100f);
+        bar.AlignmentY = SpriteGUIWidget.Alignments.End;
+        bar.UseOriginY = true;
+        bar.Origin = Vector2.one;
+        bar.NormalizationUnitX = bar.NormalizationUnitY = SpriteGUIWidget.CoordinateUnits.Self;
+        var fitter = game.gameObject.AddComponent<SpriteGUICamFitter>();
+        fitter.AnchorUp = bar;
+        fitter.TargetRect = new Rect(-4f, -3f, 8f, 6f);
+        fitter.GUI_Camera = guiCam.GetComponent<Camera>();
+        gui.SetActive(true);
+        bar.gameObject.SetActive(true);
+        Host.RunFrames(3);
+
+        Assert.Equal(Screen.height - 100f, game.WorldToScreenPoint(new Vector3(0f, 3f, 0f)).y, 1);
+        Assert.Equal(0f, game.WorldToScreenPoint(new Vector3(0f, -3f, 0f)).y, 1);
+        Assert.Equal(Screen.width / 2f, game.WorldToScreenPoint(Vector3.zero).x, 1);
+    }
+
     // The gallery as the main scene holds it: an overlay canvas, a full-screen ScrollRectMT with a tall content.
     static ScrollRectMT Gallery()
     {
@@ -348,6 +380,19 @@ public class UITests : EngineTest
         Assert.Equal(740f, ((RectTransform)fix.chMelody.transform).anchoredPosition.y, 3);
         Assert.Equal(0.95f, fix.plates.transform.localScale.x, 3);
         Assert.Equal(962f, ((RectTransform)platesParent.transform).sizeDelta.y, 3);
+
+        // The buy menu opened later: its close button moves down, its centre shrinks, its restore command is on.
+        var restore = new GameObject("Restore", typeof(BoxCollider)).AddComponent<IAPUICommandButton>();
+        restore.action = IAPAction.Restore;
+        var inApp = new GameObject("MenuBuy").AddComponent<SetInAppIphoneX>();
+        inApp.close = rt("Close");
+        inApp.center = rt("Center");
+        inApp.restore = restore.gameObject;
+        Assert.False(restore.widgetSettings.canExecute);
+        Host.RunFrames(1);
+        Assert.Equal(425f, ((RectTransform)inApp.close.transform).anchoredPosition.y, 3);
+        Assert.Equal(0.9f, inApp.center.transform.localScale.x, 3);
+        Assert.True(restore.widgetSettings.canExecute);
     }
 
     static void Tap(Vector3 world, Camera cam = null)
@@ -528,6 +573,30 @@ public class UITests : EngineTest
         Host.RunSeconds(0.5f);
         Assert.True(menu == null);
         Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
+    }
+
+    // A purchase cancelled in the store's view (the billing stand-in answers unpaid) gives the buy menu's buttons back.
+    [Fact]
+    public void BuyMenuButtonsComeBackAfterACancelledPurchase()
+    {
+        MainWithUI();
+        Tap(GameObject.Find("BuyMenuOpen").transform.position);
+        var buy = GameObject.Find("MenuBuy(Clone)").transform.Find("Buy").GetComponent<BoxCollider2D>();
+        Host.RunFrames(2);
+        for (float y = 500f; y >= 370f; y -= 10f) // the gate: two fingers swiped down
+        {
+            var phase = y == 500f ? TouchPhase.Began : y < 380f ? TouchPhase.Ended : TouchPhase.Moved;
+            Host.SetTouches(new Touch { fingerId = 0, position = new Vector2(600f, y), phase = phase }, new Touch { fingerId = 1, position = new Vector2(700f, y), phase = phase });
+            Host.RunFrames(1);
+        }
+        Host.SetTouches();
+        Host.RunFrames(2);
+        var view = GameObject.Find("InAppUIView");
+        Messenger.Broadcast("mg_iapUICommand", IAPAction.Purchase, ""); // what its Purchase button sends
+        Assert.False(buy.enabled);
+        Host.RunFrames(2);
+        Assert.Contains("PURCHASES CANCELED!", view.transform.Find("TextIAPMessage").GetComponent<TextMesh>().text);
+        Assert.True(buy.enabled);
     }
 
     static void Back()
