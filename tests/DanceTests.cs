@@ -36,6 +36,22 @@ public class DanceTests : EngineTest
         Assert.Equal(2, MonoBehaviourSingleton<DanceUIController>.Instance.buttonsAnim._lastIndex);
     }
 
+    // A dance button carrying Caltavel_Button (the engine's mouse message) files its own name with the dance.
+    [Fact]
+    public void ACaltavelButtonFilesItsNameWithTheDance()
+    {
+        OpenDance();
+        var b = GameObject.Find("B_2A");
+        Object.Destroy(b.GetComponent<DanceButton>());
+        b.transform.position = Vector3.zero; // in the main camera's view, which the engine's mouse messages go by
+        var button = b.AddComponent<Caltavel_Button>();
+        button.n = 1;
+        button.control = MonoBehaviourSingleton<DanceUIController>.Instance.buttonsAnim;
+        Host.RunFrames(1);
+        Tap(Camera.main, b);
+        Assert.Contains(Host.Log, l => l.Contains("Analytics.CustomEvent DancePopularity {LOSHADKA=B_2A}"));
+    }
+
     [Fact]
     public void RadioFadesTheMelodyOutAndTheNextOneIn()
     {
@@ -46,8 +62,10 @@ public class DanceTests : EngineTest
         Assert.False(radio.GetComponent<BoxCollider2D>().enabled);
         Host.RunSeconds(0.25f);
         Assert.InRange(music.volume, 0.1f, 0.9f);
+        Host.RunSeconds(4.5f); // past the radio hint's first show: the tap ended it
+        Assert.False(radio.transform.GetChild(3).GetComponent<Animation>().isPlaying);
 
-        Host.RunSeconds(7f);
+        Host.RunSeconds(2.5f);
         Assert.Equal("dance2", music.clip.name);
         Assert.True(music.isPlaying);
         Assert.Equal(1f, music.volume, 3);
@@ -82,7 +100,8 @@ public class DanceTests : EngineTest
     }
 
     // The pipes puzzle (scene 4): the water waits in the pipe until dragged; from the balloon on it flows by
-    // itself, fills the balloon, and the flower's listener plays its clip and its one-shot sound, which is then cleared.
+    // itself, fills the balloon, and the flower's listener plays its clip and its one-shot sound, which is then cleared;
+    // the next puzzle's sub-listener switches it on.
     [Fact]
     public void DraggingTheWaterAlongThePipeFillsTheBalloonAndTheFlowerBlooms()
     {
@@ -106,6 +125,8 @@ public class DanceTests : EngineTest
         Assert.True(flower.GetComponent<Animation>().IsPlaying("Flower-bloom"));
         Assert.True(GameObject.Find("_auto_audio_Flower-bloom").GetComponent<AudioSource>().isPlaying);
         Assert.False(flower.GetComponent<PipeSystemAnimListener>().enabled);
+        var next = GameObject.Find("NextPipes").GetComponent<PipeSystem>();
+        Assert.True(next.enabled && next.PipeProgress > 0f); // the chained puzzle's water set off
         Host.RunSeconds(1.5f);
         Assert.Null(GameObject.Find("_auto_audio_Flower-bloom"));
     }

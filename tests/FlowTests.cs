@@ -311,6 +311,35 @@ public class FlowTests : EngineTest
         Assert.False(game.CheckShowRate());
         Assert.Equal(0, PlayerPrefs.GetInt(GameController.PlaysPref));
     }
+
+    // RunClip: a tap plays the clip, the next one plays it back; while it plays the view's close button is off.
+    [Fact]
+    public void TappedClipPlaysForwardThenBackAndHoldsTheViewWhilePlaying()
+    {
+        Player.Scenes.MainCamera();
+        Assert.NotNull(MonoBehaviourSingleton<InputMT>.Instance);
+        var view = new GameObject("RateView");
+        var close = view.AddComponent<CloseUIView>();
+        var star = new GameObject("Star");
+        star.transform.SetParent(view.transform, false);
+        star.SetActive(false);
+        star.AddComponent<BoxCollider2D>();
+        var clip = Player.Scenes.Clip("Star-spin", 0.5f);
+        var anim = Player.Scenes.AddAnimation(star, clip);
+        var run = star.AddComponent<RunClip>();
+        run.animClip = clip;
+        run.playGameObject = star;
+        run.closeUIView = view;
+        star.SetActive(true);
+        Tap(Camera.main, star, 0.1f);
+        Assert.True(anim.IsPlaying("Star-spin"));
+        Assert.True(close.enabled);
+        Tap(Camera.main, star, 0.5f);
+        Assert.False(close.enabled);
+        Tap(Camera.main, star, 0.1f);
+        Assert.True(close.enabled);
+        Assert.True(anim["Star-spin"].speed < 0f && anim["Star-spin"].time < 0.45f);
+    }
 }
 
 public class FlowCameraTests : EngineTest

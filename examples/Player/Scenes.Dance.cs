@@ -154,6 +154,14 @@ namespace Player
             {
                 animClip = bloom, audioClip = AudioClip.Create("Flower-bloom", 44100, 1, 44100, false)
             };
+            // The next puzzle waits switched off until the water is through: its sub-listener switches it on.
+            var next = Child(root, "NextPipes");
+            var nextSystem = next.AddComponent<PipeSystem>();
+            nextSystem.WaterTexPath = "Pipes/Water";
+            nextSystem.WaterMaterial = material;
+            nextSystem.StartingPipe = PipeMesh(next, "NextPipe", new Vector2(-500f, -200f), new Vector2(500f, -200f), material);
+            nextSystem.enabled = false;
+            next.AddComponent<PipeSystemSubListener>();
             root.SetActive(true);
         }
     }
