@@ -546,6 +546,33 @@ public class FlowComponentTests : EngineTest
         Assert.Same(open, renderer.material.mainTexture);
     }
 
+    // A part hidden in the scene and set to start on texture 1 shows it; a clip taking its index back to -1 hides
+    // it again with its own texture.
+    [Fact]
+    public void APartShowsItsStartTextureAndHidesAgainAtIndexMinusOne()
+    {
+        var mouth = new GameObject("Mouth");
+        mouth.AddComponent<MeshFilter>();
+        var closed = new Texture2D(2, 2);
+        var open = new Texture2D(2, 2);
+        var renderer = mouth.AddComponent<MeshRenderer>();
+        renderer.material = new Material(Shader.Find("Unlit/Texture")) { mainTexture = closed };
+        renderer.enabled = false;
+        var part = mouth.AddComponent<Beldero.Anim.BnAnimReplaceTextures>();
+        part.textures = new Texture[] { closed, open };
+        part.activeTextureIndex = 1;
+        Host.RunFrames(1);
+        Assert.True(renderer.enabled);
+        Assert.Same(open, renderer.material.mainTexture);
+
+        var hide = new AnimationClip { name = "Hide" };
+        hide.SetCurve("", typeof(Beldero.Anim.BnAnimReplaceTextures), "activeTextureIndex", AnimationCurve.Linear(0f, -1f, 0.2f, -1f));
+        Player.Scenes.AddAnimation(mouth, hide).Play("Hide");
+        Host.RunSeconds(0.1f);
+        Assert.False(renderer.enabled);
+        Assert.Same(closed, renderer.material.mainTexture);
+    }
+
     [Fact]
     public void AnimationEventPutsTheRigControllerBack()
     {

@@ -53,8 +53,7 @@ namespace Beldero.Anim
         {
             if (_cached_activeIndex != (int)activeTextureIndex)
             {
-                _cached_activeIndex = (int)activeTextureIndex;
-                ReplaceTexture((int)_cached_activeIndex);
+                ReplaceTexture((int)activeTextureIndex);
             }
         }
         
@@ -134,7 +133,6 @@ namespace Beldero.Anim
                 return false;
             }
 
-            rend.enabled = true;
 
 
             if (textures != null && (index <= -1 || index >= textures.Length))
