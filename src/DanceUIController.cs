@@ -19,6 +19,8 @@ public class DanceUIController : MonoBehaviourSingleton<DanceUIController>
 
     public void Home()
     {
+        if (AnalyticTimeHolderDancing.Instance)
+            AnalyticTimeHolderDancing.Instance.DetectGamePoint("stoppoint");
         Fading.instance.BeginFade(1);
 
         StartCoroutine(MgCoroutineHelper.WaitThenCallback(1f, () =>

@@ -186,6 +186,8 @@ public class DrawingUIController : MonoBehaviourSingleton<DrawingUIController>
 
     public void Home()
     {
+		if (AnalyticTimeHolderDancing.Instance)
+			AnalyticTimeHolderDancing.Instance.DetectGamePoint("stoppoint");
 		Fading.instance.BeginFade(1);
 		isClickHomeButt = true;
 

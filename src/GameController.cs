@@ -54,6 +54,10 @@ public class GameController : MonoBehaviourSingleton<GameController>
         {
             mode.SetActive(true);
         }
+        if (AnalyticTimeHolderDancing.Instance)
+        {
+            AnalyticTimeHolderDancing.Instance.DetectGamePoint(mode == danceMode ? "dance" : "draw");
+        }
         if (scenario != null)
         {
             scenario.SetActive(true);

@@ -73,10 +73,12 @@ public class DanceTests : EngineTest
     }
 
     [Fact]
-    public void HomeLeavesTheDanceScreenForTheGallery()
+    public void HomeLeavesTheDanceScreenForTheGalleryAndFilesTheTimeSpent()
     {
         OpenDance();
+        Host.RunSeconds(2f);
         Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), GameObject.Find("Home"));
+        Assert.Contains(Host.Log, l => l.StartsWith("Analytics.CustomEvent GameTime {dance=2.0"));
         Host.RunSeconds(1.2f);
         Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
         Assert.NotNull(GameObject.Find("StartScreen"));

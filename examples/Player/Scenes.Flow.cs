@@ -194,6 +194,7 @@ namespace Player
             Script(camera, "MyAudioModeButton", ("uriAudioObject", "Audio/audioFon"));
 
             var game = new GameObject("GameController").AddComponent<GameController>();
+            game.gameObject.AddComponent<AnalyticTimeHolderDancing>(); // times each mode for the "GameTime" event
             // The "rate us" view shown on the way home after enough plays: its button goes on home.
             game.rateView = new GameObject("RateView");
             Child(game.rateView, "RateClose", new Vector3(0f, 0f, -1f)).AddComponent<BoxCollider2D>().gameObject.AddComponent<Caltavel_DestroyView>();
