@@ -573,6 +573,32 @@ public class FlowComponentTests : EngineTest
         Assert.Same(closed, renderer.material.mainTexture);
     }
 
+    // A hovered button's reaction clip, timed to the reaction's duration, plays the sound of its name in that time.
+    [Fact]
+    public void HoverReactionSoundLastsAsLongAsItsClip()
+    {
+        Player.Scenes.MainCamera();
+        Host.RegisterResource("Pop", AudioClip.Create("Pop", 44100, 1, 44100, false));
+        var button = new GameObject("Hover", typeof(BoxCollider2D));
+        button.SetActive(false);
+        button.GetComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
+        var pop = Player.Scenes.AddAnimation(button, Player.Scenes.Clip("Pop", 1f));
+        var hover = button.AddComponent<ButtonSelectReaction>();
+        hover.animObj = button;
+        hover.animEnter = "Pop";
+        hover.duration = 0.5f;
+        button.SetActive(true);
+        Assert.NotNull(MonoBehaviourSingleton<InputMT>.Instance);
+        Host.RunFrames(2);
+        Host.MoveMouse(new Vector2(Screen.width / 2f, Screen.height / 2f));
+        Host.MouseDown();
+        Host.RunFrames(2);
+        Assert.Equal(2f, pop["Pop"].speed, 3);
+        Assert.Equal(2f, GameObject.Find(AppConfig.prefixAutoObject + "sound_Pop").GetComponent<AudioSource>().pitch, 3);
+        Host.MouseUp();
+        Host.RunFrames(1);
+    }
+
     [Fact]
     public void AnimationEventPutsTheRigControllerBack()
     {

@@ -44,7 +44,7 @@ public static class Anim {
 		// TIME = length/speed
 		float duration = 1f;
 		if (align_sound)
-			duration = !speed_is_time ? anim.length / anim_speed : anim_speed;
+			duration = !speed_is_time ? anim.length / anim_speed : 1f / anim_speed;
 		sound = Audio.PlaySound(anim_name, sound_volume, duration, align_sound, wrap_mode==WrapMode.Loop);
 		return anim;
 	}
