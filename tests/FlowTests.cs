@@ -311,6 +311,35 @@ public class FlowTests : EngineTest
         Assert.False(game.CheckShowRate());
         Assert.Equal(0, PlayerPrefs.GetInt(GameController.PlaysPref));
     }
+
+    // RunClip: a tap plays the clip, the next one plays it back; while it plays the view's close button is off.
+    [Fact]
+    public void TappedClipPlaysForwardThenBackAndHoldsTheViewWhilePlaying()
+    {
+        Player.Scenes.MainCamera();
+        Assert.NotNull(MonoBehaviourSingleton<InputMT>.Instance);
+        var view = new GameObject("RateView");
+        var close = view.AddComponent<CloseUIView>();
+        var star = new GameObject("Star");
+        star.transform.SetParent(view.transform, false);
+        star.SetActive(false);
+        star.AddComponent<BoxCollider2D>();
+        var clip = Player.Scenes.Clip("Star-spin", 0.5f);
+        var anim = Player.Scenes.AddAnimation(star, clip);
+        var run = star.AddComponent<RunClip>();
+        run.animClip = clip;
+        run.playGameObject = star;
+        run.closeUIView = view;
+        star.SetActive(true);
+        Tap(Camera.main, star, 0.1f);
+        Assert.True(anim.IsPlaying("Star-spin"));
+        Assert.True(close.enabled);
+        Tap(Camera.main, star, 0.5f);
+        Assert.False(close.enabled);
+        Tap(Camera.main, star, 0.1f);
+        Assert.True(close.enabled);
+        Assert.True(anim["Star-spin"].speed < 0f && anim["Star-spin"].time < 0.45f);
+    }
 }
 
 public class FlowCameraTests : EngineTest
@@ -515,6 +544,59 @@ public class FlowComponentTests : EngineTest
         Assert.Same(closed, renderer.material.mainTexture);
         Host.RunSeconds(0.4f);
         Assert.Same(open, renderer.material.mainTexture);
+    }
+
+    // A part hidden in the scene and set to start on texture 1 shows it; a clip taking its index back to -1 hides
+    // it again with its own texture.
+    [Fact]
+    public void APartShowsItsStartTextureAndHidesAgainAtIndexMinusOne()
+    {
+        var mouth = new GameObject("Mouth");
+        mouth.AddComponent<MeshFilter>();
+        var closed = new Texture2D(2, 2);
+        var open = new Texture2D(2, 2);
+        var renderer = mouth.AddComponent<MeshRenderer>();
+        renderer.material = new Material(Shader.Find("Unlit/Texture")) { mainTexture = closed };
+        renderer.enabled = false;
+        var part = mouth.AddComponent<Beldero.Anim.BnAnimReplaceTextures>();
+        part.textures = new Texture[] { closed, open };
+        part.activeTextureIndex = 1;
+        Host.RunFrames(1);
+        Assert.True(renderer.enabled);
+        Assert.Same(open, renderer.material.mainTexture);
+
+        var hide = new AnimationClip { name = "Hide" };
+        hide.SetCurve("", typeof(Beldero.Anim.BnAnimReplaceTextures), "activeTextureIndex", AnimationCurve.Linear(0f, -1f, 0.2f, -1f));
+        Player.Scenes.AddAnimation(mouth, hide).Play("Hide");
+        Host.RunSeconds(0.1f);
+        Assert.False(renderer.enabled);
+        Assert.Same(closed, renderer.material.mainTexture);
+    }
+
+    // A hovered button's reaction clip, timed to the reaction's duration, plays the sound of its name in that time.
+    [Fact]
+    public void HoverReactionSoundLastsAsLongAsItsClip()
+    {
+        Player.Scenes.MainCamera();
+        Host.RegisterResource("Pop", AudioClip.Create("Pop", 44100, 1, 44100, false));
+        var button = new GameObject("Hover", typeof(BoxCollider2D));
+        button.SetActive(false);
+        button.GetComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
+        var pop = Player.Scenes.AddAnimation(button, Player.Scenes.Clip("Pop", 1f));
+        var hover = button.AddComponent<ButtonSelectReaction>();
+        hover.animObj = button;
+        hover.animEnter = "Pop";
+        hover.duration = 0.5f;
+        button.SetActive(true);
+        Assert.NotNull(MonoBehaviourSingleton<InputMT>.Instance);
+        Host.RunFrames(2);
+        Host.MoveMouse(new Vector2(Screen.width / 2f, Screen.height / 2f));
+        Host.MouseDown();
+        Host.RunFrames(2);
+        Assert.Equal(2f, pop["Pop"].speed, 3);
+        Assert.Equal(2f, GameObject.Find(AppConfig.prefixAutoObject + "sound_Pop").GetComponent<AudioSource>().pitch, 3);
+        Host.MouseUp();
+        Host.RunFrames(1);
     }
 
     [Fact]
