@@ -117,11 +117,11 @@ public class ContourDrawable : MonoBehaviour
             if (!stroke) BeginStroke(s, p);
             PaintTo(s, p);
         }
-        else if (stroke)
+        else if (stroke_preset != null)
         {
+            stroke_preset.UpdateSound(s && s.MarkerIsEraser, 0f); // the paint noise dies away while the finger is up
+            if (stroke) Measure();
             stroke = false;
-            stroke_preset.UpdateSound(s && s.MarkerIsEraser, 0f);
-            Measure();
         }
         if (s && s.NonstopCompletenessCalculations && pressed) Measure();
         if (s && !pressed)

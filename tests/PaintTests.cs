@@ -470,4 +470,35 @@ public class PaintTests : EngineTest
         Assert.NotEqual(first, cas.MarkerColor);
         Assert.Equal(cas.MarkerColor, (Color32)GameObject.Find("Active").GetComponentInChildren<DrawingButton>().color);
     }
+    [Fact]
+    public void TheDrawingsEndBringsARandomColour()
+    {
+        OpenDrawing();
+        TapUI("Eraser");
+        TapUI("NextStep");
+        TapUI("NextStep");
+        Assert.False(cas.MarkerIsEraser);
+        var shown = GameObject.Find("Active").GetComponentInChildren<DrawingButton>();
+        Assert.Equal(cas.MarkerColor, (Color32)shown.color);
+    }
+
+    [Fact]
+    public void PaintNoiseFollowsTheFingerAndDiesAwayWhenItLifts()
+    {
+        LoadDrawing();
+        var clip = AudioClip.Create("paint", 44100, 1, 44100, false);
+        cas.BrushPresets[0].paintSound = clip;
+        Host.MoveMouse(Screen(new Vector2(-1f, 0f)));
+        Host.MouseDown();
+        for (int i = 1; i <= 10; i++)
+        {
+            Host.MoveMouse(Screen(new Vector2(-1f + 0.2f * i, 0f)));
+            Host.RunFrames(1);
+        }
+        var sound = Audio.FindSound(clip);
+        Assert.True(sound.volume > 0.5f, "volume " + sound.volume);
+        Host.MouseUp();
+        Host.RunFrames(20);
+        Assert.True(sound.volume < 0.01f, "volume " + sound.volume);
+    }
 }
