@@ -501,4 +501,59 @@ public class PaintTests : EngineTest
         Host.RunFrames(20);
         Assert.True(sound.volume < 0.01f, "volume " + sound.volume);
     }
+    [Fact]
+    public void BackgroundButtonsShowTheirBackgroundsAndHideTheOtherButtons()
+    {
+        Player.Scenes.MainCamera();
+        var a = new GameObject("BgA", typeof(BoxCollider2D));
+        var b = new GameObject("BgB", typeof(BoxCollider2D));
+        a.transform.position = new Vector3(-2f, 0f, 0f);
+        b.transform.position = new Vector3(2f, 0f, 0f);
+        var bgA = new[] { new GameObject("SeaA"), new GameObject("SkyA") };
+        var bgB = new[] { new GameObject("SeaB") };
+        foreach (var (go, bg) in new[] { (a, bgA), (b, bgB) })
+        {
+            foreach (var g in bg) g.SetActive(false);
+            var c = go.AddComponent<ChangeBG>();
+            c.bg = bg;
+            c.butBg = a;
+            c.butBg2 = b;
+            c.countBG = bgA.Length;
+            c.countBG2 = bgB.Length;
+        }
+        Assert.NotNull(InputMT.Instance);
+        Host.RunFrames(1);
+
+        Tap(Camera.main, a);
+        Host.RunSeconds(1.5f);
+        Assert.True(bgA[0].activeSelf);
+        Assert.Equal(0.7f, a.transform.localScale.x, 3);
+
+        Tap(Camera.main, b);
+        Host.RunSeconds(1f);
+        Assert.False(bgA[0].activeSelf);
+        Assert.True(bgB[0].activeSelf);
+    }
+
+    [Fact]
+    public void VertexColourAndPointLightReachTheMeshAndTheShaders()
+    {
+        var go = new GameObject("Tinted", typeof(MeshFilter));
+        go.GetComponent<MeshFilter>().sharedMesh = MeshUtils.SpriteMesh(new Rect(0f, 0f, 1f, 1f));
+        var tint = go.AddComponent<SetVertexColor>();
+        var light = new GameObject("Lamp", typeof(Light)).GetComponent<Light>();
+        light.type = LightType.Point;
+        light.range = 2f;
+        light.color = Color.red;
+        light.intensity = 3f;
+        light.transform.position = new Vector3(1f, 2f, 3f);
+        light.gameObject.AddComponent<BelderoUberLight>();
+        Host.RunFrames(1);
+
+        tint.color = Color.blue;
+        Host.RunFrames(1);
+        Assert.All(go.GetComponent<MeshFilter>().sharedMesh.colors, c => Assert.Equal(Color.blue, c));
+        Assert.Equal(new Vector4(1f, 2f, 3f, 0.25f), Shader.globals.GetVector(Shader.PropertyToID("_LightPosSize")));
+        Assert.Equal(new Vector4(1f, 0f, 0f, 3f), Shader.globals.GetVector(Shader.PropertyToID("_LightColor")));
+    }
 }
