@@ -280,9 +280,15 @@ public class PaintTests : EngineTest
         go.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Transparent")) { color = Color.white };
         var effect = go.AddComponent<MgTransparentEffect>();
         effect.speed = 2f;
+        var clip = new AnimationClip { name = "FadeOut" };
+        clip.SetCurve("", typeof(Transform), "localScale.x", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+        // 60 frames at 60 fps, twice as fast: half a second
+        clip.AddEvent(new AnimationEvent { time = 0f, functionName = "TransparentEffect", stringParameter = "Fader", floatParameter = 0f, intParameter = 60 });
+        Player.Scenes.AddAnimation(go, clip);
+        go.AddComponent<Beldero.Anim.BnAnimEventDecorator>();
         Host.RunFrames(1);
 
-        effect.OnTransparent(0f, 60); // 60 frames at 60 fps, twice as fast: half a second
+        go.GetComponent<Animation>().Play("FadeOut");
         Host.RunSeconds(0.25f, 1f / 120f);
         Assert.InRange(go.GetComponent<MeshRenderer>().material.color.a, 0.4f, 0.6f);
         Host.RunSeconds(0.3f, 1f / 120f);
