@@ -280,9 +280,15 @@ public class PaintTests : EngineTest
         go.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Transparent")) { color = Color.white };
         var effect = go.AddComponent<MgTransparentEffect>();
         effect.speed = 2f;
+        var clip = new AnimationClip { name = "FadeOut" };
+        clip.SetCurve("", typeof(Transform), "localScale.x", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+        // 60 frames at 60 fps, twice as fast: half a second
+        clip.AddEvent(new AnimationEvent { time = 0f, functionName = "TransparentEffect", stringParameter = "Fader", floatParameter = 0f, intParameter = 60 });
+        Player.Scenes.AddAnimation(go, clip);
+        go.AddComponent<Beldero.Anim.BnAnimEventDecorator>();
         Host.RunFrames(1);
 
-        effect.OnTransparent(0f, 60); // 60 frames at 60 fps, twice as fast: half a second
+        go.GetComponent<Animation>().Play("FadeOut");
         Host.RunSeconds(0.25f, 1f / 120f);
         Assert.InRange(go.GetComponent<MeshRenderer>().material.color.a, 0.4f, 0.6f);
         Host.RunSeconds(0.3f, 1f / 120f);
@@ -469,5 +475,91 @@ public class PaintTests : EngineTest
         TapUI("NextStep");
         Assert.NotEqual(first, cas.MarkerColor);
         Assert.Equal(cas.MarkerColor, (Color32)GameObject.Find("Active").GetComponentInChildren<DrawingButton>().color);
+    }
+    [Fact]
+    public void TheDrawingsEndBringsARandomColour()
+    {
+        OpenDrawing();
+        TapUI("Eraser");
+        TapUI("NextStep");
+        TapUI("NextStep");
+        Assert.False(cas.MarkerIsEraser);
+        var shown = GameObject.Find("Active").GetComponentInChildren<DrawingButton>();
+        Assert.Equal(cas.MarkerColor, (Color32)shown.color);
+    }
+
+    [Fact]
+    public void PaintNoiseFollowsTheFingerAndDiesAwayWhenItLifts()
+    {
+        LoadDrawing();
+        var clip = AudioClip.Create("paint", 44100, 1, 44100, false);
+        cas.BrushPresets[0].paintSound = clip;
+        Host.MoveMouse(Screen(new Vector2(-1f, 0f)));
+        Host.MouseDown();
+        for (int i = 1; i <= 10; i++)
+        {
+            Host.MoveMouse(Screen(new Vector2(-1f + 0.2f * i, 0f)));
+            Host.RunFrames(1);
+        }
+        var sound = Audio.FindSound(clip);
+        Assert.True(sound.volume > 0.5f, "volume " + sound.volume);
+        Host.MouseUp();
+        Host.RunFrames(20);
+        Assert.True(sound.volume < 0.01f, "volume " + sound.volume);
+    }
+    [Fact]
+    public void BackgroundButtonsShowTheirBackgroundsAndHideTheOtherButtons()
+    {
+        Player.Scenes.MainCamera();
+        var a = new GameObject("BgA", typeof(BoxCollider2D));
+        var b = new GameObject("BgB", typeof(BoxCollider2D));
+        a.transform.position = new Vector3(-2f, 0f, 0f);
+        b.transform.position = new Vector3(2f, 0f, 0f);
+        var bgA = new[] { new GameObject("SeaA"), new GameObject("SkyA") };
+        var bgB = new[] { new GameObject("SeaB") };
+        foreach (var (go, bg) in new[] { (a, bgA), (b, bgB) })
+        {
+            foreach (var g in bg) g.SetActive(false);
+            var c = go.AddComponent<ChangeBG>();
+            c.bg = bg;
+            c.butBg = a;
+            c.butBg2 = b;
+            c.countBG = bgA.Length;
+            c.countBG2 = bgB.Length;
+        }
+        Assert.NotNull(InputMT.Instance);
+        Host.RunFrames(1);
+
+        Tap(Camera.main, a);
+        Host.RunSeconds(1.5f);
+        Assert.True(bgA[0].activeSelf);
+        Assert.Equal(0.7f, a.transform.localScale.x, 3);
+
+        Tap(Camera.main, b);
+        Host.RunSeconds(1f);
+        Assert.False(bgA[0].activeSelf);
+        Assert.True(bgB[0].activeSelf);
+    }
+
+    [Fact]
+    public void VertexColourAndPointLightReachTheMeshAndTheShaders()
+    {
+        var go = new GameObject("Tinted", typeof(MeshFilter));
+        go.GetComponent<MeshFilter>().sharedMesh = MeshUtils.SpriteMesh(new Rect(0f, 0f, 1f, 1f));
+        var tint = go.AddComponent<SetVertexColor>();
+        var light = new GameObject("Lamp", typeof(Light)).GetComponent<Light>();
+        light.type = LightType.Point;
+        light.range = 2f;
+        light.color = Color.red;
+        light.intensity = 3f;
+        light.transform.position = new Vector3(1f, 2f, 3f);
+        light.gameObject.AddComponent<BelderoUberLight>();
+        Host.RunFrames(1);
+
+        tint.color = Color.blue;
+        Host.RunFrames(1);
+        Assert.All(go.GetComponent<MeshFilter>().sharedMesh.colors, c => Assert.Equal(Color.blue, c));
+        Assert.Equal(new Vector4(1f, 2f, 3f, 0.25f), Shader.globals.GetVector(Shader.PropertyToID("_LightPosSize")));
+        Assert.Equal(new Vector4(1f, 0f, 0f, 3f), Shader.globals.GetVector(Shader.PropertyToID("_LightColor")));
     }
 }
