@@ -16,7 +16,8 @@ namespace Player
             return btn;
         }
 
-        static void BuildDanceUI(GameObject dance, Caltavel_Buttons_Anim buttonsAnim)
+        // The modes' overlay camera (tag "UICamera") and the fade overlay, made by the first mode that needs them.
+        static void ModeOverlay()
         {
             if (GameObject.FindGameObjectWithTag("UICamera") == null)
             {
@@ -32,6 +33,11 @@ namespace Player
             {
                 new GameObject("Fading").AddComponent<Fading>();
             }
+        }
+
+        static void BuildDanceUI(GameObject dance, Caltavel_Buttons_Anim buttonsAnim)
+        {
+            ModeOverlay();
             Host.RegisterResource("Animation/Dance", Clip("Dance", 1f, 0.3f));
             foreach (var song in new[] { "dance1", "dance2" })
             {

@@ -74,19 +74,7 @@ namespace Player
         // on each drawing plate: step 1 shows the picture to colour, step 2 the finished one.
         static void BuildDrawingUI(GameObject drawing)
         {
-            if (GameObject.FindGameObjectWithTag("UICamera") == null)
-            {
-                var uiCam = new GameObject("UICamera", typeof(Camera));
-                uiCam.tag = "UICamera";
-                uiCam.transform.position = new Vector3(0f, 0f, -10f);
-                uiCam.GetComponent<Camera>().orthographic = true;
-                uiCam.GetComponent<Camera>().depth = 10f;
-                uiCam.GetComponent<Camera>().clearFlags = CameraClearFlags.Depth;
-            }
-            if (Object.FindObjectOfType<Fading>() == null)
-            {
-                new GameObject("Fading").AddComponent<Fading>();
-            }
+            ModeOverlay();
             var ui = Child(drawing, "DrawingUI");
             var c = ui.AddComponent<DrawingUIController>();
             var colours = new[] { ("Red", Color.red), ("Yellow", new Color(1f, 1f, 0f)), ("Green", Color.green), ("Blue", Color.blue) };
