@@ -5,15 +5,6 @@ using Xunit;
 
 public class DanceTests : EngineTest
 {
-    static void Tap(Camera cam, GameObject go)
-    {
-        var screen = cam.WorldToScreenPoint(go.transform.position);
-        Host.SetMouse(screen, true);
-        Host.RunFrames(1);
-        Host.SetMouse(screen, false);
-        Host.RunFrames(1);
-    }
-
     // The dance mode opened from its gallery plate, as the child reaches it.
     static void OpenDance()
     {

@@ -36,6 +36,63 @@ public abstract class EngineTest : IDisposable
         Player.Scenes.Register();
     }
 
+    // The scene part the purchase path needs: camera, UI container; AppState's boot starts the store proxy.
+    protected static GameObject StartScene()
+    {
+        Player.Scenes.MainCamera();
+        var ui = new GameObject("UIContainer");
+        Assert.NotNull(AppState.instance);
+        Assert.NotNull(Beldero.Utils.MonoBehaviourSingleton<InputMT>.Instance);
+        Host.RunFrames(3);
+        return ui;
+    }
+
+    // A one-frame tap at a world point as the camera (the main one when none is named) sees it, then `after` frames.
+    protected static void Tap(Vector3 world, Camera cam = null, int after = 1)
+    {
+        Vector2 screen = (cam ?? Camera.main).WorldToScreenPoint(world);
+        Host.SetMouse(screen, true);
+        Host.RunFrames(1);
+        Host.SetMouse(screen, false);
+        Host.RunFrames(after);
+    }
+
+    protected static void Tap(Camera cam, GameObject go)
+    {
+        Tap(go.transform.position, cam);
+    }
+
+    // One finger's tap at a screen point.
+    protected static void FingerTap(Vector2 screen)
+    {
+        Host.SetTouches(new Touch { fingerId = 0, position = screen, phase = TouchPhase.Began });
+        Host.RunFrames(1);
+        Host.SetTouches(new Touch { fingerId = 0, position = screen, phase = TouchPhase.Ended });
+        Host.RunFrames(1);
+        Host.SetTouches();
+        Host.RunFrames(2);
+    }
+
+    static void Fingers(float y, TouchPhase phase)
+    {
+        Host.SetTouches(new Touch { fingerId = 0, position = new Vector2(600f, y), phase = phase }, new Touch { fingerId = 1, position = new Vector2(700f, y), phase = phase });
+        Host.RunFrames(1);
+    }
+
+    // The parental gate's answer: two fingers from y=500 down to y=380 (the pan is recognized after 0.5 cm;
+    // the threshold at 720 px is 24 px).
+    protected static void SwipeDown()
+    {
+        Fingers(500f, TouchPhase.Began);
+        for (float y = 490f; y >= 380f; y -= 10f)
+        {
+            Fingers(y, TouchPhase.Moved);
+        }
+        Fingers(380f, TouchPhase.Ended);
+        Host.SetTouches();
+        Host.RunFrames(2);
+    }
+
     public void Dispose()
     {
         Host.Reset();

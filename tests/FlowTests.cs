@@ -206,10 +206,7 @@ public class FlowTests : EngineTest
 
     static void Tap(Camera cam, GameObject go, float wait = 0.4f)
     {
-        var screen = cam.WorldToScreenPoint(go.transform.position);
-        Host.SetMouse(screen, true);
-        Host.RunFrames(1);
-        Host.SetMouse(screen, false);
+        Tap(go.transform.position, cam, 0);
         Host.RunSeconds(wait);
     }
 

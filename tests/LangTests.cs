@@ -16,11 +16,7 @@ public class LangTests : EngineTest
 
     static void Tap(GameObject go)
     {
-        Vector2 screen = Camera.main.WorldToScreenPoint(go.transform.position);
-        Host.SetMouse(screen, true);
-        Host.RunFrames(1);
-        Host.SetMouse(screen, false);
-        Host.RunFrames(2);
+        Tap(go.transform.position, null, 2);
     }
 
     static string Texture(GameObject menu, string name)

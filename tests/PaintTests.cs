@@ -369,15 +369,6 @@ public class PaintTests : EngineTest
         cas = MonoBehaviourSingleton<ContourAnalyzisSettings>.Instance;
     }
 
-    static void Tap(Camera cam, GameObject go)
-    {
-        var screen = cam.WorldToScreenPoint(go.transform.position);
-        Host.SetMouse(screen, true);
-        Host.RunFrames(1);
-        Host.SetMouse(screen, false);
-        Host.RunFrames(1);
-    }
-
     static void TapUI(string name)
     {
         Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), GameObject.Find(name));

@@ -68,16 +68,6 @@ public class PromoTests : EngineTest, IDisposable
         Assert.True(done(), "timed out");
     }
 
-    static GameObject StartScene()
-    {
-        Player.Scenes.MainCamera();
-        var ui = new GameObject("UIContainer");
-        Assert.NotNull(AppState.instance);
-        Assert.NotNull(Beldero.Utils.MonoBehaviourSingleton<InputMT>.Instance);
-        Host.RunFrames(3);
-        return ui;
-    }
-
     static T Button<T>(GameObject parent, Vector3 position) where T : ButtonWidget
     {
         var go = new GameObject(typeof(T).Name, typeof(BoxCollider));
@@ -93,29 +83,14 @@ public class PromoTests : EngineTest, IDisposable
 
     static void Tap(Vector3 world)
     {
-        Vector2 screen = Camera.main.WorldToScreenPoint(world);
-        Host.SetMouse(screen, true);
-        Host.RunFrames(1);
-        Host.SetMouse(screen, false);
-        Host.RunFrames(2);
-    }
-
-    static void Fingers(float y, TouchPhase phase)
-    {
-        Host.SetTouches(new Touch { fingerId = 0, position = new Vector2(600f, y), phase = phase }, new Touch { fingerId = 1, position = new Vector2(700f, y), phase = phase });
-        Host.RunFrames(1);
+        Tap(world, null, 2);
     }
 
     // Passes the parental gate: two fingers down the screen.
-    static void SwipeDown()
+    static new void SwipeDown()
     {
         Assert.NotNull(GameObject.Find("ParentalGateUIView(Clone)"));
-        Fingers(500f, TouchPhase.Began);
-        for (float y = 490f; y >= 380f; y -= 10f)
-            Fingers(y, TouchPhase.Moved);
-        Fingers(380f, TouchPhase.Ended);
-        Host.SetTouches();
-        Host.RunFrames(2);
+        EngineTest.SwipeDown();
     }
 
     [Fact]

@@ -395,15 +395,6 @@ public class UITests : EngineTest
         Assert.True(restore.widgetSettings.canExecute);
     }
 
-    static void Tap(Vector3 world, Camera cam = null)
-    {
-        Vector2 screen = (cam ?? Camera.main).WorldToScreenPoint(world);
-        Host.SetMouse(screen, true);
-        Host.RunFrames(1);
-        Host.SetMouse(screen, false);
-        Host.RunFrames(1);
-    }
-
     // A tap button as a scene holds it: a box collider and the widget's default settings.
     static T TapButton<T>(string name, Vector3 position) where T : ButtonWidget
     {
@@ -442,14 +433,7 @@ public class UITests : EngineTest
         Host.RunSeconds(0.5f);
         Assert.NotNull(GameObject.Find("ParentalGateUIView(Clone)"));
         Assert.Empty(Host.OpenedUrls);
-        for (float y = 500f; y >= 370f; y -= 10f)
-        {
-            var phase = y == 500f ? TouchPhase.Began : y < 380f ? TouchPhase.Ended : TouchPhase.Moved;
-            Host.SetTouches(new Touch { fingerId = 0, position = new Vector2(600f, y), phase = phase }, new Touch { fingerId = 1, position = new Vector2(700f, y), phase = phase });
-            Host.RunFrames(1);
-        }
-        Host.SetTouches();
-        Host.RunFrames(2);
+        SwipeDown(); // the parental gate's answer
         Assert.Equal(new[] { MgCommonUtils.GetAppsDevUri() }, Host.OpenedUrls);
 
         Tap(quit.transform.position);
@@ -503,13 +487,7 @@ public class UITests : EngineTest
 
     static void FingerTap(Vector3 world)
     {
-        Vector2 screen = Camera.main.WorldToScreenPoint(world);
-        Host.SetTouches(new Touch { fingerId = 0, position = screen, phase = TouchPhase.Began });
-        Host.RunFrames(1);
-        Host.SetTouches(new Touch { fingerId = 0, position = screen, phase = TouchPhase.Ended });
-        Host.RunFrames(1);
-        Host.SetTouches();
-        Host.RunFrames(2);
+        EngineTest.FingerTap(Camera.main.WorldToScreenPoint(world));
     }
 
     // The Main scene with its UI, at the gallery.
@@ -583,14 +561,7 @@ public class UITests : EngineTest
         Tap(GameObject.Find("BuyMenuOpen").transform.position);
         var buy = GameObject.Find("MenuBuy(Clone)").transform.Find("Buy").GetComponent<BoxCollider2D>();
         Host.RunFrames(2);
-        for (float y = 500f; y >= 370f; y -= 10f) // the gate: two fingers swiped down
-        {
-            var phase = y == 500f ? TouchPhase.Began : y < 380f ? TouchPhase.Ended : TouchPhase.Moved;
-            Host.SetTouches(new Touch { fingerId = 0, position = new Vector2(600f, y), phase = phase }, new Touch { fingerId = 1, position = new Vector2(700f, y), phase = phase });
-            Host.RunFrames(1);
-        }
-        Host.SetTouches();
-        Host.RunFrames(2);
+        SwipeDown(); // the parental gate's answer
         var view = GameObject.Find("InAppUIView");
         Messenger.Broadcast("mg_iapUICommand", IAPAction.Purchase, ""); // what its Purchase button sends
         Assert.False(buy.enabled);
