@@ -197,7 +197,8 @@ namespace ZalteRex.Services.Push
                     OneSignal.SendTag("appType", AppSettings.instance.appInfo.activeAppTypeStr);
                 }
                 yield return null;
-                List<AppIdentifierInfo> identifiers = AppsIdentifiersContoller.instance == null ? null : AppSettings.instance.dynamicLinks.appsIndetifersState.identifiers; // the controller publishes the list on Awake
+                AppsIdentifiersContoller.Run(); // the controller publishes the list on Awake
+                List<AppIdentifierInfo> identifiers = AppSettings.instance.dynamicLinks.appsIndetifersState.identifiers;
                 Dictionary<string, string> tags = new Dictionary<string, string>();
                 int isInstall = 0;
                 if (identifiers != null)
