@@ -8,7 +8,7 @@ public class DanceTests : EngineTest
     // The dance mode opened from its gallery plate, as the child reaches it.
     static void OpenDance()
     {
-        Host.LoadScene(1);
+        Host.LoadScene(Player.Scenes.MainScene);
         Host.RunFrames(40);
         Tap(Camera.main, GameObject.Find("Plate_LOSHADKA"));
         Host.RunFrames(2);
@@ -85,7 +85,7 @@ public class DanceTests : EngineTest
         var uiCam = GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>();
         Tap(uiCam, GameObject.Find("Home"));
         Host.RunSeconds(1.2f);
-        Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.NotNull(GameObject.Find("RateView"));
         Tap(uiCam, GameObject.Find("RateView/RateClose"));
         Host.RunSeconds(1.2f);
         Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
@@ -181,11 +181,11 @@ public class DanceTests : EngineTest
     [Fact]
     public void BackgroundMusicStartsOnceAndPausesOutsideItsScene()
     {
-        Host.LoadScene(1);
+        Host.LoadScene(Player.Scenes.MainScene);
         Host.RunSeconds(1f);
         var music = GameObject.Find("_fvtAuto_audioFon").GetComponent<AudioSource>();
-        music.gameObject.AddComponent<RestartFonAudio>().foneAudioLevel = 1;
-        Host.LoadScene(1);
+        music.gameObject.AddComponent<RestartFonAudio>().foneAudioLevel = Player.Scenes.MainScene;
+        Host.LoadScene(Player.Scenes.MainScene);
         Host.RunSeconds(1f);
         Assert.Single(Object.FindObjectsOfType<AudioSource>(), a => a.name == "_fvtAuto_audioFon");
         Assert.True(music.isPlaying);
@@ -194,7 +194,7 @@ public class DanceTests : EngineTest
         Host.LoadScene(4);
         Host.RunSeconds(1f);
         Assert.False(music.isPlaying);
-        Host.LoadScene(1);
+        Host.LoadScene(Player.Scenes.MainScene);
         Host.RunSeconds(0.5f);
         Assert.True(music.isPlaying);
         Assert.InRange(music.time, 2.4f, 2.6f);

@@ -167,7 +167,7 @@ public class FlowTests : EngineTest
     [Fact]
     public void TappingAGalleryPlateRemembersItAndOpensItsMode()
     {
-        Host.LoadScene(1);
+        Host.LoadScene(Player.Scenes.MainScene);
         Host.RunFrames(2);
         var plate = GameObject.Find("Plate_LOSHADKA");
         var bubbles = plate.transform.Find("Unit/Bubbles").GetComponent<Animation>();
@@ -191,7 +191,7 @@ public class FlowTests : EngineTest
     [Fact]
     public void ALockedPlateStaysClosed()
     {
-        Host.LoadScene(1);
+        Host.LoadScene(Player.Scenes.MainScene);
         Host.RunFrames(2);
         var plate = GameObject.Find("Plate_SLON");
         var screen = Camera.main.WorldToScreenPoint(plate.transform.position);
@@ -229,7 +229,7 @@ public class FlowTests : EngineTest
     [Fact]
     public void StartScreenDancesARandomCharacterAndItsFrameOnTheBeat()
     {
-        Host.LoadScene(1);
+        Host.LoadScene(Player.Scenes.MainScene);
         var start = Caltavel_StartScrn.Instance;
         var dancers = Player.Scenes.Characters.Select(c => GameObject.Find("Plate_" + c).transform.Find("Unit/Frame/" + c + "/Character").GetComponent<Animation>()).ToArray();
         Animation dance = null;
@@ -257,7 +257,7 @@ public class FlowTests : EngineTest
     [Fact]
     public void BuyAndRestorePulseOnTheBeatWhileThePurchaseScreenIsOpen()
     {
-        Host.LoadScene(1);
+        Host.LoadScene(Player.Scenes.MainScene);
         Host.RunSeconds(3f);
         Messenger.Broadcast<string, GameObject>(MS.mg_iapCreateUIView, Player.Scenes.LockedProduct, null);
         var view = GameObject.Find("InAppUIView").transform;
@@ -272,7 +272,7 @@ public class FlowTests : EngineTest
     [Fact]
     public void ViewerArrowsBrowseTheCharactersAndPlayRunsTheShownOne()
     {
-        Host.LoadScene(1);
+        Host.LoadScene(Player.Scenes.MainScene);
         Host.RunFrames(2);
         GameObject.Find("StartScreen").SetActive(false);
         var viewer = Resources.FindObjectsOfTypeAll<GameObject>().First(g => g.name == "ViewerMode").transform;
@@ -344,7 +344,7 @@ public class FlowCameraTests : EngineTest
     [Fact]
     public void MainCameraFramesTheDesignRectangleForTheScreen()
     {
-        Host.LoadScene(1);
+        Host.LoadScene(Player.Scenes.MainScene);
         Host.RunFrames(1);
         var cam = Camera.main;
         Assert.Equal(12f / (1280f / 720f) / 2f, cam.orthographicSize, 3);
@@ -359,7 +359,7 @@ public class FlowCameraTests : EngineTest
     [Fact]
     public void GlowFollowsTheTouchAndGoesHalfASecondAfterRelease()
     {
-        Host.LoadScene(1);
+        Host.LoadScene(Player.Scenes.MainScene);
         Host.RunFrames(1);
         var touchCam = GameObject.Find("TouchCamera").GetComponent<Camera>();
         var at = new Vector2(900f, 500f);
@@ -399,7 +399,7 @@ public class FlowCameraTests : EngineTest
     [Fact]
     public void EyesFollowTheFingerAndReturn()
     {
-        Host.LoadScene(1);
+        Host.LoadScene(Player.Scenes.MainScene);
         Host.RunFrames(1);
         var pupil = GameObject.Find("Plate_LISA").transform.Find("Unit/Frame/LISA/Character/Eye/Pupil");
         var eye = pupil.parent.position;

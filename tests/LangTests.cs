@@ -8,7 +8,7 @@ public class LangTests : EngineTest
     // The Player's main scene, which holds the language menu.
     static GameObject StartMenu()
     {
-        Host.LoadScene(1);
+        Host.LoadScene(Player.Scenes.MainScene);
         Assert.NotNull(Beldero.Utils.MonoBehaviourSingleton<InputMT>.Instance);
         Host.RunFrames(3);
         return GameObject.Find("LangMenu");

@@ -34,7 +34,7 @@ public class LogoSceneTests : EngineTest
         Host.RunSeconds(1.1f);
         Assert.NotNull(GameObject.Find("Logo"));
         Host.RunSeconds(0.5f);
-        Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.Equal(Player.Scenes.MainScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
         Assert.NotNull(GameObject.Find("StartScreen"));
     }
 }

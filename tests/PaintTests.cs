@@ -167,8 +167,8 @@ public class PaintTests : EngineTest
     public void BootBenchmarkStoresItsResultAndTheNextBootReadsIt()
     {
         ContourAnalyzisSettings.PerformanceMeasured = false;
-        Host.RegisterScene(1, "Main", () => Player.Scenes.MainCamera());
-        Host.LoadScene(0);
+        Host.RegisterScene(Player.Scenes.MainScene, "Main", () => Player.Scenes.MainCamera());
+        Host.LoadScene(1);
         Host.RunFrames(2);
 
         Assert.Equal("Main", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
@@ -182,7 +182,7 @@ public class PaintTests : EngineTest
         ContourAnalyzisSettings.PerformanceMeasured = false;
         ContourAnalyzisSettings.AutoSpatialResolution = 1f;
         Host.Log.Clear();
-        Host.LoadScene(0);
+        Host.LoadScene(1);
         Host.RunFrames(2);
         Assert.Equal(asr, ContourAnalyzisSettings.AutoSpatialResolution);
         Assert.DoesNotContain(Host.Log, l => l.Contains("Painting total"));
@@ -361,7 +361,7 @@ public class PaintTests : EngineTest
     // The drawing mode of the Main scene, opened from its gallery plate as the child reaches it.
     void OpenDrawing()
     {
-        Host.LoadScene(1);
+        Host.LoadScene(Player.Scenes.MainScene);
         Host.RunFrames(40);
         Tap(Camera.main, GameObject.Find("Plate_LISA"));
         Host.RunFrames(2);
@@ -434,7 +434,7 @@ public class PaintTests : EngineTest
         float before = GUI.color.a;
         Host.RunSeconds(0.5f);
         Assert.True(GUI.color.a > before + 0.2f, "fade " + before + " -> " + GUI.color.a);
-        Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.NotNull(GameObject.Find("HomeDraw"));
 
         Host.RunSeconds(0.7f);
         Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);

@@ -460,7 +460,7 @@ public class UITests : EngineTest
         Tap(logo.transform.position);
         Assert.NotNull(GameObject.Find("Logo"));
         Host.RunSeconds(0.3f);
-        Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.Equal(Player.Scenes.MainScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
         Assert.Null(GameObject.Find("Logo"));
         Assert.NotNull(GameObject.Find("StartScreen"));
     }
@@ -493,7 +493,7 @@ public class UITests : EngineTest
     // The Main scene with its UI, at the gallery.
     static void MainWithUI()
     {
-        Host.LoadScene(1);
+        Host.LoadScene(Player.Scenes.MainScene);
         Host.RunFrames(40);
     }
 

@@ -14,9 +14,9 @@ namespace Player
             Directory.CreateDirectory(data);
             Host.SetDataFolders(data, data);
             Host.SetScreen(1280, 720, 320f);
-            Host.RemoteSettingsFile = args.Length > 1 ? Path.GetFullPath(args[1]) : null; // remote settings JSON (e.g. the storage address)
+            Host.RemoteSettingsFile = args.Length > 1 && args[1] != "" ? Path.GetFullPath(args[1]) : null; // remote settings JSON (e.g. the storage address)
             Scenes.Register();
-            Host.LoadScene(0);
+            Host.LoadScene(args.Length > 2 ? int.Parse(args[2]) : 0); // the scene to play first, as the editor plays the open one
             Host.RunSeconds(seconds);
             Console.WriteLine($"-- {Time.frameCount} frames, {Time.time:F1} s; active scene {UnityEngine.SceneManagement.SceneManager.GetActiveScene().name}");
         }

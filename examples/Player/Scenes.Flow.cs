@@ -4,17 +4,17 @@ using UnityEngine;
 
 namespace Player
 {
-    // Scenes 1 and 2 ("Main"): cameras, the start screen (a dancing character per gallery plate), the
+    // Scene 2 ("Main"): cameras, the start screen (a dancing character per gallery plate), the
     // character viewer and the modes a plate opens, as the main scene file would hold them.
     public static partial class Scenes
     {
         public static readonly string[] Characters = { "LISA", "LOSHADKA", "OBEZJAN", "SLON" };
         public const string LockedProduct = "full_version";
+        public const int MainScene = 2; // the scene both Home paths load
 
         public static void RegisterFlow()
         {
-            Host.RegisterScene(1, "Main", BuildMain);
-            Host.RegisterScene(2, "Main", BuildMain);
+            Host.RegisterScene(MainScene, "Main", BuildMain);
         }
 
         // A legacy clip that bobs the object's scale: its length is the last key's time.

@@ -6,7 +6,7 @@ namespace Player
     // The colouring pieces: the painting benchmark of the logo scene and the drawing set-up of the Main scene.
     public static partial class Scenes
     {
-        // Scene 0 part: the settings the benchmark paints with and the benchmark, which loads scene 1.
+        // Scene 1: the settings the benchmark paints with and the benchmark, which loads its levelLoad.
         public static PaintingPerformanceTest BuildPaintingBenchmark()
         {
             new GameObject("ContourAnalyzisSettings").AddComponent<ContourAnalyzisSettings>();

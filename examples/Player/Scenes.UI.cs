@@ -18,11 +18,10 @@ namespace Player
             return go;
         }
 
-        // Also scenes 1 and 2 ("Main") get their UI once BuildMain has made the rest.
+        // Also scene 2 ("Main") gets its UI once BuildMain has made the rest.
         public static void RegisterUI()
         {
-            Host.RegisterScene(1, "Main", BuildMainWithUI);
-            Host.RegisterScene(2, "Main", BuildMainWithUI);
+            Host.RegisterScene(MainScene, "Main", BuildMainWithUI);
             Host.RegisterResource(AppSettings.instance.ui.uriClick, AudioClip.Create("click", 4410, 1, 44100, false));
             var fader = Host.CreatePrefab("MgScreenFader");
             fader.AddComponent<GUITexture>();

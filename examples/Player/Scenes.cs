@@ -9,6 +9,7 @@ namespace Player
         public static void Register()
         {
             Host.RegisterScene(0, "Logo", BuildLogo);
+            Host.RegisterScene(1, "Benchmark", BuildBenchmark);
             RegisterFlow();
             RegisterUI();
             RegisterIap();
@@ -39,8 +40,14 @@ namespace Player
             logo.GetComponent<BoxCollider>().size = new Vector3(6f, 3f, 1f);
             new GameObject("Splash").AddComponent<WaitForSplashScreen>().objects = new[] { logo };
             AddLogoTap(logo);
-            BuildPaintingBenchmark();
             AddPromoServices();
+        }
+
+        // Scene 1 (AppSettings' scene.mainIndex): the painting benchmark, measured once per install, which goes on
+        // to the Main scene.
+        static void BuildBenchmark()
+        {
+            BuildPaintingBenchmark().levelLoad = MainScene;
         }
     }
 }
