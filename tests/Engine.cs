@@ -21,7 +21,7 @@ public abstract class EngineTest : IDisposable
         AppStatics.Restore();
         Directory.CreateDirectory(DataDir);
         Host.SetDataFolders(DataDir, DataDir);
-        Host.SetScreen(1280, 720);
+        Host.SetScreen(1280, 720, 320f);
         Player.Scenes.Register();
     }
 
@@ -32,7 +32,7 @@ public abstract class EngineTest : IDisposable
         Host.EchoLog = false;
         AppStatics.Restore();
         Host.SetDataFolders(DataDir, DataDir);
-        Host.SetScreen(1280, 720);
+        Host.SetScreen(1280, 720, 320f);
         Player.Scenes.Register();
     }
 

@@ -12,7 +12,7 @@ namespace Player
         {
             var menu = new GameObject("LangMenu");
             menu.SetActive(false); // woken once filled, as a scene's objects are
-            menu.transform.position = new Vector3(5f, 2.5f, 0f);
+            menu.transform.position = new Vector3(4f, 2f, 0f); // both flags on screen in the phone and the tablet framing
             menu.AddComponent<SendLangChangedEvent>();
             Button<SelectLangButton>(menu, "Flag_en", new Vector3(-0.6f, 0f, 0f), new Vector3(0.5f, 0.5f, 1f)).lang = MageAppUILang.en;
             Button<SelectLangButton>(menu, "Flag_ru", new Vector3(0.6f, 0f, 0f), new Vector3(0.5f, 0.5f, 1f)).lang = MageAppUILang.ru;
