@@ -24,7 +24,17 @@ public class RemoteTests : EngineTest, IDisposable
 
     public RemoteTests()
     {
-        foreach (var t in new[] { typeof(ShellManager), typeof(ConfigManager), typeof(RemoteSettingsManager), typeof(PathUtil), typeof(Client), typeof(AudioLoader), typeof(MgLocalPrefs) })
+        root = Path.Combine(DataDir, "storage");
+        settingsFile = Path.Combine(DataDir, "remote.json");
+        Set("ss", "ovhUrl", "http://127.0.0.1:" + port + "/v1/");
+        Set("ss", "ovhAcc", "acc");
+        Boot();
+    }
+
+    // The app's start: the remote-storage statics as at launch, the host's app version and settings file.
+    void Boot()
+    {
+        foreach (var t in new[] { typeof(ShellManager), typeof(ConfigManager), typeof(RemoteSettingsManager), typeof(PathUtil), typeof(Client), typeof(AudioLoader) })
         {
             foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly))
             {
@@ -32,10 +42,6 @@ public class RemoteTests : EngineTest, IDisposable
             }
         }
         Host.AppVersion = "1.0.0";
-        root = Path.Combine(DataDir, "storage");
-        settingsFile = Path.Combine(DataDir, "remote.json");
-        Set("ss", "ovhUrl", "http://127.0.0.1:" + port + "/v1/");
-        Set("ss", "ovhAcc", "acc");
         Host.RemoteSettingsFile = settingsFile;
     }
 
@@ -183,6 +189,30 @@ public class RemoteTests : EngineTest, IDisposable
         Assert.Contains("ab_two", saved);
         Assert.DoesNotContain("ab_one", saved);
         Assert.Equal(1, Served(ShellDir + "config.json"));
+    }
+
+    // A bundle downloaded, then a restart on the same data folder: New, read back from the prefs, holds each bundle once.
+    [Fact]
+    public void ShellNewListHoldsEachBundleOnceAfterARestart()
+    {
+        Set(null, "SHELLCONFIG", "1.0.0 7");
+        Put(ShellDir + "config.json", Config(7, "ab_one", "ab_two", "ab_three"));
+        Put(ShellDir + "packs/ab_one", Bundle("one.txt", "1"));
+        Put(ShellDir + "packs/ab_two", Bundle("two.txt", "2"));
+        Serve();
+        var app = AppState.instance;
+        RunUntil(() => ShellManager.All != null);
+        var one = ShellManager.DownloadBundle(ShellManager.All[0]);
+        RunUntil(() => one.isDone);
+
+        Restart();
+        Boot();
+        app = AppState.instance;
+        RunUntil(() => ShellManager.All != null);
+        Assert.Equal(new[] { "ab_two", "ab_three" }, ShellManager.New.Select(b => b.Name));
+        var two = ShellManager.DownloadBundle(ShellManager.New[0]);
+        RunUntil(() => two.isDone);
+        Assert.Equal(new[] { "ab_three" }, ShellManager.New.Select(b => b.Name));
     }
 
     [Fact]

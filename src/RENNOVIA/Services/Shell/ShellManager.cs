@@ -325,17 +325,19 @@ namespace RENNOVIA.Services.Shell
             if (old_bundleInfos == null || old_bundleInfos.Count == 0)
             {                                
                 // First update of the session: every entry of the comparison list is appended to
-                // the previous New, and the stored copy is erased rather than written.
+                // the previous New in place of its stored copy (matched by name and subpath, as the
+                // stored copy carries no hash), and the result is saved.
                 if (prev_New == null)
                 {
                     prev_New = new List<BundleInfo>(new_bundleInfos);
                 }
                 else
                 {
+                    prev_New.RemoveAll(x => new_bundleInfos.Exists(item => item.Name == x.Name && item.Subpath == x.Subpath));
                     prev_New.AddRange(new_bundleInfos);
                 }
                 New = prev_New;
-                SaveBundleInfoList(null, L_NEW);
+                SaveBundleInfoList(New, L_NEW);
                 Debug.Log("ShellManager: UpdateListOfNewBundles: List \" New\":", ListToDebugLog(New));
                 return;
             }
