@@ -3,6 +3,8 @@ using UnityEngine;
 
 // The main-scene controller: remembers the gallery plate the child tapped, opens its drawing or dance
 // mode (hiding the start screen), counts the plays for the "rate us" view and holds the touch wall.
+// The view comes after the plays the remote settings give (RemoteSettingsController's prefs): FirstRate
+// before the first offer (set to 0 once it is made), then ViewRate from drawing or ViewRateNotDraw from dance.
 public class GameController : MonoBehaviourSingleton<GameController>
 {
     public const string PlaysPref = "GameController.plays";
@@ -11,7 +13,6 @@ public class GameController : MonoBehaviourSingleton<GameController>
     public GameObject drawingMode;
     public GameObject danceMode;
     public GameObject rateView;
-    public int rateAfterPlays = 3;
     public Collider2D cashWall;
     public Vector3 _ancPos;
 
@@ -75,13 +76,16 @@ public class GameController : MonoBehaviourSingleton<GameController>
 
     public bool CheckShowRate()
     {
-        return rateView != null && !_isShowRate && PlayerPrefs.GetInt(PlaysPref, 0) >= rateAfterPlays;
+        int first = PlayerPrefs.GetInt("FirstRate", 2);
+        int after = first != 0 ? first : drawingMode != null && drawingMode.activeSelf ? PlayerPrefs.GetInt("ViewRate", 3) : PlayerPrefs.GetInt("ViewRateNotDraw", 4);
+        return rateView != null && !_isShowRate && PlayerPrefs.GetInt(PlaysPref, 0) >= after;
     }
 
     public void ShowRate()
     {
         _isShowRate = true;
         PlayerPrefs.SetInt(PlaysPref, 0);
+        PlayerPrefs.SetInt("FirstRate", 0);
         PlayerPrefs.Save();
         rateView.SetActive(true);
     }

@@ -76,20 +76,33 @@ public class DanceTests : EngineTest
         Assert.Equal("fon", GameObject.Find("_fvtAuto_audioFon").GetComponent<AudioSource>().clip.name);
     }
 
-    // After enough plays the way home passes the "rate us" view; its button goes on home.
+    // With the remote settings FirstRate 1 and ViewRateNotDraw 2 (scene 0's services copy them into the prefs), the
+    // way home from the dance passes the "rate us" view after the first play, then after every second; its button
+    // goes on home.
     [Fact]
-    public void AfterEnoughPlaysHomeShowsTheRateViewWhoseButtonGoesHome()
+    public void RemoteRateSettingsSayAfterHowManyPlaysHomeShowsTheRateView()
     {
-        PlayerPrefs.SetInt(GameController.PlaysPref, 5);
+        Host.RemoteSettingsFile = System.IO.Path.Combine(DataDir, "remote.json");
+        System.IO.File.WriteAllText(Host.RemoteSettingsFile, "{\"FirstRate\":1,\"ViewRateNotDraw\":2}");
+        Host.LoadScene(0);
+        Host.RunSeconds(1.5f);
         OpenDance();
-        var uiCam = GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>();
-        Tap(uiCam, GameObject.Find("Home"));
-        Host.RunSeconds(1.2f);
-        Assert.NotNull(GameObject.Find("RateView"));
-        Tap(uiCam, GameObject.Find("RateView/RateClose"));
-        Host.RunSeconds(1.2f);
-        Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
-        Assert.Equal(0, PlayerPrefs.GetInt(GameController.PlaysPref));
+        var shown = new System.Collections.Generic.List<bool>();
+        for (int play = 1; play <= 3; play++)
+        {
+            var uiCam = GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>();
+            Tap(uiCam, GameObject.Find("Home"));
+            Host.RunSeconds(1.2f);
+            shown.Add(GameObject.Find("RateView") != null);
+            if (shown[^1])
+            {
+                Tap(uiCam, GameObject.Find("RateView/RateClose"));
+                Host.RunSeconds(1.2f);
+            }
+            Assert.NotNull(GameObject.Find("StartScreen"));
+            Tap(GameObject.Find("Plate_LOSHADKA").transform.position, after: 3);
+        }
+        Assert.Equal(new[] { true, false, true }, shown);
     }
 
     // The pipes puzzle (scene 4): the water waits in the pipe until dragged; from the balloon on it flows by

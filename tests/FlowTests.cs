@@ -293,22 +293,6 @@ public class FlowTests : EngineTest
         Assert.False(viewer.Find("Play/Playing").gameObject.activeSelf);
     }
 
-    [Fact]
-    public void RateViewIsOfferedAfterEnoughPlaysOnlyOnce()
-    {
-        var game = new GameObject("GameController").AddComponent<GameController>();
-        game.rateView = new GameObject("Rate");
-        game.rateView.SetActive(false);
-        PlayerPrefs.SetInt(GameController.PlaysPref, 2);
-        Assert.False(game.CheckShowRate());
-        PlayerPrefs.SetInt(GameController.PlaysPref, 3);
-        Assert.True(game.CheckShowRate());
-        game.ShowRate();
-        Assert.True(game.rateView.activeSelf);
-        Assert.False(game.CheckShowRate());
-        Assert.Equal(0, PlayerPrefs.GetInt(GameController.PlaysPref));
-    }
-
     // RunClip: a tap plays the clip, the next one plays it back; while it plays the view's close button is off.
     [Fact]
     public void TappedClipPlaysForwardThenBackAndHoldsTheViewWhilePlaying()
