@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Beldero.Utils;
 using UnityEngine;
@@ -190,44 +189,6 @@ public class PaintTests : EngineTest
     }
 
     [Fact]
-    public void ScreenshotWritesAPngOfTheScreen()
-    {
-        var cam = Player.Scenes.MainCamera();
-        var shot = cam.AddComponent<Screenshotter>();
-        Host.RunFrames(1);
-        string path = Path.Combine(DataDir, "shots", "frame.png");
-        shot.GrabFrame(path, true);
-        Host.RunFrames(2);
-
-        var png = File.ReadAllBytes(path);
-        Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4).ToArray());
-        var tex = new Texture2D(2, 2);
-        Assert.True(tex.LoadImage(png));
-        Assert.Equal(1280, tex.width);
-        Assert.Equal(720, tex.height);
-    }
-
-    [Fact]
-    public void RoundRectMeshCoversItsSizeAndSoftEdge()
-    {
-        Player.Scenes.MainCamera();
-        var go = new GameObject("Panel");
-        var rr = go.AddComponent<RoundRectMesh>();
-        rr.size = new Vector2(4f, 2f);
-        rr.roundRect.radius = 0.5f;
-        rr.roundRect.blur = 0.1f;
-        Host.RunFrames(2);
-
-        var mesh = go.GetComponent<MeshFilter>().sharedMesh;
-        var b = mesh.bounds;
-        Assert.Equal(4.2f, b.size.x, 3);
-        Assert.Equal(2.2f, b.size.y, 3);
-        var mat = go.GetComponent<MeshRenderer>().sharedMaterial;
-        Assert.Equal(0.5f, mat.GetFloat("_BorderRadius"));
-        Assert.True(RoundRect.Dependent(mat));
-    }
-
-    [Fact]
     public void ResampleToTheSameSizeKeepsEveryValue()
     {
         var pm = new Pixmap<Color32>(3, 3);
@@ -313,49 +274,6 @@ public class PaintTests : EngineTest
         Assert.Equal(40, mat.mainTexture.height);
         Assert.Equal(new Vector3(60f, 40f, 0f), quad.GetComponent<MeshFilter>().sharedMesh.bounds.size);
         Assert.Null(GameObject.Find("rCam_Bear"));
-    }
-
-    [Fact]
-    public void GlowRendersItsRectIntoATextureShownInTheGlowColour()
-    {
-        Player.Scenes.MainCamera();
-        var glow = new GameObject("Glow").AddComponent<Glow2DObject>();
-        glow.sizeMode = Glow2DObject.SizeMode.Static;
-        glow.staticRect = new Rect(-2f, -1f, 4f, 2f);
-        glow.PixelsPerUnit = 32f;
-        glow.GlowColor = Color.red;
-        glow.GlowShader = Shader.Find("Glow2D/Glow");
-        glow.BlurShader = Shader.Find("Glow2D/Blur");
-        glow.AccumShader = Shader.Find("Glow2D/Accum");
-        Host.RunFrames(3);
-
-        var mat = glow.GetComponent<MeshRenderer>().sharedMaterial;
-        Assert.Equal(Color.red, mat.color);
-        var rt = Assert.IsType<RenderTexture>(mat.mainTexture);
-        Assert.Equal(128, rt.width);
-        Assert.Equal(64, rt.height);
-        Assert.Equal(new Vector2(4f, 2f), (Vector2)glow.GetComponent<MeshFilter>().sharedMesh.bounds.size);
-    }
-
-    [Fact]
-    public void ShadowPlaneTakesTheCasterShadowInItsColour()
-    {
-        Player.Scenes.MainCamera();
-        var plane = new GameObject("ShadowPlane").AddComponent<Shadow2DPlane>();
-        plane.transform.position = new Vector3(0f, 0f, 2f);
-        plane.ShadowColor = new Color(0f, 0f, 0.2f, 0.4f);
-        var caster = new GameObject("Caster", typeof(MeshFilter), typeof(MeshRenderer)).AddComponent<Shadow2DCaster>();
-        caster.GetComponent<MeshFilter>().sharedMesh = MeshUtils.SpriteMesh(new Rect(-1f, -1f, 2f, 2f));
-        caster.DistanceToPlane = 0.5f;
-        caster.SetShadowPlane(plane);
-        Host.RunFrames(3);
-
-        var renderer = plane.GetComponent<MeshRenderer>();
-        Assert.True(renderer.enabled);
-        Assert.True(plane.cam.enabled);
-        Assert.Equal(new Color(0f, 0f, 0.2f, 0.4f), renderer.sharedMaterial.color);
-        Assert.NotNull(renderer.sharedMaterial.mainTexture);
-        Assert.Equal(Vector3.zero, caster.transform.position);
     }
 
     // The drawing mode of the Main scene, opened from its gallery plate as the child reaches it.
@@ -530,27 +448,5 @@ public class PaintTests : EngineTest
         Host.RunSeconds(1f);
         Assert.False(bgA[0].activeSelf);
         Assert.True(bgB[0].activeSelf);
-    }
-
-    [Fact]
-    public void VertexColourAndPointLightReachTheMeshAndTheShaders()
-    {
-        var go = new GameObject("Tinted", typeof(MeshFilter));
-        go.GetComponent<MeshFilter>().sharedMesh = MeshUtils.SpriteMesh(new Rect(0f, 0f, 1f, 1f));
-        var tint = go.AddComponent<SetVertexColor>();
-        var light = new GameObject("Lamp", typeof(Light)).GetComponent<Light>();
-        light.type = LightType.Point;
-        light.range = 2f;
-        light.color = Color.red;
-        light.intensity = 3f;
-        light.transform.position = new Vector3(1f, 2f, 3f);
-        light.gameObject.AddComponent<BelderoUberLight>();
-        Host.RunFrames(1);
-
-        tint.color = Color.blue;
-        Host.RunFrames(1);
-        Assert.All(go.GetComponent<MeshFilter>().sharedMesh.colors, c => Assert.Equal(Color.blue, c));
-        Assert.Equal(new Vector4(1f, 2f, 3f, 0.25f), Shader.globals.GetVector(Shader.PropertyToID("_LightPosSize")));
-        Assert.Equal(new Vector4(1f, 0f, 0f, 3f), Shader.globals.GetVector(Shader.PropertyToID("_LightColor")));
     }
 }

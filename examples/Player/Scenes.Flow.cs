@@ -257,6 +257,7 @@ namespace Player
             game.danceMode = dance;
             BuildDanceUI(dance, (Caltavel_Buttons_Anim)danceButtons);
             BuildDrawingUI(drawing);
+            AddLooks(start, dance);
         }
     }
 }
