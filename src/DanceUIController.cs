@@ -47,6 +47,8 @@ public class DanceUIController : MonoBehaviourSingleton<DanceUIController>
         yield return StartCoroutine(AudioFadeOut.FadeOut(_audioFon, fadeTime));
         _melody = (_melody + 1) % info._soundInfo.Length;
         info.PlaySound(_melody);
+        if (buttonsAnim._lastIndex >= 0)
+            info.PlayAnim(buttonsAnim._lastIndex); // the dance going on starts again on the new melody's beat
         yield return StartCoroutine(AudioFadeOut.FadeIn(_audioFon, fadeTime));
     }
 

@@ -63,6 +63,31 @@ public class DanceTests : EngineTest
         Assert.True(radio.GetComponent<BoxCollider2D>().enabled);
     }
 
+    // The radio while the character dances: the dance goes on on the new melody's beat, each beat of dance2 falling
+    // on one of the dance's accents (frames 15, 30, 45, 60).
+    [Fact]
+    public void TheDanceStaysOnTheBeatAcrossAMelodySwitch()
+    {
+        OpenDance();
+        var uiCam = GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>();
+        Tap(uiCam, GameObject.Find("B_1A"));
+        Host.RunSeconds(2f);
+        Tap(uiCam, GameObject.Find("Radio"));
+        Host.RunSeconds(2f);
+        var info = MonoBehaviourSingleton<DanceUIController>.Instance.buttonsAnim._persInfo;
+        Assert.Equal("dance2", info._currSound.soundName);
+        var offBeat = new System.Collections.Generic.List<float>();
+        for (int k = 0; k < 60; k++)
+        {
+            Host.RunFrames(1);
+            float frame = info._anim[info._currAnim.animName].time * 60f % 15f;
+            if (info._currSound.currTactTime < Time.deltaTime)
+                offBeat.Add(Mathf.Min(frame, 15f - frame));
+        }
+        Assert.True(offBeat.Count >= 2);
+        Assert.All(offBeat, f => Assert.InRange(f, 0f, 1.5f));
+    }
+
     [Fact]
     public void HomeLeavesTheDanceScreenForTheGalleryAndFilesTheTimeSpent()
     {
