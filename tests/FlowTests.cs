@@ -331,13 +331,13 @@ public class FlowCameraTests : EngineTest
         Host.LoadScene(Player.Scenes.MainScene);
         Host.RunFrames(1);
         var cam = Camera.main;
-        // A 4.6-inch phone: the small rectangle (8x6), its height fits the wide screen.
-        Assert.Equal(6f / 2f, cam.orthographicSize, 3);
+        // A 4.6-inch phone: the small rectangle (12x6, the plate row), its width fits the wide screen.
+        Assert.Equal(12f / (1280f / 720f) / 2f, cam.orthographicSize, 3);
         Assert.Equal(-0.5f, cam.transform.position.y, 3);
 
         Host.SetScreen(720, 1280, 320f);
         Host.RunFrames(1);
-        Assert.Equal(8f / (720f / 1280f) / 2f, cam.orthographicSize, 3);
+        Assert.Equal(12f / (720f / 1280f) / 2f, cam.orthographicSize, 3);
         Assert.Equal(-0.5f, cam.transform.position.y, 3);
     }
 

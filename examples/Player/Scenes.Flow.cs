@@ -179,7 +179,7 @@ namespace Player
             var framing = camera.AddComponent<Caltavel_SuperCamera>();
             framing.RectSize = new Vector2(12f, 6f);
             framing.CamPos = new Vector3(0f, 0f, -10f);
-            framing.RectSize_small = new Vector2(8f, 6f);
+            framing.RectSize_small = new Vector2(12f, 6f); // the whole plate row (11.5 wide) on a phone too
             framing.CamPos_small = new Vector3(0f, -0.5f, -10f);
             framing.enable = true;
             camera.AddComponent<SuperCam2>().cam = camera.GetComponent<Camera>();
