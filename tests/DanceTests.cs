@@ -187,26 +187,24 @@ public class DanceTests : EngineTest
             Assert.False(nextHand.isPlaying);
     }
 
-    // With purchases off, the locked plate (with its click) offers the full version (GFVController, booted by
-    // AppState); its close button files the event and the view goes after the close delay, clearing its view flag.
+    // With purchases off, the main scene's locked plate (with its click, past the gate) offers the full version
+    // (GFVController, booted by AppState); its close button, tapped through the UI camera, files the event and the view
+    // goes after the close delay, clearing its view flag.
     [Fact]
     public void WithPurchasesOffTheLockOpensTheFullVersionOfferAndItsButtonClosesIt()
     {
         AppSettings.instance.iap.enabled = false;
-        Player.Scenes.MainCamera();
-        var ui = new GameObject("UIContainer");
-        Assert.NotNull(AppState.instance); // booted by the logo scene in the app
-        Assert.NotNull(MonoBehaviourSingleton<InputMT>.Instance);
-        Player.Scenes.LockPlate(ui, "full_version", Vector3.zero).widgetSettings.parentalGate = false;
-        Host.RunFrames(3);
-        Tap(Camera.main, ui);
-        Host.RunFrames(1);
-        var offer = GameObject.Find("GetFullVersionUIView");
+        Host.LoadScene(Player.Scenes.MainScene);
+        Host.RunFrames(40);
+        Tap(Camera.main, GameObject.Find("BuyMenuOpen"));
         Assert.True(GameObject.Find("_auto_AudioClick").GetComponent<AudioSource>().isPlaying);
-        Assert.Same(ui.transform, offer.transform.parent);
+        Host.RunFrames(2);
+        SwipeDown();
+        var offer = GameObject.Find("GetFullVersionUIView");
+        Assert.Same(GameObject.Find("UIContainer").transform, offer.transform.parent);
         Assert.True(AppState.instance.isShowUIView);
 
-        Tap(Camera.main, offer.transform.Find("Close").gameObject);
+        Tap(GameObject.Find("UIViewCamera").GetComponent<Camera>(), offer.transform.Find("Close").gameObject);
         Assert.Contains(Host.Log, l => l.Contains("Analytics.CustomEvent GetFullVersionButton {action=close}"));
         Host.RunSeconds(0.3f);
         Assert.True(offer == null);

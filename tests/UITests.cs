@@ -553,9 +553,10 @@ public class UITests : EngineTest
         Assert.Equal(MageAppUIViewMode.none, AppState.instance.uiViewMode);
     }
 
-    // A purchase cancelled in the store's view (the billing stand-in answers unpaid) gives the buy menu's buttons back.
+    // The purchase screen's buttons, tapped through the UI camera: a purchase cancelled in the store's view (the
+    // billing stand-in answers unpaid) gives the buy menu's buttons back; Restore finds nothing; Close closes.
     [Fact]
-    public void BuyMenuButtonsComeBackAfterACancelledPurchase()
+    public void PurchaseScreenButtonsAnswerTapsAndBuyMenuButtonsComeBack()
     {
         MainWithUI();
         Tap(GameObject.Find("BuyMenuOpen").transform.position);
@@ -563,11 +564,25 @@ public class UITests : EngineTest
         Host.RunFrames(2);
         SwipeDown(); // the parental gate's answer
         var view = GameObject.Find("InAppUIView");
-        Messenger.Broadcast("mg_iapUICommand", IAPAction.Purchase, ""); // what its Purchase button sends
-        Assert.False(buy.enabled);
+        var text = view.transform.Find("TextIAPMessage").GetComponent<TextMesh>();
+        TapUI("Purchase");
         Host.RunFrames(2);
-        Assert.Contains("PURCHASES CANCELED!", view.transform.Find("TextIAPMessage").GetComponent<TextMesh>().text);
+        Assert.Contains("PURCHASES CANCELED!", text.text);
         Assert.True(buy.enabled);
+        Tap(view.transform.Find("Restore").position, GameObject.Find("UIViewCamera").GetComponent<Camera>()); // not the menu's own Restore
+        Assert.Equal("Updating purchases...", text.text);
+        Host.RunSeconds(0.6f);
+        Assert.True(view == null);
+
+        Host.RunSeconds(0.5f);
+        Tap(GameObject.Find("BuyMenuOpen").transform.position);
+        Host.RunFrames(2);
+        SwipeDown();
+        view = GameObject.Find("InAppUIView");
+        TapUI("Close");
+        Host.RunSeconds(0.6f);
+        Assert.True(view == null);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
 
     static void Back()

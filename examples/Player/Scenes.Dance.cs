@@ -94,6 +94,7 @@ namespace Player
             var offer = Host.CreatePrefab("GetFullVersionUIView");
             offer.transform.localPosition = new Vector3(0f, 0f, -1f);
             Button<GFVCloseView>(offer, "Close", new Vector3(4f, 2f, 0f), Vector3.one).widgetSettings.parentalGate = false;
+            OnUILayer(offer); // seen and tapped through the UI camera, over the touch wall
             Host.RegisterResource("UI/GetFullVersionUIView_en", offer);
             Host.RegisterResource("UI/GetFullVersionUIView_ru", offer);
         }

@@ -48,7 +48,7 @@ namespace Player
             }
             view.AddComponent<IAPUIViewController>();
             AddBuyMenuAnim(view);
-            return view;
+            return OnUILayer(view); // seen and tapped through the UI camera, over the touch wall
         }
 
         // The gate, laid out in screen points (the service scales it to the camera): a close box at the top right, and
