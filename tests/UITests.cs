@@ -234,69 +234,48 @@ public class UITests : EngineTest
         Assert.Equal(Screen.width / 2f, game.WorldToScreenPoint(Vector3.zero).x, 1);
     }
 
-    // The gallery as the main scene holds it: an overlay canvas, a full-screen ScrollRectMT with a tall content.
-    static ScrollRectMT Gallery()
-    {
-        var es = new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
-        var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
-        canvas.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
-        var view = new GameObject("ScrollView", typeof(RectTransform));
-        view.SetActive(false);
-        view.transform.SetParent(canvas.transform, false);
-        ((RectTransform)view.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
-        view.AddComponent<UnityEngine.UI.Text>();
-        var content = new GameObject("Content", typeof(RectTransform));
-        content.transform.SetParent(view.transform, false);
-        ((RectTransform)content.transform).sizeDelta = new Vector2(Screen.width, 3000f);
-        var scroll = view.AddComponent<ScrollRectMT>();
-        scroll.content = (RectTransform)content.transform;
-        scroll.horizontal = false;
-        scroll.movementType = UnityEngine.UI.ScrollRect.MovementType.Unrestricted;
-        scroll.inertia = false;
-        view.SetActive(true);
-        return scroll;
-    }
-
     static Touch Finger(int id, float y, TouchPhase phase)
     {
         return new Touch { fingerId = id, position = new Vector2(640f, y), phase = phase };
     }
 
+    // The Main scene's gallery: a finger's drag moves the plate row (the scroll's content); a second finger takes over
+    // without a jump; while the exit dialog is up a drag moves nothing.
     [Fact]
     public void GalleryScrollFollowsTheLastFingerWithoutJumping()
     {
-        Camera2D();
-        var scroll = Gallery();
+        MainWithUI();
+        var content = GalleryController.Instance.scrollView.GetComponent<ScrollRectMT>().content;
+        Host.SetTouches(Finger(0, 400f, TouchPhase.Began));
         Host.RunFrames(1);
-        Host.SetTouches(Finger(0, 200f, TouchPhase.Began));
-        Host.RunFrames(1);
-        for (float y = 220f; y <= 300f; y += 20f)
+        for (float y = 380f; y >= 300f; y -= 20f)
         {
             Host.SetTouches(Finger(0, y, TouchPhase.Moved));
             Host.RunFrames(1);
         }
-        float afterFirst = scroll.content.anchoredPosition.y;
-        Assert.True(afterFirst > 50f);
+        float afterFirst = content.anchoredPosition.y;
+        Assert.InRange(afterFirst, -1f, -0.5f); // 100 px of the 720 the camera's 6.75 units span
+        Assert.Equal(afterFirst, GameObject.Find("Plate_LOSHADKA").transform.position.y, 3);
 
-        // A second finger lands far away: the content does not jump to it, then follows its moves.
         Host.SetTouches(Finger(0, 300f, TouchPhase.Stationary), Finger(1, 600f, TouchPhase.Began));
         Host.RunFrames(1);
-        Host.SetTouches(Finger(0, 300f, TouchPhase.Stationary), Finger(1, 620f, TouchPhase.Moved));
+        Host.SetTouches(Finger(0, 300f, TouchPhase.Stationary), Finger(1, 580f, TouchPhase.Moved));
         Host.RunFrames(1);
-        Host.SetTouches(Finger(0, 300f, TouchPhase.Stationary), Finger(1, 640f, TouchPhase.Moved));
+        Host.SetTouches(Finger(0, 300f, TouchPhase.Stationary), Finger(1, 560f, TouchPhase.Moved));
         Host.RunFrames(1);
-        float afterSecond = scroll.content.anchoredPosition.y;
-        Assert.InRange(afterSecond - afterFirst, 20f, 60f);
-
-        // While the gallery is locked (the exit dialog disables it) a drag does not move it.
-        scroll.enabled = false;
-        Host.SetTouches(Finger(0, 300f, TouchPhase.Ended), Finger(1, 640f, TouchPhase.Ended));
+        Assert.InRange(afterFirst - content.anchoredPosition.y, 0.18f, 0.57f); // 20-60 px, not the 300 px between the fingers
+        Host.SetTouches(Finger(0, 300f, TouchPhase.Ended), Finger(1, 560f, TouchPhase.Ended));
         Host.RunFrames(2);
-        Host.SetTouches(Finger(2, 200f, TouchPhase.Began));
+        Host.SetTouches();
+        float settled = content.anchoredPosition.y;
+
+        Back(); // the exit dialog locks the gallery
+        Host.SetTouches(Finger(2, 400f, TouchPhase.Began));
         Host.RunFrames(1);
-        Host.SetTouches(Finger(2, 400f, TouchPhase.Moved));
+        Host.SetTouches(Finger(2, 200f, TouchPhase.Moved));
         Host.RunFrames(1);
-        Assert.Equal(afterSecond, scroll.content.anchoredPosition.y, 1);
+        Assert.Equal(settled, content.anchoredPosition.y, 3);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
 
     [Fact]

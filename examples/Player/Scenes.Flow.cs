@@ -206,6 +206,7 @@ namespace Player
 
             var gallery = Child(start, "Gallery");
             var scroll = Child(gallery, "ScrollView");
+            var row = Child(scroll, "Plates"); // the scroll view's content
             gallery.AddComponent<GalleryController>().scrollView = scroll;
             var drawing = new GameObject("DrawingMode");
             var dance = new GameObject("DanceMode");
@@ -214,7 +215,7 @@ namespace Player
             var danceButtons = Script(Child(dance, "DanceButtons"), "Caltavel_Buttons_Anim", ("_buttons", new Animation[0]));
             for (int i = 0; i < Characters.Length; i++)
             {
-                var plate = Child(scroll, "Plate_" + Characters[i], new Vector3(-4.5f + 3f * i, 0f, 0f));
+                var plate = Child(row, "Plate_" + Characters[i], new Vector3(-4.5f + 3f * i, 0f, 0f));
                 AddAnimation(plate, Clip("anim-Unit", 1f));
                 plate.AddComponent<BoxCollider2D>().size = new Vector2(2.5f, 2.5f);
                 var unit = Child(plate, "Unit");

@@ -15,7 +15,7 @@ namespace Player
             light.transform.position = new Vector3(0f, 3f, -5f);
             light.gameObject.AddComponent<BelderoUberLight>();
             Camera.main.gameObject.AddComponent<Screenshotter>().flash_sound = AudioClip.Create("flash", 4410, 1, 44100, false);
-            foreach (Transform plate in start.transform.Find("Gallery/ScrollView"))
+            foreach (Transform plate in start.transform.Find("Gallery/ScrollView/Plates"))
             {
                 PlateLook(plate);
             }

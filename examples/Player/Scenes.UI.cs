@@ -1,4 +1,6 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace Player
 {
@@ -92,6 +94,23 @@ namespace Player
             return OnUILayer(menu);
         }
 
+        // The gallery's drag (ScrollRectMT): the scene's event system, a world-space canvas on the gallery (seen by the
+        // main camera), the scroll view a raycast target framing the plate row, which is its content and moves up and down.
+        static void GalleryScroll(GameObject view)
+        {
+            new GameObject("EventSystem", typeof(EventSystem));
+            view.transform.parent.gameObject.AddComponent<RectTransform>();
+            view.transform.parent.gameObject.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+            view.AddComponent<RectTransform>().sizeDelta = new Vector2(12f, 6f);
+            view.AddComponent<Text>();
+            var scroll = view.AddComponent<ScrollRectMT>();
+            scroll.content = view.transform.GetChild(0).gameObject.AddComponent<RectTransform>();
+            scroll.content.sizeDelta = new Vector2(12f, 6f);
+            scroll.horizontal = false;
+            scroll.movementType = ScrollRect.MovementType.Unrestricted;
+            scroll.inertia = false;
+        }
+
         static void BuildMainWithUI()
         {
             BuildMain();
@@ -140,11 +159,7 @@ namespace Player
             buy.uiContainer = menuBuy;
             buy.prefabUIView = BuyMenu(lockButton.gameObject);
 
-            var gallery = GalleryController.Instance.scrollView;
-            if (gallery.GetComponent<ScrollRectMT>() == null)
-            {
-                gallery.AddComponent<ScrollRectMT>();
-            }
+            GalleryScroll(GalleryController.Instance.scrollView);
             var choose = new GameObject("ChooseMode");
             choose.SetActive(false);
             // The drawing screen's controller, or a stand holding only its home button when the scene has none.
