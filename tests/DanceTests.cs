@@ -128,6 +128,7 @@ public class DanceTests : EngineTest
             Tap(GameObject.Find("Plate_LOSHADKA").transform.position, after: 3);
         }
         Assert.Equal(new[] { true, false, true }, shown);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception")); // RateClose's event name is "", as the scene holds it
     }
 
     // The pipes puzzle (scene 4): the water waits in the pipe until dragged; from the balloon on it flows by

@@ -206,6 +206,17 @@ namespace UnityEngine
                 }
             }
             var comp = Lifecycle.CreateComponent(componentType, this);
+            if (!SerializationRules.IsEngineType(componentType))
+            {
+                // A script's serialized string fields hold "" as the serializer leaves them, never null.
+                foreach (var f in SerializationRules.Fields(componentType))
+                {
+                    if (f.FieldType == typeof(string) && f.GetValue(comp) == null)
+                    {
+                        f.SetValue(comp, "");
+                    }
+                }
+            }
             Lifecycle.Attach(this, comp);
             return comp;
         }
