@@ -294,6 +294,27 @@ public class PromoTests : EngineTest, IDisposable
         Assert.True(banner == null);
     }
 
+    // A flag tap while promotion runs (scene 0's services): the new language's icons are fetched once the remote
+    // setting's delay (cp_loadNewLangDelay) has passed.
+    [Fact]
+    public void FlagTapFetchesTheNewLanguagesPromoIconsAfterTheRemoteDelay()
+    {
+        Put("app-communication/release/crosspromostate-dummy.json", System.Text.Encoding.UTF8.GetBytes("{\"_codeVersion\":2,\"promo\":[{\"appTag\":\"friend\",\"langs\":[\"en\",\"ru\"]}]}"));
+        foreach (var lang in new[] { "en", "ru" })
+            Put("app-communication/release/friend/promo-friend-ico-" + lang + ".unity3d", Bundle(("friend.prefab", PromoPrefab("Promo/friend-ico-" + lang))));
+        Remote(("PromoPosition", "1"), (MgCommonUtils.GetTypeForPlayerPrefs<RENNOVIA.Services.CrossPromotion.CrossPromoState>() + "_codeVersion_google", 2), ("cp_loadNewLangDelay", 1));
+        Host.LoadScene(0);
+        RunUntil(() => server.Requests.Any(r => r.EndsWith("/promo-friend-ico-en.unity3d")));
+        Host.LoadScene(Player.Scenes.MainScene);
+        Host.RunFrames(3);
+        Tap(GameObject.Find("LangMenu").transform.Find("Flag_ru").position, null, 2);
+        Assert.Equal(MageAppUILang.ru, AppState.instance.currentLang);
+        Host.RunSeconds(0.5f);
+        Assert.DoesNotContain(server.Requests, r => r.EndsWith("/promo-friend-ico-ru.unity3d"));
+        RunUntil(() => server.Requests.Any(r => r.EndsWith("/promo-friend-ico-ru.unity3d")));
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
+
     [Fact]
     public void PushBannerSceneButtonOpensTheStorePageBehindTheGate()
     {

@@ -260,6 +260,12 @@ namespace RENNOVIA.Services.CrossPromotion
             _loadedIcons[iconCtrlComp.language].Add(iconCtrlComp);
         }
 
+        // As CrossInAppBannerLoader: a switch by the user (not the first setting at boot) is registered.
+        void OnAppLanguageChanged(LanguageChangedEventArgs args)
+        {
+            if (args.PreviousLanguage != MageAppUILang.NONE) ChangedLanguage();
+        }
+
         IEnumerator WaitingForLanguage()
         {
             yield return new WaitForSeconds (AppSettings.instance.promo.loadNewLangDelay);
@@ -279,6 +285,7 @@ namespace RENNOVIA.Services.CrossPromotion
         protected override void DoAwake ()
         {
             _loadedIcons = new Dictionary <MageAppUILang, List <PromoIconOriginal>>();
+            GlobalSingletonBehaviour<AppState>.instance.AppLanguageChanged += OnAppLanguageChanged;
             Messenger.AddListener<IAPAction, string, bool, string>(RENNOVIA.Services.IAP.MS.mg_iapActionComplete, OnPurchaseComplete);
             Messenger.AddListener<bool>(RENNOVIA.Services.IAP.MS.mg_iapUIViewAfterClose, OnPurchaseViewClosed);
             transform.position = AppSettings.instance.promo.containerPosition;
@@ -322,6 +329,7 @@ namespace RENNOVIA.Services.CrossPromotion
             }
             Messenger.RemoveListener<IAPAction, string, bool, string>(RENNOVIA.Services.IAP.MS.mg_iapActionComplete, OnPurchaseComplete);
             Messenger.RemoveListener<bool>(RENNOVIA.Services.IAP.MS.mg_iapUIViewAfterClose, OnPurchaseViewClosed);
+            GlobalSingletonBehaviour<AppState>.instance.AppLanguageChanged -= OnAppLanguageChanged;
         }
     }
 }
