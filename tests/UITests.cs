@@ -486,13 +486,13 @@ public class UITests : EngineTest
     public void SettingsViewOpensAnimatedAndClosesAfterTheSceneClip()
     {
         MainWithUI();
-        TapUI("Settings");
+        Tap(GameObject.Find("Settings").transform.position); // on the start screen, through the main camera
         var view = GameObject.Find("SettingsUIView(Clone)");
         Assert.Same(GameObject.Find("UIContainer").transform, view.transform.parent);
         Assert.Equal(MageAppUIViewMode.SettingsView, AppState.instance.uiViewMode);
         Assert.True(view.GetComponent<Animation>().IsPlaying("InSettings_new"));
         Assert.True(GameController.Instance.cashWall.enabled);
-        TapUI("Settings"); // a second view is not opened over it
+        Tap(GameObject.Find("Settings").transform.position); // on the start screen, through the main camera // a second view is not opened over it
         Assert.Single(GameObject.FindObjectsOfType<AnimCloseUIView>());
         Host.RunSeconds(1.2f);
         Assert.True(view.transform.Find("SettingsForm/settings_form/Bubbles").GetComponent<Animation>().IsPlaying("Bubbles"));
@@ -577,7 +577,7 @@ public class UITests : EngineTest
     {
         MainWithUI();
         var scroll = GalleryController.Instance.scrollView.GetComponent<ScrollRectMT>();
-        TapUI("Settings");
+        Tap(GameObject.Find("Settings").transform.position); // on the start screen, through the main camera
         Host.RunSeconds(1f);
         Back();
         Host.RunSeconds(0.7f);
@@ -607,57 +607,37 @@ public class UITests : EngineTest
         Assert.NotNull(GameObject.Find("StartScreen"));
     }
 
-    static GameObject SpriteObject(string name, float size)
-    {
-        var go = new GameObject(name, typeof(SpriteRenderer));
-        go.GetComponent<SpriteRenderer>().sprite = UnityEngine.Sprite.Create(new Texture2D(100, 100), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f), 100f / size);
-        go.SetActive(false);
-        return go;
-    }
-
-    // A 5:4 screen: the camera grows to fit the 4:3 design, the container and a visual follow it, and a corner
-    // widget that a neighbour anchors to gets its aspect scale once.
+    // The Main scene fits each screen: the UI camera's size to the 768-unit design (more on 5:4) and the UI container
+    // scaled and shifted with it, the settings button held to the bottom-left corner, every plate of the row on screen;
+    // the buy menu's cloud strip stretched on the wide screen.
     [Fact]
-    public void UiFitsANarrowScreenAndAnchorsScaleOnce()
+    public void MainSceneFitsTheUiAndPlatesToEachScreen()
     {
-        Host.SetScreen(1280, 1024);
-        var container = new GameObject("UIContainer");
-        container.SetActive(false);
-        container.AddComponent<AdaptUIContainer>();
-        var visual = new GameObject("Visual");
-        visual.SetActive(false);
-        var resizer = visual.AddComponent<MgResizerX>();
-        resizer.aspectPosCorrect = resizer.aspectScaleCorrect = new[] { MageAppAspectRatio.Aspect5by4 };
-        var cam = Player.Scenes.MainCamera(768f);
-        cam.SetActive(false);
-        cam.AddComponent<CameraSizeToUIView>();
-        var neighbour = SpriteObject("Neighbour", 100f);
-        var corner = SpriteObject("Corner", 100f);
-        var left = neighbour.AddComponent<AnchorWidget>();
-        left.anchor = AnchorWidget.AnchorType.RelativeRight;
-        left.relativeWidget = corner;
-        var anchor = corner.AddComponent<AnchorWidget>();
-        anchor.applyScaleCoef = true;
-        anchor.scaleCoef[MageAppAspectRatio.Aspect5by4] = new Vector3(2f, 2f, 1f);
-        foreach (var go in new[] { cam, container, visual, neighbour, corner })
+        foreach (var (w, h, camSize, shift) in new[] { (1280, 720, 768f, 0f), (1024, 768, 768f, 0f), (1280, 1024, 819.2f, 51.2f) })
         {
-            go.SetActive(true);
+            Host.SetScreen(w, h, 320f);
+            MainWithUI();
+            Assert.Equal(camSize, GameObject.Find("UIViewCamera").GetComponent<Camera>().orthographicSize, 2);
+            var container = GameObject.Find("UIContainer").transform;
+            Assert.Equal(768f / 5f, container.localScale.x, 2);
+            Assert.Equal(shift, container.localPosition.y, 2);
+            var settings = GameObject.Find("Settings");
+            float half = settings.GetComponent<SpriteRenderer>().bounds.extents.y * h / (2f * Camera.main.orthographicSize);
+            var corner = Camera.main.WorldToScreenPoint(settings.transform.position);
+            Assert.Equal(half, corner.x, 1);
+            Assert.Equal(half, corner.y, 1);
+            foreach (var plate in GameObject.FindObjectsOfType<GalleryPlateController>())
+            {
+                var edge = new Vector3(plate.GetComponent<BoxCollider2D>().size.x / 2f, 0f, 0f);
+                Assert.InRange(Camera.main.WorldToScreenPoint(plate.transform.position - edge).x, 0f, w);
+                Assert.InRange(Camera.main.WorldToScreenPoint(plate.transform.position + edge).x, 0f, w);
+            }
         }
-        Host.RunFrames(3);
-
-        Assert.Equal(819.2f, cam.GetComponent<Camera>().orthographicSize, 2);
-        Assert.Equal(Vector3.one, container.transform.localScale);
-        Assert.Equal(51.2f, container.transform.localPosition.y, 2);
-        Assert.Equal(51.2f, visual.transform.localPosition.y, 2);
-        Assert.Equal(1280f / 1024f / 1.5f, visual.transform.localScale.x, 3);
-        Assert.Equal(new Vector3(2f, 2f, 1f), corner.transform.localScale);
-        Assert.Equal(1024f - 50f, corner.transform.position.x, 1);
-        Assert.Equal(819.2f - 50f, corner.transform.position.y, 1);
-        Assert.Equal(1024f - 50f - 150f, neighbour.transform.position.x, 1); // beside the corner at its new size
-
-        cam.GetComponent<Camera>().orthographicSize = 1638.4f; // a zoom: the container follows
-        Host.RunFrames(1);
-        Assert.Equal(2f, container.transform.localScale.x, 3);
+        Host.SetScreen(1280, 720, 320f);
+        MainWithUI();
+        Tap(GameObject.Find("BuyMenuOpen").transform.position);
+        Assert.Equal(1280f / 720f / 1.5f, GameObject.Find("MenuBuy(Clone)/Clouds").transform.localScale.x, 3);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
 
     // The TouchKit carousel: a tap on the right arrow slides the strip one item, a tap on the centre item names it.

@@ -9,6 +9,9 @@ namespace Player
     public static partial class Scenes
     {
         const int UILayer = 5;
+        // The UI camera shows 768 design units above and below its centre (MgCommonUtils.baseOrtographicSizeToUI, set by
+        // CameraSizeToUIView); the views in the UI container are laid out on the 10-unit-high screen of the other cameras.
+        static readonly Vector3 ScreenToDesign = new Vector3(768f / 5f, 768f / 5f, 1f);
 
         static GameObject OnUILayer(GameObject go)
         {
@@ -33,10 +36,10 @@ namespace Player
 
         // A view button with its box collider, no wobble, no parental gate (its fields set before the inactive parent
         // wakes it).
-        static T ViewButton<T>(GameObject parent, string name, Vector3 localPos) where T : ButtonWidget
+        static T ViewButton<T>(GameObject parent, string name, Vector3 localPos, float size = 1f) where T : ButtonWidget
         {
             var go = Child(parent, name, localPos);
-            go.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 1f);
+            go.AddComponent<BoxCollider>().size = new Vector3(size, size, 1f);
             var button = go.AddComponent<T>();
             button.widgetSettings = new ButtonWidget.ButtonWidgetSettings { widget = go, isTouchEffect = false, parentalGate = false, touchEffect = new TouchEffectParameters() };
             return button;
@@ -82,7 +85,7 @@ namespace Player
             AddAnimation(anim.restoreButton, Clip("Restore-pulse", 0.5f));
             anim.buyButton.AddComponent<BoxCollider2D>();
             anim.restoreButton.AddComponent<BoxCollider2D>();
-            var close = ViewButton<BuyMenuCloseUIView>(menu, "CloseMenu", new Vector3(5f, 3.5f, -3f));
+            var close = ViewButton<BuyMenuCloseUIView>(menu, "CloseMenu", new Vector3(760f, 540f, -3f), 150f);
             close.UIView = menu;
             close.UIViewMode = MageAppUIViewMode.DummyView;
             close.playGameObject = lockPlate;
@@ -111,6 +114,27 @@ namespace Player
             scroll.inertia = false;
         }
 
+        // The UI's fitting to the screen: the camera's size to the design (CameraSizeToUIView, which tells the container),
+        // the container (its views on the 10-unit screen) scaled and shifted to that size (AdaptUIContainer), and the buy menu's cloud strip (MgResizerX)
+        // stretched on screens wider than 3:2 and lowered with the container's design on 5:4.
+        static void FitToScreen(Camera cam, GameObject container, GameObject clouds)
+        {
+            cam.gameObject.AddComponent<CameraSizeToUIView>();
+            container.transform.localScale = ScreenToDesign;
+            container.AddComponent<AdaptUIContainer>().workCamera = cam;
+            var resizer = clouds.AddComponent<MgResizerX>();
+            resizer.aspectScaleCorrect = new[] { MageAppAspectRatio.Aspect16by10, MageAppAspectRatio.Aspect16by9, MageAppAspectRatio.AspectOthers };
+            resizer.aspectPosCorrect = new[] { MageAppAspectRatio.Aspect5by4 };
+        }
+
+        // A start-screen button held to the bottom-left corner of the main camera's view (AnchorWidget), blank 1x1 art
+        // giving its size.
+        static void AnchorToCorner(GameObject button)
+        {
+            button.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(100, 100), new Rect(0f, 0f, 100f, 100f), new Vector2(0.5f, 0.5f), 100f);
+            button.AddComponent<AnchorWidget>().anchor = AnchorWidget.AnchorType.BottomLeft;
+        }
+
         static void BuildMainWithUI()
         {
             BuildMain();
@@ -125,21 +149,21 @@ namespace Player
             var game = GameController.Instance;
             var ui = new GameObject("UI");
             ui.SetActive(false);
+            var container = Child(ui, "UIContainer"); // wakes before the camera, whose size it follows
             var cam = Child(ui, "UIViewCamera", new Vector3(0f, 0f, -10f)).AddComponent<Camera>();
             cam.orthographic = true;
-            cam.orthographicSize = 5f;
             cam.depth = 11f;
             cam.clearFlags = CameraClearFlags.Depth;
             cam.cullingMask = 1 << UILayer;
-            var container = Child(ui, "UIContainer");
             // The wall behind every view (and the exit dialog at z 1000) stops taps reaching the scene's cameras while a
             // view is open; GameController drops it once none is.
             var wall = Child(ui, "CashWall", new Vector3(0f, 0f, 2000f)).AddComponent<BoxCollider2D>();
-            wall.size = new Vector2(20f, 12f);
+            wall.size = new Vector2(4000f, 2000f);
             wall.enabled = false;
             game.cashWall = wall;
 
-            var settings = ViewButton<AnimOpenUIView>(ui, "Settings", new Vector3(-5.5f, -3.5f, -2f));
+            var settings = ViewButton<AnimOpenUIView>(game.startScreen, "Settings", new Vector3(-5.5f, -3.5f, -2f)); // shown with the start screen only
+            AnchorToCorner(settings.gameObject);
             var press = Clip("Settings-press", 0.3f);
             var back = Clip("Settings-back", 0.3f);
             AddAnimation(settings.gameObject, press, back);
@@ -150,6 +174,7 @@ namespace Player
             settings.prefabUIView = SettingsView(back);
 
             var menuBuy = Child(container, "MenuBuy");
+            menuBuy.transform.localScale = new Vector3(1f / ScreenToDesign.x, 1f / ScreenToDesign.y, 1f); // the buy menu is in design units
             var lockButton = Object.FindObjectOfType<IAPUILockButton>();
             var buy = ViewButton<MenuBuyOpenUIView>(lockButton.transform.parent.gameObject, "BuyMenuOpen", new Vector3(0f, 0f, -2f));
             buy.GetComponent<BoxCollider>().size = new Vector3(2.5f, 2.5f, 1f);
@@ -158,6 +183,7 @@ namespace Player
             buy.autoBindUIContainer = false;
             buy.uiContainer = menuBuy;
             buy.prefabUIView = BuyMenu(lockButton.gameObject);
+            FitToScreen(cam, container, buy.prefabUIView.transform.Find("Clouds").gameObject);
 
             GalleryScroll(GalleryController.Instance.scrollView);
             var choose = new GameObject("ChooseMode");
@@ -186,7 +212,6 @@ namespace Player
             recognizer.chooseScene.AddComponent<ChooseUIController>();
             recognizer.menuBuy = menuBuy;
             ui.SetActive(true);
-            settings.transform.SetParent(game.startScreen.transform, true); // shown with the start screen only
         }
     }
 }
