@@ -388,14 +388,14 @@ public class FlowCameraTests : EngineTest
         Host.RunFrames(1);
         var pupil = GameObject.Find("Plate_LISA").transform.Find("Unit/Frame/LISA/Character/Eye/Pupil");
         var eye = pupil.parent.position;
-        Host.SetMouse(Camera.main.WorldToScreenPoint(eye + new Vector3(3f, 0f, 0f)), true);
+        Host.SetMouse(Camera.main.WorldToScreenPoint(eye + new Vector3(0f, 3f, 0f)), true); // above the plates
         Host.RunFrames(2);
-        Assert.Equal(0.2f, pupil.localPosition.x, 2);
-        Assert.Equal(0f, pupil.localPosition.y, 2);
+        Assert.Equal(0f, pupil.localPosition.x, 2);
+        Assert.Equal(0.2f, pupil.localPosition.y, 2);
 
         Host.SetMouse(Camera.main.WorldToScreenPoint(eye), false);
         Host.RunSeconds(2.5f);
-        Assert.Equal(0f, pupil.localPosition.x, 2);
+        Assert.Equal(0f, pupil.localPosition.y, 2);
     }
 }
 

@@ -80,37 +80,6 @@ public class UITests : EngineTest
     }
 
     [Fact]
-    public void MenuNavigationMovesSelectionAndSubmitPressesIt()
-    {
-        Camera2D();
-        var menu = new GameObject("Menu");
-        var left = Toggle("Left", new Vector3(-2f, 0f, 0f));
-        var right = Toggle("Right", new Vector3(2f, 0f, 0f));
-        left.transform.SetParent(menu.transform);
-        right.transform.SetParent(menu.transform);
-        left.gameObject.AddComponent<InputMTButton>();
-        right.gameObject.AddComponent<InputMTButton>();
-        var m = menu.AddComponent<InputMTMenu>();
-        m.FistItem = left.gameObject;
-        m.ResetSelection = InputMTMenu.ResetSelectionMode.AtStart;
-        Host.RunFrames(2);
-        Assert.Same(left.gameObject, m.Selected);
-
-        Host.SetAxis("Horizontal", 1f);
-        Host.RunFrames(1);
-        Host.SetAxis("Horizontal", 0f);
-        Host.RunFrames(1);
-        Assert.Same(right.gameObject, m.Selected);
-
-        Host.ButtonDown("Submit");
-        Host.RunFrames(1);
-        Host.ButtonUp("Submit");
-        Host.RunFrames(1);
-        Assert.True(right.isOn);
-        Assert.False(left.isOn);
-    }
-
-    [Fact]
     public void MouseEmulatorFollowsHeldButtonInWorldSpace()
     {
         Camera2D();
@@ -276,32 +245,6 @@ public class UITests : EngineTest
         Host.RunFrames(1);
         Assert.Equal(settled, content.anchoredPosition.y, 3);
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
-    }
-
-    [Fact]
-    public void HoverReactionGrowsWhileFingerIsOnButtonAndShrinksWhenItLeaves()
-    {
-        Camera2D();
-        var button = new GameObject("Hover", typeof(SpriteRenderer), typeof(BoxCollider2D));
-        button.SetActive(false);
-        button.GetComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
-        var hover = button.AddComponent<ButtonSelectReaction>();
-        hover.scaleAmount = 0.2f;
-        hover.duration = 0.1f;
-        button.SetActive(true);
-        Assert.NotNull(InputMT.Instance);
-        Host.RunFrames(2);
-
-        Host.MoveMouse(Center);
-        Host.MouseDown();
-        Host.RunSeconds(0.2f);
-        Assert.Equal(1.2f, button.transform.localScale.x, 3);
-
-        Host.MoveMouse(new Vector2(Screen.width - 10f, Center.y));
-        Host.RunSeconds(0.2f);
-        Assert.Equal(1f, button.transform.localScale.x, 3);
-        Host.MouseUp();
-        Host.RunFrames(1);
     }
 
     [Fact]
@@ -640,41 +583,73 @@ public class UITests : EngineTest
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
 
-    // The TouchKit carousel: a tap on the right arrow slides the strip one item, a tap on the centre item names it.
+    // Keys/gamepad on the gallery: Horizontal moves from the first plate to the next, Submit opens it (a dance plate).
     [Fact]
-    public void CarouselSlidesOneItemOnAnArrowTapAndReportsTheCentreTap()
+    public void GamepadMovesAlongThePlatesAndSubmitOpensOne()
     {
-        Camera2D();
-        Func<string, float, GameObject> zone = (name, x) =>
-        {
-            var go = new GameObject(name, typeof(BoxCollider));
-            go.transform.position = new Vector3(x, 0f, 0f);
-            go.GetComponent<BoxCollider>().size = new Vector3(2f, 4f, 1f);
-            return go;
-        };
-        var strip = new GameObject("Strip");
-        strip.SetActive(false);
-        var carousel = strip.AddComponent<HScrollProxyWidget>();
-        carousel.settings = new HScrollProxyWidget.HScrollSettings
-        {
-            itemWidth = 4f,
-            moving = new HScrollProxyWidget.MovingData(),
-            boundFrameData = new HScrollProxyWidget.BoundFrameData { toPanFrame = new System.Collections.Generic.Dictionary<MageAppAspectRatio, Bounds>(), toTapFrame = new System.Collections.Generic.Dictionary<MageAppAspectRatio, Bounds>() },
-            tapObjects = new HScrollProxyWidget.TapData { tapLeft = new[] { zone("Left", -5f) }, tapCenter = new[] { zone("Centre", 0f) }, tapRight = new[] { zone("Right", 5f) } },
-        };
-        var taps = new System.Collections.Generic.List<string>();
-        Messenger.AddListener<int, int>("mg_uiSPTapActiveItem", (item, zoneIndex) => taps.Add(item + ":" + zoneIndex));
-        strip.SetActive(true);
-        Host.RunFrames(2);
+        MainWithUI();
+        var menu = GameObject.Find("ScrollView").GetComponent<InputMTMenu>();
+        var plate = GameObject.Find("Plate_LOSHADKA");
+        Host.SetAxis("Horizontal", 1f);
+        Host.RunFrames(1);
+        Host.SetAxis("Horizontal", 0f);
+        Host.RunFrames(1);
+        Host.ButtonDown("Submit");
+        Host.RunFrames(3);
+        Host.ButtonUp("Submit");
+        Host.RunFrames(1);
+        Assert.Same(plate, menu.Selected);
+        Assert.True(GameController.Instance.danceMode.activeSelf);
+    }
 
-        Tap(new Vector3(5f, 0f, 0f));
-        Host.RunSeconds(0.2f);
-        Assert.InRange(strip.transform.localPosition.x, 0.5f, 3.99f);
-        Host.RunSeconds(0.5f);
-        Assert.Equal(4f, strip.transform.localPosition.x, 3);
+    // A 400 px swipe along the plate row slides the gallery to a plate slot (3 units) to the right.
+    [Fact]
+    public void SwipeSlidesTheGalleryByWholePlates()
+    {
+        MainWithUI();
+        for (float x = 400f; x <= 800f; x += 40f)
+        {
+            Host.SetMouse(new Vector2(x, 600f), true);
+            Host.RunFrames(1);
+        }
+        Host.SetMouse(new Vector2(800f, 600f), false);
+        Host.RunSeconds(1f);
+        float x0 = GameObject.Find("Gallery").transform.localPosition.x;
+        Assert.True(x0 >= 3f);
+        Assert.Equal(0f, x0 % 3f, 3);
+        Assert.False(GameController.Instance.danceMode.activeSelf || GameController.Instance.drawingMode.activeSelf);
+    }
 
-        Tap(Vector3.zero);
-        Assert.Equal(new[] { "1:0" }, taps);
+    // A finger sliding onto the settings button makes it grow, and it shrinks back when the finger leaves; a plate's
+    // picture grows while pressed; the dance screen's radio turns its light on when tapped.
+    [Fact]
+    public void HoveredButtonsGrowAndTheRadioToggles()
+    {
+        MainWithUI();
+        var settings = GameObject.Find("Settings");
+        var at = (Vector2)GameObject.Find("UIViewCamera").GetComponent<Camera>().WorldToScreenPoint(settings.transform.position);
+        Host.SetMouse(at + new Vector2(0f, 150f), true);
+        Host.RunFrames(1);
+        Host.MoveMouse(at);
+        Host.RunSeconds(0.3f);
+        Assert.Equal(1.2f, settings.transform.localScale.x, 3);
+        Host.MoveMouse(at + new Vector2(0f, 300f));
+        Host.RunSeconds(0.3f);
+        Assert.Equal(1f, settings.transform.localScale.x, 3);
+        Host.MouseUp();
+        Host.RunSeconds(1f); // the carousel settles after the drag
+
+        var plate = GameObject.Find("Plate_LOSHADKA");
+        Host.SetMouse(Camera.main.WorldToScreenPoint(plate.transform.position), true); // held: the tap opens on release
+        Host.RunSeconds(0.3f);
+        Assert.Equal(1.2f, plate.transform.Find("Unit").localScale.x, 3);
+        Host.MouseUp();
+        Host.RunFrames(3);
+        var radio = GameObject.Find("Radio");
+        Assert.False(radio.transform.Find("Light").gameObject.activeSelf);
+        Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), radio);
+        Assert.True(radio.transform.Find("Light").gameObject.activeSelf);
+        Assert.False(radio.transform.Find("Dot").gameObject.activeSelf);
     }
 
     // The bundle download tester against the storage server replacement: it prints the shell's lists, then fetches

@@ -186,6 +186,8 @@ namespace Player
             FitToScreen(cam, container, buy.prefabUIView.transform.Find("Clouds").gameObject);
 
             GalleryScroll(GalleryController.Instance.scrollView);
+            GalleryMenu(GalleryController.Instance.scrollView);
+            GalleryCarousel(GalleryController.Instance.gameObject);
             var choose = new GameObject("ChooseMode");
             choose.SetActive(false);
             // The drawing screen's controller, or a stand holding only its home button when the scene has none.
@@ -208,6 +210,7 @@ namespace Player
             recognizer.ExitViewMode = MageAppUIViewMode.InfoView;
             recognizer.drawingScene = drawingUI.gameObject;
             recognizer.danceScene = game.danceMode.GetComponentInChildren<DanceUIController>(true).gameObject;
+            ButtonReactions(settings.gameObject, GalleryController.Instance.scrollView, recognizer.danceScene.GetComponent<DanceUIController>());
             recognizer.chooseScene = Child(choose, "ChooseUI");
             recognizer.chooseScene.AddComponent<ChooseUIController>();
             recognizer.menuBuy = menuBuy;

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Player
+{
+    // The Main scene's input widgets, called from BuildUI: key/gamepad navigation and the swiped carousel of the
+    // gallery's plates, and the buttons' hover and toggle reactions.
+    public static partial class Scenes
+    {
+        // The gallery's plates as a menu for keys and gamepads (TV): Horizontal/Vertical move the selection from the
+        // first plate, Submit presses the selected plate with the emulated mouse (GalleryController's tap). Each plate
+        // shows a blank 2.5-unit sprite, which gives its button its bounds.
+        static void GalleryMenu(GameObject scroll)
+        {
+            var menu = scroll.AddComponent<InputMTMenu>();
+            menu.ResetSelection = InputMTMenu.ResetSelectionMode.AtStart;
+            menu.EmulateMouse = true;
+            foreach (var plate in scroll.GetComponentsInChildren<GalleryPlateController>(true))
+            {
+                plate.gameObject.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f), 1.6f);
+                plate.gameObject.AddComponent<InputMTButton>();
+                menu.FistItem = menu.FistItem ?? plate.gameObject;
+            }
+        }
+
+        // The plate row as a carousel: a swipe or pan slides the gallery one plate slot (3 units) at a time.
+        static void GalleryCarousel(GameObject gallery)
+        {
+            gallery.AddComponent<HScrollProxyWidget>().settings = new HScrollProxyWidget.HScrollSettings
+            {
+                itemWidth = 3f,
+                moving = new HScrollProxyWidget.MovingData(),
+                tapObjects = new HScrollProxyWidget.TapData(),
+                boundFrameData = new HScrollProxyWidget.BoundFrameData { toPanFrame = new Dictionary<MageAppAspectRatio, Bounds>(), toTapFrame = new Dictionary<MageAppAspectRatio, Bounds>() },
+            };
+        }
+
+        // The settings button grows while a finger is over it, and so does a gallery plate's picture (its Unit); the
+        // radio shows which of its two melodies it switched to (Light on, Dot off).
+        static void ButtonReactions(GameObject settings, GameObject scroll, DanceUIController dance)
+        {
+            settings.AddComponent<ButtonSelectReaction>().scaleAmount = 0.2f;
+            foreach (var plate in scroll.GetComponentsInChildren<GalleryPlateController>(true))
+            {
+                var hover = plate.gameObject.AddComponent<ButtonSelectReaction2>();
+                hover.scaleObjects = new List<GameObject> { plate.transform.Find("Unit").gameObject };
+                hover.scaleAmount = 0.2f;
+            }
+            var toggle = dance.radio.AddComponent<ButtonToggleReaction>();
+            toggle.objOn = dance.radio.transform.Find("Light").gameObject;
+            toggle.objOff = dance.radio.transform.Find("Dot").gameObject;
+        }
+    }
+}
