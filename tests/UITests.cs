@@ -627,7 +627,7 @@ public class UITests : EngineTest
     {
         MainWithUI();
         var settings = GameObject.Find("Settings");
-        var at = (Vector2)GameObject.Find("UIViewCamera").GetComponent<Camera>().WorldToScreenPoint(settings.transform.position);
+        var at = (Vector2)Camera.main.WorldToScreenPoint(settings.transform.position);
         Host.SetMouse(at + new Vector2(0f, 150f), true);
         Host.RunFrames(1);
         Host.MoveMouse(at);
