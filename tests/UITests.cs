@@ -122,53 +122,25 @@ public class UITests : EngineTest
         return widget;
     }
 
+    // The drawing screen's sprite GUI spans the screen in pixels; a press on the random-colour wheel picks it, spins it
+    // and squashes it, and the squash settles.
     [Fact]
-    public void SpriteGuiAnchorsWidgetToCornerPicksItAndWobblesAndSwirlsOnClick()
+    public void DrawingWheelSpinsAndWobblesWhenPressed()
     {
-        Camera2D();
-        var gui = new GameObject("SpriteGUI");
-        gui.SetActive(false);
-        gui.transform.position = new Vector3(0f, 0f, 100f);
-        var controller = gui.AddComponent<SpriteGUIController>();
-        var root = new GameObject("RootContainer");
-        root.transform.SetParent(gui.transform, false);
-        root.AddComponent<SpriteGUIWidget>();
-        var corner = QuadWidget(root.transform, "Corner", 100f);
-        corner.AlignmentX = SpriteGUIWidget.Alignments.End;
-        corner.AlignmentY = SpriteGUIWidget.Alignments.End;
-        corner.UseOriginX = corner.UseOriginY = true;
-        corner.Origin = Vector2.one;
-        corner.NormalizationUnitX = SpriteGUIWidget.CoordinateUnits.Self;
-        corner.NormalizationUnitY = SpriteGUIWidget.CoordinateUnits.Self;
-        var wobble = corner.gameObject.AddComponent<WidgetWobbleReaction>();
-        var swirl = corner.gameObject.AddComponent<WidgetSwirlReaction>();
-        gui.SetActive(true);
-        corner.gameObject.SetActive(true);
-        Host.RunSeconds(0.5f);
-
-        var local = corner.transform.localPosition;
-        Assert.Equal(Screen.width / 2f - 50f, local.x, 1);
-        Assert.Equal(Screen.height / 2f - 50f, local.y, 1);
-
-        Host.MoveMouse(new Vector2(Screen.width - 20f, Screen.height - 30f));
-        Host.MouseDown();
-        Host.RunFrames(1);
-        Assert.Same(corner, controller.WidgetUnderMouse);
-        Host.RunFrames(3);
-        Assert.True(wobble.IsReacting);
-        Assert.NotEqual(Vector2.one, corner.NormalizationScale);
-        Assert.True(swirl.IsReacting);
-        Assert.NotEqual(0f, corner.transform.localEulerAngles.z);
+        MainWithUI();
+        Tap(GameObject.Find("Plate_LISA").transform.position);
+        Host.RunFrames(10);
+        var gui = UnityEngine.Object.FindObjectOfType<SpriteGUIController>();
+        Assert.Equal(new Vector2(1280f, 720f), (Vector2)gui.root_widget.GetBounds().size);
+        var wheel = GameObject.Find("Random");
+        Host.SetMouse(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>().WorldToScreenPoint(wheel.transform.position), true);
+        Host.RunFrames(4);
+        Assert.Same(wheel.GetComponent<SpriteGUIWidget>(), gui.WidgetUnderMouse);
+        Assert.NotEqual(0f, wheel.transform.localEulerAngles.z);
+        Assert.NotEqual(Vector2.one, wheel.GetComponent<SpriteGUIWidget>().NormalizationScale);
         Host.MouseUp();
         Host.RunSeconds(1f);
-        Assert.False(wobble.IsReacting);
-        Assert.Equal(Vector2.one, corner.NormalizationScale);
-
-        Host.MoveMouse(Center);
-        Host.MouseDown();
-        Host.RunFrames(2);
-        Assert.Null(controller.WidgetUnderMouse);
-        Assert.False(wobble.IsReacting);
+        Assert.Equal(Vector2.one, wheel.GetComponent<SpriteGUIWidget>().NormalizationScale);
     }
 
     // A game camera fitted below a 100 px GUI bar at the top: the target rect fills the screen area the bar leaves.

@@ -198,6 +198,7 @@ namespace Player
                 drawingUI.home = Child(drawingUI.gameObject, "HomeDraw");
                 drawingUI.home.AddComponent<BoxCollider2D>();
             }
+            DrawingSpriteGUI(drawingUI);
             OnUILayer(ui);
             var exit = Host.CreatePrefab("Exit");
             var no = ViewButton<CloseUIView>(exit, "No", new Vector3(-2f, 0f, -1f));

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Player
 {
     // The Main scene's input widgets, called from BuildUI: key/gamepad navigation and the swiped carousel of the
-    // gallery's plates, and the buttons' hover and toggle reactions.
+    // gallery's plates, the buttons' hover and toggle reactions, and the drawing screen's sprite GUI.
     public static partial class Scenes
     {
         // The gallery's plates as a menu for keys and gamepads (TV): Horizontal/Vertical move the selection from the
@@ -49,6 +49,21 @@ namespace Player
             var toggle = dance.radio.AddComponent<ButtonToggleReaction>();
             toggle.objOn = dance.radio.transform.Find("Light").gameObject;
             toggle.objOff = dance.radio.transform.Find("Dot").gameObject;
+        }
+
+        // The drawing screen's buttons as a sprite GUI whose camera sees them as the UI camera does (a pixel is
+        // 10/Screen.height units): the random-colour wheel spins (swirl) and squashes (wobble) when pressed.
+        static void DrawingSpriteGUI(DrawingUIController drawingUI)
+        {
+            var gui = Child(drawingUI.transform.parent.gameObject, "DrawingGUI", new Vector3(0f, 0f, -10f));
+            gui.transform.localScale = Vector3.one * (10f / Screen.height);
+            gui.AddComponent<SpriteGUIController>().root_container = drawingUI.transform;
+            var wheel = drawingUI.randomBtn.AddComponent<SpriteGUIWidget>();
+            wheel.CollisionMode = SpriteGUIWidget.CollisionModes.Geometry;
+            wheel.NonmeshBounds = new Bounds(Vector3.zero, Vector3.one);
+            wheel.NormalizationUnitX = wheel.NormalizationUnitY = SpriteGUIWidget.CoordinateUnits.Self;
+            wheel.gameObject.AddComponent<WidgetWobbleReaction>();
+            wheel.gameObject.AddComponent<WidgetSwirlReaction>();
         }
     }
 }
