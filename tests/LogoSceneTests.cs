@@ -1,40 +1,58 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
+// Scene 0 as the Player's start plays it: the splash, the logo and its scenario, the tap, the fade into the benchmark
+// (scene 1), which goes on to Main.
 public class LogoSceneTests : EngineTest
 {
+    static string Active => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+
     [Fact]
     public void LogoStaysHiddenAndTimeStoppedUntilTheSplashIsOver()
     {
         Host.LoadScene(0);
-        var logo = GameObject.Find("Logo");
-        Assert.Null(logo);
+        Host.RunSeconds(1.9f);
+        Assert.Null(GameObject.Find("Logo"));
         Assert.Equal(0f, Time.timeScale);
 
-        Host.RunFrames(1);
+        Host.RunSeconds(0.2f);
         Assert.True(GameObject.Find("Logo").activeSelf);
         Assert.Equal(1f, Time.timeScale);
-        Assert.False(GameObject.Find("Splash").GetComponent<WaitForSplashScreen>().enabled);
         Assert.Same(GameObject.Find("EventSystem").GetComponent<UnityEngine.EventSystems.EventSystem>(), UnityEngine.EventSystems.EventSystem.current); // the guard woke the scene's one
     }
 
-    // The logo's scenario reaching its end loads the main scene through the fader, no tap needed.
+    // With no tap, the logo's scenario plays the logo's clip and ends: the fader flashes (collecting the marked
+    // assets) into the benchmark, which measures and loads Main.
     [Fact]
-    public void LogoScenarioEndFlashesIntoTheMainScene()
+    public void LogoScenarioEndFadesThroughTheBenchmarkIntoMain()
     {
-        Player.Scenes.MainCamera();
-        new GameObject("Logo", typeof(BoxCollider)).AddComponent<LogoTap>();
-        new GameObject("SceneFader").AddComponent<SceneFader>();
-        var scenario = new GameObject("LogoScenario");
-        scenario.SetActive(false);
-        var player = scenario.AddComponent<ScenarioPlayer>();
-        player.UseText = true;
-        player.source_code = new TextWithFields { lines = new[] { "wait 1.2", "end" }, objects = new Object[0] };
-        scenario.SetActive(true);
-        Host.RunSeconds(1.1f);
-        Assert.NotNull(GameObject.Find("Logo"));
+        Host.LoadScene(0);
+        Host.RunSeconds(3.9f);
+        Assert.Equal("Logo", Active);
+        Host.RunSeconds(0.4f);
+        Assert.Equal("Main", Active);
+        string[] order = { "Scenario: play Logo", "Scenario: end", "Garbage: destroyed: UnityEngine.Material", "Painting total" };
+        var at = order.Select(s => Host.Log.FindIndex(l => l.Contains(s))).ToArray();
+        Assert.True(at[0] >= 0 && at.Zip(at.Skip(1), (a, b) => a < b).All(x => x), string.Join("\n", Host.Log));
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
+
+    // A tap within LogoTap's first second is ignored; one after it fades into the next scene before the scenario ends.
+    [Fact]
+    public void LogoTapAfterItsLockFadesOn()
+    {
+        Host.LoadScene(0);
+        Host.RunSeconds(2.1f);
+        var logo = GameObject.Find("Logo");
+        Tap(logo.transform.position);
         Host.RunSeconds(0.5f);
-        Assert.Equal(Player.Scenes.MainScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
-        Assert.NotNull(GameObject.Find("StartScreen"));
+        Assert.Equal("Logo", Active);
+
+        Host.RunSeconds(0.5f);
+        Tap(logo.transform.position);
+        Host.RunSeconds(0.3f);
+        Assert.Equal("Main", Active);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Scenario: end"));
     }
 }

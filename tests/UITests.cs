@@ -335,30 +335,6 @@ public class UITests : EngineTest
         Assert.True(Host.QuitRequested);
     }
 
-    // The logo scene's tap and fader as scene 0 holds them (the Player's scene 0 also runs the painting benchmark,
-    // which loads scene 1 by itself at once).
-    [Fact]
-    public void LogoTapAfterItsLockFlashesIntoTheMainScene()
-    {
-        Camera2D();
-        var logo = new GameObject("Logo", typeof(BoxCollider));
-        logo.GetComponent<BoxCollider>().size = new Vector3(6f, 3f, 1f);
-        logo.AddComponent<LogoTap>();
-        new GameObject("SceneFader").AddComponent<SceneFader>();
-        Host.RunFrames(1);
-        Tap(logo.transform.position); // within the first second: ignored
-        Host.RunSeconds(0.5f);
-        Assert.NotNull(GameObject.Find("Logo"));
-
-        Host.RunSeconds(0.6f);
-        Tap(logo.transform.position);
-        Assert.NotNull(GameObject.Find("Logo"));
-        Host.RunSeconds(0.3f);
-        Assert.Equal(Player.Scenes.MainScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
-        Assert.Null(GameObject.Find("Logo"));
-        Assert.NotNull(GameObject.Find("StartScreen"));
-    }
-
     [Fact]
     public void ScreenFaderCoversTheScreenAndFlagsTheFadingView()
     {

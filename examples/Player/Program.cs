@@ -9,7 +9,7 @@ namespace Player
     {
         public static void Main(string[] args)
         {
-            float seconds = args.Length > 0 ? float.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture) : 3f;
+            float seconds = args.Length > 0 ? float.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture) : 6f;
             string data = Path.Combine(Path.GetTempPath(), "game-player");
             Directory.CreateDirectory(data);
             Host.SetDataFolders(data, data);

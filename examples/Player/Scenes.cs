@@ -28,7 +28,8 @@ namespace Player
             return go;
         }
 
-        // Scene 0: the logo, hidden until the splash screen is over.
+        // Scene 0: the logo, hidden until the splash screen is over; then its scenario plays the logo's clip and ends,
+        // which (or a tap after LogoTap's lock) fades into scene 1.
         static void BuildLogo()
         {
             MainCamera();
@@ -38,6 +39,10 @@ namespace Player
 
             var logo = new GameObject("Logo", typeof(BoxCollider));
             logo.GetComponent<BoxCollider>().size = new Vector3(6f, 3f, 1f);
+            AddAnimation(logo, Clip("Logo", 2f));
+            var scenario = Child(logo, "LogoScenario").AddComponent<ScenarioPlayer>();
+            scenario.PrintTrace = true;
+            scenario.source_code = new TextWithFields { objects = new Object[] { logo }, lines = new[] { Obj0 + "play Logo", "end" } };
             new GameObject("Splash").AddComponent<WaitForSplashScreen>().objects = new[] { logo };
             AddLogoTap(logo);
             AddPromoServices();

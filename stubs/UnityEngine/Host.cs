@@ -39,6 +39,13 @@ namespace UnityEngine
             set { Resources.Root = value; }
         }
 
+        // How long the splash screen shows after start (0: none).
+        public static float SplashSeconds
+        {
+            get { return Rendering.SplashScreen.seconds; }
+            set { Rendering.SplashScreen.seconds = value; }
+        }
+
         public static RuntimePlatform Platform
         {
             get { return Application.m_Platform; }
@@ -100,6 +107,7 @@ namespace UnityEngine
             Resources.Reset();
             SceneManagement.SceneManager.Reset();
             RemoteSettingsFile = null;
+            SplashSeconds = Rendering.SplashScreen.DefaultSeconds;
             openedUrls.Clear();
             Frame.RaiseReset();
             lock (logLines)

@@ -1,12 +1,16 @@
 // Part of the Unity engine stand-in: replaces Unity's splash screen state and the Android Java bridge (AndroidJavaObject/AndroidJavaClass).
 namespace UnityEngine.Rendering
 {
-    // The player shows no splash screen here, so it is always over.
+    // The player's splash screen: it shows for the first Host.SplashSeconds (2 s, Unity's default logo duration) of
+    // the run's real time after start, then is over.
     public static class SplashScreen
     {
+        public const float DefaultSeconds = 2f;
+        internal static float seconds = DefaultSeconds;
+
         public static bool isFinished
         {
-            get { return true; }
+            get { return Time.realtimeSinceStartup >= seconds; }
         }
     }
 }
