@@ -110,7 +110,7 @@ public class DanceTests : EngineTest
         Host.RemoteSettingsFile = System.IO.Path.Combine(DataDir, "remote.json");
         System.IO.File.WriteAllText(Host.RemoteSettingsFile, "{\"FirstRate\":1,\"ViewRateNotDraw\":2}");
         Host.LoadScene(0);
-        Host.RunSeconds(1.5f);
+        Host.RunSeconds(3.1f); // the splash (its wait stops time), then the services' one-second wait for the settings
         OpenDance();
         var shown = new System.Collections.Generic.List<bool>();
         for (int play = 1; play <= 3; play++)
