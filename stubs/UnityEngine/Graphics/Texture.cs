@@ -82,12 +82,23 @@ namespace UnityEngine
             {
                 return;
             }
+            if (sw == dw && sh == dh)
+            {
+                s.CopyTo(d);
+                return;
+            }
+            var column = new int[dw];
+            for (int x = 0; x < dw; x++)
+            {
+                column[x] = (int)((x + 0.5f) * sw / dw);
+            }
             for (int y = 0; y < dh; y++)
             {
-                int sy = (int)((y + 0.5f) * sh / dh);
+                var row = s.Slice((int)((y + 0.5f) * sh / dh) * sw, sw);
+                var to = d.Slice(y * dw, dw);
                 for (int x = 0; x < dw; x++)
                 {
-                    d[y * dw + x] = s[sy * sw + (int)((x + 0.5f) * sw / dw)];
+                    to[x] = row[column[x]];
                 }
             }
         }
