@@ -531,22 +531,30 @@ public class UITests : EngineTest
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
 
-    // Keys/gamepad on the gallery: Horizontal moves from the first plate to the next, Submit opens it (a dance plate).
+    // Keys/gamepad on the start screen: Vertical moves from the first plate down to the settings button and back up,
+    // Horizontal on to the next plate, and Submit opens that plate (a dance plate).
     [Fact]
-    public void GamepadMovesAlongThePlatesAndSubmitOpensOne()
+    public void GamepadMovesOverTheStartScreenAndSubmitOpensAPlate()
     {
         MainWithUI();
         var menu = GameObject.Find("ScrollView").GetComponent<InputMTMenu>();
+        System.Action<string, float> move = (axis, value) =>
+        {
+            Host.SetAxis(axis, value);
+            Host.RunFrames(1);
+            Host.SetAxis(axis, 0f);
+            Host.RunFrames(3); // moves come at least 0.05 s apart
+        };
         var plate = GameObject.Find("Plate_LOSHADKA");
-        Host.SetAxis("Horizontal", 1f);
-        Host.RunFrames(1);
-        Host.SetAxis("Horizontal", 0f);
-        Host.RunFrames(1);
+        move("Vertical", -1f);
+        Assert.Same(GameObject.Find("Settings"), menu.Selected);
+        move("Vertical", 1f);
+        move("Horizontal", 1f);
+        Assert.Same(plate, menu.Selected);
         Host.ButtonDown("Submit");
         Host.RunFrames(3);
         Host.ButtonUp("Submit");
         Host.RunFrames(1);
-        Assert.Same(plate, menu.Selected);
         Assert.True(GameController.Instance.danceMode.activeSelf);
     }
 

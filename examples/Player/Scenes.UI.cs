@@ -186,7 +186,7 @@ namespace Player
             FitToScreen(cam, container, buy.prefabUIView.transform.Find("Clouds").gameObject);
 
             GalleryScroll(GalleryController.Instance.scrollView);
-            GalleryMenu(GalleryController.Instance.scrollView);
+            GalleryMenu(GalleryController.Instance.scrollView, settings.gameObject);
             GalleryCarousel(GalleryController.Instance.gameObject);
             var choose = new GameObject("ChooseMode");
             choose.SetActive(false);

@@ -7,12 +7,14 @@ namespace Player
     // gallery's plates, the buttons' hover and toggle reactions, and the drawing screen's sprite GUI.
     public static partial class Scenes
     {
-        // The gallery's plates as a menu for keys and gamepads (TV): Horizontal/Vertical move the selection from the
-        // first plate, Submit presses the selected plate with the emulated mouse (GalleryController's tap). Each plate
-        // shows a blank 2.5-unit sprite, which gives its button its bounds.
-        static void GalleryMenu(GameObject scroll)
+        // The start screen as a menu for keys and gamepads (TV): Horizontal/Vertical move the selection from the first
+        // plate among the plates and the settings button, Submit presses the selected one with the emulated mouse
+        // (GalleryController's tap, the button's press). Each plate shows a blank 2.5-unit sprite for its bounds.
+        static void GalleryMenu(GameObject scroll, GameObject settings)
         {
             var menu = scroll.AddComponent<InputMTMenu>();
+            menu.ExtraHierarchies = new[] { settings.transform };
+            settings.AddComponent<InputMTButton>();
             menu.ResetSelection = InputMTMenu.ResetSelectionMode.AtStart;
             menu.EmulateMouse = true;
             foreach (var plate in scroll.GetComponentsInChildren<GalleryPlateController>(true))
