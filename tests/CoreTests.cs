@@ -5,12 +5,22 @@ using Xunit;
 
 public class CoreTests : EngineTest
 {
-    [Fact]
-    public void SettingsComeFromTheAssetOfTheRunningPlatformAndStore()
+    // A start built for each platform reads its store's settings assets (PrjSettings names the store) and reaches Main.
+    [Theory]
+    [InlineData(RuntimePlatform.OSXEditor, "AppSettings_unityeditor_std")]
+    [InlineData(RuntimePlatform.Android, "AppSettings_android_google")]
+    [InlineData(RuntimePlatform.IPhonePlayer, "AppSettings_ios_apple")]
+    public void EachPlatformStartsWithItsStoresSettingsAndReachesMain(RuntimePlatform platform, string appSettings)
     {
-        Assert.True(PrjSettings.instance.activePlatformSettings.usingInputMT);
-        Assert.Equal("AppSettings_unityeditor_std", PrjSettings.GetAssetNameToActivePlatform("AppSettings"));
+        Host.Platform = platform;
+        AppStatics.Restore();
+        Player.Scenes.Register();
+        Host.LoadScene(0);
+        Host.RunSeconds(4.5f);
+        Assert.Equal(appSettings, AppSettings.assetFullName);
         Assert.Equal(3, AppSettings.instance.scene.bannerIndex);
+        Assert.Equal("Main", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception") || l.StartsWith("[Error]"));
     }
 
     [Fact]

@@ -15,6 +15,10 @@ namespace Player
             Host.SetDataFolders(data, data);
             Host.SetScreen(1280, 720, 320f);
             Host.RemoteSettingsFile = args.Length > 1 && args[1] != "" ? Path.GetFullPath(args[1]) : null; // remote settings JSON (e.g. the storage address)
+            if (args.Length > 3)
+            {
+                Host.Platform = Enum.Parse<RuntimePlatform>(args[3]); // the build's platform (Android, IPhonePlayer)
+            }
             Scenes.Register();
             Host.LoadScene(args.Length > 2 ? int.Parse(args[2]) : 0); // the scene to play first, as the editor plays the open one
             Host.RunSeconds(seconds);

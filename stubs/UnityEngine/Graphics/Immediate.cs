@@ -150,7 +150,8 @@ namespace UnityEngine
 
         public static string operatingSystem
         {
-            get { return RuntimeInformation.OSDescription; }
+            // Android's player names its API level ("Android OS 9 / API-28 (...)"), as a phone would.
+            get { return Application.platform == RuntimePlatform.Android ? "Android OS 9 / API-28 (stand-in)" : RuntimeInformation.OSDescription; }
         }
 
         public static string processorType
