@@ -160,6 +160,25 @@ public class IapTests : EngineTest
         Assert.Null(GameObject.Find("ParentalGateUIView(Clone)"));
     }
 
+    // On a portrait screen a tap on the main scene's lock opens the portrait gate (and only that), whose close box is on
+    // the screen and closes it.
+    [Fact]
+    public void PortraitGateHasItsCloseBoxOnTheScreen()
+    {
+        Host.SetScreen(720, 1280, 320f);
+        Host.LoadScene(Player.Scenes.MainScene);
+        Host.RunFrames(40);
+        Tap(GameObject.Find("BuyMenuOpen").transform.position);
+        var gate = GameObject.Find("ParentalGateUIView_P(Clone)");
+        Assert.False(GameController.Instance.danceMode.activeSelf); // the tap reached the lock, not the plate beside it
+        Host.RunFrames(2);
+        Vector2 close = Camera.main.WorldToScreenPoint(gate.GetComponent<BoxCollider>().bounds.center);
+        Assert.True(new Rect(0f, 0f, 720f, 1280f).Contains(close), close.ToString());
+        FingerTap(close);
+        Assert.True(gate == null);
+        Assert.Null(GameObject.Find("InAppUIView"));
+    }
+
     [Fact]
     public void CountryTierIsStoredAndReadBackAndSharingReachesNoSibling()
     {

@@ -28,6 +28,7 @@ namespace Player
                 uiCam.GetComponent<Camera>().orthographicSize = 5f;
                 uiCam.GetComponent<Camera>().depth = 10f;
                 uiCam.GetComponent<Camera>().clearFlags = CameraClearFlags.Depth; // an overlay: what it misses is looked for below it
+                uiCam.GetComponent<Camera>().cullingMask = 1 << UILayer; // the UI only: the scene below is the main camera's
             }
             if (Object.FindObjectOfType<Fading>() == null)
             {
@@ -82,6 +83,7 @@ namespace Player
             controller.radio = radio;
             controller.home = home;
             controller.buttonsAnim = buttonsAnim;
+            OnUILayer(ui); // seen by the modes' UI camera
         }
 
         // The full-version offer, and scene 4, the pipes puzzle (in screen points: the camera shows 1280x720 units): a pipe whose water the child

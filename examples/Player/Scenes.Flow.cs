@@ -185,11 +185,13 @@ namespace Player
             camera.AddComponent<SuperCam2>().cam = camera.GetComponent<Camera>();
             var glow = Host.CreatePrefab("Glow");
             glow.AddComponent<SpriteRenderer>();
+            glow.layer = 1; // TransparentFX, the layer TouchEffect leaves to its own camera
             var touchRoot = new GameObject("TouchEffects");
             var touchCamera = Child(touchRoot, "TouchCamera", new Vector3(0f, 0f, -10f));
             var touchCam = touchCamera.AddComponent<Camera>();
             touchCam.orthographic = true;
             touchCam.clearFlags = CameraClearFlags.Depth; // the glow is drawn over the scene
+            touchCam.cullingMask = 1 << glow.layer; // it sees the glow only, so taps reach the main camera
             touchCamera.AddComponent<TouchEffect>().effectTouch = glow;
             Script(camera, "MyAudioModeButton", ("uriAudioObject", "Audio/audioFon"));
 
@@ -199,6 +201,7 @@ namespace Player
             game.rateView = new GameObject("RateView");
             Child(game.rateView, "RateClose", new Vector3(0f, 0f, -1f)).AddComponent<BoxCollider2D>().gameObject.AddComponent<Caltavel_DestroyView>();
             game.rateView.SetActive(false);
+            OnUILayer(game.rateView); // seen and tapped through the UI cameras
             var start = new GameObject("StartScreen");
             Script(start, "Caltavel_StartScrn", ("bckgInfo", Data("SoundInfo", ("length", 12f), ("tactCount", 32))),
                 ("frameAnimInfo", Beat("Frame-dance")), ("buyButtAnimInfo", Beat("Buy-pulse")), ("restoreButtAnimInfo", Beat("Restore-pulse")),

@@ -11,9 +11,8 @@ namespace Player
             var view = PurchaseView();
             Host.RegisterResource("UI/InAppUIView_en", view);
             Host.RegisterResource("UI/InAppUIView_ru", view);
-            var gate = ParentalGateView();
-            Host.RegisterResource("UI/ParentalGateUIView", gate);
-            Host.RegisterResource("UI/ParentalGateUIView_P", gate);
+            Host.RegisterResource("UI/ParentalGateUIView", ParentalGateView("ParentalGateUIView", new Vector3(560f, 280f, 0f)));
+            Host.RegisterResource("UI/ParentalGateUIView_P", ParentalGateView("ParentalGateUIView_P", new Vector3(280f, 560f, 0f)));
         }
 
         // A button with a collider of the given size, no wobble.
@@ -51,17 +50,17 @@ namespace Player
             return OnUILayer(view); // seen and tapped through the UI camera, over the touch wall
         }
 
-        // The gate, laid out in screen points (the service scales it to the camera): a close box at the top right, and
-        // the tinted back screen.
-        static GameObject ParentalGateView()
+        // The gate, laid out in screen points (the service scales it to the camera): a close box at the top right (of a
+        // 1280x720 screen, or of a 720x1280 one for the portrait prefab), and the tinted back screen.
+        static GameObject ParentalGateView(string name, Vector3 closeBox)
         {
-            var gate = Host.CreatePrefab("ParentalGateUIView");
+            var gate = Host.CreatePrefab(name);
             var back = new GameObject("BackScreen", typeof(MeshRenderer));
             back.transform.parent = gate.transform;
             back.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Color")) { color = Color.white };
             back.AddComponent<ParentalGateBackScreen>();
             var close = gate.AddComponent<BoxCollider>();
-            close.center = new Vector3(560f, 280f, 0f);
+            close.center = closeBox;
             close.size = new Vector3(80f, 80f, 10f);
             gate.AddComponent<ParentalGateController>();
             return gate;
