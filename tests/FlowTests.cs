@@ -272,12 +272,10 @@ public class FlowTests : EngineTest
     [Fact]
     public void ViewerArrowsBrowseTheCharactersAndPlayRunsTheShownOne()
     {
-        Host.LoadScene(Player.Scenes.MainScene);
+        Host.LoadScene(Player.Scenes.ViewerScene);
         Host.RunFrames(2);
-        GameObject.Find("StartScreen").SetActive(false);
-        var viewer = Resources.FindObjectsOfTypeAll<GameObject>().First(g => g.name == "ViewerMode").transform;
-        viewer.gameObject.SetActive(true);
-        Host.RunFrames(1);
+        var viewer = GameObject.Find("ViewerMode").transform;
+        Assert.Equal(Vector3.zero, viewer.Find("LISA").localPosition);
         Tap(Camera.main, GameObject.Find("Prev"));
         Assert.Equal(Vector3.zero, viewer.Find("SLON").localPosition);
         Assert.Equal(-3000f, viewer.Find("LISA").localPosition.x);

@@ -4,8 +4,8 @@ using UnityEngine;
 
 namespace Player
 {
-    // Scene 2 ("Main"): cameras, the start screen (a dancing character per gallery plate), the
-    // character viewer and the modes a plate opens, as the main scene file would hold them.
+    // Scene 2 ("Main"): cameras, the start screen (a dancing character per gallery plate) and the modes a plate
+    // opens, as the main scene file would hold them; scene 5, the character viewer.
     public static partial class Scenes
     {
         public static readonly string[] Characters = { "LISA", "LOSHADKA", "OBEZJAN", "SLON" };
@@ -100,13 +100,15 @@ namespace Player
             Script(logo, "LogoTap", ("levelToLoad", 1));
         }
 
-        // The character viewer (opened as a view, so it starts hidden): one item per character, shown at
-        // the centre in turn by the arrows; play runs the item's head animation (marked by Anim_Time_Debugger).
+        // Scene 5 ("Viewer"), the character viewer, a scene of its own (nothing in the code opens it; the start's
+        // <scene> argument plays it): one item per character, shown at the centre in turn by the arrows; play runs
+        // the item's head animation (marked by Anim_Time_Debugger).
         static void BuildViewer()
         {
+            MainCamera();
+            new GameObject("InputMT").AddComponent<InputMT>(); // the taps' multitouch input (the logo wakes it in a start from scene 0)
             string[] heads = { "FOXC_HEAD", "HORS_HEAD", "MONKEY_LOOP", "Slon_3" };
             var viewer = new GameObject("ViewerMode");
-            viewer.SetActive(false);
             var characters = new GameObject[Characters.Length];
             for (int i = 0; i < Characters.Length; i++)
             {
@@ -254,7 +256,6 @@ namespace Player
                     item.drawScenario.SetActive(false);
                 }
             }
-            BuildViewer();
             BuildLangMenu();
             game.startScreen = start;
             game.drawingMode = drawing;

@@ -6,10 +6,13 @@ namespace Player
     // The scenes the code loads by build index, built as the scene files would hold them.
     public static partial class Scenes
     {
+        public const int ViewerScene = 5;
+
         public static void Register()
         {
             Host.RegisterScene(0, "Logo", BuildLogo);
             Host.RegisterScene(1, "Benchmark", BuildBenchmark);
+            Host.RegisterScene(ViewerScene, "Viewer", BuildViewer);
             RegisterFlow();
             RegisterUI();
             RegisterIap();
