@@ -9,8 +9,8 @@ namespace Player
     {
         static DanceButton DanceBtn(GameObject parent, string name, DanceButtonType type, Vector3 pos)
         {
-            var go = Child(parent, name, pos);
-            go.AddComponent<BoxCollider2D>();
+            var go = Child(parent, name, Vector3.Scale(pos, ScreenToDesign)); // placed on the 10-unit screen
+            go.AddComponent<BoxCollider2D>().size = ScreenToDesign;
             var btn = go.AddComponent<DanceButton>();
             btn.btnType = type;
             return btn;
@@ -25,7 +25,7 @@ namespace Player
                 uiCam.tag = "UICamera";
                 uiCam.transform.position = new Vector3(0f, 0f, -10f);
                 uiCam.GetComponent<Camera>().orthographic = true;
-                uiCam.GetComponent<Camera>().orthographicSize = 5f;
+                uiCam.AddComponent<CameraSizeToUIView>(); // the 768-unit design
                 uiCam.GetComponent<Camera>().depth = 10f;
                 uiCam.GetComponent<Camera>().clearFlags = CameraClearFlags.Depth; // an overlay: what it misses is looked for below it
                 uiCam.GetComponent<Camera>().cullingMask = 1 << UILayer; // the UI only: the scene below is the main camera's
@@ -53,7 +53,7 @@ namespace Player
                 var btn = DanceBtn(ui, "B_" + (i + 1) + "A", DanceButtonType.B_1A + i, new Vector3(-5.25f + 1.5f * i, -4f, 0f));
                 Child(btn.gameObject, "NB");
                 Child(btn.gameObject, "AB").SetActive(false);
-                btn.gameObject.AddComponent<CircleCollider2D>();
+                btn.gameObject.AddComponent<CircleCollider2D>().radius = ScreenToDesign.x / 2f;
                 anims[i] = AddAnimation(btn.gameObject, Clip("Button-dance", 1f, 0.1f));
                 buttons[i] = btn.gameObject;
             }

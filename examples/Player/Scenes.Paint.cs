@@ -58,8 +58,8 @@ namespace Player
 
         static DrawingButton DrawBtn(GameObject parent, string name, ButtonType type, Vector3 pos, Color color = default(Color))
         {
-            var go = Child(parent, name, pos);
-            go.AddComponent<BoxCollider2D>();
+            var go = Child(parent, name, Vector3.Scale(pos, ScreenToDesign)); // placed on the 10-unit screen
+            go.AddComponent<BoxCollider2D>().size = ScreenToDesign;
             var btn = go.AddComponent<DrawingButton>();
             btn.btnType = type;
             btn.color = color;

@@ -53,16 +53,17 @@ namespace Player
             toggle.objOff = dance.radio.transform.Find("Dot").gameObject;
         }
 
-        // The drawing screen's buttons as a sprite GUI whose camera sees them as the UI camera does (a pixel is
-        // 10/Screen.height units): the random-colour wheel spins (swirl) and squashes (wobble) when pressed.
+        // The drawing screen's buttons as a sprite GUI whose camera sees them as the UI camera does (a pixel is twice
+        // the size CameraSizeToUIView gives it over Screen.height): the random-colour wheel spins (swirl) and squashes
+        // (wobble) when pressed.
         static void DrawingSpriteGUI(DrawingUIController drawingUI)
         {
             var gui = Child(drawingUI.transform.parent.gameObject, "DrawingGUI", new Vector3(0f, 0f, -10f));
-            gui.transform.localScale = Vector3.one * (10f / Screen.height);
+            gui.transform.localScale = Vector3.one * (2f * MgCommonUtils.CalcCamSizeToUIView(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>()) / Screen.height);
             gui.AddComponent<SpriteGUIController>().root_container = drawingUI.transform;
             var wheel = drawingUI.randomBtn.AddComponent<SpriteGUIWidget>();
             wheel.CollisionMode = SpriteGUIWidget.CollisionModes.Geometry;
-            wheel.NonmeshBounds = new Bounds(Vector3.zero, Vector3.one);
+            wheel.NonmeshBounds = new Bounds(Vector3.zero, ScreenToDesign); // its collider's size
             wheel.NormalizationUnitX = wheel.NormalizationUnitY = SpriteGUIWidget.CoordinateUnits.Self;
             wheel.gameObject.AddComponent<WidgetWobbleReaction>();
             wheel.gameObject.AddComponent<WidgetSwirlReaction>();
