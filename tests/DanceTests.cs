@@ -221,14 +221,13 @@ public class DanceTests : EngineTest
         Host.LoadScene(Player.Scenes.MainScene);
         Host.RunSeconds(1f);
         var music = GameObject.Find("_fvtAuto_audioFon").GetComponent<AudioSource>();
-        music.gameObject.AddComponent<RestartFonAudio>().foneAudioLevel = Player.Scenes.MainScene;
         Host.LoadScene(Player.Scenes.MainScene);
         Host.RunSeconds(1f);
         Assert.Single(Object.FindObjectsOfType<AudioSource>(), a => a.name == "_fvtAuto_audioFon");
         Assert.True(music.isPlaying);
         Assert.InRange(music.time, 1.9f, 2.1f);
 
-        Host.LoadScene(4);
+        Host.LoadScene(3);
         Host.RunSeconds(1f);
         Assert.False(music.isPlaying);
         Host.LoadScene(Player.Scenes.MainScene);

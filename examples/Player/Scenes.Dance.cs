@@ -36,6 +36,16 @@ namespace Player
             }
         }
 
+        // The radio's MelodyButton (on the press: the radio's collider is off until the next melody is in): a tap slides
+        // its dot out, on to the next of three places and back in.
+        static void MelodyDot(GameObject radio, GameObject dot)
+        {
+            AddAnimation(dot, Clip("Dot_out", 0.3f), Clip("Dot_in", 0.3f));
+            var melody = radio.AddComponent<MelodyButton>();
+            melody.widgetSettings = new ButtonWidget.ButtonWidgetSettings { widget = radio, useMouseDown = true, isTouchEffect = false, parentalGate = false, touchEffect = new TouchEffectParameters() };
+            melody.dot = dot;
+        }
+
         static void BuildDanceUI(GameObject dance, Caltavel_Buttons_Anim buttonsAnim)
         {
             ModeOverlay();
@@ -59,7 +69,7 @@ namespace Player
             }
             var radio = DanceBtn(ui, "Radio", DanceButtonType.radio, new Vector3(5f, 3.5f, 0f)).gameObject;
             Child(radio, "Body");
-            Child(radio, "Dot");
+            MelodyDot(radio, Child(radio, "Dot", new Vector3(-60f, 0f, 0f)));
             Child(radio, "Light");
             var home = DanceBtn(ui, "Home", DanceButtonType.home, new Vector3(-5.5f, 4f, 0f)).gameObject;
             buttonsAnim._buttons = anims;

@@ -89,6 +89,7 @@ namespace Player
             var source = music.AddComponent<AudioSource>();
             source.clip = AudioClip.Create("fon", 44100 * 12, 1, 44100, false);
             source.loop = true;
+            music.AddComponent<RestartFonAudio>().foneAudioLevel = MainScene; // pauses outside the Main scene
             Host.RegisterResource(path, music);
         }
 

@@ -29,7 +29,8 @@ namespace Player
             var cas = casGO.AddComponent<ContourAnalyzisSettings>();
             cas.TileSize = 32;
             cas.DelayBeforeAccept = 0.5f;
-            cas.BrushPresets = new[] { new CanvasBrushPreset { name = "marker", interval = 0.25f, random = false } };
+            cas.BrushPresets = new[] { new CanvasBrushPreset { name = "marker", interval = 0.25f, random = false,
+                paintSound = Resources.Load<AudioClip>("Sounds/paint"), eraseSound = Resources.Load<AudioClip>("Sounds/erase") } };
 
             var picture = new GameObject("Picture", typeof(MeshRenderer));
             picture.transform.SetParent(parent, false);

@@ -18,6 +18,7 @@ namespace Player
             RegisterIap();
             RegisterPromo();
             RegisterDance();
+            RegisterSounds();
         }
 
         public static GameObject MainCamera(float orthographicSize = 5f)

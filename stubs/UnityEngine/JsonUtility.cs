@@ -26,6 +26,10 @@ namespace UnityEngine
     {
         const int MaxDepth = 10;
 
+        // Set while Resources reads a JSON asset: there an object reference is the Resources path of the asset it
+        // names (a scene or asset file names it by guid).
+        [ThreadStatic] internal static bool assetReferences;
+
         public static string ToJson(object obj)
         {
             return ToJson(obj, false);
@@ -260,6 +264,11 @@ namespace UnityEngine
         static bool Read(JToken token, Type type, object current, int depth, out object value)
         {
             value = current;
+            if (assetReferences && typeof(Object).IsAssignableFrom(type) && token.Type == JTokenType.String)
+            {
+                value = Resources.Load((string)token, type);
+                return true;
+            }
             if (typeof(Object).IsAssignableFrom(type) || depth > MaxDepth)
             {
                 return false;

@@ -55,7 +55,8 @@ namespace UnityEngine
     // a loader returns null when it cannot give the asked type.
     // A .json file gives a ScriptableObject (or other Object) filled by JsonUtility: of the type its top-level
     // "m_Script" string names (full or simple type name) when that fits the asked type, else of the asked type
-    // when it is concrete; a TextAsset when asked for TextAsset or Object without "m_Script".
+    // when it is concrete; a TextAsset when asked for TextAsset or Object without "m_Script". In it an object
+    // reference is given as the Resources path of the asset it names.
     public static class Resources
     {
         static readonly List<KeyValuePair<string, Func<string, Type, Object>>> loaders = new List<KeyValuePair<string, Func<string, Type, Object>>>
@@ -407,7 +408,16 @@ namespace UnityEngine
                 : (Object)Activator.CreateInstance(target, true);
             asset.name = Path.GetFileNameWithoutExtension(file);
             asset.MarkAsset();
-            JsonUtility.FromJsonOverwrite(text, asset);
+            bool outer = JsonUtility.assetReferences;
+            JsonUtility.assetReferences = true;
+            try
+            {
+                JsonUtility.FromJsonOverwrite(text, asset);
+            }
+            finally
+            {
+                JsonUtility.assetReferences = outer;
+            }
             if (asset is ScriptableObject so)
             {
                 Lifecycle.AwakenScriptableObject(so);
