@@ -241,52 +241,30 @@ public class UITests : EngineTest
         Assert.Equal(100f, CustomScreen.GetMousePos().x, 3);
     }
 
+    // The iPhone X start (2436x1125) holds SetPosIphoneX: the drawing and dance buttons move clear of the corners (in
+    // design units), the plate row shrinks, the strip over the home indicator shows; the buy menu's fix then moves its
+    // close button, shrinks its centre and lets Restore run. The Player's own screen holds no such fix.
     [Fact]
-    public void IphoneXLayoutMovesButtonsClearOfTheNotchAndShrinksPlates()
+    public void IphoneXStartMovesButtonsClearOfTheCornersAndShrinksThePlates()
     {
-        var root = new GameObject("UI", typeof(RectTransform));
-        root.SetActive(false);
-        Func<string, GameObject> rt = name =>
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(root.transform, false);
-            ((RectTransform)go.transform).anchoredPosition = new Vector2(10f, 500f);
-            return go;
-        };
-        var fix = root.AddComponent<SetPosIphoneX>();
-        fix.infoMenuBut = rt("Menu"); fix.backBut = rt("Back"); fix.homeDrawBut = rt("HomeDraw");
-        fix.undoBut = rt("Undo"); fix.redoBut = rt("Redo"); fix.areaL = rt("AreaL"); fix.areaR = rt("AreaR");
-        fix.chMelody = rt("Melody"); fix.homeDanceBut = rt("HomeDance"); fix.cheatBut = rt("Cheat");
-        fix.chooseButtons = rt("Choose"); fix.BottomNotTouch = rt("BottomNotTouch");
-        fix.BottomNotTouch.SetActive(false);
-        var platesParent = rt("PlatesView");
-        ((RectTransform)platesParent.transform).sizeDelta = new Vector2(800f, 1000f);
-        fix.plates = new GameObject("Plates", typeof(RectTransform));
-        fix.plates.transform.SetParent(platesParent.transform, false);
-        root.SetActive(true);
-        Host.RunFrames(1);
+        MainWithUI();
+        Assert.Null(UnityEngine.Object.FindObjectOfType<SetPosIphoneX>());
+        Host.SetScreen(2436, 1125, 320f);
+        MainWithUI();
+        Assert.NotNull(GameObject.Find("BottomNotTouch"));
+        var game = GameController.Instance;
+        Assert.Equal(4f * 768f / 5f - 100f, game.drawingMode.transform.Find("DrawingUI/HomeDraw").localPosition.y, 2);
+        Assert.Equal(4f * 768f / 5f - 60f, game.danceMode.transform.Find("DanceUI/Home").localPosition.y, 2);
+        Assert.Equal(60f, game.danceMode.transform.Find("DanceUI/AreaL").localPosition.y, 2);
+        Assert.Equal(0.95f, GalleryController.Instance.scrollView.GetComponent<ScrollRectMT>().content.localScale.x, 3);
 
-        Assert.Same(fix, SetPosIphoneX.Instance);
-        Assert.True(fix.BottomNotTouch.activeSelf);
-        Assert.Equal(425f, ((RectTransform)fix.infoMenuBut.transform).anchoredPosition.y, 3);
-        Assert.Equal(650f, ((RectTransform)fix.chooseButtons.transform).anchoredPosition.y, 3);
-        Assert.Equal(400f, ((RectTransform)fix.undoBut.transform).anchoredPosition.y, 3);
-        Assert.Equal(740f, ((RectTransform)fix.chMelody.transform).anchoredPosition.y, 3);
-        Assert.Equal(0.95f, fix.plates.transform.localScale.x, 3);
-        Assert.Equal(962f, ((RectTransform)platesParent.transform).sizeDelta.y, 3);
-
-        // The buy menu opened later: its close button moves down, its centre shrinks, its restore command is on.
-        var restore = new GameObject("Restore", typeof(BoxCollider)).AddComponent<IAPUICommandButton>();
-        restore.action = IAPAction.Restore;
-        var inApp = new GameObject("MenuBuy").AddComponent<SetInAppIphoneX>();
-        inApp.close = rt("Close");
-        inApp.center = rt("Center");
-        inApp.restore = restore.gameObject;
-        Assert.False(restore.widgetSettings.canExecute);
-        Host.RunFrames(1);
-        Assert.Equal(425f, ((RectTransform)inApp.close.transform).anchoredPosition.y, 3);
-        Assert.Equal(0.9f, inApp.center.transform.localScale.x, 3);
-        Assert.True(restore.widgetSettings.canExecute);
+        Tap(GameObject.Find("BuyMenuOpen").transform.position);
+        var menu = GameObject.Find("MenuBuy(Clone)").transform;
+        Host.RunFrames(2);
+        Assert.Equal(540f - 75f, menu.Find("CloseMenu").localPosition.y, 2);
+        Assert.Equal(0.9f, menu.Find("Center").localScale.x, 3);
+        Assert.True(menu.Find("Restore").GetComponent<IAPUICommandButton>().widgetSettings.canExecute);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
 
     // A tap button as a scene holds it: a box collider and the widget's default settings.
@@ -408,13 +386,13 @@ public class UITests : EngineTest
         var menu = GameObject.Find("MenuBuy(Clone)");
         Assert.Same(GameObject.Find("MenuBuy").transform, menu.transform.parent);
         Assert.True(AppState.instance.isShowDummyView);
-        Assert.True(menu.transform.Find("Plates").GetComponent<Animation>().IsPlaying("Plates-in"));
+        Assert.True(menu.transform.Find("Center/Plates").GetComponent<Animation>().IsPlaying("Plates-in"));
         Assert.NotNull(GameObject.Find("ParentalGateUIView(Clone)")); // the lock's own purchase path
         Host.RunFrames(2);
         FingerTap(new Vector3(-4f, -3f, 0f)); // a tap refuses the gate
         Assert.Null(GameObject.Find("ParentalGateUIView(Clone)"));
         Host.RunSeconds(0.6f);
-        Assert.True(menu.transform.Find("Plates").GetComponent<Animation>().IsPlaying("Plates-loop"));
+        Assert.True(menu.transform.Find("Center/Plates").GetComponent<Animation>().IsPlaying("Plates-loop"));
 
         TapUI("CloseMenu");
         Assert.True(GameObject.Find("Lock_" + Player.Scenes.LockedProduct).GetComponent<Animation>().IsPlaying("Lock-back"));

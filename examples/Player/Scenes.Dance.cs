@@ -56,11 +56,12 @@ namespace Player
                 Host.RegisterResource("Sounds/" + song, clip);
             }
             var ui = Child(dance, "DanceUI");
+            var areas = new[] { Child(ui, "AreaL"), Child(ui, "AreaR") }; // the left and right hand's buttons
             var buttons = new GameObject[8];
             var anims = new Animation[8];
             for (int i = 0; i < 8; i++)
             {
-                var btn = DanceBtn(ui, "B_" + (i + 1) + "A", DanceButtonType.B_1A + i, new Vector3(-5.25f + 1.5f * i, -4f, 0f));
+                var btn = DanceBtn(areas[i / 4], "B_" + (i + 1) + "A", DanceButtonType.B_1A + i, new Vector3(-5.25f + 1.5f * i, -4f, 0f));
                 Child(btn.gameObject, "NB");
                 Child(btn.gameObject, "AB").SetActive(false);
                 btn.gameObject.AddComponent<CircleCollider2D>().radius = ScreenToDesign.x / 2f;

@@ -135,6 +135,49 @@ namespace Player
             button.AddComponent<AnchorWidget>().anchor = AnchorWidget.AnchorType.BottomLeft;
         }
 
+        // iPhone X. The buy menu always carries its fix (SetInAppIphoneX: the close button, the centre holding the panel
+        // and plates, the restore command), which acts only where the scene holds SetPosIphoneX. The scene holds it on
+        // the iPhone X screen, told as Caltavel_SuperCamera tells it: the short side at most 0.47 of the long one
+        // (1125/2436). It moves the settings, choose-screen, drawing and dance buttons (in design units) clear of the
+        // corners, shrinks the gallery's plate row and shows the untouchable strip over the home indicator.
+        static void IphoneX(GameObject ui, GameObject buyMenu, GameObject settings, DrawingUIController drawing, DanceUIController dance, GameObject choose)
+        {
+            var inApp = buyMenu.AddComponent<SetInAppIphoneX>();
+            inApp.close = buyMenu.transform.Find("CloseMenu").gameObject;
+            inApp.close.AddComponent<RectTransform>();
+            inApp.center = Child(buyMenu, "Center");
+            buyMenu.transform.Find("InApp").SetParent(inApp.center.transform, false);
+            buyMenu.transform.Find("Plates").SetParent(inApp.center.transform, false);
+            inApp.restore = buyMenu.transform.Find("Restore").gameObject;
+            var restore = inApp.restore.AddComponent<IAPUICommandButton>();
+            restore.action = IAPAction.Restore;
+            restore.widgetSettings = new ButtonWidget.ButtonWidgetSettings { widget = inApp.restore, isTouchEffect = false, parentalGate = false, touchEffect = new TouchEffectParameters() };
+            if ((float)Screen.height / Screen.width > 0.47f)
+            {
+                return;
+            }
+            var fix = ui.AddComponent<SetPosIphoneX>();
+            fix.BottomNotTouch = Child(ui, "BottomNotTouch", new Vector3(0f, -738f, -5f));
+            fix.BottomNotTouch.AddComponent<BoxCollider2D>().size = new Vector2(4000f, 60f);
+            fix.BottomNotTouch.SetActive(false);
+            fix.infoMenuBut = settings;
+            fix.plates = GalleryController.Instance.scrollView.GetComponent<ScrollRect>().content.gameObject;
+            fix.backBut = Child(choose, "Back", new Vector3(-845f, 614f, 0f));
+            fix.chooseButtons = Child(choose, "Buttons", new Vector3(0f, -460f, 0f));
+            fix.homeDrawBut = drawing.home;
+            fix.undoBut = drawing.prevBtn;
+            fix.redoBut = drawing.nextBtn;
+            fix.cheatBut = drawing.transform.Find("Cheat").gameObject;
+            fix.areaL = dance.transform.Find("AreaL").gameObject;
+            fix.areaR = dance.transform.Find("AreaR").gameObject;
+            fix.chMelody = dance.radio;
+            fix.homeDanceBut = dance.home;
+            foreach (var go in new[] { fix.infoMenuBut, fix.backBut, fix.chooseButtons, fix.homeDrawBut, fix.undoBut, fix.redoBut, fix.cheatBut, fix.areaL, fix.areaR, fix.chMelody, fix.homeDanceBut })
+            {
+                go.AddComponent<RectTransform>();
+            }
+        }
+
         static void BuildMainWithUI()
         {
             BuildMain();
@@ -199,6 +242,9 @@ namespace Player
                 drawingUI.home.AddComponent<BoxCollider2D>();
             }
             DrawingSpriteGUI(drawingUI);
+            var danceUI = game.danceMode.GetComponentInChildren<DanceUIController>(true);
+            var chooseUI = Child(choose, "ChooseUI");
+            IphoneX(ui, buy.prefabUIView, settings.gameObject, drawingUI, danceUI, chooseUI);
             OnUILayer(ui);
             var exit = Host.CreatePrefab("Exit");
             var no = ViewButton<CloseUIView>(exit, "No", new Vector3(-2f, 0f, -1f));
@@ -210,9 +256,9 @@ namespace Player
             recognizer.exitView = exit;
             recognizer.ExitViewMode = MageAppUIViewMode.InfoView;
             recognizer.drawingScene = drawingUI.gameObject;
-            recognizer.danceScene = game.danceMode.GetComponentInChildren<DanceUIController>(true).gameObject;
+            recognizer.danceScene = danceUI.gameObject;
             ButtonReactions(settings.gameObject, GalleryController.Instance.scrollView, recognizer.danceScene.GetComponent<DanceUIController>());
-            recognizer.chooseScene = Child(choose, "ChooseUI");
+            recognizer.chooseScene = chooseUI;
             recognizer.chooseScene.AddComponent<ChooseUIController>();
             recognizer.menuBuy = menuBuy;
             ui.SetActive(true);
