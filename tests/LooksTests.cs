@@ -32,6 +32,17 @@ public class LooksTests : EngineTest
         Assert.All(mesh.colors, c => Assert.Equal(new Color(0.6f, 0.8f, 1f, 1f), c));
     }
 
+    // The gallery's scroll view is a rounded frame in its world-space canvas, its edge softened by one pixel of the main camera.
+    [Fact]
+    public void GalleryScrollViewIsARoundedFrameWithAOnePixelEdge()
+    {
+        Host.LoadScene(Player.Scenes.MainScene);
+        Host.RunFrames(2);
+        var frame = GalleryController.Instance.scrollView.GetComponent<RoundRectGraphic>().materialForRendering;
+        Assert.Equal(0.4f, frame.GetFloat("_BorderRadius"));
+        Assert.Equal(2f * Camera.main.orthographicSize / Screen.height, frame.GetFloat("_BorderBlur"), 4);
+    }
+
     [Fact]
     public void TheDanceScreenGlowsAndItsDancerCastsAShadowOnTheBackdrop()
     {

@@ -1,3 +1,4 @@
+using Beldero.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -98,14 +99,17 @@ namespace Player
         }
 
         // The gallery's drag (ScrollRectMT): the scene's event system, a world-space canvas on the gallery (seen by the
-        // main camera), the scroll view a raycast target framing the plate row, which is its content and moves up and down.
+        // main camera), the scroll view a raycast target framing the plate row, which is its content and moves up and down:
+        // its rounded frame (RoundRectGraphic, translucent as a scroll view's background), its edge softened by a screen pixel.
         static void GalleryScroll(GameObject view)
         {
             new GameObject("EventSystem", typeof(EventSystem));
             view.transform.parent.gameObject.AddComponent<RectTransform>();
             view.transform.parent.gameObject.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
             view.AddComponent<RectTransform>().sizeDelta = new Vector2(12f, 6f);
-            view.AddComponent<Text>();
+            var frame = view.AddComponent<RoundRectGraphic>();
+            frame.roundRect = new RoundRect { radius = 0.4f, blur = 0f };
+            frame.color = new Color(1f, 1f, 1f, 0.4f);
             var scroll = view.AddComponent<ScrollRectMT>();
             scroll.content = view.transform.GetChild(0).gameObject.AddComponent<RectTransform>();
             scroll.content.sizeDelta = new Vector2(12f, 6f);
