@@ -146,22 +146,19 @@ public class FlowTests : EngineTest
         }
     }
 
+    // The start screen frames the camera; the drawing scenario's first step (focuson on the picture) flies it there.
     [Fact]
     public void FocusonFliesTheMainCameraToTheObject()
     {
-        var cam = Player.Scenes.MainCamera(5f);
-        cam.AddComponent<SuperCam2>();
-        var target = new GameObject("Target");
-        target.transform.position = new Vector3(3f, 2f, 0f);
-        target.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(200, 200), new Rect(0, 0, 200, 200), new Vector2(0.5f, 0.5f), 100f);
-        Scenario("Focus", new Object[] { target }, Obj0 + "focuson 0.5 0.9", "log flow focused");
-        Host.RunFrames(1);
-        Assert.Equal(0, Count("flow focused"));
-        Host.RunSeconds(0.6f);
-        Assert.Equal(1, Count("flow focused"));
-        Assert.Equal(3f, cam.transform.position.x, 2);
-        Assert.Equal(2f, cam.transform.position.y, 2);
-        Assert.InRange(cam.GetComponent<Camera>().orthographicSize, 1f, 2f);
+        Host.LoadScene(Player.Scenes.MainScene);
+        Host.RunFrames(40);
+        var cam = Camera.main;
+        Assert.Equal(-0.5f, cam.transform.position.y, 3);
+        Tap(cam, GameObject.Find("Plate_LISA"), 0.7f);
+        Assert.Equal(0f, cam.transform.position.x, 2); // the picture's 4x4 board, centred, all the height (a phone's size)
+        Assert.Equal(0f, cam.transform.position.y, 2);
+        Assert.Equal(2f, cam.orthographicSize, 2);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
 
     [Fact]

@@ -282,7 +282,7 @@ public class PaintTests : EngineTest
         Host.LoadScene(Player.Scenes.MainScene);
         Host.RunFrames(40);
         Tap(Camera.main, GameObject.Find("Plate_LISA"));
-        Host.RunFrames(2);
+        Host.RunSeconds(0.6f); // the camera flies to the picture
         drawable = Object.FindObjectOfType<ContourDrawable>();
         cas = MonoBehaviourSingleton<ContourAnalyzisSettings>.Instance;
     }

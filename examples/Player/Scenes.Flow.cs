@@ -179,12 +179,6 @@ namespace Player
         {
             RegisterMusic("Audio/audioFon");
             var camera = MainCamera(5f);
-            var framing = camera.AddComponent<Caltavel_SuperCamera>();
-            framing.RectSize = new Vector2(12f, 6f);
-            framing.CamPos = new Vector3(0f, 0f, -10f);
-            framing.RectSize_small = new Vector2(12f, 6f); // the whole plate row (11.5 wide) on a phone too
-            framing.CamPos_small = new Vector3(0f, -0.5f, -10f);
-            framing.enable = true;
             camera.AddComponent<SuperCam2>().cam = camera.GetComponent<Camera>();
             var glow = Host.CreatePrefab("Glow");
             glow.AddComponent<SpriteRenderer>();
@@ -206,6 +200,14 @@ namespace Player
             game.rateView.SetActive(false);
             OnUILayer(game.rateView); // seen and tapped through the UI cameras
             var start = new GameObject("StartScreen");
+            // The start screen frames the main camera (Caltavel_SuperCamera rewrites it every frame); once a mode hides
+            // the start screen it yields the camera to SuperCam2's flights (the scenarios' focuson), until Home reloads.
+            var framing = Child(start, "Framing").AddComponent<Caltavel_SuperCamera>();
+            framing.RectSize = new Vector2(12f, 6f);
+            framing.CamPos = new Vector3(0f, 0f, -10f);
+            framing.RectSize_small = new Vector2(12f, 6f); // the whole plate row (11.5 wide) on a phone too
+            framing.CamPos_small = new Vector3(0f, -0.5f, -10f);
+            framing.enable = true;
             Script(start, "Caltavel_StartScrn", ("bckgInfo", Data("SoundInfo", ("length", 12f), ("tactCount", 32))),
                 ("frameAnimInfo", Beat("Frame-dance")), ("buyButtAnimInfo", Beat("Buy-pulse")), ("restoreButtAnimInfo", Beat("Restore-pulse")),
                 ("animCountPlay", 1), ("animCountDelay", 2));

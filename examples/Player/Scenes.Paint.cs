@@ -37,6 +37,8 @@ namespace Player
             var drawable = picture.AddComponent<ContourDrawable>();
             drawable.LineArt = RingLineArt(64);
             drawable.DrawingZoneFullRect = new Rect(-2f, -2f, 4f, 4f);
+            // The picture's board over its zone: what the scenario's focuson frames.
+            picture.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(-2f, -2f), new Vector3(2f, -2f), new Vector3(-2f, 2f), new Vector3(2f, 2f) }, triangles = new[] { 0, 2, 1, 2, 3, 1 } };
             var path = new PaintPath { looped = true };
             for (int i = 0; i < 8; i++)
             {
@@ -110,7 +112,7 @@ namespace Player
                 {
                     var player = scenario.gameObject.AddComponent<ScenarioPlayer>();
                     player.source_code = new TextWithFields { objects = new Object[] { picture, finished },
-                        lines = new[] { "draw", "\tstep 1", "\t\t" + Obj0 + "show", "\t\t" + Obj1 + "hide",
+                        lines = new[] { "thread focus", "\t" + Obj0 + "focuson 0.5 0.9", "draw", "\tstep 1", "\t\t" + Obj0 + "show", "\t\t" + Obj1 + "hide",
                             "\tstep 2", "\t\t" + Obj0 + "hide", "\t\t" + Obj1 + "show", "end" } };
                 }
             }
