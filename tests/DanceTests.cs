@@ -133,7 +133,7 @@ public class DanceTests : EngineTest
 
     // The pipes puzzle (scene 4): the water waits in the pipe until dragged; from the balloon on it flows by
     // itself, fills the balloon, and the flower's listener plays its clip and its one-shot sound, which is then cleared;
-    // the next puzzle's sub-listener switches it on.
+    // the next puzzle's sub-listener switches it on, and it is done the same way.
     [Fact]
     public void DraggingTheWaterAlongThePipeFillsTheBalloonAndTheFlowerBlooms()
     {
@@ -143,13 +143,7 @@ public class DanceTests : EngineTest
         var balloon = GameObject.Find("Balloon").transform.Find("water_drops").GetComponent<MeshRenderer>().sharedMaterial;
         Assert.Equal(63, GameObject.Find("Pipe").GetComponent<MeshFilter>().sharedMesh.vertexCount);
         Assert.Equal(0f, system.PipeProgress);
-        for (int k = 0; k <= 50; k++)
-        {
-            var w = k <= 40 ? new Vector3(-500f + 10f * k, 2.5f * k, 0f) : new Vector3(-100f + 10f * (k - 40), 100f, 0f);
-            Host.SetMouse(Camera.main.WorldToScreenPoint(w), true);
-            Host.RunFrames(1);
-        }
-        Host.SetMouse(Vector2.zero, false);
+        DragWater(0f);
         Assert.InRange(system.PipeProgress, 460f, 500f);
         Host.RunSeconds(4.5f);
         Assert.True(balloon.GetFloat("_FillAmount") > 1f);
@@ -158,9 +152,27 @@ public class DanceTests : EngineTest
         Assert.True(GameObject.Find("_auto_audio_Flower-bloom").GetComponent<AudioSource>().isPlaying);
         Assert.False(flower.GetComponent<PipeSystemAnimListener>().enabled);
         var next = GameObject.Find("NextPipes").GetComponent<PipeSystem>();
-        Assert.True(next.enabled && next.PipeProgress > 0f); // the chained puzzle's water set off
+        Assert.True(next.enabled && next.PipeProgress == 0f); // the next puzzle's water waits for the finger
         Host.RunSeconds(1.5f);
         Assert.Null(GameObject.Find("_auto_audio_Flower-bloom"));
+
+        DragWater(-300f);
+        Host.RunSeconds(4.5f);
+        Assert.True(GameObject.Find("NextFlower").GetComponent<Animation>().IsPlaying("Flower-bloom"));
+        Assert.False(GameObject.Find("NextFlower").GetComponent<PipeSystemAnimListener>().enabled);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
+
+    // A finger drags the water from the pipe's open end (at height y) to the balloon.
+    static void DragWater(float y)
+    {
+        for (int k = 0; k <= 50; k++)
+        {
+            var w = k <= 40 ? new Vector3(-500f + 10f * k, y + 2.5f * k, 0f) : new Vector3(-100f + 10f * (k - 40), y + 100f, 0f);
+            Host.SetMouse(Camera.main.WorldToScreenPoint(w), true);
+            Host.RunFrames(1);
+        }
+        Host.SetMouse(Vector2.zero, false);
     }
 
     // The hands show the first taps; a dance button starts the opened character's dance on the next beat, then

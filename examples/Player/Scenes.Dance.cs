@@ -138,6 +138,39 @@ namespace Player
             return pipe;
         }
 
+        // A puzzle on root (names starting with prefix, y its height): the pipe the child drags the water along, the
+        // balloon, the exit pipe and the flower whose direct listener blooms when the water is through.
+        static PipeSystem PipePuzzle(GameObject root, string prefix, float y, Material material)
+        {
+            var system = root.AddComponent<PipeSystem>();
+            system.WaterTexPath = "Pipes/Water";
+            system.WaterMaterial = material;
+            system.ProgressEventsInfo = new[] { "0 <", "900 <out_" + prefix + "Flower" };
+
+            var pipe = PipeMesh(root, prefix + "Pipe", new Vector2(-500f, y), new Vector2(-100f, y + 100f), material);
+            var balloon = Child(root, prefix + "Balloon", new Vector3(0f, y + 100f, 0f));
+            var b = balloon.AddComponent<Pipe>();
+            b.isBallon = true;
+            b.drops_data = new[] { new Vector3(-50f, 0f, 40f), new Vector3(0f, 0f, 80f), new Vector3(50f, 0f, 40f) };
+            var exit = PipeMesh(root, prefix + "Exit", new Vector2(100f, y + 100f), new Vector2(500f, y + 100f), material);
+            b.end0 = new Pipe.PipeEnd { id = 0, pipe = pipe, side = 1 };
+            b.end1 = new Pipe.PipeEnd { id = 1, pipe = exit, side = 0 };
+            pipe.end1.pipe = exit.end0.pipe = b;
+            exit.end0.side = 1;
+            system.StartingPipe = pipe;
+
+            var flower = Child(root, prefix + "Flower", new Vector3(300f, y + 100f, 0f));
+            var bloom = Clip("Flower-bloom", 1f, 0.5f);
+            AddAnimation(flower, bloom);
+            var listener = flower.AddComponent<PipeSystemAnimListener>();
+            listener.isDirectlyListner = true;
+            listener.foneAnim[PipeSystemFlowListener.FlowDirection.Forward] = new AnimClipItemData
+            {
+                animClip = bloom, animSource = flower, audioClip = AudioClip.Create("Flower-bloom", 44100, 1, 44100, false)
+            };
+            return system;
+        }
+
         static void BuildPipes()
         {
             MainCamera(360f);
@@ -148,39 +181,11 @@ namespace Player
             }
             var root = new GameObject("Pipes");
             root.SetActive(false); // Awake once the pipes are linked, as in the scene file
-            var system = root.AddComponent<PipeSystem>();
-            system.WaterTexPath = "Pipes/Water";
-            system.WaterMaterial = material;
-            system.ProgressEventsInfo = new[] { "0 <", "900 <out_Flower" };
-
-            var pipe = PipeMesh(root, "Pipe", new Vector2(-500f, 0f), new Vector2(-100f, 100f), material);
-            var balloon = Child(root, "Balloon", new Vector3(0f, 100f, 0f));
-            var b = balloon.AddComponent<Pipe>();
-            b.isBallon = true;
-            b.drops_data = new[] { new Vector3(-50f, 0f, 40f), new Vector3(0f, 0f, 80f), new Vector3(50f, 0f, 40f) };
-            var exit = PipeMesh(root, "Exit", new Vector2(100f, 100f), new Vector2(500f, 100f), material);
-            b.end0 = new Pipe.PipeEnd { id = 0, pipe = pipe, side = 1 };
-            b.end1 = new Pipe.PipeEnd { id = 1, pipe = exit, side = 0 };
-            pipe.end1.pipe = exit.end0.pipe = b;
-            exit.end0.side = 1;
-            system.StartingPipe = pipe;
-
-            var flower = Child(root, "Flower", new Vector3(300f, 100f, 0f));
-            var bloom = Clip("Flower-bloom", 1f, 0.5f);
-            AddAnimation(flower, bloom);
-            var listener = flower.AddComponent<PipeSystemAnimListener>();
-            listener.isDirectlyListner = true;
-            listener.foneAnim[PipeSystemFlowListener.FlowDirection.Forward] = new AnimClipItemData
-            {
-                animClip = bloom, audioClip = AudioClip.Create("Flower-bloom", 44100, 1, 44100, false)
-            };
-            // The next puzzle waits switched off until the water is through: its sub-listener switches it on.
+            PipePuzzle(root, "", 0f, material);
+            // The next puzzle, the same below, waits switched off until the water is through: its sub-listener switches
+            // it on.
             var next = Child(root, "NextPipes");
-            var nextSystem = next.AddComponent<PipeSystem>();
-            nextSystem.WaterTexPath = "Pipes/Water";
-            nextSystem.WaterMaterial = material;
-            nextSystem.StartingPipe = PipeMesh(next, "NextPipe", new Vector2(-500f, -200f), new Vector2(500f, -200f), material);
-            nextSystem.enabled = false;
+            PipePuzzle(next, "Next", -300f, material).enabled = false;
             next.AddComponent<PipeSystemSubListener>();
             root.SetActive(true);
         }
