@@ -56,4 +56,46 @@ public class SceneComponentTests : EngineTest
         Assert.Equal(0f, dot.localPosition.x);
         Assert.True(dot.GetComponent<Animation>().IsPlaying("Dot_in"));
     }
+
+    // The settings view's links open the home page, a support mail and the privacy page, each past the parental gate.
+    [Fact]
+    public void SettingsLinksOpenTheirPagesPastTheGate()
+    {
+        Host.LoadScene(Player.Scenes.MainScene);
+        Host.RunFrames(40);
+        Tap(GameObject.Find("Settings").transform.position);
+        Host.RunSeconds(1f);
+        foreach (var link in new[] { "HomePage", "Support", "Privacy" })
+        {
+            Tap(GameObject.Find(link).transform.position, GameObject.Find("UIViewCamera").GetComponent<Camera>());
+            Host.RunSeconds(0.5f);
+            SwipeDown();
+        }
+        Assert.Equal("http://home.example", Host.OpenedUrls[0]);
+        Assert.StartsWith("mailto:support@app-support.example?subject=Support%20for", Host.OpenedUrls[1]);
+        Assert.Equal("http://home.example/privacy", Host.OpenedUrls[2]);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
+
+    // With the remote settings FirstRate 1 and RateType 2, the rate view on the way home from the dance asks for the
+    // review at once (ReviewButtonIOS) and opens the store review page past the parental gate (ReviewButton).
+    [Fact]
+    public void RateViewButtonsOpenTheReview()
+    {
+        Host.RemoteSettingsFile = System.IO.Path.Combine(DataDir, "remote.json");
+        System.IO.File.WriteAllText(Host.RemoteSettingsFile, "{\"FirstRate\":1,\"RateType\":2}");
+        Host.LoadScene(0);
+        Host.RunSeconds(3.1f);
+        OpenPlate("LOSHADKA");
+        Tap(UICamera, GameObject.Find("Home"));
+        Host.RunSeconds(1.2f);
+        Tap(UICamera, GameObject.Find("RateView/ReviewIOS"));
+        Assert.Equal(new[] { "market://details?id=com.example.app" }, Host.OpenedUrls);
+        Tap(UICamera, GameObject.Find("RateView/Review"));
+        Host.RunSeconds(0.5f);
+        Assert.Single(Host.OpenedUrls); // the gate first
+        SwipeDown();
+        Assert.Equal(2, Host.OpenedUrls.Count);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
 }

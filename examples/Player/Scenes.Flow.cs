@@ -197,6 +197,7 @@ namespace Player
             // The "rate us" view shown on the way home after enough plays: its button goes on home.
             game.rateView = new GameObject("RateView");
             Child(game.rateView, "RateClose", new Vector3(0f, 0f, -1f)).AddComponent<BoxCollider2D>().gameObject.AddComponent<Caltavel_DestroyView>();
+            RateButtons(game.rateView);
             game.rateView.SetActive(false);
             OnUILayer(game.rateView); // seen and tapped through the UI cameras
             var start = new GameObject("StartScreen");

@@ -54,6 +54,7 @@ namespace Player
             var form = Child(Child(view, "SettingsForm"), "settings_form", new Vector3(0f, 0f, -2f));
             var bubbles = Child(form, "Bubbles");
             var close = ViewButton<AnimCloseUIView>(form, "CloseSettings", new Vector3(4f, 3.5f, -3f));
+            SettingsLinks(form);
             AddAnimation(view, Clip("InSettings_new", 0.5f), Clip("InSettings_iphoneX", 0.5f));
             AddAnimation(bubbles, Clip("InBubbles_new", 0.5f), Clip("Bubbles", 1f), Clip("InBubbles", 0.5f));
             close.UIView = view;

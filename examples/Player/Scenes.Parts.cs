@@ -1,0 +1,26 @@
+using UnityEngine;
+
+namespace Player
+{
+    // Scene components placed in the Main scene's views: the settings form's links and the rate view's review buttons.
+    public static partial class Scenes
+    {
+        // The settings form's links, each behind the parental gate: the home page, a support mail and the privacy page.
+        static void SettingsLinks(GameObject form)
+        {
+            ViewButton<UrlHomeButton>(form, "HomePage", new Vector3(-2f, -2f, -3f)).widgetSettings.parentalGate = true;
+            ViewButton<SupportButton>(form, "Support", new Vector3(0f, -2f, -3f)).widgetSettings.parentalGate = true;
+            var privacy = ViewButton<UriOpenButton>(form, "Privacy", new Vector3(2f, -2f, -3f));
+            privacy.widgetSettings.parentalGate = true;
+            privacy.defaultUri = "http://home.example/privacy";
+        }
+
+        // The rate view's review buttons: the store review page behind the parental gate (ReviewButton), and the review
+        // request whose gate the remote setting RateType 2 drops (ReviewButtonIOS, which then says Rate_App_Close).
+        static void RateButtons(GameObject rateView)
+        {
+            ViewButton<ReviewButton>(rateView, "Review", new Vector3(-2f, -2f, -1f)).widgetSettings.parentalGate = true;
+            ViewButton<ReviewButtonIOS>(rateView, "ReviewIOS", new Vector3(2f, -2f, -1f));
+        }
+    }
+}
