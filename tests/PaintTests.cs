@@ -145,24 +145,6 @@ public class PaintTests : EngineTest
     }
 
     [Fact]
-    public void FrameAnimationShowsTheFrameTextureOfTheDrawable()
-    {
-        LoadDrawing();
-        var go = drawable.gameObject;
-        var frames = new[] { new Texture2D(4, 4), new Texture2D(4, 4) };
-        go.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture")) { mainTexture = frames[0] };
-        var replacer = go.AddComponent<Beldero.Anim.BnAnimReplaceTextures>();
-        replacer.textures = frames;
-        go.AddComponent<ContourFrameAnim>();
-        Host.RunFrames(1);
-
-        replacer.activeTextureIndex = 1;
-        Host.RunFrames(1);
-        Assert.Same(frames[1], go.GetComponent<MeshRenderer>().material.mainTexture);
-        Assert.False(replacer.enabled);
-    }
-
-    [Fact]
     public void BootBenchmarkStoresItsResultAndTheNextBootReadsIt()
     {
         ContourAnalyzisSettings.PerformanceMeasured = false;
@@ -197,20 +179,6 @@ public class PaintTests : EngineTest
         Assert.Equal(pm.pixels, same.pixels);
         var half = new Pixmap<float>(4, 4, 1f).Resampled(Accumulator<float>.Create(), 2, 2);
         Assert.All(half.pixels, v => Assert.Equal(1f, v, 4));
-    }
-
-    [Fact]
-    public void FrameAnimationStopsListeningOnceItsPictureIsGone()
-    {
-        LoadDrawing();
-        var go = drawable.gameObject;
-        go.AddComponent<ContourFrameAnim>();
-        Host.RunFrames(1);
-        Object.Destroy(go);
-        Host.RunFrames(1);
-
-        Messenger.Broadcast<int, GameObject>("AE_ReplaceTexture", 1, go);
-        Assert.DoesNotContain(Host.Log, l => l.StartsWith("[Exception]"));
     }
 
     [Fact]

@@ -98,4 +98,22 @@ public class SceneComponentTests : EngineTest
         Assert.Equal(2, Host.OpenedUrls.Count);
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
+
+    // The drawing scenario plays the picture's frame animation when it shows the picture: two frames, then the
+    // picture's own texture again.
+    [Fact]
+    public void DrawingPictureStepsThroughItsFrames()
+    {
+        OpenPlate("LISA");
+        var picture = Object.FindObjectOfType<ContourDrawable>().gameObject;
+        var frames = picture.GetComponent<Beldero.Anim.BnAnimReplaceTextures>().textures;
+        Host.RunSeconds(0.2f);
+        Assert.Same(frames[0], picture.GetComponent<MeshRenderer>().material.mainTexture);
+        Host.RunSeconds(0.5f);
+        Assert.Same(frames[1], picture.GetComponent<MeshRenderer>().material.mainTexture);
+        Host.RunSeconds(1f);
+        var own = picture.GetComponent<MeshRenderer>().material.mainTexture;
+        Assert.True(own != null && own != frames[0] && own != frames[1]);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
 }

@@ -104,6 +104,7 @@ namespace Player
             c.drawingSound = AudioClip.Create("drawing", 44100 * 8, 1, 44100, false);
             c.casGO = BuildDrawing(Child(drawing, "CanvasDrawingScene").transform);
             var picture = c.casGO.transform.parent.Find("Picture").gameObject;
+            FrameAnim(picture);
             var finished = Child(drawing, "Finished");
             finished.SetActive(false);
             foreach (Transform scenario in drawing.transform)
@@ -112,7 +113,7 @@ namespace Player
                 {
                     var player = scenario.gameObject.AddComponent<ScenarioPlayer>();
                     player.source_code = new TextWithFields { objects = new Object[] { picture, finished },
-                        lines = new[] { "thread focus", "\t" + Obj0 + "focuson 0.5 0.9", "draw", "\tstep 1", "\t\t" + Obj0 + "show", "\t\t" + Obj1 + "hide",
+                        lines = new[] { "thread focus", "\t" + Obj0 + "focuson 0.5 0.9", "draw", "\tstep 1", "\t\t" + Obj0 + "show", "\t\t" + Obj0 + "play Picture-frames 1 nowait", "\t\t" + Obj1 + "hide",
                             "\tstep 2", "\t\t" + Obj0 + "hide", "\t\t" + Obj1 + "show", "end" } };
                 }
             }

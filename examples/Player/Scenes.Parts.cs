@@ -2,9 +2,23 @@ using UnityEngine;
 
 namespace Player
 {
-    // Scene components placed in the Main scene's views: the settings form's links and the rate view's review buttons.
+    // Scene components placed in the Main scene: the picture's frame animation, the settings form's links and the rate
+    // view's review buttons.
     public static partial class Scenes
     {
+        // The drawing's frame animation: its clip "Picture-frames" steps BnAnimReplaceTextures' frame index through two
+        // blank frames and back to the picture's own texture; ContourFrameAnim shows each frame in the picture's
+        // average colour. The drawing scenario plays it when the picture is shown.
+        static void FrameAnim(GameObject picture)
+        {
+            picture.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture")) { mainTexture = new Texture2D(4, 4) };
+            picture.AddComponent<Beldero.Anim.BnAnimReplaceTextures>().textures = new Texture[] { new Texture2D(4, 4), new Texture2D(4, 4) };
+            picture.AddComponent<ContourFrameAnim>();
+            var frames = new AnimationClip { name = "Picture-frames" };
+            frames.SetCurve("", typeof(Beldero.Anim.BnAnimReplaceTextures), "activeTextureIndex", AnimationCurve.Linear(0f, 0f, 1.5f, 3f));
+            AddAnimation(picture, frames);
+        }
+
         // The settings form's links, each behind the parental gate: the home page, a support mail and the privacy page.
         static void SettingsLinks(GameObject form)
         {
