@@ -116,4 +116,24 @@ public class SceneComponentTests : EngineTest
         Assert.True(own != null && own != frames[0] && own != frames[1]);
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
+
+    // The language menu's flags: hidden (the choices moved to x 90) until the remote setting FlagShow is 1.
+    [Fact]
+    public void LanguageFlagsFollowTheRemoteFlagShow()
+    {
+        Host.LoadScene(Player.Scenes.MainScene);
+        Host.RunFrames(2);
+        Assert.False(GameObject.Find("LangMenu/LangActive/Active_en").transform.Find("Flag").gameObject.activeSelf);
+        Assert.Equal(90f, GameObject.Find("LangMenu/LangSelection/Choice_ru").transform.localPosition.x);
+
+        Restart();
+        Host.RemoteSettingsFile = System.IO.Path.Combine(DataDir, "remote.json");
+        System.IO.File.WriteAllText(Host.RemoteSettingsFile, "{\"FlagShow\":1}");
+        Host.LoadScene(0);
+        Host.RunSeconds(3.1f);
+        Host.LoadScene(Player.Scenes.MainScene);
+        Host.RunFrames(2);
+        Assert.True(GameObject.Find("LangMenu/LangActive/Active_en").transform.Find("Flag").gameObject.activeSelf);
+        Assert.True(GameObject.Find("LangMenu/LangSelection/Choice_ru").transform.Find("Flag").gameObject.activeSelf);
+    }
 }

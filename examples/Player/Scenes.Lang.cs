@@ -43,6 +43,7 @@ namespace Player
                 Quad(menu, name).AddComponent<TextureLangSwitcher>();
             }
             Quad(menu, "LangBoard").AddComponent<MeshLangSwitcher>();
+            LangFlags(menu);
             menu.SetActive(true);
             return menu;
         }

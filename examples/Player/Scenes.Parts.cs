@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Player
 {
-    // Scene components placed in the Main scene: the picture's frame animation, the settings form's links and the rate
+    // Scene components placed in the Main scene: the picture's frame animation, the language menu's flags, the settings form's links and the rate
     // view's review buttons.
     public static partial class Scenes
     {
@@ -17,6 +17,26 @@ namespace Player
             var frames = new AnimationClip { name = "Picture-frames" };
             frames.SetCurve("", typeof(Beldero.Anim.BnAnimReplaceTextures), "activeTextureIndex", AnimationCurve.Linear(0f, 0f, 1.5f, 3f));
             AddAnimation(picture, frames);
+        }
+
+        // The language menu's FlagOnOff: the current language (name, flag) and the choice of languages (back, name,
+        // flag), whose flags the remote setting FlagShow shows; without them the choices move to x 90.
+        static void LangFlags(GameObject menu)
+        {
+            var flags = menu.AddComponent<FlagOnOff>();
+            flags.langActive = Child(menu, "LangActive");
+            flags.langSelection = Child(menu, "LangSelection");
+            foreach (var lang in new[] { "en", "ru" })
+            {
+                var active = Child(flags.langActive, "Active_" + lang);
+                var choice = Child(flags.langSelection, "Choice_" + lang);
+                Child(choice, "Back");
+                foreach (var item in new[] { active, choice })
+                {
+                    Child(item, "Name");
+                    Child(item, "Flag");
+                }
+            }
         }
 
         // The settings form's links, each behind the parental gate: the home page, a support mail and the privacy page.
