@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using OVH.StorageServices;
+using RENNOVIA.FileStorage;
+using RENNOVIA.Services.Shell;
+using RESTClient;
 using UnityEngine;
 using Xunit;
 
@@ -139,5 +143,13 @@ static class AppStatics
         foreach (var (field, value) in initial)
             field.SetValue(null, value);
         Messenger.eventTable.Clear();
+        // The remote-content services keep their lists and caches in statics: blank, as in a new process.
+        foreach (var t in new[] { typeof(ShellManager), typeof(ConfigManager), typeof(RemoteSettingsManager), typeof(PathUtil), typeof(Client), typeof(AudioLoader) })
+        {
+            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly))
+            {
+                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : f.FieldType == typeof(string) ? "" : f.FieldType == typeof(AssetBundleCache) ? new AssetBundleCache() : null);
+            }
+        }
     }
 }

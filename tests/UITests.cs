@@ -586,18 +586,11 @@ public class UITests : EngineTest
         Assert.False(radio.transform.Find("Dot").gameObject.activeSelf);
     }
 
-    // The bundle download tester against the storage server replacement: it prints the shell's lists, then fetches
+    // The start's bundle download tester against the storage server replacement: it prints the shell's lists, then fetches
     // each bundle and prints what it holds.
     [Fact]
     public void TesterPrintsTheShellListsAndDownloadsEachBundle()
     {
-        foreach (var t in new[] { typeof(ShellManager), typeof(ConfigManager), typeof(RemoteSettingsManager), typeof(PathUtil), typeof(Client), typeof(AudioLoader), typeof(MgLocalPrefs) })
-        {
-            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly))
-            {
-                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : f.FieldType == typeof(string) ? "" : f.FieldType == typeof(AssetBundleCache) ? new AssetBundleCache() : null);
-            }
-        }
         Host.AppVersion = "1.0.0";
         int port = StorageServer.Server.FreePort();
         string root = Path.Combine(DataDir, "storage");
@@ -618,8 +611,7 @@ public class UITests : EngineTest
         }));
         using (new StorageServer.Server(root, port))
         {
-            new GameObject("Tester").AddComponent<Tester>();
-            Assert.NotNull(AppState.instance);
+            Host.LoadScene(0); // the Services object holds the Tester
             var end = DateTime.UtcNow.AddSeconds(10);
             while (!Host.Log.Any(l => l.Contains("is dowloaded")) && DateTime.UtcNow < end)
             {

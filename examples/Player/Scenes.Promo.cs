@@ -28,6 +28,7 @@ namespace Player
             services.AddComponent<ZalteRex.Services.Push.OneSignalPushController>();
             services.AddComponent<RENNOVIA.Services.DynamicLinks.AppsIdentifiersContoller>();
             services.AddComponent<CrossPromoStateController>();
+            services.AddComponent<Tester>(); // lists the shell's bundles and downloads them (ShellManager.DownloadBundle)
         }
 
         // A blank quad of the given size, drawn with a plain material.
