@@ -31,16 +31,9 @@ public class RemoteTests : EngineTest, IDisposable
         Boot();
     }
 
-    // The app's start: the remote-storage statics as at launch, the host's app version and settings file.
+    // The app's start: the host's app version and settings file (the harness blanks the remote-storage statics).
     void Boot()
     {
-        foreach (var t in new[] { typeof(ShellManager), typeof(ConfigManager), typeof(RemoteSettingsManager), typeof(PathUtil), typeof(Client), typeof(AudioLoader) })
-        {
-            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly))
-            {
-                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : f.FieldType == typeof(string) ? "" : f.FieldType == typeof(AssetBundleCache) ? new AssetBundleCache() : null);
-            }
-        }
         Host.AppVersion = "1.0.0";
         Host.RemoteSettingsFile = settingsFile;
     }
