@@ -42,7 +42,8 @@ namespace Player
         {
             AddAnimation(dot, Clip("Dot_out", 0.3f), Clip("Dot_in", 0.3f));
             var melody = radio.AddComponent<MelodyButton>();
-            melody.widgetSettings = new ButtonWidget.ButtonWidgetSettings { widget = radio, useMouseDown = true, isTouchEffect = false, parentalGate = false, touchEffect = new TouchEffectParameters() };
+            melody.widgetSettings = PlainWidget(radio);
+            melody.widgetSettings.useMouseDown = true;
             melody.dot = dot;
         }
 

@@ -42,8 +42,14 @@ namespace Player
             var go = Child(parent, name, localPos);
             go.AddComponent<BoxCollider>().size = new Vector3(size, size, 1f);
             var button = go.AddComponent<T>();
-            button.widgetSettings = new ButtonWidget.ButtonWidgetSettings { widget = go, isTouchEffect = false, parentalGate = false, touchEffect = new TouchEffectParameters() };
+            button.widgetSettings = PlainWidget(go);
             return button;
+        }
+
+        // A button widget's settings: no wobble, no touch effect, no parental gate.
+        static ButtonWidget.ButtonWidgetSettings PlainWidget(GameObject widget)
+        {
+            return new ButtonWidget.ButtonWidgetSettings { widget = widget, isTouchEffect = false, parentalGate = false, touchEffect = new TouchEffectParameters() };
         }
 
         // The settings view prefab: its entry clips, the form with its bubbles, and the close button that plays the
@@ -156,7 +162,7 @@ namespace Player
             inApp.restore = buyMenu.transform.Find("Restore").gameObject;
             var restore = inApp.restore.AddComponent<IAPUICommandButton>();
             restore.action = IAPAction.Restore;
-            restore.widgetSettings = new ButtonWidget.ButtonWidgetSettings { widget = inApp.restore, isTouchEffect = false, parentalGate = false, touchEffect = new TouchEffectParameters() };
+            restore.widgetSettings = PlainWidget(inApp.restore);
             if ((float)Screen.height / Screen.width > 0.47f)
             {
                 return;
@@ -262,7 +268,7 @@ namespace Player
             recognizer.ExitViewMode = MageAppUIViewMode.InfoView;
             recognizer.drawingScene = drawingUI.gameObject;
             recognizer.danceScene = danceUI.gameObject;
-            ButtonReactions(settings.gameObject, GalleryController.Instance.scrollView, recognizer.danceScene.GetComponent<DanceUIController>());
+            ButtonReactions(settings.gameObject, GalleryController.Instance.scrollView, danceUI);
             recognizer.chooseScene = chooseUI;
             recognizer.chooseScene.AddComponent<ChooseUIController>();
             recognizer.menuBuy = menuBuy;
