@@ -8,17 +8,14 @@ public class DanceTests : EngineTest
     // The dance mode opened from its gallery plate, as the child reaches it.
     static void OpenDance()
     {
-        Host.LoadScene(Player.Scenes.MainScene);
-        Host.RunFrames(40);
-        Tap(Camera.main, GameObject.Find("Plate_LOSHADKA"));
-        Host.RunFrames(2);
+        OpenPlate("LOSHADKA");
     }
 
     [Fact]
     public void TappingADanceButtonSendsTheEventAndEndsTheButtonHint()
     {
         OpenDance();
-        var uiCam = GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>();
+        var uiCam = UICamera;
         Tap(uiCam, GameObject.Find("B_3A"));
 
         Assert.Contains(Host.Log, l => l.Contains("Analytics.CustomEvent DancePopularity {LOSHADKA=B_3A}"));
@@ -49,7 +46,7 @@ public class DanceTests : EngineTest
         OpenDance();
         var music = GameObject.Find("_fvtAuto_audioFon").GetComponent<AudioSource>();
         var radio = GameObject.Find("Radio");
-        Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), radio);
+        Tap(UICamera, radio);
         Assert.False(radio.GetComponent<BoxCollider2D>().enabled);
         Host.RunSeconds(0.25f);
         Assert.InRange(music.volume, 0.1f, 0.9f);
@@ -69,7 +66,7 @@ public class DanceTests : EngineTest
     public void TheDanceStaysOnTheBeatAcrossAMelodySwitch()
     {
         OpenDance();
-        var uiCam = GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>();
+        var uiCam = UICamera;
         Tap(uiCam, GameObject.Find("B_1A"));
         Host.RunSeconds(2f);
         Tap(uiCam, GameObject.Find("Radio"));
@@ -93,7 +90,7 @@ public class DanceTests : EngineTest
     {
         OpenDance();
         Host.RunSeconds(2f);
-        Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), GameObject.Find("Home"));
+        Tap(UICamera, GameObject.Find("Home"));
         Assert.Contains(Host.Log, l => l.StartsWith("Analytics.CustomEvent GameTime {dance=2.0"));
         Host.RunSeconds(1.2f);
         Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
@@ -115,7 +112,7 @@ public class DanceTests : EngineTest
         var shown = new System.Collections.Generic.List<bool>();
         for (int play = 1; play <= 3; play++)
         {
-            var uiCam = GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>();
+            var uiCam = UICamera;
             Tap(uiCam, GameObject.Find("Home"));
             Host.RunSeconds(1.2f);
             shown.Add(GameObject.Find("RateView") != null);
@@ -188,7 +185,7 @@ public class DanceTests : EngineTest
 
         var anim = GameObject.Find("Scenario_LOSHADKA").transform.Find("LOSHADKA").GetComponent<Animation>();
         var beat = anim.GetComponent<Caltavel_Info>()._currSound;
-        Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), GameObject.Find("B_5A"));
+        Tap(UICamera, GameObject.Find("B_5A"));
         for (int i = 0; i < 30 && !anim.IsPlaying("Dance"); i++)
             Host.RunFrames(1);
         Assert.InRange(beat.currTactTime, 0f, 3f / 60f);

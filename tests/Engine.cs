@@ -51,6 +51,18 @@ public abstract class EngineTest : IDisposable
         return ui;
     }
 
+    // The modes' and the Main scene's UI camera.
+    protected static Camera UICamera => GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>();
+
+    // The Main scene, its start screen settled, and a tap on the gallery plate of the character.
+    protected static void OpenPlate(string character)
+    {
+        Host.LoadScene(Player.Scenes.MainScene);
+        Host.RunFrames(40);
+        Tap(Camera.main, GameObject.Find("Plate_" + character));
+        Host.RunFrames(2);
+    }
+
     // A one-frame tap at a world point as the camera (the main one when none is named) sees it, then `after` frames.
     protected static void Tap(Vector3 world, Camera cam = null, int after = 1)
     {

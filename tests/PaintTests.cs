@@ -257,7 +257,7 @@ public class PaintTests : EngineTest
 
     static void TapUI(string name)
     {
-        Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), GameObject.Find(name));
+        Tap(UICamera, GameObject.Find(name));
     }
 
     [Fact]

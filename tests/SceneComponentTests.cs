@@ -6,18 +6,8 @@ using Xunit;
 // The scene components the Player's scenes hold, reached by taps as the child reaches them.
 public class SceneComponentTests : EngineTest
 {
-    static Camera UICamera => GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>();
-
     static AudioSource Sound(string clip) =>
         Object.FindObjectsOfType<AudioSource>().FirstOrDefault(a => a.clip != null && a.clip.name == clip && a.isPlaying);
-
-    void OpenPlate(string character)
-    {
-        Host.LoadScene(Player.Scenes.MainScene);
-        Host.RunFrames(40);
-        Tap(Camera.main, GameObject.Find("Plate_" + character));
-        Host.RunFrames(2);
-    }
 
     // A colour button's tap sounds its "Select" animation and a stroke the brush's paint loop, both through the
     // mixer's SFX group as the app's mixer settings map them.

@@ -133,7 +133,7 @@ public class UITests : EngineTest
         var gui = UnityEngine.Object.FindObjectOfType<SpriteGUIController>();
         Assert.Equal(new Vector2(1280f, 720f), (Vector2)gui.root_widget.GetBounds().size);
         var wheel = GameObject.Find("Random");
-        Host.SetMouse(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>().WorldToScreenPoint(wheel.transform.position), true);
+        Host.SetMouse(UICamera.WorldToScreenPoint(wheel.transform.position), true);
         Host.RunFrames(4);
         Assert.Same(wheel.GetComponent<SpriteGUIWidget>(), gui.WidgetUnderMouse);
         Assert.NotEqual(0f, wheel.transform.localEulerAngles.z);
@@ -581,7 +581,7 @@ public class UITests : EngineTest
         Host.RunFrames(3);
         var radio = GameObject.Find("Radio");
         Assert.False(radio.transform.Find("Light").gameObject.activeSelf);
-        Tap(GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>(), radio);
+        Tap(UICamera, radio);
         Assert.True(radio.transform.Find("Light").gameObject.activeSelf);
         Assert.False(radio.transform.Find("Dot").gameObject.activeSelf);
     }
