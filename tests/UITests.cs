@@ -591,7 +591,6 @@ public class UITests : EngineTest
     [Fact]
     public void TesterPrintsTheShellListsAndDownloadsEachBundle()
     {
-        Host.AppVersion = "1.0.0";
         int port = StorageServer.Server.FreePort();
         string root = Path.Combine(DataDir, "storage");
         string shell = Path.Combine(root, "v1/AUTH_acc/U4D/shell", PrjSettings.instance.activePlatformSettings.appStore.ToString(), AppSettings.instance.appInfo.appTag, "1.0.0/release");
@@ -602,8 +601,8 @@ public class UITests : EngineTest
         {
             w.Write("1");
         }
-        Host.RemoteSettingsFile = Path.Combine(DataDir, "remote.json");
-        File.WriteAllText(Host.RemoteSettingsFile, Newtonsoft.Json.JsonConvert.SerializeObject(new System.Collections.Generic.Dictionary<string, object>
+        string remote = Path.Combine(DataDir, "remote.json");
+        File.WriteAllText(remote, Newtonsoft.Json.JsonConvert.SerializeObject(new System.Collections.Generic.Dictionary<string, object>
         {
             [new RennoviaAnalyticsKey("ss", "ovhUrl").SetStore().ToString()] = "http://127.0.0.1:" + port + "/v1/",
             [new RennoviaAnalyticsKey("ss", "ovhAcc").SetStore().ToString()] = "acc",
@@ -611,18 +610,30 @@ public class UITests : EngineTest
         }));
         using (new StorageServer.Server(root, port))
         {
-            Host.LoadScene(0); // the Services object holds the Tester
-            var end = DateTime.UtcNow.AddSeconds(10);
-            while (!Host.Log.Any(l => l.Contains("is dowloaded")) && DateTime.UtcNow < end)
-            {
-                Host.RunFrames(1);
-                System.Threading.Thread.Sleep(2);
-            }
+            StartAndDownload(remote);
+            Assert.Contains("Bundle information was not loaded.", Host.Log);
+            Assert.Contains(Host.Log, l => l.StartsWith("Data was updated! All AssetBundles:") && l.Contains("ab_one"));
+            Assert.Contains(Host.Log, l => l.StartsWith("Not cached AssetBundles:") && l.Contains("ab_one"));
+            Assert.Contains(Host.Log, l => l.StartsWith("New AssetBundles:") && l.Contains("ab_one"));
+            Assert.Contains(Host.Log, l => l.StartsWith("Bundle Name: \"ab_one\" is dowloaded") && l.Contains("one.txt"));
+
+            // a second start finds the bundle cached and downloads it again: it stays listed once
+            Restart();
+            StartAndDownload(remote);
+            Assert.Equal(new[] { "ab_one" }, ShellManager.Downloaded.Select(b => b.Name));
         }
-        Assert.Contains("Bundle information was not loaded.", Host.Log);
-        Assert.Contains(Host.Log, l => l.StartsWith("Data was updated! All AssetBundles:") && l.Contains("ab_one"));
-        Assert.Contains(Host.Log, l => l.StartsWith("Not cached AssetBundles:") && l.Contains("ab_one"));
-        Assert.Contains(Host.Log, l => l.StartsWith("New AssetBundles:") && l.Contains("ab_one"));
-        Assert.Contains(Host.Log, l => l.StartsWith("Bundle Name: \"ab_one\" is dowloaded") && l.Contains("one.txt"));
+    }
+
+    static void StartAndDownload(string remote)
+    {
+        Host.AppVersion = "1.0.0";
+        Host.RemoteSettingsFile = remote;
+        Host.LoadScene(0); // the Services object holds the Tester
+        var end = DateTime.UtcNow.AddSeconds(10);
+        while (!Host.Log.Any(l => l.Contains("is dowloaded")) && DateTime.UtcNow < end)
+        {
+            Host.RunFrames(1);
+            System.Threading.Thread.Sleep(2);
+        }
     }
 }

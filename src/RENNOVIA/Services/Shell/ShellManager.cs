@@ -196,7 +196,7 @@ namespace RENNOVIA.Services.Shell
             {
                 // Success moves the bundle from NotDownloaded to Downloaded and out of New, and
                 // the shorter New is persisted at once; the entry of All is used, as lists compare BundleVersions.
-                Downloaded.Add(bundleInfo);
+                if (!Downloaded.Contains(bundleInfo)) Downloaded.Add(bundleInfo);
                 NotDownloaded.Remove(bundleInfo);
                 New.Remove(bundleInfo);
                 SaveBundleInfoList(New,L_NEW);
