@@ -90,7 +90,7 @@ public class SceneComponentTests : EngineTest
     }
 
     // The drawing scenario plays the picture's frame animation when it shows the picture: two frames, then the
-    // picture's own texture again.
+    // picture's own texture again; the frames are white before painting and in the picture's average colour after it.
     [Fact]
     public void DrawingPictureStepsThroughItsFrames()
     {
@@ -99,11 +99,21 @@ public class SceneComponentTests : EngineTest
         var frames = picture.GetComponent<Beldero.Anim.BnAnimReplaceTextures>().textures;
         Host.RunSeconds(0.2f);
         Assert.Same(frames[0], picture.GetComponent<MeshRenderer>().material.mainTexture);
+        Assert.Equal(Color.white, picture.GetComponent<MeshRenderer>().material.color);
         Host.RunSeconds(0.5f);
         Assert.Same(frames[1], picture.GetComponent<MeshRenderer>().material.mainTexture);
         Host.RunSeconds(1f);
         var own = picture.GetComponent<MeshRenderer>().material.mainTexture;
         Assert.True(own != null && own != frames[0] && own != frames[1]);
+
+        Tap(UICamera, GameObject.Find("Yellow"));
+        Tap(UICamera, GameObject.Find("Cheat"));
+        Tap(UICamera, GameObject.Find("NextStep"));
+        Tap(UICamera, GameObject.Find("PrevStep"));
+        Host.RunSeconds(0.2f);
+        Assert.Same(frames[0], picture.GetComponent<MeshRenderer>().material.mainTexture);
+        var tint = picture.GetComponent<MeshRenderer>().material.color;
+        Assert.True(tint.r > 0.9f && tint.g > 0.9f && tint.b < 0.1f, tint.ToString());
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
 

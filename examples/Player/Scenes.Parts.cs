@@ -8,10 +8,10 @@ namespace Player
     {
         // The drawing's frame animation: its clip "Picture-frames" steps BnAnimReplaceTextures' frame index through two
         // blank frames and back to the picture's own texture; ContourFrameAnim shows each frame in the picture's
-        // average colour. The drawing scenario plays it when the picture is shown.
+        // average colour (its material's tint). The drawing scenario plays it when the picture is shown.
         static void FrameAnim(GameObject picture)
         {
-            picture.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture")) { mainTexture = new Texture2D(4, 4) };
+            picture.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default")) { mainTexture = new Texture2D(4, 4), color = Color.white };
             picture.AddComponent<Beldero.Anim.BnAnimReplaceTextures>().textures = new Texture[] { new Texture2D(4, 4), new Texture2D(4, 4) };
             picture.AddComponent<ContourFrameAnim>();
             var frames = new AnimationClip { name = "Picture-frames" };
