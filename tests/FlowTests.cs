@@ -146,7 +146,8 @@ public class FlowTests : EngineTest
         }
     }
 
-    // The start screen frames the camera; the drawing scenario's first step (focuson on the picture) flies it there.
+    // The start screen frames the camera; the drawing scenario's first step (focuson on the picture) flies it there,
+    // clear of the drawing buttons: a stroke along the picture's lower edge paints.
     [Fact]
     public void FocusonFliesTheMainCameraToTheObject()
     {
@@ -155,9 +156,29 @@ public class FlowTests : EngineTest
         var cam = Camera.main;
         Assert.Equal(-0.5f, cam.transform.position.y, 3);
         Tap(cam, GameObject.Find("Plate_LISA"), 0.7f);
-        Assert.Equal(0f, cam.transform.position.x, 2); // the picture's 4x4 board, centred, all the height (a phone's size)
-        Assert.Equal(0f, cam.transform.position.y, 2);
-        Assert.Equal(2f, cam.orthographicSize, 2);
+        Assert.Equal(0f, cam.transform.position.x, 2); // the picture's 4x4 board, centred between the step arrows
+        var drawable = Object.FindObjectOfType<ContourDrawable>();
+        var picture = drawable.GetComponent<Renderer>().bounds;
+        var shown = Rect.MinMaxRect(cam.WorldToScreenPoint(picture.min).x, cam.WorldToScreenPoint(picture.min).y, cam.WorldToScreenPoint(picture.max).x, cam.WorldToScreenPoint(picture.max).y);
+        Assert.True(shown.yMin >= 0f && shown.yMax <= Screen.height, shown.ToString());
+        foreach (var button in Object.FindObjectsOfType<DrawingButton>())
+        {
+            var box = new Bounds(button.transform.position, Vector3.Scale(button.GetComponent<BoxCollider2D>().size, button.transform.lossyScale));
+            var at = Rect.MinMaxRect(UICamera.WorldToScreenPoint(box.min).x, UICamera.WorldToScreenPoint(box.min).y, UICamera.WorldToScreenPoint(box.max).x, UICamera.WorldToScreenPoint(box.max).y);
+            Assert.False(at.Overlaps(shown), button.name + " " + at + " over " + shown);
+        }
+        Tap(UICamera, GameObject.Find("Green"));
+        Host.MoveMouse(cam.WorldToScreenPoint(new Vector3(-0.5f, -1.6f, 0f)));
+        Host.MouseDown();
+        for (float x = -0.4f; x <= 0.5f; x += 0.1f)
+        {
+            Host.RunFrames(1);
+            Host.MoveMouse(cam.WorldToScreenPoint(new Vector3(x, -1.6f, 0f)));
+        }
+        Host.MouseUp();
+        Host.RunFrames(1);
+        Assert.True(drawable.Completeness > 0f);
+        Assert.Equal((Color32)Color.green, MonoBehaviourSingleton<ContourAnalyzisSettings>.Instance.MarkerColor);
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
 

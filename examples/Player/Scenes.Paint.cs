@@ -63,6 +63,7 @@ namespace Player
         {
             var go = Child(parent, name, Vector3.Scale(pos, ScreenToDesign)); // placed on the 10-unit screen
             go.AddComponent<BoxCollider2D>().size = ScreenToDesign;
+            go.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f), 4f / ScreenToDesign.x); // blank art of its size
             var btn = go.AddComponent<DrawingButton>();
             btn.btnType = type;
             btn.color = color;
@@ -100,7 +101,14 @@ namespace Player
                 Child(arrow, "do_button");
             }
             c.home = DrawBtn(ui, "HomeDraw", ButtonType.home, new Vector3(-5.5f, 4f, 0f)).gameObject;
-            DrawBtn(ui, "Cheat", ButtonType.cheat, new Vector3(5.5f, 4f, 0f));
+            var cheat = DrawBtn(ui, "Cheat", ButtonType.cheat, new Vector3(5.5f, 4f, 0f)).gameObject;
+            // SuperCam2's flights frame the picture clear of the button rows along each edge, as the UI camera shows them.
+            var superCam = Camera.main.GetComponent<SuperCam2>();
+            superCam.uiCam = GameObject.FindGameObjectWithTag("UICamera").GetComponent<Camera>();
+            superCam.objectsBannerDown.AddRange(new List<GameObject>(c.forRandomSelect) { random, c.eraser });
+            superCam.objectsBannerLeft.Add(c.prevBtn);
+            superCam.objectsBannerRight.Add(c.nextBtn);
+            superCam.objectsBannerUp.AddRange(new[] { c.home, cheat });
             c.drawingSound = AudioClip.Create("drawing", 44100 * 8, 1, 44100, false);
             c.casGO = BuildDrawing(Child(drawing, "CanvasDrawingScene").transform);
             var picture = c.casGO.transform.parent.Find("Picture").gameObject;
