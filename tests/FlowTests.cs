@@ -159,12 +159,12 @@ public class FlowTests : EngineTest
         Assert.Equal(0f, cam.transform.position.x, 2); // the picture's 4x4 board, centred between the step arrows
         var drawable = Object.FindObjectOfType<ContourDrawable>();
         var picture = drawable.GetComponent<Renderer>().bounds;
-        var shown = Rect.MinMaxRect(cam.WorldToScreenPoint(picture.min).x, cam.WorldToScreenPoint(picture.min).y, cam.WorldToScreenPoint(picture.max).x, cam.WorldToScreenPoint(picture.max).y);
+        var shown = ScreenRect(cam, picture);
         Assert.True(shown.yMin >= 0f && shown.yMax <= Screen.height, shown.ToString());
         foreach (var button in Object.FindObjectsOfType<DrawingButton>())
         {
             var box = new Bounds(button.transform.position, Vector3.Scale(button.GetComponent<BoxCollider2D>().size, button.transform.lossyScale));
-            var at = Rect.MinMaxRect(UICamera.WorldToScreenPoint(box.min).x, UICamera.WorldToScreenPoint(box.min).y, UICamera.WorldToScreenPoint(box.max).x, UICamera.WorldToScreenPoint(box.max).y);
+            var at = ScreenRect(UICamera, box);
             Assert.False(at.Overlaps(shown), button.name + " " + at + " over " + shown);
         }
         Tap(UICamera, GameObject.Find("Green"));
@@ -220,6 +220,13 @@ public class FlowTests : EngineTest
         Assert.NotNull(plate.transform.Find("Lock"));
         Assert.Null(MonoBehaviourSingleton<GameController>.Instance._clickedPlate);
         Assert.NotNull(GameObject.Find("StartScreen"));
+    }
+
+    // Where a camera shows a world box on the screen.
+    static Rect ScreenRect(Camera cam, Bounds box)
+    {
+        Vector2 min = cam.WorldToScreenPoint(box.min), max = cam.WorldToScreenPoint(box.max);
+        return Rect.MinMaxRect(min.x, min.y, max.x, max.y);
     }
 
     static void Tap(Camera cam, GameObject go, float wait = 0.4f)

@@ -63,7 +63,7 @@ namespace Player
         {
             var go = Child(parent, name, Vector3.Scale(pos, ScreenToDesign)); // placed on the 10-unit screen
             go.AddComponent<BoxCollider2D>().size = ScreenToDesign;
-            go.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f), 4f / ScreenToDesign.x); // blank art of its size
+            BlankSprite(go, ScreenToDesign.x); // blank art of its size
             var btn = go.AddComponent<DrawingButton>();
             btn.btnType = type;
             btn.color = color;

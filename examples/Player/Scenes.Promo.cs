@@ -31,6 +31,12 @@ namespace Player
             services.AddComponent<Tester>(); // lists the shell's bundles and downloads them (ShellManager.DownloadBundle)
         }
 
+        // A blank square sprite of the given size (units), for the renderer bounds the code measures the object by.
+        static void BlankSprite(GameObject go, float size)
+        {
+            go.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f), 4f / size);
+        }
+
         // A blank quad of the given size, drawn with a plain material.
         static GameObject BlankQuad(GameObject go, Vector3 size)
         {

@@ -142,7 +142,7 @@ namespace Player
         // giving its size.
         static void AnchorToCorner(GameObject button)
         {
-            button.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(100, 100), new Rect(0f, 0f, 100f, 100f), new Vector2(0.5f, 0.5f), 100f);
+            BlankSprite(button, 1f);
             button.AddComponent<AnchorWidget>().anchor = AnchorWidget.AnchorType.BottomLeft;
         }
 

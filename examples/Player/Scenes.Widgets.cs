@@ -19,7 +19,7 @@ namespace Player
             menu.EmulateMouse = true;
             foreach (var plate in scroll.GetComponentsInChildren<GalleryPlateController>(true))
             {
-                plate.gameObject.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f), 1.6f);
+                BlankSprite(plate.gameObject, 2.5f);
                 plate.gameObject.AddComponent<InputMTButton>();
                 menu.FistItem = menu.FistItem ?? plate.gameObject;
             }
