@@ -38,7 +38,10 @@ public class AnimOpenUIView : OpenUIView
         }
         base.Awake();
 
-        _basic = AnimBasic.Create(playGameObject, animClip.name);
+        if (animClip)
+        {
+            _basic = AnimBasic.Create(playGameObject, animClip.name);
+        }
         _ancPos = GameController.Instance._ancPos;
     }
 
