@@ -245,7 +245,12 @@ public class AppSettings : BaseScriptableObject<FullSerializerSerializer>
         /// </summary>!U: activeAppType
         public string shortBundleId
         {
-            get { return _shortBundleIds[_activeAppType]; }
+            get
+            {
+                if (_shortBundleIds == null)
+                    __InitShortBundlesId();
+                return _shortBundleIds[_activeAppType];
+            }
             private set
             {
                 _shortBundleIds[_activeAppType] = value;
@@ -703,7 +708,7 @@ public class AppSettings : BaseScriptableObject<FullSerializerSerializer>
                     }
                     else 
                     {
-                        if (value != MageAppUILang.en)
+                        if (value != _defaultLang)
                         {
                             _defaultLang = value;
                         }
