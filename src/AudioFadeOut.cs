@@ -30,6 +30,7 @@ public static class AudioFadeOut
             yield return null;
         }
 
+        audioSource.Stop();
         audioSource.volume = startVolume;
     }
 
