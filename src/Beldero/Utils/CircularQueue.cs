@@ -85,9 +85,18 @@ namespace Beldero.Utils
         //
 		public IEnumerator<T> GetEnumerator()
         {
-                while (_length != 0)
+                T[] snapshot;
+                lock (_lock)
                 {
-					yield return Dequeue();
+                    snapshot = new T[_length];
+                    for (int i = 0; i < _length; i++)
+                    {
+                        snapshot[i] = _buffer[(_tail + i) % _bufferSize];
+                    }
+                }
+                foreach (T item in snapshot)
+                {
+					yield return item;
                 }
         }
 
