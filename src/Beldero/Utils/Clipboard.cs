@@ -35,7 +35,7 @@ public static class Clipboard {
 		}
 	}
 	private static void	InitCopyBufferProperty() {
-		BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
+		BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
 		systemCopyBufferProperty = typeof(GUIUtility).GetProperty("systemCopyBuffer", flags);
 	}
 }
