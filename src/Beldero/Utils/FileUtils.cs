@@ -90,13 +90,14 @@ public static class FileUtils {
 		// path[last char != '/'] => file + EnsureDir => directory of the file <--> 'path' => directory
 		else if (ignore_after_slash) 
 			path = Path.GetDirectoryName(path);
-		if (!Directory.Exists(path))
+		if (!string.IsNullOrEmpty(path) && !Directory.Exists(path))
 			Directory.CreateDirectory(path);
 	}
 
 
 	public static void		CopyDirectory(string source, string target) { if (Directory.Exists(source)) CopyDirectory(new DirectoryInfo(source), new DirectoryInfo(target)); }
 	public static void		CopyDirectory(DirectoryInfo source, DirectoryInfo target) {
+		target.Create();
 		foreach (DirectoryInfo di in source.GetDirectories())
 			CopyDirectory(di, target.CreateSubdirectory(di.Name));
 		foreach (FileInfo fi in source.GetFiles())
