@@ -33,7 +33,7 @@ namespace Beldero.Utils
 		public static Matrix4x4 ObjectToLocalMatrix (this Transform tfm, Transform other)
 		{
 			if (!other) {
-				return tfm.localToWorldMatrix;			// from world space in this case
+				return tfm.worldToLocalMatrix;			// from world space in this case
 			}
 			return tfm.worldToLocalMatrix * other.localToWorldMatrix;
 		}
@@ -633,7 +633,7 @@ namespace Beldero.Utils
 			if (collider is MeshCollider) {
 				// do a mesh collision... better for irregular shapes
 				RaycastHit hit;
-				if (!collider.Raycast (lRay, out hit, distance)) {
+				if (!collider.Raycast (wRay, out hit, distance)) {
 					return false;
 				}
 				texXY = hit.textureCoord;
