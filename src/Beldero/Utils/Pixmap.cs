@@ -824,7 +824,7 @@ namespace Beldero.Utils {
 				dest = source;
 				source = t;
 			}
-			return dest;
+			return source;
 		}
 		
 		private static void BoxGaussSizes(float sigma, int n, out int wl, out int wu, out int m) {
