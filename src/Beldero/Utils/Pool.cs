@@ -190,7 +190,7 @@ namespace Beldero.Utils
 			try
 			{
 				ClearList(inactive, n_inactive);
-				ClearList(active, Mathf.Min(n_active, 0));
+				ClearList(active, n_active);
 			}
 			finally
 			{
@@ -205,6 +205,10 @@ namespace Beldero.Utils
 			{
 				T value = list.Last.Value;
 				gate.Destroy(value);
+				if (active_map != null && list == active)
+				{
+					active_map.Remove(value);
+				}
 				list.RemoveLast();
 			}
 		}
