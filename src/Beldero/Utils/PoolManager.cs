@@ -159,6 +159,7 @@ namespace Beldero.Utils {
 		/// Find pools with the given name
 		public IEnumerable<Pool> FindPools(string name) {
 			// Pools stays null until the first Register.
+			if(Pools == null) yield break;
 			foreach(var pool in Pools) {
 				if(pool.name == name) yield return pool;
 			}
