@@ -82,7 +82,7 @@ namespace Beldero.Utils
 		{
 			if (obj == null)
 				return null;
-			if (obj.GetInstanceID() >= 0) return obj;
+			if (!mark || obj.GetInstanceID() >= 0) return obj;
 			obj.name = GC_NAME;
 			return obj;
 		}
