@@ -90,6 +90,11 @@ namespace UnityEngine
             return m_Tag == tag;
         }
 
+        public SceneManagement.Scene scene
+        {
+            get { return new SceneManagement.Scene(sceneHandle); }
+        }
+
         public bool activeSelf
         {
             get { return m_ActiveSelf; }

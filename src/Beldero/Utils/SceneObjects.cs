@@ -32,7 +32,7 @@ namespace Beldero.Utils
                 {
                     if (obj == null)
                         continue;
-                    if ((obj.hideFlags & NonSceneHideFlags) != 0)
+                    if ((obj.hideFlags & NonSceneHideFlags) != 0 || !obj.gameObject.scene.IsValid())
                         continue;
                     yield return obj;
                 }
@@ -57,7 +57,7 @@ namespace Beldero.Utils
             {
                 foreach (GameObject obj in Resources.FindObjectsOfTypeAll<GameObject>())
                 {
-                    if ((obj.hideFlags & NonSceneHideFlags) != 0)
+                    if ((obj.hideFlags & NonSceneHideFlags) != 0 || !obj.scene.IsValid())
                         continue;
                     yield return obj;
                 }
