@@ -44,6 +44,22 @@ namespace UnityEngine
         ReachableViaLocalAreaNetwork = 2
     }
 
+    public enum ColorSpace
+    {
+        Uninitialized = -1,
+        Gamma = 0,
+        Linear = 1
+    }
+
+    // The stand-in draws in gamma space.
+    public static class QualitySettings
+    {
+        public static ColorSpace activeColorSpace
+        {
+            get { return ColorSpace.Gamma; }
+        }
+    }
+
     public static class Application
     {
         public delegate void AdvertisingIdentifierCallback(string advertisingId, bool trackingEnabled, string errorMsg);

@@ -96,7 +96,7 @@ namespace Beldero.Utils
                 properties_list.Add(p);
                 properties_dict[Shader.PropertyToID(p.name)] = p;
             }
-            prop_infos = null; // clear old infos
+            if (!Application.isEditor) prop_infos = null; // clear old infos outside the editor
         }
 
         public static explicit operator Shader(ShaderInfo shader_info)
@@ -334,7 +334,7 @@ namespace Beldero.Utils
             public void Set(Material mat, Color v) { mat.SetColor(id, v); }
             public void Reset(Material mat) { mat.SetColor(id, value); }
 
-            public Color Get(MaterialPropertyBlock block) { return block.GetVector(id); }
+            public Color Get(MaterialPropertyBlock block) { Color c = block.GetVector(id); return QualitySettings.activeColorSpace == ColorSpace.Linear ? c.gamma : c; }
             public void Set(MaterialPropertyBlock block, Color v) { block.SetColor(id, v); }
             public void Reset(MaterialPropertyBlock block) { block.SetColor(id, value); }
         }

@@ -125,6 +125,12 @@ namespace UnityEngine
             return !(lhs == rhs);
         }
 
+        // Linear to gamma space by the plain 2.2 power curve.
+        public Color gamma
+        {
+            get { return new Color(Mathf.Pow(r, 1f / 2.2f), Mathf.Pow(g, 1f / 2.2f), Mathf.Pow(b, 1f / 2.2f), a); }
+        }
+
         public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
         public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
 
