@@ -127,6 +127,15 @@ public class ButtonSelectReaction : MonoBehaviour {
         UpdateAlpha();
     }
 
+    // restore base scale so it is cached unscaled on next enable
+
+    void OnDisable()
+    {
+        if (scaleObj && scaleAmount != 0f) {
+            scaleObj.transform.localScale = scale0;
+        }
+    }
+
     // play animation on mouse enter
 
     void OnMouseEnterMT()
