@@ -134,9 +134,11 @@ public class ButtonSelectReaction2 : MonoBehaviour {
         CheckObjectList(ref animObjects);
         CheckObjectList(ref alphaObjects);
 
-        scaleValues = new Vector3[scaleObjects.Count];
-        for (int i = 0; i < scaleObjects.Count; i++) {
-            scaleValues[i] = scaleObjects[i].transform.localScale;
+        if (scaleValues == null || scaleValues.Length != scaleObjects.Count) {
+            scaleValues = new Vector3[scaleObjects.Count];
+            for (int i = 0; i < scaleObjects.Count; i++) {
+                scaleValues[i] = scaleObjects[i].transform.localScale;
+            }
         }
 
         alphaRenderers = new Renderer[alphaObjects.Count];
