@@ -244,6 +244,7 @@ public class ButtonWidget : BaseBehavior
         if(widgetSettings.isAudioEffect)
             MgAudioHelper.Click();
 
+        bool isSpringBack = _isWidgetTouch;
         _isWidgetTouch = true;
         _isWidgetTouchComplete = false;
 
@@ -252,8 +253,9 @@ public class ButtonWidget : BaseBehavior
         if (widgetSettings.isTouchEffect)
         {
             // The wobble starts from the scale at the moment of the tap, replacing the value
-            // RefreshWidgetScale set.
-            _initialScale = widgetSettings.widget.transform.localScale;
+            // RefreshWidgetScale set; a tap during the spring-back starts from the rest scale.
+            if (isSpringBack) { widgetSettings.widget.transform.localScale = _initialScale; _countFrame = 0; }
+            else _initialScale = widgetSettings.widget.transform.localScale;
 
             _startTime = Time.time;
             _isReaction = true;

@@ -146,6 +146,7 @@ public class ButtonWidgetStd : MonoBehaviour {
 
 		if(widgetSettings.isAudioEffect) MgAudioHelper.Click();
 		
+		bool isSpringBack = _isWidgetTouch;
 		_isWidgetTouch = true;
 		_isWidgetTouchComplete = false;
 		// Every increment here is matched by one decrement, each clamped at zero: at the end of
@@ -154,7 +155,8 @@ public class ButtonWidgetStd : MonoBehaviour {
 
 		if(widgetSettings.isTouchEffect) 
 		{
-			_initialScale = widgetSettings.widget.transform.localScale;
+			if(isSpringBack) { widgetSettings.widget.transform.localScale = _initialScale; _countFrame = 0; }
+			else _initialScale = widgetSettings.widget.transform.localScale;
 			_startTime = Time.time;
 			_isReaction = true;
 			
