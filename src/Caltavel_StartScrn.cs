@@ -27,6 +27,7 @@ public class Caltavel_StartScrn : MonoBehaviour
 	public int lastIndex = -1;
 
 	private Coroutine _valuePersCoroutine;
+	private Coroutine _testCoroutine;
 	private Coroutine _playInAppButtonsCoroutine;
 
 	public AudioSource bckg;
@@ -47,7 +48,7 @@ public class Caltavel_StartScrn : MonoBehaviour
 	private void startTest ()
 	{
 		InitSound ();
-		StartCoroutine (test ());
+		_testCoroutine = StartCoroutine (test ());
 	}
 
 	public void StopCaltavelStrtScnCoroutine ()
@@ -56,7 +57,9 @@ public class Caltavel_StartScrn : MonoBehaviour
 		if (_valuePersCoroutine != null) {
 			StopCoroutine (_valuePersCoroutine);
 		}
-		StopCoroutine (test ());
+		if (_testCoroutine != null) {
+			StopCoroutine (_testCoroutine);
+		}
 		StopCoroutine (PlayPers ());
 		StopCoroutine (PlayFrame ());
 	}
@@ -64,7 +67,7 @@ public class Caltavel_StartScrn : MonoBehaviour
 	public void StartCaltavelStrtScnCoroutine ()
 	{
 		_startStopCoroutine = true;
-		StartCoroutine (test ());
+		_testCoroutine = StartCoroutine (test ());
 		_valuePersCoroutine = StartCoroutine (PlayPers ());
 		StartCoroutine (PlayFrame ());
 	}
@@ -82,6 +85,7 @@ public class Caltavel_StartScrn : MonoBehaviour
 				}
 			} else {
 				currNum = GalleryController.Instance.rndm.Next ();
+				curNamePlate = ParseNamePLate (currNum);
 			}
 			prevPrevNamePl = prevNamePlate;
 			prevNamePlate = curNamePlate;
@@ -128,9 +132,10 @@ public class Caltavel_StartScrn : MonoBehaviour
 
 		var tmpAnim = randFramesAnim [lastIndex].gameObject.transform.parent.GetChild (1).gameObject.PlayWithSound ("Bubbles-explosion", 1f, false, WrapMode.Default, 1f, null, true);
 
+		int bubblesIndex = lastIndex;
 		StartCoroutine (
 			MgCoroutineHelper.WaitThenCallback (tmpAnim.length, () => {
-				randFramesAnim [lastIndex].gameObject.transform.parent.parent.gameObject.GetComponent<GalleryPlateController> ().PlayBubbles ();
+				randFramesAnim [bubblesIndex].gameObject.transform.parent.parent.gameObject.GetComponent<GalleryPlateController> ().PlayBubbles ();
 			}
 			));
 

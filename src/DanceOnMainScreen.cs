@@ -64,7 +64,8 @@ public class DanceOnMainScreen : MonoBehaviour
         {
             _goForRandAnim[rIndex].gameObject.transform.parent.gameObject.transform.parent.GetComponent<GalleryPlateController>().SampleAnimation("anim-Bubbles");
             AnimBasic anim_Bubbles = Anim.PlayWithSound(_goForRandAnim[rIndex].objectForPlay.transform.parent.gameObject.transform.parent.transform.parent.gameObject, "Bubbles_party", 1, false);
-            StartCoroutine(MgCoroutineHelper.WaitThenCallback(anim_Bubbles.length, () => { _goForRandAnim[rIndex].gameObject.transform.parent.gameObject.transform.parent.GetComponent<GalleryPlateController>().SampleAnimation("anim-Bubbles"); _goForRandAnim[rIndex].gameObject.transform.parent.gameObject.transform.parent.GetComponent<GalleryPlateController>().PlayBubbles(); }));
+            int bubblesIndex = rIndex;
+            StartCoroutine(MgCoroutineHelper.WaitThenCallback(anim_Bubbles.length, () => { _goForRandAnim[bubblesIndex].gameObject.transform.parent.gameObject.transform.parent.GetComponent<GalleryPlateController>().SampleAnimation("anim-Bubbles"); _goForRandAnim[bubblesIndex].gameObject.transform.parent.gameObject.transform.parent.GetComponent<GalleryPlateController>().PlayBubbles(); }));
         }
 
         _curAnimBasic = Anim.PlayWithSound(_goForRandAnim[rIndex].objectForPlay, _goForRandAnim[rIndex].animationInGallery.name, 1, false);
