@@ -219,10 +219,10 @@ public class Caltavel_SuperCamera : MonoBehaviour
         gui3 = CamPos - (Vector3)RectSize / 2;
         gui4 = CamPos + Vector3.up * RectSize.y / 2 - Vector3.right * RectSize.x / 2;
 
-        gui5 = CamPos + (Vector3)RectSize_small / 2;
-        gui6 = CamPos - Vector3.up * RectSize_small.y / 2 + Vector3.right * RectSize_small.x / 2;
-        gui7 = CamPos - (Vector3)RectSize_small / 2;
-        gui8 = CamPos + Vector3.up * RectSize_small.y / 2 - Vector3.right * RectSize_small.x / 2;
+        gui5 = CamPos_small + (Vector3)RectSize_small / 2;
+        gui6 = CamPos_small - Vector3.up * RectSize_small.y / 2 + Vector3.right * RectSize_small.x / 2;
+        gui7 = CamPos_small - (Vector3)RectSize_small / 2;
+        gui8 = CamPos_small + Vector3.up * RectSize_small.y / 2 - Vector3.right * RectSize_small.x / 2;
         
 	}
 
@@ -271,6 +271,7 @@ public class Caltavel_SuperCamera : MonoBehaviour
         endRect_small = rect_small;
         endPos_small = pos_small;
         T = time;
+        StopAllCoroutines();
         StartCoroutine(CameraMove());
     }
 
