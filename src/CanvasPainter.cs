@@ -399,7 +399,7 @@ public abstract class CanvasPainter {
       float size_n = size - edge;
       var verts_rect = new Rect(tx * size_n, ty * size_n, size_n, size_n);
       float size_i = edge_half / size;
-      var uvs_rect = new Rect(size_i, size_i, 1 - size_i, 1 - size_i);
+      var uvs_rect = new Rect(size_i, size_i, 1 - 2 * size_i, 1 - 2 * size_i);
       mesh.SetSpriteMesh(null, verts_rect, default, uvs_rect, default, verts_rect);
 
       tfm.ResetToParent(parent);

@@ -74,6 +74,14 @@ public class PaintTests : EngineTest
         Assert.Equal(new Color32(255, 0, 0, 255), on);
         Assert.Equal(0, Pixel(new Vector2(0f, 1.2f)).a);
         Assert.True(drawable.Completeness > 0f && drawable.Completeness < 0.5f);
+        // A painted tile's quad samples its texture inset by half a texel at every edge.
+        var painted = drawable.Painter.Tiles.Values.ElementAt(0);
+        float half = 0.5f / painted.size;
+        var uv = painted.mesh.uv;
+        Assert.Equal(half, uv.Min(v => v.x), 5);
+        Assert.Equal(1f - half, uv.Max(v => v.x), 5);
+        Assert.Equal(half, uv.Min(v => v.y), 5);
+        Assert.Equal(1f - half, uv.Max(v => v.y), 5);
 
         cas.MarkerColor = new Color32(0, 0, 255, 255);
         Stroke(new Vector2(0f, -1f), new Vector2(0f, 1f));
