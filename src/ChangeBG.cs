@@ -15,6 +15,7 @@ public class ChangeBG : ButtonWidget
     public GameObject butBg2;
 
     private int _numBG = -1;
+    private Coroutine _scaleRoutine;
 
     protected override void DoTouch()
     {
@@ -55,7 +56,7 @@ public class ChangeBG : ButtonWidget
         else
         {
             bg[_numBG].SetActive(true);
-            StartCoroutine(MgCoroutineHelper.WaitThenCallback(0.4f, () =>
+            _scaleRoutine = StartCoroutine(MgCoroutineHelper.WaitThenCallback(0.4f, () =>
             {
                 gameObject.transform.localScale = new Vector3(0.7f, 0.7f, 1f);
             }));
@@ -69,6 +70,12 @@ public class ChangeBG : ButtonWidget
             b.SetActive(false);
         }
         _numBG = -1;
+        if (_scaleRoutine != null)
+        {
+            StopCoroutine(_scaleRoutine);
+            _scaleRoutine = null;
+        }
+        gameObject.transform.localScale = Vector3.one;
     }
 
     void Start()
