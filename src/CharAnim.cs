@@ -63,7 +63,7 @@ public class Caltavel_Buttons_Anim : MonoBehaviour
 				
 			// The first click has no previous button, so it skips the switch phase and leaves the
 			// colliders on.
-			if(_lastIndex != -1)
+			if(_lastIndex != -1 && _lastIndex != index)
 			{
 				foreach(var t in _butCollider)
 					t.enabled = false;		

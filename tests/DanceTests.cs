@@ -22,6 +22,15 @@ public class DanceTests : EngineTest
         Host.RunFrames(6);
         Assert.Equal(0.8f, GameObject.Find("B_3A").transform.Find("NB").localScale.x, 3);
         Assert.Equal(2, MonoBehaviourSingleton<DanceUIController>.Instance.buttonsAnim._lastIndex);
+
+        // Tapping the already active button again leaves its animation playing.
+        var buttonAnim = GameObject.Find("B_3A").GetComponent<Animation>();
+        for (int i = 0; i < 120 && !buttonAnim.isPlaying; i++)
+            Host.RunFrames(1);
+        Assert.True(buttonAnim.isPlaying);
+        Tap(uiCam, GameObject.Find("B_3A"));
+        Host.RunFrames(3);
+        Assert.True(buttonAnim.isPlaying);
     }
 
     // A dance button carrying Caltavel_Button (the engine's mouse message) files its own name with the dance.
