@@ -61,7 +61,8 @@ public class CustomScreen
     public static Bounds GetBounds(Transform t, Transform excludeT)
     {
         Renderer[] r = t.GetComponentsInChildren<Renderer>(true);
-        Bounds boun = r.Length > 0 ? r[0].bounds : new Bounds(t.position, Vector3.zero);
+        Bounds boun = new Bounds(t.position, Vector3.zero);
+        bool first = true;
 
 
         if (r.Length < 1)
@@ -73,6 +74,12 @@ public class CustomScreen
         {
             if (ren.gameObject.name == excludeT.gameObject.name)
                 continue;
+            if (first)
+            {
+                boun = ren.bounds;
+                first = false;
+                continue;
+            }
             boun = Add(boun, ren.bounds);
         }
         return boun;
