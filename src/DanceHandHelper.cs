@@ -45,8 +45,8 @@ public class DanceHandHelper : MonoBehaviour
 
     private void InitHands()
     {
-        GameObject hand = new GameObject();
-        GameObject touch = new GameObject();
+        GameObject hand = null;
+        GameObject touch = null;
         for (int i = 0; i < DanceUIController.Instance.buttons.Length; i++)
         {
             hand = Object.Instantiate(handHelper);
@@ -69,8 +69,8 @@ public class DanceHandHelper : MonoBehaviour
 
     private IEnumerator ShowHandTouchRadio()
     {
-        GameObject curHandHelper = new GameObject();
-        GameObject curTouchHelper = new GameObject();
+        GameObject curHandHelper = null;
+        GameObject curTouchHelper = null;
         curHandHelper = DanceUIController.Instance.radio.transform.GetChild(3).gameObject;
         curTouchHelper = DanceUIController.Instance.radio.transform.GetChild(4).gameObject;
         while (!userTouchRadio)
@@ -87,9 +87,9 @@ public class DanceHandHelper : MonoBehaviour
 
     private IEnumerator ShowHandTouchButton()
     {
-        GameObject curHandHelper = new GameObject();
-        GameObject curTouchHelper = new GameObject();
-        AnimationClip curShowHand = new AnimationClip();
+        GameObject curHandHelper = null;
+        GameObject curTouchHelper = null;
+        AnimationClip curShowHand = null;
         while (!userTouchButton)
         {
             curHandHelper = DanceUIController.Instance.buttons[i].transform.GetChild(2).gameObject;
