@@ -184,7 +184,7 @@ public class DanceMechanism : MonoBehaviour {
         timeOfFactLength = _factCountTact * _lenghtTact;
         Debug.Log("timeOfFactLength = " + timeOfFactLength);
 
-        _partOfTact = _insteadAudioFonTime - timeOfFactLength;
+        _partOfTact = audioFon.time - timeOfFactLength;
         Debug.Log("_partOfTact = " + _partOfTact);
     }
 
