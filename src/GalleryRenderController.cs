@@ -25,12 +25,18 @@ public class GalleryRenderController : MonoBehaviour
         RenderTexture rt = new RenderTexture((int)bounce.size.x, (int)bounce.size.y, 16, RenderTextureFormat.ARGB32);
         rt.name = "rt_" + objName;
         cam.targetTexture = rt;
+        RenderTexture prevActive = RenderTexture.active;
         RenderTexture.active = rt;
         
         Texture2D screenShot = new Texture2D((int)bounce.size.x, (int)bounce.size.y);
         cam.Render();
         screenShot.ReadPixels(new Rect(0, 0, (int)bounce.size.x, (int)bounce.size.y), 0, 0);
         screenShot.Apply();
+
+        cam.targetTexture = null;
+        RenderTexture.active = prevActive;
+        rt.Release();
+        Destroy(rt);
 
         return screenShot;
     }
