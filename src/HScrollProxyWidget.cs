@@ -343,7 +343,7 @@ public class HScrollProxyWidget : MonoBehaviour {
                     countMoveItems = (r.deltaTranslation.x >= 0f) ? 1 : -1;
                 }
 
-                float moveTime = Mathf.Clamp(settings.moving.minTime + settings.moving.stepTime * countMoveItems, settings.moving.minTime, settings.moving.maxTime);
+                float moveTime = Mathf.Clamp(settings.moving.minTime + settings.moving.stepTime * Mathf.Abs(countMoveItems), settings.moving.minTime, settings.moving.maxTime);
 
                 _v_cached.x = CurrentItemByPos(_v_cached.x) + countMoveItems;
                 _v_cached.x *= _itemWFull;
@@ -509,7 +509,7 @@ public class HScrollProxyWidget : MonoBehaviour {
     //Откат с ускорением. backCoef - параметр ускорения.
     private float _Back(float t) {
         float backCoef = settings.moving.backCoef; // Параметр.
-        return ((t * t) * (backCoef + 1f) * t - backCoef);
+        return ((t * t) * ((backCoef + 1f) * t - backCoef));
     }
 
     private Vector3 MovingBackIn(Vector3 start, Vector3 move, float time) {
