@@ -81,7 +81,7 @@ namespace I2.SmartEdge
 			if (mTotalTime < 0)
 				mFinalTime = mTotalTime;
 			else
-				mFinalTime = mPerCharacter_TotalTime.Max();
+				mFinalTime = mPerCharacter_TotalTime.DefaultIfEmpty(mTotalTime).Max();
 		}
 
 		public abstract bool HasRandom( T maxRandom );
