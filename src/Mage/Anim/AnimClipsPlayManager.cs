@@ -113,6 +113,7 @@ namespace Mage.Anim
 
 		public void StopAllAnimations ()
 		{
+			StopAllCoroutines ();
 			foreach (var _aci in this.animClipItems) {
 				if (_aci == null || _aci.clip == null || _aci.animation == null)
 					continue;
@@ -146,7 +147,7 @@ namespace Mage.Anim
 				foreach (Animation _anim in _anims) {
 					foreach (AnimationState _aniState in _anim) {
 						foreach (var _aci in this.animClipItems) {
-							if (_aci.clip != null && _aci.clip.name == _aniState.clip.name) {
+							if (_aci != null && _aci.clip != null && _aci.clip.name == _aniState.clip.name) {
 								_aci.animation = _anim;
 							}
 						}
