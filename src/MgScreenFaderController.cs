@@ -44,16 +44,18 @@ public class MgScreenFaderController : GlobalSingletonBehaviour<MgScreenFaderCon
   /// <param name="mode">A fading mode.</param>
   /// <param name="duration">Duration (&lt;=0 if default values are desired).</param>
   public static void Run(MageAppFadingMode mode, float duration = -1f) {
-    // The flag is decided by the app-wide fading settings, not by this controller's stored copy.
-    if (AppSettings.instance.effect.fading.isAutoSetUIViewMode)
-      GlobalSingletonBehaviour<AppState>.instance.uiViewMode |= MageAppUIViewMode.FadingView;
+    // The flag is decided by this controller's stored copy, or by the app-wide fading settings
+    // when no controller instance exists.
     var fader = GlobalSingletonBehaviour<MgScreenFaderController>.instance;
+    var isAutoSet = fader != null ? fader.fadingParams.isAutoSetUIViewMode : AppSettings.instance.effect.fading.isAutoSetUIViewMode;
+    if (isAutoSet)
+      GlobalSingletonBehaviour<AppState>.instance.uiViewMode |= MageAppUIViewMode.FadingView;
     if (fader != null) {
       // A positive duration overwrites the stored settings and stays in force for later runs.
       if (duration > 0.0f) fader.fadingParams.duration = duration;
       fader.OnFading(mode);
     }
-    else if (AppSettings.instance.effect.fading.isAutoSetUIViewMode)
+    else if (isAutoSet)
       GlobalSingletonBehaviour<AppState>.instance.uiViewMode &= ~MageAppUIViewMode.FadingView;
   }
 
