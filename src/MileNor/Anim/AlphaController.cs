@@ -34,6 +34,13 @@ namespace MileNor.Anim
 		/// </summary>
 		private float _lastAlpha = -1f;
 
+		/// <summary>
+		/// Material copy created by this component, and the material it was copied from.
+		/// </summary>
+		private Material _instMat;
+
+		private Material _origMat;
+
 		private void Awake()
 		{
 			this._rnd = GetComponent<Renderer>();
@@ -47,7 +54,13 @@ namespace MileNor.Anim
 			if (Mathf.Approximately(this.alpha, this._lastAlpha))
 				return;
 
+			Material _before = this._rnd.sharedMaterial;
 			Material _m = (this.useSharedMaterial) ? this._rnd.sharedMaterial : this._rnd.material;
+			if (!this.useSharedMaterial && this._instMat == null && _m != null && _m != _before)
+			{
+				this._instMat = _m;
+				this._origMat = _before;
+			}
 			if (_m == null)
 				return;
 
@@ -57,6 +70,23 @@ namespace MileNor.Anim
 			_m.color = this._color;
 
 			this._lastAlpha = this.alpha;
+		}
+
+		private void OnDestroy()
+		{
+			if (this._instMat == null)
+				return;
+
+			if (this._rnd != null && this._rnd.sharedMaterial == this._instMat)
+				this._rnd.sharedMaterial = this._origMat;
+
+			if (Application.isPlaying)
+				Destroy(this._instMat);
+			else
+				DestroyImmediate(this._instMat);
+
+			this._instMat = null;
+			this._origMat = null;
 		}
 
 		#endregion
