@@ -100,7 +100,7 @@ public class PaintingPerformanceTest : MonoBehaviour {
 			total_dt += dt;
 		}
 
-		float total_dt_per_1kpixels = (total_dt) / (BakingRepeats * (1000f));
+		float total_dt_per_1kpixels = Mathf.Max (1, total_dt) / (BakingRepeats * (1000f));
 		Debug.Log ("Baking total: " + total_dt );
 
 		ContourAnalyzisSettings.MaxBakingPixels = ((float)final_pixels / total_dt_per_1kpixels) * BakingMaxTime;
@@ -229,7 +229,7 @@ public class PaintingPerformanceTest : MonoBehaviour {
 						int next = 1;
 						int range = dbc.brushes.Length;
 						if (brush_preset.random)
-							next = UnityEngine.Random.Range (1, range - 1);
+							next = UnityEngine.Random.Range (1, range);
 
 						dbc.current_id = (id + next) % range;
 					}
