@@ -4,7 +4,7 @@
  */
 using UnityEngine;
 
-[RequireComponent(typeof(Material))]
+[RequireComponent(typeof(Renderer))]
 [DisallowMultipleComponent]
 public class ParentalGateBackScreen : MonoBehaviour {
 
