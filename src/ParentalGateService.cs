@@ -274,7 +274,7 @@ public class ParentalGateService : IParentalGateService
             go = _uiView;
 
             go.transform.parent = parentUIView.transform;
-            go.transform.position = Vector3.back;
+            go.transform.localPosition = Vector3.back;
             go.transform.localScale = Vector3.one;
 
             // link callback
