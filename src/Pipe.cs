@@ -550,7 +550,7 @@ public class Pipe : MonoBehaviour
 
                 var local_p = transform.InverseTransformPoint(p);
 
-                var local_m = transform.InverseTransformPoint(p0) - p;
+                var local_m = transform.InverseTransformPoint(p0) - local_p;
 
                 local_p.z = local_m.magnitude;
 
@@ -596,8 +596,8 @@ public class Pipe : MonoBehaviour
             var material = new Material(skinned_mesh.sharedMaterial);
 
             material.SetFloat("_InflationScale", InflationScale);
-            material.SetFloat("_InflateEnd0", flowEnd0.inflation);
-            material.SetFloat("_InflateEnd1", flowEnd1.inflation);
+            material.SetFloat("_InflateEnd0", (flowEnd0 ?? end0).inflation);
+            material.SetFloat("_InflateEnd1", (flowEnd1 ?? end1).inflation);
 
             if (BakeVertices)
             {
@@ -611,7 +611,7 @@ public class Pipe : MonoBehaviour
                 new_mesh.vertices = vertices;
                 new_mesh.RecalculateBounds();
 
-                Destroy(skinned_mesh);
+                DestroyImmediate(skinned_mesh);
 
                 var mesh_filter = gameObject.AddComponent<MeshFilter>();
                 mesh_filter.sharedMesh = new_mesh;

@@ -272,7 +272,7 @@ public class PipeSystem : MonoBehaviour
 		// start traverse through the pipe-path to gather keypoins,
 		// inflate each pipe section and write it into PathPoints
 		// flowPos2d - Vector3 is packed 2d-pos + 1d-size value (size is length for pipe)
-		for (Pipe flowPipe = StartingPipe; flowPipe != null; flowPipe = flowPipe.flowEnd1.pipe)
+		for (Pipe flowPipe = StartingPipe; flowPipe != null; flowPipe = flowPipe.flowEnd1 != null ? flowPipe.flowEnd1.pipe : null)
 		{
 			pipes.Add(flowPipe);
 
