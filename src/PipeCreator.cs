@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 
 public class PipeCreator : MonoBehaviour
@@ -137,7 +138,7 @@ public class PipeCreator : MonoBehaviour
 			var namePlain = child.name.Replace("_", string.Empty).Replace("!", string.Empty).Replace(" ", string.Empty);
 
 			float parseResult;
-			if (float.TryParse(namePlain, out parseResult))
+			if (float.TryParse(namePlain, NumberStyles.Float, CultureInfo.InvariantCulture, out parseResult))
 			{
 				if (parseResult < 0f)
 					parseResult += 1f;
