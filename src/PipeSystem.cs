@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using Beldero.Utils;
 
@@ -219,7 +220,7 @@ public class PipeSystem : MonoBehaviour
 					continue;
 	
 				float progress;
-				if (!float.TryParse(pe[0], out progress))
+				if (!float.TryParse(pe[0], NumberStyles.Float, CultureInfo.InvariantCulture, out progress))
 					continue;
 
 				var evt = pe[1];

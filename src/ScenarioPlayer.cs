@@ -60,7 +60,7 @@ public class ScenarioPlayer : MonoBehaviour
 			return dflt;
 		}
 		float ret;
-		if (!float.TryParse(val, out ret)) {
+		if (!float.TryParse(val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out ret)) {
 			return dflt;
 		}
 		return ret;
@@ -100,7 +100,7 @@ public class ScenarioPlayer : MonoBehaviour
 	
 	public static void SetFloatVar(string name, float v, bool add_brackets = false) {
 		if (add_brackets) name = "[" + name + "]";
-		global_vars[name] = v.ToString();
+		global_vars[name] = v.ToString(System.Globalization.CultureInfo.InvariantCulture);
 	}
 	
 	public static void SetBoolVar(string name, bool v, bool add_brackets = false) {

@@ -45,7 +45,7 @@ namespace Beldero.Utils {
 							CapacityIsSet = int.TryParse(val, out Capacity);
 							break;
 						case "decay":
-							DecayIsSet = float.TryParse(val, out Decay);
+							DecayIsSet = float.TryParse(val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Decay);
 							break;
 						case "clear":
 							ClearIsSet = bool.TryParse(val, out Clear);
