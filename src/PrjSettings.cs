@@ -501,10 +501,11 @@ public class PrjSettings : FullInspector.BaseScriptableObject<FullInspector.Full
 					_instance = MgUnityHelper.CreateFromResources<PrjSettings>(subPath, "PrjSettings", ".asset");
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
 				// Any exception leaves a fresh instance that holds only field defaults: brand MAGE
 				// and a new default block.
+				Debug.LogException(ex);
 				_instance = CreateInstance<PrjSettings>();
 			}
 			return _instance;
