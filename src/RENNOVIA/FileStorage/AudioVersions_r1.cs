@@ -94,7 +94,7 @@ namespace RENNOVIA.FileStorage {
                 }
                 else
                 {
-                    return "'str' Name must contain only letters, numbers and '_'";
+                    return "'" + str + "' Name must contain only letters, numbers and '_'";
                 }
             }
 
