@@ -53,11 +53,11 @@ namespace RENNOVIA.FileStorage
         public override bool Equals(object obj)
         {
             BundleInfo bI = obj as BundleInfo;
-            if (bI == null)
+            if (bI == null || bI.GetType() != GetType())
             {
                 return false;
             }
-            return this.GetHashCode() == bI.GetHashCode();
+            return string.Equals(this.name, bI.name) && string.Equals(this.subpath, bI.subpath);
         }
 
         public override int GetHashCode()
