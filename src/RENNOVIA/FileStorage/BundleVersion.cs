@@ -65,7 +65,7 @@ namespace RENNOVIA.FileStorage
             {
                 return false;
             }
-            return (this).GetHashCode() == bV.GetHashCode();
+            return name == bV.name && subpath == bV.subpath && hash == bV.hash && crc == bV.crc;
         }
 
         public bool Equals(BundleVersion obj)
@@ -74,7 +74,7 @@ namespace RENNOVIA.FileStorage
             {
                 return false;
             }
-            return this.GetHashCode() == obj.GetHashCode();
+            return Equals((object)obj);
         }
 
         public override int GetHashCode()

@@ -84,7 +84,7 @@ public class BundleVersions
         foreach (BundleVersion version in VersionsInfo)
         {
 
-            if (version.GetHashCode() == bundleInfo.GetHashCode())
+            if (version.Equals(bundleInfo))
             {
                 return true;
             }
@@ -102,7 +102,7 @@ public class BundleVersions
 
         foreach (BundleVersion version in VersionsInfo)
         {
-            if (version.GetHashCode() == bundleVersion.GetHashCode())
+            if (version.Equals(bundleVersion))
             {
                 return true;
             }
