@@ -57,6 +57,7 @@ namespace RENNOVIA.FileStorage
             {
                 // Reads whichever request is current, so after a retry it restarts from the new
                 // request's value.
+                if (restRequest == null) return isDone ? 1f : 0f;
                 return restRequest.Request.downloadProgress;
             }
         }
@@ -253,6 +254,7 @@ namespace RENNOVIA.FileStorage
                                 // OnRetry fires while the old request is still held; the swap
                                 // follows, then the coroutine waits AttemptsDelay before sending.
                                 if (OnRetryEvent != null) OnRetryEvent(this);
+                                if (this.restRequest != null) this.restRequest.Dispose();
                                 this.restRequest = restRequest;
                                 GlobalSingletonBehaviour<AppState>.instance.StartCoroutine(ReTryCaller());
                                 return;
