@@ -294,6 +294,19 @@ public class PromoTests : EngineTest, IDisposable
         Assert.True(banner == null);
     }
 
+    // An icon whose prefab has no animation still gets ready and listed.
+    [Fact]
+    public void CrossPromoIconWithoutAnimationIsListed()
+    {
+        Host.RegisterResource("Promo/still-ico", Host.CreatePrefab("Promo/still-ico"));
+        Put("app-communication/release/friend/promo-friend-ico-en.unity3d", Bundle(("friend.prefab", "Promo/still-ico")));
+        StartPromo("\"promo\":[{\"appTag\":\"friend\",\"langs\":[\"en\"]}]");
+        RunUntil(() => GameObject.Find("friend-banner-en") != null);
+        Host.RunFrames(3);
+        Assert.Equal(1, RENNOVIA.Services.CrossPromotion.CrossManager.instance.CountIconsForCurrentLanguage());
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
+
     // A flag tap while promotion runs (scene 0's services): the new language's icons are fetched once the remote
     // setting's delay (cp_loadNewLangDelay) has passed.
     [Fact]

@@ -37,7 +37,7 @@ namespace RENNOVIA.Services.CrossPromotion
 				if(_mainAnimation == null)
 				{
 					_mainAnimation = base.gameObject.GetComponentInChildren<Animation>();
-					if(_mainAnimation[CrossConstants.animIntroClipName] == null || _mainAnimation[CrossConstants.animBackgroundClipName] == null)
+					if(_mainAnimation != null && (_mainAnimation[CrossConstants.animIntroClipName] == null || _mainAnimation[CrossConstants.animBackgroundClipName] == null))
 					{
 						_mainAnimation = null;
 					}
@@ -131,6 +131,7 @@ namespace RENNOVIA.Services.CrossPromotion
 		{
 			if(mainAnimation == null)
 			{
+				_resetting = false;
 				yield break;
 			}
 			mainAnimation.Stop();
@@ -148,6 +149,7 @@ namespace RENNOVIA.Services.CrossPromotion
 		{
 			if(mainAnimation == null)
 			{
+				_resetting = false;
 				yield break;
 			}
 
@@ -167,6 +169,8 @@ namespace RENNOVIA.Services.CrossPromotion
 		{
 			if(mainAnimation == null)
 			{
+				if(callback != null) callback();
+				_resetting = false;
 				yield break;
 			}
 			mainAnimation.Stop();
@@ -182,6 +186,7 @@ namespace RENNOVIA.Services.CrossPromotion
 
 		IEnumerator PlayIntroAnimAndWait()
 		{
+			if(mainAnimation == null) yield break;
 			if(_autoIntro)
 			{
 				PlayIntroAnimation();
