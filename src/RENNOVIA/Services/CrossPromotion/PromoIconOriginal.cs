@@ -100,9 +100,9 @@ namespace RENNOVIA.Services.CrossPromotion
             {
                 GameObject.Destroy(bundle);
             }
-            if (banner != null)
+            if (_banner != null)
             {
-                GameObject.Destroy(banner.gameObject);
+                GameObject.Destroy(_banner.gameObject);
             }
             GameObject.Destroy(this.gameObject);
         }
