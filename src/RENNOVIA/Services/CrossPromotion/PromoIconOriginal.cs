@@ -115,7 +115,7 @@ namespace RENNOVIA.Services.CrossPromotion
 
         protected override void ChangeHierarchy()
         {
-            var child = this.transform.GetChild(0);
+            var child = this.transform.childCount > 0 ? this.transform.GetChild(0) : null;
             if (child == null)
                 return;
             GameObject gameObject = new GameObject(this.gameObject.name);

@@ -62,7 +62,7 @@ namespace RENNOVIA.Services.CrossPromotion
 
 			ChangeHierarchy();
 
-			Transform actualPrefabTopObjTr = base.transform.GetChild(0);
+			Transform actualPrefabTopObjTr = base.transform.childCount > 0 ? base.transform.GetChild(0) : null;
 			if(actualPrefabTopObjTr == null)
 			{
 				Debug.LogError("(PromoPrefabOriginal) This object should have prefab as a child: "+gameObject.name+". At "+Time.time);
