@@ -160,7 +160,7 @@ namespace RENNOVIA.Services.DynamicLinks
             if (_appLinksInDevice == null) return;
             
             // go over all tags
-            foreach(string tag in _appLinksInDevice.Keys)
+            foreach(string tag in new List<string>(_appLinksInDevice.Keys))
             {
                 _appLinksInDevice[tag] = CheckAppLinkInDevice(tag);
             }
