@@ -88,6 +88,7 @@ namespace RENNOVIA.Services.ReviewRequest
             }
 
             this._countShow++;
+            this._countEvent = 0;
             this.SaveData();
 
             productTemplate = Instantiate(productTemplate);
