@@ -208,10 +208,6 @@ public class BundleVersions
             {
                 return "Empty CRC field!";
             }
-            if (crc <= 100000000)
-            {
-                return "CRC '" + VersionsInfo[i].CRC + "' is not correct!";
-            }
         }
         for (int i = 0; i < VersionsInfo.Length; i++)
         {
