@@ -222,6 +222,24 @@ public class RemoteTests : EngineTest, IDisposable
         RunUntil(() => ShellManager.All != null);
         Assert.Equal("1.0.0", ConfigManager.configAppVersion);
         Assert.Equal(7, ConfigManager.bundleVersions.VersionOfFile);
+
+        // A SHELLCONFIG with no version fitting the app is taken without an exception.
+        Set(null, "SHELLCONFIG", "2.0.0 9");
+        RemoteSettings.ForceUpdate();
+        Host.RunFrames(3);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
+
+    // A two-part version in SHELLCONFIG ("1.0") names the 1.0.0 config.
+    [Fact]
+    public void ShellConfigWithATwoPartVersionLoadsTheConfig()
+    {
+        Set(null, "SHELLCONFIG", "1.0 7");
+        Put(ShellDir + "config.json", Config(7, "ab_one"));
+        Serve();
+        ShellManager.Init();
+        RunUntil(() => ShellManager.All != null);
+        Assert.Equal("1.0.0", ConfigManager.configAppVersion);
     }
 
     [Fact]

@@ -41,7 +41,12 @@ namespace RENNOVIA.Services.Shell
         {
             get
             {
-                return compatibleVersion.appVersion.ToString(3);
+                Version v = compatibleVersion.appVersion;
+                if (v == null)
+                {
+                    return string.Empty;
+                }
+                return v.ToString(3);
             }
         }
 
@@ -119,7 +124,8 @@ namespace RENNOVIA.Services.Shell
                 }
                 try
                 {
-                    versionsList.Add(new ConfigVersion(new Version(pairstr[0]), int.Parse(pairstr[1])));
+                    Version ver = new Version(pairstr[0]);
+                    versionsList.Add(new ConfigVersion(ver.Build < 0 ? new Version(ver.Major, ver.Minor, 0) : ver, int.Parse(pairstr[1])));
                 }
                 catch (Exception e)
                 {

@@ -122,8 +122,8 @@ namespace RENNOVIA.Services.Shell
         // Start downloading one bundle. Return DownloadingProgress instance for tracking progress
         static public DownloadingProgress DownloadBundle(BundleInfo bundleInfo, int attempts = 1)
         {
-            // Null or nameless input returns null without logging.
-            if (bundleInfo == null || string.IsNullOrEmpty(bundleInfo.Name))
+            // Null or nameless input, or no listed version fitting the app (so no path), returns null without logging.
+            if (bundleInfo == null || string.IsNullOrEmpty(bundleInfo.Name) || RemoteSettingsManager.GetCompatibleAppVersion == null)
             {
                 return null;
             }
