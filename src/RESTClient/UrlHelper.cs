@@ -38,7 +38,7 @@ namespace RESTClient
 				{
 					queryBuilder.Append ("&");
 				}
-				queryBuilder.Append (param.Key + "=" + param.Value);
+				queryBuilder.Append (param.Key + "=" + Uri.EscapeDataString(param.Value ?? string.Empty));
 			}
 			return BuildQuery(baseUrl, queryBuilder.ToString(), paths);
 		}
@@ -55,14 +55,11 @@ namespace RESTClient
 			}
 			foreach(string path in paths)
 			{
-				if(!path.EndsWith("/"))
+				if(!builder.ToString().EndsWith("/"))
 				{
-					builder.Append (path);
+					builder.Append ("/");
 				}
-				else
-				{
-					builder.Append (path + "/");
-				}
+				builder.Append (path);
 			}
 			builder.Append (queryString);
 			
