@@ -51,7 +51,9 @@ public abstract class DLCLoader : MonoBehaviour
     www.threadPriority = ThreadPriority.Low;
     yield return www;
     DoAfterLoadingItem(key, www);
-    if (string.IsNullOrEmpty(www.error))
+    bool isOk = string.IsNullOrEmpty(www.error);
+    www.Dispose();
+    if (isOk)
       if (_waitBetweenRequest >= 0.05f) yield return new WaitForSeconds(_waitBetweenRequest);
     yield break;
   }
