@@ -13,7 +13,8 @@ public class RunClip : MonoBehaviour
 
 	void Awake ()
 	{
-		_basic = AnimBasic.Create (playGameObject, animClip.name);							
+		if(animClip)
+			_basic = AnimBasic.Create (playGameObject, animClip.name);							
 	}
 	
 	private void DoTap()
