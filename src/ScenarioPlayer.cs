@@ -191,7 +191,7 @@ public class ScenarioPlayer : MonoBehaviour
 				GUILayout.Label(variable.Key + " := " + variable.Value);
 			}
 			foreach (var variable in ScenarioPlayer.global_obj_vars) {
-				GUILayout.Label(variable.Key + " := " + variable.Value.name);
+				GUILayout.Label(variable.Key + " := " + (variable.Value != null ? variable.Value.name : "null"));
 			}
 		}
 	}
@@ -355,8 +355,8 @@ public class ScenarioPlayer : MonoBehaviour
 				finished = true;
 		}
 		
-		if (error) {
-			var dbg = MonoBehaviourSingleton<DebugGUI>.Instance;
+		var dbg = error ? MonoBehaviourSingleton<DebugGUI>.Instance : null;
+		if (dbg != null) {
 			dbg.InitWindows();
 			if (!dbg.wndLogs.is_visible) {
 				var wnd_log_rect = dbg.wndLogs.windowRect;
