@@ -128,6 +128,10 @@ public class Shadow2DPlane : MonoBehaviour
         if (tex_rt != null) tex_rt = ObjectUtils.Dispose(tex_rt);
         if (tex_2d != null) tex_2d = ObjectUtils.Dispose(tex_2d);
 
+        if (TexturedMaterial != null) { Destroy(TexturedMaterial); TexturedMaterial = null; }
+        if (FilterMaterial != null) { Destroy(FilterMaterial); FilterMaterial = null; }
+        if (plane_meshfilter != null && plane_meshfilter.sharedMesh != null) { Destroy(plane_meshfilter.sharedMesh); plane_meshfilter.sharedMesh = null; }
+
         if (plane_renderer != null) 
         {
             ObjectUtils.Dispose(plane_renderer.gameObject);
@@ -319,7 +323,7 @@ public class Shadow2DPlane : MonoBehaviour
     {
         if (tex_2d != null)
         {
-            tex_2d.ReadPixels(new Rect(+2, +2, tex_2d.width, tex_2d.height), 0, 0, false);
+            tex_2d.ReadPixels(new Rect(0, 0, tex_2d.width, tex_2d.height), 0, 0, false);
             tex_2d.Apply(false);
         }
 
