@@ -68,8 +68,8 @@ public class SpriteGUICamFitter : MonoBehaviour
     // Calc proj borders
     Vector2 vpMin;
     Vector2 vpMax;
-    vpMin = new Vector2(cam.rect.center.x, cam.rect.xMin);
-    vpMax = new Vector2(cam.rect.center.x, cam.rect.xMax);
+    vpMin = new Vector2(cam.rect.center.x, cam.rect.yMin);
+    vpMax = new Vector2(cam.rect.center.x, cam.rect.yMax);
     Vector2 right = (vpMax - rect.position).Div(rect.size);
     Vector2 left = (vpMin - rect.position).Div(rect.size);
 
