@@ -299,10 +299,13 @@ public class SpriteGUIWidget : MonoBehaviour
             return;
         }
 
-        int l = this.transform.parent.gameObject.layer;
-        if (l != this.gameObject.layer)
+        if (this.transform.parent != null)
         {
-            this.gameObject.layer = l;
+            int l = this.transform.parent.gameObject.layer;
+            if (l != this.gameObject.layer)
+            {
+                this.gameObject.layer = l;
+            }
         }
 
         // Normalize self
@@ -502,7 +505,7 @@ public class SpriteGUIWidget : MonoBehaviour
                     offset_x = 0f;
                     break;
                 case CoordinateUnits.Millimeter:
-                    offset_x = offset_x * PlatformUtils.PixelsPerCm;
+                    offset_x = offset_x * PlatformUtils.PixelsPerCm * 0.1f;
                     break;
                 case CoordinateUnits.Self:
                     offset_x *= self_bounds.size.x;
@@ -551,7 +554,7 @@ public class SpriteGUIWidget : MonoBehaviour
                     offset_y = 0f;
                     break;
                 case CoordinateUnits.Millimeter:
-                    offset_y = offset_y * PlatformUtils.PixelsPerCm;
+                    offset_y = offset_y * PlatformUtils.PixelsPerCm * 0.1f;
                     break;
                 case CoordinateUnits.Self:
                     offset_y *= self_bounds.size.y;
