@@ -44,7 +44,7 @@ public class SupportButton : BaseOpenUrlButton {
 	{
 		// The subject is never reset, so it keeps the name and version read on first use.
 		if(string.IsNullOrEmpty(_subject)) {
-			_subject = "Support for : " + BundleInfoBindings.bundleProductName;
+			_subject = "Support for : " + BundleInfoBindings.bundleProductName + " (" + AppSettings.instance.appInfo.bundleVersion + ")";
 			_subject = System.Uri.EscapeDataString(_subject);
 		}
 		
