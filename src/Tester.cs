@@ -24,6 +24,11 @@ public class Tester : MonoBehaviour
         }
 	}
 
+    private void OnDestroy()
+    {
+        ShellManager.OnUpdated -= ListAllBundles;
+    }
+
     private void ListAllBundles()
     {
         string debugMsg = @"Data was updated! All AssetBundles:";
