@@ -49,8 +49,10 @@ public class TouchEffect : MonoBehaviour {
 				CreateTouchGO();
 		}
 		
-		if(Input.touchCount <= 0 && _touchGO != null)
-			StartCoroutine(DestroyTouchGO(_touchGO, 0.5f));		
+		if(Input.touchCount <= 0 && _touchGO != null) {
+			StartCoroutine(DestroyTouchGO(_touchGO, 0.5f));
+			_touchGO = null;
+		}
 	}
 	
 	private void CreateTouchGO()

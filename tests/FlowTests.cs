@@ -383,6 +383,17 @@ public class FlowCameraTests : EngineTest
         Host.SetTouches();
         Host.RunSeconds(0.7f);
         Assert.Null(GameObject.Find("Glow(Clone)"));
+
+        // A new touch soon after a release keeps its glow for as long as it is held.
+        Host.SetTouches(new Touch { fingerId = 0, position = at, phase = TouchPhase.Began });
+        Host.RunFrames(2);
+        Host.SetTouches();
+        Host.RunSeconds(0.2f);
+        Host.SetTouches(new Touch { fingerId = 0, position = at, phase = TouchPhase.Began });
+        Host.RunFrames(2);
+        var held = touchCam.transform.GetChild(touchCam.transform.childCount - 1).gameObject;
+        Host.RunSeconds(0.6f);
+        Assert.False(held == null);
     }
 
     [Fact]
