@@ -20,7 +20,7 @@ public class WidgetSwirlReaction : MonoBehaviour
 	}
 
 	bool is_reacting;
-	float start_time;
+	float start_time = float.NegativeInfinity;
 
 	public float Duration = 0.5f;
 	public float PowerDecay = 1f;
@@ -92,6 +92,8 @@ public class WidgetSwirlReaction : MonoBehaviour
 
 	public void TriggerReaction()
 	{
+		if (Time.time - start_time <= RefractoryTime * Duration)
+			return;
 		is_reacting = true;
 		start_time = Time.time;
 	}
