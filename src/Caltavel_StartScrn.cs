@@ -27,7 +27,7 @@ public class Caltavel_StartScrn : MonoBehaviour
 	public int lastIndex = -1;
 
 	private Coroutine _valuePersCoroutine;
-	private Coroutine _testCoroutine;
+	private Coroutine _randomPlayCoroutine;
 	private Coroutine _playInAppButtonsCoroutine;
 
 	public AudioSource bckg;
@@ -45,10 +45,10 @@ public class Caltavel_StartScrn : MonoBehaviour
 	}
 
 
-	private void startTest ()
+	private void startRandomPlay ()
 	{
 		InitSound ();
-		_testCoroutine = StartCoroutine (test ());
+		_randomPlayCoroutine = StartCoroutine (PlayRandomPerses ());
 	}
 
 	public void StopCaltavelStrtScnCoroutine ()
@@ -57,8 +57,8 @@ public class Caltavel_StartScrn : MonoBehaviour
 		if (_valuePersCoroutine != null) {
 			StopCoroutine (_valuePersCoroutine);
 		}
-		if (_testCoroutine != null) {
-			StopCoroutine (_testCoroutine);
+		if (_randomPlayCoroutine != null) {
+			StopCoroutine (_randomPlayCoroutine);
 		}
 		StopCoroutine (PlayPers ());
 		StopCoroutine (PlayFrame ());
@@ -67,12 +67,12 @@ public class Caltavel_StartScrn : MonoBehaviour
 	public void StartCaltavelStrtScnCoroutine ()
 	{
 		_startStopCoroutine = true;
-		_testCoroutine = StartCoroutine (test ());
+		_randomPlayCoroutine = StartCoroutine (PlayRandomPerses ());
 		_valuePersCoroutine = StartCoroutine (PlayPers ());
 		StartCoroutine (PlayFrame ());
 	}
 
-	IEnumerator test ()
+	IEnumerator PlayRandomPerses ()
 	{
 		int currNum = -1;
 		while (goCoroutine) {
@@ -101,8 +101,7 @@ public class Caltavel_StartScrn : MonoBehaviour
 
 	private string ParseNamePLate (int numPers)
 	{
-		var tmp = string.Empty;
-		return tmp = randPersesAnim [numPers].gameObject.transform.GetComponentInParent<GalleryPlateController> ().gameObject.name.ToString ();
+		return randPersesAnim [numPers].gameObject.transform.GetComponentInParent<GalleryPlateController> ().gameObject.name;
 	}
 
 	public void InitSound ()
@@ -274,7 +273,7 @@ public class Caltavel_StartScrn : MonoBehaviour
 
 		StartCoroutine (
 			MgCoroutineHelper.WaitThenCallback (2.5f, () => {
-				startTest ();
+				startRandomPlay ();
 			}
 			));
 	}
