@@ -7,7 +7,7 @@ using RENNOVIA.Services.DynamicLinks;
 using UnityEngine;
 using Xunit;
 
-// Push, cross-promotion, app links, review, URL buttons, analytics and remote settings (issue 11).
+// Push, cross-promotion, app links, review, URL buttons, analytics and remote settings.
 public class PromoTests : EngineTest, IDisposable
 {
     readonly Dictionary<string, object> settings = new Dictionary<string, object>();
