@@ -59,11 +59,7 @@ public class ScenarioPlayer : MonoBehaviour
 		if (!global_vars.TryGetValue(name, out val)) {
 			return dflt;
 		}
-		float ret;
-		if (!float.TryParse(val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out ret)) {
-			return dflt;
-		}
-		return ret;
+		return StringUtils.ParseFloat(val, dflt);
 	}
 	
 	public static bool GetBoolVar(string name, bool dflt = false, bool add_brackets = false) {
@@ -100,7 +96,7 @@ public class ScenarioPlayer : MonoBehaviour
 	
 	public static void SetFloatVar(string name, float v, bool add_brackets = false) {
 		if (add_brackets) name = "[" + name + "]";
-		global_vars[name] = v.ToString(System.Globalization.CultureInfo.InvariantCulture);
+		global_vars[name] = StringUtils.PrintFloat(v);
 	}
 	
 	public static void SetBoolVar(string name, bool v, bool add_brackets = false) {
