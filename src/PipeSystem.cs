@@ -161,7 +161,7 @@ public class PipeSystem : MonoBehaviour
 	{
 		get
 		{
-			return water_frames[water_frame_id];
+			return water_frames.Length > 0 ? water_frames[water_frame_id] : null;
 		}
 	}
 
@@ -182,7 +182,7 @@ public class PipeSystem : MonoBehaviour
 
 		if (Time.time > water_frame_next_time)
 		{
-			water_frame_id = (water_frame_id + 1 ) % water_frames.Length;
+			water_frame_id = (water_frame_id + 1 ) % Mathf.Max(1, water_frames.Length);
 			water_frame_next_time = Time.time + 1f / WaterTexFPS;
 		}
 	}
