@@ -137,8 +137,11 @@ public class PipeSystemAnimListener : PipeSystemFlowListener
 			}
 
 			// Play Animation Clip
-			evt_data.animSource.GetComponent<Animation>()[evt_data.animClip.name].speed = evt_data.speed;
-			evt_data.animSource.GetComponent<Animation>().Play(evt_data.animClip.name);
+			if(evt_data.animSource != null)
+			{
+				evt_data.animSource.GetComponent<Animation>()[evt_data.animClip.name].speed = evt_data.speed;
+				evt_data.animSource.GetComponent<Animation>().Play(evt_data.animClip.name);
+			}
 
 			// Play Sound
 			if (evt_data.audioClip != null)
