@@ -60,6 +60,8 @@ namespace Beldero.Utils
 					throw new PackerException("Images do not fit into a " + w + "x" + h + " rectangle");
 			}
 
+			if (root == null) return new Rect[0]; // no sizes: nothing to place
+
 			if (grow_mode)
 			{
 				// Output dimensions
